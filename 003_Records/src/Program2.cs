@@ -1,0 +1,47 @@
+using System;
+using System.Windows.Forms;
+using System.Diagnostics;
+using App.Strings;
+using Shell;
+
+namespace Records
+{
+	/// <summary>
+	/// 程式初始化
+	/// </summary>
+	static class Program2
+	{
+		/// <summary>
+		/// 程式的主要進入點
+		/// </summary>
+		[STAThread]
+		static void Main()
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			string[] args = Environment.GetCommandLineArgs();
+			// The single-instance check is skipped when the first argument matches a fixed value.
+			if (args.Length <= 1 || args[1] != StringTable.LookupString27())
+			{
+				// Matching by process name counts every process with the same executable name,
+				// including this one, so more than one means another copy is running.
+				if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length > 1)
+				{
+					DuplicateInstanceDialog fmdMessage = new DuplicateInstanceDialog();
+					fmdMessage.SetMessage(StringTable.LookupString2490());
+					fmdMessage.SetTitle(StringTable.LookupString23());
+					fmdMessage.ShowDialog();
+					Process.GetCurrentProcess().Kill();
+					return;
+				}
+			}
+			Application.Run(new LauncherForm());
+			// After the form closes, this process kills itself if it is the only one left with
+			// this name.
+			if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length == 1)
+			{
+				Process.GetCurrentProcess().Kill();
+			}
+		}
+	}
+}
