@@ -179,7 +179,7 @@ namespace Records
     /// <summary>
     /// Login log entry. Unlike Account, User_number is a string here.
     /// </summary>
-    public class Note
+    public partial class Note
     {
         private string _GRUP_name;
         public string GRUP_name { get => _GRUP_name; set => _GRUP_name = value; }
@@ -207,7 +207,7 @@ namespace Records
     /// <summary>
     /// Activity log entry with status, info text and avatar. User_number is an int here.
     /// </summary>
-    public class Account
+    public partial class Account
     {
         private string _GRUP_name;
         public string GRUP_name { get => _GRUP_name; set => _GRUP_name = value; }

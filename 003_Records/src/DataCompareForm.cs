@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using App.Strings;
 using NPOI.XSSF.UserModel;
 using Shell;
+using SecurityLibrary;
 
 namespace Records {
     public class DataCompareForm : Form {
@@ -153,9 +154,7 @@ namespace Records {
         private void ShowMessage(string message, string title) {
             // The dialog is modal and owned by this form, so the read method blocks until the user
             // closes it.
-            DuplicateInstanceDialog dialog = new DuplicateInstanceDialog();
-            dialog.A(message);
-            dialog.a(title);
+            NoticeForm dialog = new NoticeForm { Message = message, Title = title };
             dialog.ShowDialog(this);
         }
 
@@ -466,7 +465,7 @@ namespace Records {
             Controls.Add(referenceGroupBox);
             Controls.Add(fileGroupBox);
             ForeColor = SystemColors.ControlText;
-            Icon = (Icon)componentResourceManager.GetObject(StringTable.LookupString58());
+            Icon = AppIcon.H();
             Name = StringTable.sY();
             StartPosition = FormStartPosition.CenterScreen;
             Text = StringTable.sy();

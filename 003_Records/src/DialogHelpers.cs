@@ -85,9 +85,9 @@ namespace Records
             public bool ShowWithOwner(System.IntPtr hWndOwner)
             {
                 bool result = false;
-                // Major version 6 and above take the reflective path; anything earlier uses
-                // FolderBrowserDialog.
-                if (System.Environment.OSVersion.Version.Major >= 6)
+                // Windows major version 6 and above take the reflective path; anything earlier, and
+                // any other system (Mono on Linux also reports 6 and up), uses FolderBrowserDialog.
+                if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT && System.Environment.OSVersion.Version.Major >= 6)
                 {
                     ReflectionInvoker binder = new ReflectionInvoker(App.Strings.StringTable.WindowsFormsAssemblyName());
                     // Placeholder only; Advise writes the real cookie back into the argument

@@ -435,9 +435,7 @@ namespace Records
 
         private void MessageBoxShow(string str, string anotherStr = "")
         {
-            MessageShow messageShow = new MessageShow();
-            messageShow.ShowMessage(str);
-            messageShow.GetValue(anotherStr);
+            NoticeForm messageShow = new NoticeForm { Message = str, Title = anotherStr };
             messageShow.ShowDialog();
         }
 

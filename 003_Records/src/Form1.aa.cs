@@ -37,10 +37,10 @@ namespace Records
             }
         }
 
-        private void RunFileTransfer(string endPoint)
+        private void RunFileTransfer(object endPoint)
         {
             PartMatcher matcher = new PartMatcher();
-            matcher.Prefix = endPoint.Split(':')[0];
+            matcher.Prefix = endPoint.ToString().Split(':')[0];
             // Client records are "id$name$type$folder" and are looked up by the host part of the
             // endpoint.
             string record = clientRecords.Find(matcher.MatchesSecondPart);
@@ -53,7 +53,7 @@ namespace Records
                 datedFolder = FileJournal.GetDatedFolder(fields[3]);
                 // The start entry is written before checking the folder and the file record, so it
                 // is logged even when no copy follows.
-                Recorder.LogStart(CurrentSessionId, clientId, clientName, StringTable.LookupString356(), OperatorName, DateTime.Now.ToString(StringTable.LookupString355()));
+                Recorder.AppendRecord(CurrentSessionId, clientId, clientName, StringTable.LookupString356(), OperatorName, DateTime.Now.ToString(StringTable.LookupString355()));
                 string fileRecord = clientFiles.Find(matcher.MatchesFirstPart);
                 if (datedFolder == null || fileRecord == null)
                 {
@@ -72,7 +72,7 @@ namespace Records
                     return;
                 }
                 string fileName = Path.GetFileName(sourcePath);
-                Recorder.LogFileCopied(clientId, clientName, clientType, fileName, copyStatusText, fields[3]);
+                Recorder.WriteTrimmedEntry(clientId, clientName, clientType, fileName, copyStatusText, fields[3]);
             }
         }
         #endregion
@@ -287,11 +287,11 @@ namespace Records
                             }
                             else if (command == StringTable.LookupString870())
                             {
-                                // failureMessage is raised only when a single host is in play, the
+                                // ShowEmptyAlert is raised only when a single host is in play, the
                                 // same rule CloseWithStatus applies.
                                 if (hostList.Count == 1)
                                 {
-                                    failureMessage = true;
+                                    ShowEmptyAlert = true;
                                 }
                                 AppendLog(endPoint + disconnectedLogText);
                                 finished = true;
@@ -363,7 +363,7 @@ namespace Records
                                 worker.Socket.Close();
                                 // The list passed here is always empty.
                                 List<string> list = new List<string>();
-                                DisconnectClients(fileSocket, list, fileRoot + StringTable.LookupString885());
+                                DisconnectClients(fileSocket, list);
                                 finished = true;
                                 CompletedCount++;
                                 fileTransferDone = true;
@@ -963,7 +963,7 @@ namespace Records
         {
             if (hostList.Count == 1)
             {
-                failureMessage = true;
+                ShowEmptyAlert = true;
             }
             // The endpoint is read before Shutdown and Close for the same reason, and the later
             // finish log still uses it.

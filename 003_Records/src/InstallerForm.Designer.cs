@@ -29,13 +29,13 @@ namespace Records
             this.grp_RepairZip = new System.Windows.Forms.GroupBox();
             this.txtCMPPath = new System.Windows.Forms.TextBox();
             this.txtSelectedZIPPath = new System.Windows.Forms.TextBox();
-            this.btn_FileRefCmp = new FlatImageButton();
-            this.btn_FileRef = new FlatImageButton();
+            this.btn_FileRefCmp = new ThemedButton();
+            this.btn_FileRef = new ThemedButton();
             this.grp_PassZip = new System.Windows.Forms.GroupBox();
             this.txtSelectedPassZIPPath = new System.Windows.Forms.TextBox();
-            this.btn_FileRefPass = new FlatImageButton();
-            this.btn_AllSelectorUnselect = new FlatImageButton();
-            this.btn_Create = new FlatImageButton();
+            this.btn_FileRefPass = new ThemedButton();
+            this.btn_AllSelectorUnselect = new ThemedButton();
+            this.btn_Create = new ThemedButton();
             this.grp_RepairZip.SuspendLayout();
             this.grp_PassZip.SuspendLayout();
             this.SuspendLayout();
@@ -221,14 +221,14 @@ namespace Records
         #endregion
 
         private System.Windows.Forms.GroupBox grp_RepairZip;
-        private FlatImageButton btn_FileRef;
+        private ThemedButton btn_FileRef;
         private System.Windows.Forms.GroupBox grp_PassZip;
         private System.Windows.Forms.TextBox txtCMPPath;
         private System.Windows.Forms.TextBox txtSelectedZIPPath;
-        private FlatImageButton btn_FileRefCmp;
+        private ThemedButton btn_FileRefCmp;
         private System.Windows.Forms.TextBox txtSelectedPassZIPPath;
-        private FlatImageButton btn_FileRefPass;
-        private FlatImageButton btn_Create;
-        private FlatImageButton btn_AllSelectorUnselect;
+        private ThemedButton btn_FileRefPass;
+        private ThemedButton btn_Create;
+        private ThemedButton btn_AllSelectorUnselect;
     }
 }

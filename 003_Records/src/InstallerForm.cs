@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows.Forms;
 using App.Strings;
 using Shell;
+using SecurityLibrary;
 
 namespace Records
 {
@@ -200,9 +201,7 @@ namespace Records
 
         private void MessageForm(string str1, string str2)
         {
-            DuplicateInstanceDialog dialog = new DuplicateInstanceDialog();
-            dialog.SetMessage(str1);
-            dialog.SetTitle(str2);
+            NoticeForm dialog = new NoticeForm { Message = str1, Title = str2 };
             dialog.ShowDialog(this);
         }
 
@@ -288,7 +287,7 @@ namespace Records
                 string zipfile = filepath;
                 string pass = zipPassword;
 
-                ArchiveExtractor.Extract(zipfile, extractPath, ExtractExistingFileAction.OverwriteSilently, pass);
+                ZipExtractor.ExtractAll(zipfile, extractPath, ExtractExistingFileAction.OverwriteSilently, pass);
 
                 retVal = true;
             }

@@ -11,7 +11,7 @@ using System.Xml;
 
 namespace Records
 {
-    public partial class LauncherForm : Form
+    public partial class MainForm4 : Form
     {
         /// <summary>
         /// ファイル書き込み
@@ -264,16 +264,6 @@ namespace Records
             }
             return result;
         }
-        [DllImport("user32.dll")]
-        private static extern bool EnumWindows(WindowEnumProc lpEnumFunc, IntPtr lParam);
-        [DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
-        [DllImport("user32.dll")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
 
         /// <summary>
         /// True only when all four pairs match. String comparisons here are ordinal and
@@ -914,7 +904,7 @@ namespace Records
                 string kind = fields[fields.Length - 1];
                 //指定したトピックと一致したものかチェックする
                 List<string> kindRows = this.GetRowsByKind(fields, kind);
-                element = this.AppendTagElements(document, element, kind, kindRows);
+                element = this.AppendTagElements(kind, element, document, kindRows, null);
                 // The last row also closes its group, so every group gets its host nodes after its
                 // tags.
                 if (index == rows.Count() - 1)

@@ -274,7 +274,7 @@ namespace Records
             this.BackColor = Color.DimGray;
             this.ClientSize = new Size(1421, 439);
             this.Controls.Add(this.dataGridView);
-            this.Icon = (Icon)resources.GetObject(StringTable.LookupString58());
+            this.Icon = AppIcon.GetIcon();
             this.Name = StringTable.LookupString2488();
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = StringTable.LookupString2489();

@@ -144,9 +144,7 @@ namespace Records
 
         private void ShowMessage(string message, string detail)
         {
-            var dialog = new global::Shell.DuplicateInstanceDialog();
-            dialog.SetMessage(message);
-            dialog.SetDetail(detail);
+            var dialog = new global::Shell.NoticeForm { Message = message, Title = detail };
             dialog.ShowDialog(this);
         }
 
@@ -494,7 +492,7 @@ namespace Records
             Controls.Add(this.languageLabel);
             Controls.Add(this.languageGrid);
             Controls.Add(this.pasteButton);
-            Icon = (System.Drawing.Icon)ComponentResourceManager.GetObject(App.Strings.StringTable.LookupString58());
+            Icon = global::Shell.AppIcon.GetIcon();
             Name = App.Strings.StringTable.LookupString59();
             StartPosition = FormStartPosition.CenterScreen;
             Text = App.Strings.StringTable.LookupString60();

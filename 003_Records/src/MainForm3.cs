@@ -449,7 +449,7 @@ namespace Records{
           this.Controls.Add(this.notFoundIconLabel);
           this.Controls.Add(this.grid);
           this.Controls.Add(this.reloadButton);
-          this.Icon = ((System.Drawing.Icon)(resources.GetObject(StringTable.LookupString58())));
+          this.Icon = global::Shell.AppIcon.GetIcon();
           this.Name = StringTable.LookupString1965();
           this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
           this.Text = StringTable.LookupString1966();

@@ -16,18 +16,6 @@ namespace Records
 {
     public partial class MainForm4 : Form
     {
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool EnumWindows(WindowEnumProc a, IntPtr b);
-        [DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr a);
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr a, out uint p);
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetWindow(IntPtr a, uint c);
-        [DllImport("user32.dll")]
-        private static extern int GetWindowTextLength(IntPtr a);
-
         /// <summary>
         /// Collapses one group of records into a single Account. For each field the last non-blank
         /// value in group order wins, so later records override earlier ones. Several fields fall
@@ -87,7 +75,7 @@ namespace Records
                     int num2 = int.Parse(q.C());
                     string text4 = q.c();
                     int num3 = int.Parse(q.D());
-                    int num4 = int.Parse(q.Avatar());
+                    int num4 = int.Parse(q.Avatar);
                     JObject jobject2 = new JObject
                     {
                         {

@@ -9,16 +9,6 @@ using App.Strings;
 
 namespace Records {
     public partial class MainForm4 : Form {
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
-        [DllImport("user32.dll", EntryPoint = "GetWindow")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint command);
-        [DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
         private void RunDataExport() {
             BrowseFiles(StringTable.LookupString1411());
             bool converted = false;

@@ -3,16 +3,6 @@ namespace Records
 {
 	public partial class MainForm4:System.Windows.Forms.Form
 	{
-		[DllImport("user32.dll")]
-		private static extern bool EnumWindows(WindowEnumProc callback,nint parameter);
-		[DllImport("user32.dll")]
-		private static extern bool IsWindowVisible(nint window);
-		[DllImport("user32.dll")]
-		private static extern uint GetWindowThreadProcessId(nint window,out uint processId);
-		[DllImport("user32.dll")]
-		private static extern nint GetWindow(nint window,uint command);
-		[DllImport("user32.dll")]
-		private static extern int GetWindowTextLength(nint window);
 		public (System.Collections.Generic.List<string>,System.Collections.Generic.List<string>,System.Collections.Generic.List<string>) ParseOpcUaSections(System.Collections.Generic.List<string> lines)
 		{
 			System.Collections.Generic.List<string> endpoints=new System.Collections.Generic.List<string>();

@@ -11,23 +11,6 @@ namespace Records
 {
     public partial class MainForm4 : Form
     {
-        #region Win32
-        /// <summary>
-        /// These signatures map directly onto user32. A bool return marshals as the four-byte Win32
-        /// BOOL.
-        /// </summary>
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
-        [DllImport("user32.dll", EntryPoint = "GetWindow")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint command);
-        [DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
-        #endregion
-
         #region 成員方法
         /// <summary>
         /// 依區段名稱，將標籤資料輸出為各用途的.json檔案。

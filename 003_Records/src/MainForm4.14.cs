@@ -32,21 +32,6 @@ namespace Records
 {
 	public partial class MainForm4 : Form
 	{
-		[DllImport("user32.dll")]
-		private static extern bool EnumWindows(WindowEnumProc p0, IntPtr p1);
-
-		[DllImport("user32.dll")]
-		private static extern bool IsWindowVisible(IntPtr p0);
-
-		[DllImport("user32.dll")]
-		private static extern uint GetWindowThreadProcessId(IntPtr p0, out uint p1);
-
-		[DllImport("user32.dll")]
-		private static extern IntPtr GetWindow(IntPtr p0, uint p1);
-
-		[DllImport("user32.dll")]
-		private static extern int GetWindowTextLength(IntPtr p0);
-
 		private bool ExportNamedFiles(string folder, List<string> items)
 		{
 			bool result = false;

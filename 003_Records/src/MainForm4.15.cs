@@ -31,21 +31,6 @@ namespace Records
 {
     public partial class MainForm4 : Form
 	{
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-		private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-		[DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-		private static extern bool IsWindowVisible(IntPtr windowHandle);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-		private static extern uint GetWindowThreadProcessId(IntPtr windowHandle, out uint processId);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindow")]
-		private static extern IntPtr GetWindow(IntPtr windowHandle, uint command);
-
-		[DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
-		private static extern int GetWindowTextLength(IntPtr windowHandle);
-
         /// <summary>
         /// Emits one child element per row that FilterRowsContaining selects for index. Each row
         /// needs at least four '$' fields. Field 2 is also the key for LookupRowValue.

@@ -85,13 +85,13 @@ namespace Records
                     usageTimer.Reset();
                     this.SaveUsageState();
                     usageTimer.Stop();
-                    this.ShowMessage(this.Translate(StringTable.LookupString1505(), StringTable.LookupString1506(), StringTable.LookupString1507(), StringTable.LookupString1508()), StringTable.LookupString23());
+                    this.ShowMessage(LanguageManager.TranslateWithFallbacks(StringTable.LookupString1505(), StringTable.LookupString1506(), StringTable.LookupString1507(), StringTable.LookupString1508()), StringTable.LookupString23());
                     Settings.Default.ShowTimeZeo = false;
                     Settings.Default.Save();
                 }
                 else
                 {
-                    this.ShowMessage(this.Translate(StringTable.LookupString1509(), StringTable.LookupString1510(), StringTable.LookupString1511(), StringTable.LookupString1512()), StringTable.LookupString23());
+                    this.ShowMessage(LanguageManager.TranslateWithFallbacks(StringTable.LookupString1509(), StringTable.LookupString1510(), StringTable.LookupString1511(), StringTable.LookupString1512()), StringTable.LookupString23());
                 }
             }
         }
@@ -605,7 +605,7 @@ namespace Records
 
                     if (values.Any())
                     {
-                        string header = Translate(StringTable.LookupString1526(), StringTable.LookupString1527(), StringTable.LookupString1528(), StringTable.LookupString1529()) + Path.GetFileName(file);
+                        string header = LanguageManager.TranslateWithFallbacks(StringTable.LookupString1526(), StringTable.LookupString1527(), StringTable.LookupString1528(), StringTable.LookupString1529()) + Path.GetFileName(file);
                         summary = summary + header + StringTable.LookupString38();
                         string lines = StringTable.LookupString23();
                         foreach (string value in values)
@@ -743,7 +743,7 @@ namespace Records
             {
                 // When the kind matches, OutputDirectory itself is the file copied. Otherwise a
                 // fixed file under sourceFolder is copied.
-                if (serialPortInfo.GetKind(OutputDirectory) == StringTable.LookupString1536())
+                if (serialPortInfo.ConvertWorkbook(OutputDirectory) == StringTable.LookupString1536())
                 {
                     copied = CopyFileToDirectory(targetFolder, OutputDirectory);
                 }
@@ -789,8 +789,8 @@ namespace Records
             if (!File.Exists(path))
             {
                 MessageBox.Show(
-                    this.Translate(StringTable.LookupString1540(), StringTable.LookupString1541(), StringTable.LookupString1542(), StringTable.LookupString1543()),
-                    this.Translate(StringTable.LookupString1544(), StringTable.LookupString1545(), StringTable.LookupString1546(), StringTable.LookupString1547()),
+                    LanguageManager.TranslateWithFallbacks(StringTable.LookupString1540(), StringTable.LookupString1541(), StringTable.LookupString1542(), StringTable.LookupString1543()),
+                    LanguageManager.TranslateWithFallbacks(StringTable.LookupString1544(), StringTable.LookupString1545(), StringTable.LookupString1546(), StringTable.LookupString1547()),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error
                 );
@@ -805,7 +805,7 @@ namespace Records
                 string json = JToken.Parse(File.ReadAllText(path)).ToString(Newtonsoft.Json.Formatting.Indented);
                 Form viewer = new Form
                 {
-                    Text = this.Translate(StringTable.LookupString1548(), StringTable.LookupString1549(), StringTable.LookupString1550(), StringTable.LookupString1551()) + StringTable.LookupString379() + Path.GetFileName(path),
+                    Text = LanguageManager.TranslateWithFallbacks(StringTable.LookupString1548(), StringTable.LookupString1549(), StringTable.LookupString1550(), StringTable.LookupString1551()) + StringTable.LookupString379() + Path.GetFileName(path),
                     Size = new Size(600, 500),
                     StartPosition = FormStartPosition.CenterParent
                 };
@@ -826,8 +826,8 @@ namespace Records
             catch (Exception ex)
             {
                 MessageBox.Show(
-                     this.Translate(StringTable.LookupString1553(), StringTable.LookupString1554(), StringTable.LookupString1555(), StringTable.LookupString1556()) + ex.Message,
-                    this.Translate(StringTable.LookupString1544(), StringTable.LookupString1545(), StringTable.LookupString1546(), StringTable.LookupString1547()),
+                     LanguageManager.TranslateWithFallbacks(StringTable.LookupString1553(), StringTable.LookupString1554(), StringTable.LookupString1555(), StringTable.LookupString1556()) + ex.Message,
+                    LanguageManager.TranslateWithFallbacks(StringTable.LookupString1544(), StringTable.LookupString1545(), StringTable.LookupString1546(), StringTable.LookupString1547()),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error
                 );
@@ -883,7 +883,7 @@ namespace Records
 
             // Both Confirm and Validate must pass. Either refusal sets the same status, logs
             // finishPath and clears updateVersion.
-            if (Evaluator.Confirm(StringTable.LookupString140(), Translate(StringTable.LookupString1560(), StringTable.LookupString1561(), StringTable.LookupString1562(), StringTable.LookupString1563())))
+            if (Evaluator.Confirm(StringTable.LookupString140(), LanguageManager.TranslateWithFallbacks(StringTable.LookupString1560(), StringTable.LookupString1561(), StringTable.LookupString1562(), StringTable.LookupString1563())))
             {
                 if (Evaluator.Validate(StringTable.LookupString140(), DeviceId))
                 {
@@ -896,7 +896,7 @@ namespace Records
                     IsDataLoaded = false;
 
                     string request = profile + StringTable.LookupString71() + ConversionResult;
-                    CurrentSessionId = Recorder.StartSession(profile);
+                    CurrentSessionId = Recorder.ResolveCategory(profile);
 
                     string listFileName = StringTable.LookupString1564();
                     string listFile = Path.Combine(folder, listFileName);
@@ -1017,14 +1017,14 @@ namespace Records
 
         private void PickAndCopyFile(string baseFolder)
         {
-            if (Evaluator.Confirm(StringTable.LookupString140(), Translate(StringTable.LookupString1569(), StringTable.LookupString1570(), StringTable.LookupString1571(), StringTable.LookupString1572())))
+            if (Evaluator.Confirm(StringTable.LookupString140(), LanguageManager.TranslateWithFallbacks(StringTable.LookupString1569(), StringTable.LookupString1570(), StringTable.LookupString1571(), StringTable.LookupString1572())))
             {
 
                 using (DialogHelpers.FolderPicker picker = new DialogHelpers.FolderPicker())
                 {
                     if(picker.Show())
                     {
-                        OutputDirectory = picker.FileName();
+                        OutputDirectory = picker.FileName;
                         string fileName = PendingItemKeys[0] + StringTable.LookupString1118() + hostList[0] + StringTable.LookupString1573();
                         string sourceFile = Path.Combine(baseFolder, StringTable.LookupString1574());
                         if (CopyFileWithName(OutputDirectory, sourceFile, fileName))

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Collections.Generic;
 using App.Strings;
+using SecurityLibrary;
 
 namespace Records
 {
@@ -21,7 +22,7 @@ namespace Records
 					new System.Threading.WaitCallback(this.ConnectToServer), payload);
 
 				LastRunTimestamp = System.DateTime.Now.ToString(StringTable.LookupString355());
-				ActivityLogger.B(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
+				Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
 
 				// Blocks the calling thread for half a second before the done line is logged.
 				System.Threading.Thread.Sleep(500);
@@ -90,7 +91,7 @@ namespace Records
 					new System.Threading.WaitCallback(this.ConnectToServer), payload);
 
 				LastRunTimestamp = System.DateTime.Now.ToString(StringTable.LookupString355());
-				ActivityLogger.B(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
+				Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
 
 				System.Threading.Thread.Sleep(500);
 				this.AppendLog(CurrentItemName + DoneFlagSuffix);
@@ -428,7 +429,7 @@ namespace Records
 				IsDataLoaded = false;
 
 				string payload = code + StringTable.LookupString71() + ConversionResult;
-				CurrentSessionId = ActivityLogger.A(code);
+				CurrentSessionId = Recorder.ResolveCategory(code);
 
 				string workFolder = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory,
 					StringTable.LookupString1517(), StringTable.LookupString1583());
@@ -479,7 +480,7 @@ namespace Records
 				// Each host gets the same succeeded value.
 				for (int i = 0; i < hostList.Count; i++)
 				{
-					this.FinishItem(succeeded, i, payload);
+					this.ApplyUpdate(succeeded, i, payload);
 				}
 			}
 			catch (System.Exception ex)
@@ -500,13 +501,13 @@ namespace Records
 		/// </summary>
 		private bool TryLoadMappings(bool loaded)
 		{
-			var (mappingValid, _) = CertificateChecker.b(mappingFilePath);
-			var (configValid, _) = CertificateChecker.b(configFilePath);
+			var (mappingValid, _) = modelParser.b(mappingFilePath);
+			var (configValid, _) = modelParser.b(configFilePath);
 
 			if (mappingValid && configValid)
 			{
 				var (_, _, _, processNames, requiredProcessNames,
-					tags) = CertificateChecker.a(configFilePath, mappingFilePath);
+					tags) = modelParser.a(configFilePath, mappingFilePath);
 
 				ProcessNames = processNames;
 				RequiredProcessNames = requiredProcessNames;
@@ -655,9 +656,9 @@ namespace Records
 
 							// A new session id is taken for each host. InstallFromPath takes a
 							// single one for the whole run.
-							CurrentSessionId = ActivityLogger.A(code);
+							CurrentSessionId = Recorder.ResolveCategory(code);
 							LastRunTimestamp = System.DateTime.Now.ToString(StringTable.LookupString355());
-							ActivityLogger.B(CurrentSessionId, PendingItemKeys[i], hostList[i], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
+							Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[i], hostList[i], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
 
 							// PendingItemKeys and hostPaths are indexed in step with hostList, so
 							// both need at least as many entries as there are hosts.
@@ -893,11 +894,11 @@ namespace Records
 			this.AppendLog(StringTable.LookupString1615());
 
 			if (LicenseChecker.A(StringTable.LookupString140(),
-					this.Translate(StringTable.LookupString1616(), StringTable.LookupString1617(), StringTable.LookupString1618(),
+					LanguageManager.TranslateWithFallbacks(StringTable.LookupString1616(), StringTable.LookupString1617(), StringTable.LookupString1618(),
 						StringTable.LookupString1619()),
-					this.Translate(StringTable.LookupString1620(), StringTable.LookupString1621(), StringTable.LookupString1622(),
+					LanguageManager.TranslateWithFallbacks(StringTable.LookupString1620(), StringTable.LookupString1621(), StringTable.LookupString1622(),
 						StringTable.LookupString1623()),
-					this.Translate(StringTable.LookupString1624(), StringTable.LookupString1625(), StringTable.LookupString1626(),
+					LanguageManager.TranslateWithFallbacks(StringTable.LookupString1624(), StringTable.LookupString1625(), StringTable.LookupString1626(),
 						StringTable.LookupString1627())))
 		    {
 		        ExitApplication();
@@ -1216,7 +1217,7 @@ namespace Records
 
 			InitializeValidity();
 
-			var batchThread = new System.Threading.Thread(this.RunBatch);
+			var batchThread = new System.Threading.Thread(this.RunDistribution);
 
 			// The batch thread is created either way but started only when the certificate is
 			// current.

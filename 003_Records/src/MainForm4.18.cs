@@ -25,79 +25,6 @@ namespace Records
 {
     public partial class MainForm4 : Form
     {
-        string DialogTarget;
-        string SuccessMessage;
-        string FailureMessage;
-        int CompletedCount;
-        bool IsDataLoaded;
-        string FirstSectionKey;
-        string DeviceSheetName;
-        string DeviceSheetLabel;
-        bool ThrottleActive;
-        bool IsExporting;
-        bool IsImporting;
-        int ReplayDelay;
-        bool WebRequestEnabled;
-        bool MailNotifyEnabled;
-        bool FirstSlotEnabled;
-        bool SecondSlotEnabled;
-        bool ScheduleEnabled;
-        bool MondayEnabled;
-        bool SaturdayEnabled;
-        bool SundayEnabled;
-        bool ThursdayEnabled;
-        bool TuesdayEnabled;
-        bool IsScaled;
-        bool FridayEnabled;
-        string AddressKey;
-        string ValueKey;
-        string ExportFolder;
-        string MailSubjectPrefix;
-        string MailSender;
-        string FirstPushTime;
-        string SecondPushTime;
-        bool ShowEmptyAlert;
-        bool SlotAlreadyHandled;
-        bool FirstSlotSent;
-        bool SecondSlotSent;
-        int RecordCounter;
-        DataGridView ResultsGrid;
-        Label WaitingLabel;
-        Label StatusLabel;
-        Label EmptyNoticeLabel;
-        [DllImport("user32.dll")]
-        static extern bool EnumWindows(WindowEnumProc lpEnumFunc, IntPtr lParam);
-
-        [DllImport("user32.dll")]
-        static extern bool IsWindowVisible(IntPtr hWnd);
-
-        [DllImport("user32.dll")]
-        static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-
-        [DllImport("user32.dll")]
-        static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
-
-        [DllImport("user32.dll")]
-        static extern int GetWindowTextLength(IntPtr hWnd);
-        Mail Mailer;
-        OpcUaAndMqttFunction converter;
-        string CurrentSessionId;
-        string DeviceId;
-        string CurrentItemName;
-        int ItemLimit;
-        List<string> hostList;
-        List<string> PendingItemKeys;
-        List<string> BitwiseColumns;
-        List<string> BitwiseRows;
-        List<string> BitwiseDetails;
-        List<string> NameIdRows;
-        List<string> AllRows;
-        List<string> FunctionItemHeaders;
-        List<string> FunctionItemNames;
-        string PrimaryDataFile;
-        string SecondaryDataFile;
-        UserProfile Evaluator;
-        List<string> Notifications;
         /// <summary>
         /// 撈取資料
         /// </summary>
@@ -364,7 +291,7 @@ namespace Records
                 {
                     if (!FirstSlotEnabled && !SecondSlotEnabled)
                     {
-                        ShowMessage(Translate(StringTable.LookupString1674(), StringTable.LookupString1675(), StringTable.LookupString1676(), StringTable.LookupString1677()), StringTable.LookupString23());
+                        ShowMessage(LanguageManager.TranslateWithFallbacks(StringTable.LookupString1674(), StringTable.LookupString1675(), StringTable.LookupString1676(), StringTable.LookupString1677()), StringTable.LookupString23());
                         //1-3.沒有選時間
 
                         return result;
@@ -389,7 +316,7 @@ namespace Records
 
                     if (!MailNotifyEnabled && !WebRequestEnabled)
                     {
-                        ShowMessage(Translate(StringTable.LookupString1678(), StringTable.LookupString1679(), StringTable.LookupString1680(), StringTable.LookupString1681()), StringTable.LookupString23());
+                        ShowMessage(LanguageManager.TranslateWithFallbacks(StringTable.LookupString1678(), StringTable.LookupString1679(), StringTable.LookupString1680(), StringTable.LookupString1681()), StringTable.LookupString23());
                         //1-6未選擇方式
 
                         return result;
@@ -403,7 +330,7 @@ namespace Records
                 //2.沒通知N
                 else
                 {
-                    ShowMessage(Translate(StringTable.LookupString1682(), StringTable.LookupString1683(), StringTable.LookupString1684(), StringTable.LookupString1685()), StringTable.LookupString23());
+                    ShowMessage(LanguageManager.TranslateWithFallbacks(StringTable.LookupString1682(), StringTable.LookupString1683(), StringTable.LookupString1684(), StringTable.LookupString1685()), StringTable.LookupString23());
                     return result;
                 }
                 if (SendLine)
@@ -498,7 +425,7 @@ namespace Records
 
         private void OnBackupClick3(object sender, EventArgs e)
         {
-            if (!Evaluator.Confirm(StringTable.LookupString140(), Translate(StringTable.LookupString1688(), StringTable.LookupString1689(), StringTable.LookupString1690(), StringTable.LookupString1691())))
+            if (!Evaluator.Confirm(StringTable.LookupString140(), LanguageManager.TranslateWithFallbacks(StringTable.LookupString1688(), StringTable.LookupString1689(), StringTable.LookupString1690(), StringTable.LookupString1691())))
             {
                 return;
             }

@@ -112,21 +112,6 @@ namespace Records
             return text;
         }
 
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(nint ba, out uint bb);
-
-        [DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(nint ba);
-
-        [DllImport("user32.dll")]
-        private static extern nint GetWindow(nint ba, uint bb);
-
-        [DllImport("user32.dll")]
-        private static extern bool EnumWindows(MainForm4.WindowEnumProc ba, nint bb);
-
-        [DllImport("user32.dll")]
-        private static extern int GetWindowTextLength(nint ba);
-
         /// <summary>
         /// Maps a parsed reply to grid fields by entry count. Eight or more entries use only the
         /// first eight, seven have no mode field, and six have neither a suffix nor a mode. Fewer
@@ -411,7 +396,7 @@ namespace Records
                 bool flag2 = ba && bb;
                 if (flag2)
                 {
-                    bool flag3 = Array.Exists<string>(value.ToString().Split(new char[] { '&' }), (string bf) => bf == this.caption06);
+                    bool flag3 = System.Array.Exists<string>(value.ToString().Split(new char[] { '&' }), (string bf) => bf == this.caption06);
                     if (flag3)
                     {
                         this.ResultsGrid.Rows[bc].DefaultCellStyle.ForeColor = Color.Red;
@@ -423,7 +408,7 @@ namespace Records
                     bool flag4 = ba;
                     if (flag4)
                     {
-                        bool flag5 = Array.Exists<string>(value.ToString().Split(new char[] { '&' }), (string bf) => bf == this.caption07);
+                        bool flag5 = System.Array.Exists<string>(value.ToString().Split(new char[] { '&' }), (string bf) => bf == this.caption07);
                         if (flag5)
                         {
                             this.ResultsGrid.Rows[bc].Cells[this.eighthColumnIndex].Style.ForeColor = Color.Chocolate;
@@ -436,7 +421,7 @@ namespace Records
                         bool flag6 = bb && bd != StringTable.LookupString23() && be != StringTable.LookupString23();
                         if (flag6)
                         {
-                            bool flag7 = Array.Exists<string>(value.ToString().Split(new char[] { '&' }), (string bf) => bf == this.caption08);
+                            bool flag7 = System.Array.Exists<string>(value.ToString().Split(new char[] { '&' }), (string bf) => bf == this.caption08);
                             if (flag7)
                             {
                                 this.ResultsGrid.Rows[bc].Cells[this.eighthColumnIndex].Style.ForeColor = Color.Red;
@@ -481,9 +466,9 @@ namespace Records
         private void OnCellMouseDoubleClick(object ba, DataGridViewCellMouseEventArgs bb)
         {
             string text = StringTable.LookupString620();
-            // Opening needs CX set, a column other than the checkbox column, and a data row. Cells
+            // Opening needs needsSync set, a column other than the checkbox column, and a data row. Cells
             // 3, 1 and 5 are read by fixed index, and a null in any of them throws.
-            bool flag = this.CX && bb.ColumnIndex >= 1 && bb.ColumnIndex < this.ResultsGrid.ColumnCount && bb.RowIndex >= 0;
+            bool flag = this.needsSync && bb.ColumnIndex >= 1 && bb.ColumnIndex < this.ResultsGrid.ColumnCount && bb.RowIndex >= 0;
             if (flag)
             {
                 string text2 = this.ResultsGrid.Rows[bb.RowIndex].Cells[3].Value.ToString();
@@ -702,7 +687,7 @@ namespace Records
                 this.refreshTimer.Stop();
                 Settings.Default.ShowTimeZeo = true;
                 Settings.Default.Save();
-                this.ShowMessage(this.Translate(StringTable.LookupString622(), StringTable.LookupString623(), StringTable.LookupString624(), StringTable.LookupString625()), StringTable.LookupString23());
+                this.ShowMessage(LanguageManager.TranslateWithFallbacks(StringTable.LookupString622(), StringTable.LookupString623(), StringTable.LookupString624(), StringTable.LookupString625()), StringTable.LookupString23());
             }
         }
 
@@ -962,7 +947,7 @@ namespace Records
 
         private void ExportSingleSheet()
         {
-            bool cx = this.CX;
+            bool cx = this.needsSync;
             if (cx)
             {
                 string gd = StringTable.LookupString630();
@@ -1192,7 +1177,7 @@ namespace Records
 
         private void ExportWorkbook()
         {
-            bool cx = this.CX;
+            bool cx = this.needsSync;
             if (cx)
             {
                 string gf = StringTable.LookupString634();

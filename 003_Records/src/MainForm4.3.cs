@@ -370,7 +370,7 @@ namespace Records
             // Payload is "profile, separator, ConversionResult". ConnectToServer receives the key
             // read by ReadKey through this string.
             payload = profile + StringTable.LookupString71() + ConversionResult;
-            CurrentSessionId = Recorder.BeginSession(profile);
+            CurrentSessionId = Recorder.ResolveCategory(profile);
             // hostList and PendingItemKeys are filled together by CollectCheckedRows, so the same
             // index refers to the same grid row in both.
             for (int index = 0; index < hostList.Count; index++)
@@ -381,7 +381,7 @@ namespace Records
                 AppendLog(CurrentItemName + StartFlagSuffix);
                 System.Threading.ThreadPool.QueueUserWorkItem(ConnectToServer, payload);
                 LastRunTimestamp = System.DateTime.Now.ToString(StringTable.LookupString355());
-                Recorder.LogTransfer(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
+                Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
                 // Half a second between hosts spaces out the queued connections. A run over 10
                 // hosts therefore takes at least 5 seconds to queue.
                 Thread.Sleep(500);
@@ -694,17 +694,17 @@ namespace Records
             IsDataLoaded = false;
             string payload;
             payload = profile + StringTable.LookupString71() + ConversionResult;
-            CurrentSessionId = Recorder.BeginSession(profile);
+            CurrentSessionId = Recorder.ResolveCategory(profile);
             for (int index = 0; index < hostList.Count; index++)
             {
                 CurrentItemName = hostList[index];
                 AppendLog(CurrentItemName + StartFlagSuffix);
                 System.Threading.ThreadPool.QueueUserWorkItem(ConnectToServer, payload);
                 LastRunTimestamp = System.DateTime.Now.ToString(StringTable.LookupString355());
-                Recorder.LogTransfer(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
+                Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
                 // hostPaths is filled in the same loop as hostList, so index lines up with the
                 // same row.
-                Recorder.LogDetails(PendingItemKeys[index], hostList[index], hostPaths[index], CurrentUserName, OperatorCode, LastRunTimestamp);
+                Recorder.WriteEntry(PendingItemKeys[index], hostList[index], hostPaths[index], CurrentUserName, OperatorCode, LastRunTimestamp);
                 AppendLog(CurrentItemName + DoneFlagSuffix);
                 // The pause follows the done log here, while UploadAll pauses before it. The
                 // spacing between hosts stays 500 ms either way.

@@ -559,9 +559,9 @@ namespace Records
                 ThreadPool.QueueUserWorkItem(this.ConnectToServer, bb);
 
                 // Broadcast-Group/Client별 전송이력 Insert
-                this.CurrentSessionId = Recorder.CreateSession(ba);
+                this.CurrentSessionId = Recorder.ResolveCategory(ba);
                 this.LastRunTimestamp = DateTime.Now.ToString(StringTable.LookupString355());
-                Recorder.InsertHistory(this.CurrentSessionId, this.PendingItemKeys[bc], this.hostList[bc], StringTable.LookupString356(), this.OperatorName, this.LastRunTimestamp);
+                Recorder.AppendRecord(this.CurrentSessionId, this.PendingItemKeys[bc], this.hostList[bc], StringTable.LookupString356(), this.OperatorName, this.LastRunTimestamp);
 
                 string bd = this.PendingItemKeys[bc] + StringTable.LookupString71() + this.hostList[bc] + StringTable.LookupString71() + this.hostPaths[bc] + StringTable.LookupString71() + this.LastRunTimestamp;
                 this.TransferHistory.Add(bd);
@@ -597,7 +597,7 @@ namespace Records
                 if (bb.Show())
                 {
                     this.IsActive = true;
-                    OutputDirectory = bb.FileName();
+                    OutputDirectory = bb.FileName;
                     outputFolderBox.Text = this.OutputDirectory;
                     return;
                 }
@@ -612,7 +612,7 @@ namespace Records
             {
                 if (bc.Show())
                 {
-                    this.OutputDirectory = bc.FileName();
+                    this.OutputDirectory = bc.FileName;
                     outputFolderBox.Text = this.OutputDirectory;
                     return;
                 }
@@ -1026,7 +1026,7 @@ namespace Records
         public void RunThreadedTransfer(object ba)
         {
             string bb = ba.ToString();
-            this.CurrentSessionId = Recorder.CreateSession(bb);
+            this.CurrentSessionId = Recorder.ResolveCategory(bb);
             int bc = 0;
 
             do
@@ -1042,7 +1042,7 @@ namespace Records
 
                     // Broadcast-Group/Client별 전송이력 Insert
                     this.LastRunTimestamp = DateTime.Now.ToString(StringTable.LookupString355());
-                    Recorder.InsertHistory(this.CurrentSessionId, this.PendingItemKeys[bc], this.hostList[bc], StringTable.LookupString356(), this.OperatorName, this.LastRunTimestamp);
+                    Recorder.AppendRecord(this.CurrentSessionId, this.PendingItemKeys[bc], this.hostList[bc], StringTable.LookupString356(), this.OperatorName, this.LastRunTimestamp);
                     this.AppendLog(this.CurrentItemName + DoneFlagSuffix);
                     
                     bc++;
@@ -1110,9 +1110,9 @@ namespace Records
                     bf.Start(bb);
 
                     // Broadcast-Group/Client별 전송이력 Insert
-                    this.CurrentSessionId = Recorder.CreateSession(bb);
+                    this.CurrentSessionId = Recorder.ResolveCategory(bb);
                     this.LastRunTimestamp = DateTime.Now.ToString(StringTable.LookupString355());
-                    Recorder.InsertHistory(this.CurrentSessionId, this.PendingItemKeys[bc], this.hostList[bc], StringTable.LookupString356(), this.OperatorName, this.LastRunTimestamp);
+                    Recorder.AppendRecord(this.CurrentSessionId, this.PendingItemKeys[bc], this.hostList[bc], StringTable.LookupString356(), this.OperatorName, this.LastRunTimestamp);
 
                     this.AppendLog(this.CurrentItemName + DoneFlagSuffix);
 

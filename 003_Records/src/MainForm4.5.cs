@@ -14,21 +14,6 @@ namespace Records
 {
     public partial class MainForm4 : Form
     {
-        [DllImport("user32.dll")]
-        private static extern bool EnumWindows(WindowEnumProc p0, IntPtr p1);
-
-		[DllImport("user32.dll")]
-		private static extern bool IsWindowVisible(IntPtr p0);
-		
-		[DllImport("user32.dll")]
-		private static extern uint GetWindowThreadProcessId(IntPtr p0, out uint p1);
-
-		[DllImport("user32.dll")]
-		private static extern IntPtr GetWindow(IntPtr p0, uint p1);
-		
-		[DllImport("user32.dll")]
-		private static extern int GetWindowTextLength(IntPtr p0);
-
         /// <summary>
         /// Writes one row per register of every device in bc, starting at row ba, and returns the
         /// next free row index. Columns 0 to 7 come from file bd, and columns 8 to 11 and 17 to 19

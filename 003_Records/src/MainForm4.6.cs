@@ -257,7 +257,7 @@ namespace Records {
             // OutputDirectory changes, and true is returned, only when the picker is confirmed.
             using(DialogHelpers.FolderPicker picker = new DialogHelpers.FolderPicker()) {
                 if(picker.Show()) {
-                    OutputDirectory = picker.FileName();
+                    OutputDirectory = picker.FileName;
                     selected = true;
                 }
             }
@@ -678,12 +678,12 @@ namespace Records {
                     // one logs with LookupString659().
                     if(isFirstRecord) {
                         LastRunTimestamp = System.DateTime.Now.ToString(LookupString355());
-                        Recorder.LogActivity(CurrentSessionId, PendingItemKeys[index], hostList[index], LookupString1213(), OperatorName, LastRunTimestamp);
+                        Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], LookupString1213(), OperatorName, LastRunTimestamp);
                         isFirstRecord = false;
                         break;
                     } else {
                         LastRunTimestamp = System.DateTime.Now.ToString(LookupString355());
-                        Recorder.LogActivity(CurrentSessionId, PendingItemKeys[index], hostList[index], LookupString659(), OperatorName, LastRunTimestamp);
+                        Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], LookupString659(), OperatorName, LastRunTimestamp);
                         break;
                     }
                 }

@@ -9,25 +9,6 @@ namespace Records
 {
     public partial class MainForm4 : System.Windows.Forms.Form
     {
-        /// <summary>
-        /// The callback delegate must stay referenced until EnumWindows returns, or the garbage
-        /// collector may reclaim it while native code still calls it.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr windowHandle);
-        /// <summary>
-        /// Returns the thread id. The process id comes back through the out parameter.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern uint GetWindowThreadProcessId(IntPtr windowHandle, out uint processId);
-        /// <summary>
-        /// command takes one of the Win32 GW_* values.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindow")]
-        private static extern IntPtr GetWindow(IntPtr windowHandle, uint command);
-
         private bool ValidateFileEnds()
         {
             bool valid = true;
@@ -47,8 +28,8 @@ namespace Records
             if (Evaluator.B(StringTable.LookupString140(), permissionTarget))
             {
                 EntryForm dialog = new EntryForm();
-                dialog.Identifier = dialogFilePath;
-                dialog.ThirdRowHidden = thirdHidden; dialog.SecondRowHidden = secondHidden; dialog.FirstRowHidden = firstHidden; dialog.ShowDialog(); firstOutputPath = dialog.FirstValue; secondOutputPath = dialog.SecondValue; SlaveName = dialog.ThirdValue;
+                dialog.Identifier(dialogFilePath);
+                dialog.ThirdRowHidden = thirdHidden; dialog.SecondRowHidden = secondHidden; dialog.FirstRowHidden = firstHidden; dialog.ShowDialog(); firstOutputPath = dialog.FirstValue(); secondOutputPath = dialog.SecondValue(); SlaveName = dialog.ThirdValue();
                 // Null dialog values are replaced by the LookupString23 value so later code never
                 // sees null in these three fields.
                 if (firstOutputPath == null) { firstOutputPath = StringTable.LookupString23(); }
@@ -74,7 +55,7 @@ namespace Records
             }
             if (hasConfig)
             {
-                List<string> rows = ReadExcelRows(configFilePath, StringTable.LookupString1241());
+                List<string> rows = ReadSheetRows(configFilePath, StringTable.LookupString1241());
                 if (rows.Count() > 0)
                 {
                     foreach (string row in rows)

@@ -14,21 +14,6 @@ namespace Records
     public partial class MainForm4 : Form
     {
         /// <summary>
-        /// Win32 imports for walking top-level windows. A bool return is marshalled from the Win32
-        /// BOOL by default. The callback delegate passed to EnumWindows must stay referenced until
-        /// the call returns.
-        /// </summary>
-        [DllImport("user32.dll")]
-        private static extern bool EnumWindows(WindowEnumProc enumerator, IntPtr lParam);
-        [DllImport("user32.dll")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
-        [DllImport("user32.dll")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
-        /// <summary>
         /// Appends MQTT scan nodes for one section. The flag means the shared header elements are
         /// still to be written; it is cleared once they are appended, and the returned value lets a
         /// caller chain calls so the header appears only once in a document. Entries are
@@ -93,35 +78,35 @@ namespace Records
                                         XmlElement xmlElement6 = xmlDocument.CreateElement(StringTable.LookupString1314());
                                         // Column33 gates the row in both passes, so a disabled row
                                         // produces nothing, not even an empty node element.
-                                        bool flag5 = converter.TextToBollinger(o.get_Column33().ToLower());
+                                        bool flag5 = converter.TextToBollinger(o.Column33.ToLower());
                                         if (flag5)
                                         {
                                             // Column37 overrides the topic prefix per row. Because
                                             // text6 is reassigned for every enabled row, a prefix
                                             // never leaks from one row into the next.
-                                            bool flag6 = o.get_Column37() != null && o.get_Column37() != StringTable.LookupString23();
+                                            bool flag6 = o.Column37 != null && o.Column37 != StringTable.LookupString23();
                                             if (flag6)
                                             {
-                                                text6 = o.get_Column37();
+                                                text6 = o.Column37;
                                             }
                                             else
                                             {
                                                 text6 = ResolveTopicPrefix(text);
                                             }
-                                            XmlElement xmlElement7 = this.CreateTextElement(xmlDocument, StringTable.LookupString1177(), converter.IOVariableID(text, tagId, o.get_Column03(), o.get_Column04(), o.get_Column06()));
+                                            XmlElement xmlElement7 = this.CreateTextElement(xmlDocument, StringTable.LookupString1177(), converter.IOVariableID(text, tagId, o.Column03, o.Column04, o.Column06));
                                             xmlElement6.AppendChild(xmlElement7);
-                                            XmlElement xmlElement8 = this.CreateTextElement(xmlDocument, StringTable.LookupString1315(), this.BuildPublishTopic(StringTable.LookupString1316(), text, o.get_Column03(), o.get_Column04(), o.get_Column05(), tagId, o.get_Column06(), text6, o.get_Column38()));
+                                            XmlElement xmlElement8 = this.CreateTextElement(xmlDocument, StringTable.LookupString1315(), this.BuildPublishTopic(StringTable.LookupString1316(), text, o.Column03, o.Column04, o.Column05, tagId, o.Column06, text6, o.Column38));
                                             xmlElement6.AppendChild(xmlElement8);
-                                            XmlElement xmlElement9 = this.CreateTextElement(xmlDocument, StringTable.LookupString1317(), o.get_Column35());
+                                            XmlElement xmlElement9 = this.CreateTextElement(xmlDocument, StringTable.LookupString1317(), o.Column35);
                                             xmlElement6.AppendChild(xmlElement9);
                                             // For the two function codes excluded here, an empty
                                             // subscribe element is still written, so every node
                                             // element keeps the same set of children.
-                                            bool flag7 = o.get_Column06() != StringTable.LookupString1318() && o.get_Column06() != StringTable.LookupString1142();
+                                            bool flag7 = o.Column06 != StringTable.LookupString1318() && o.Column06 != StringTable.LookupString1142();
                                             XmlElement xmlElement10;
                                             if (flag7)
                                             {
-                                                xmlElement10 = this.CreateTextElement(xmlDocument, StringTable.LookupString1319(), this.BuildSubscribeTopic(StringTable.LookupString1316(), text, o.get_Column03(), o.get_Column04(), o.get_Column05(), tagId, o.get_Column06(), text6, o.get_Column39()));
+                                                xmlElement10 = this.CreateTextElement(xmlDocument, StringTable.LookupString1319(), this.BuildSubscribeTopic(StringTable.LookupString1316(), text, o.Column03, o.Column04, o.Column05, tagId, o.Column06, text6, o.Column39));
                                                 xmlElement6.AppendChild(xmlElement10);
                                             }
                                             else
@@ -129,17 +114,17 @@ namespace Records
                                                 xmlElement10 = xmlDocument.CreateElement(StringTable.LookupString1319());
                                                 xmlElement6.AppendChild(xmlElement10);
                                             }
-                                            XmlElement xmlElement11 = this.CreateTextElement(xmlDocument, StringTable.LookupString1320(), o.get_Column34());
+                                            XmlElement xmlElement11 = this.CreateTextElement(xmlDocument, StringTable.LookupString1320(), o.Column34);
                                             xmlElement6.AppendChild(xmlElement11);
                                             // Data type and property are written through the
                                             // converter's mapping, not as the raw column text.
-                                            XmlElement xmlElement12 = this.CreateTextElement(xmlDocument, StringTable.LookupString513(), converter.DataTypeToStringNumber(o.get_Column05()));
+                                            XmlElement xmlElement12 = this.CreateTextElement(xmlDocument, StringTable.LookupString513(), converter.DataTypeToStringNumber(o.Column05));
                                             xmlElement6.AppendChild(xmlElement12);
-                                            XmlElement xmlElement13 = this.CreateTextElement(xmlDocument, StringTable.LookupString1321(), converter.GetProperty(converter.FunctionToWord(o.get_Column06())));
+                                            XmlElement xmlElement13 = this.CreateTextElement(xmlDocument, StringTable.LookupString1321(), converter.GetProperty(converter.FunctionToWord(o.Column06)));
                                             xmlElement6.AppendChild(xmlElement13);
                                             // Column36 is stored as a number string, converted
                                             // from its boolean text.
-                                            XmlElement xmlElement14 = this.CreateTextElement(xmlDocument, StringTable.LookupString547(), converter.BoolStringToIntString(o.get_Column36()));
+                                            XmlElement xmlElement14 = this.CreateTextElement(xmlDocument, StringTable.LookupString547(), converter.BoolStringToIntString(o.Column36));
                                             xmlElement6.AppendChild(xmlElement14);
                                             root.AppendChild(xmlElement6);
                                         }
@@ -152,36 +137,36 @@ namespace Records
                                     foreach (DelimitedRow o2 in list5)
                                     {
                                         XmlElement xmlElement15 = xmlDocument.CreateElement(StringTable.LookupString1314());
-                                        bool flag8 = converter.TextToBollinger(o2.get_Column33().ToLower());
+                                        bool flag8 = converter.TextToBollinger(o2.Column33.ToLower());
                                         if (flag8)
                                         {
-                                            bool flag9 = o2.get_Column37() != null && o2.get_Column37() != StringTable.LookupString23();
+                                            bool flag9 = o2.Column37 != null && o2.Column37 != StringTable.LookupString23();
                                             if (flag9)
                                             {
-                                                text6 = o2.get_Column37();
+                                                text6 = o2.Column37;
                                             }
                                             else
                                             {
                                                 text6 = ResolveTopicPrefix(text);
                                             }
-                                            bool flag10 = text != StringTable.LookupString437() && converter.TextToBollinger(o2.get_Column12().ToLower());
+                                            bool flag10 = text != StringTable.LookupString437() && converter.TextToBollinger(o2.Column12.ToLower());
                                             if (flag10)
                                             {
-                                                bool flag11 = converter.FunctionToWord(o2.get_Column06()) == StringTable.LookupString1293() || converter.FunctionToWord(o2.get_Column06()) == StringTable.LookupString1292();
+                                                bool flag11 = converter.FunctionToWord(o2.Column06) == StringTable.LookupString1293() || converter.FunctionToWord(o2.Column06) == StringTable.LookupString1292();
                                                 if (flag11)
                                                 {
-                                                    XmlElement xmlElement16 = this.CreateTextElement(xmlDocument, StringTable.LookupString1177(), converter.OPCUA_ScalingAndBitwise(StringTable.LookupString1196(), text, o2.get_Column03(), o2.get_Column04(), tagId, o2.get_Column06()));
+                                                    XmlElement xmlElement16 = this.CreateTextElement(xmlDocument, StringTable.LookupString1177(), converter.OPCUA_ScalingAndBitwise(StringTable.LookupString1196(), text, o2.Column03, o2.Column04, tagId, o2.Column06));
                                                     xmlElement15.AppendChild(xmlElement16);
                                                     // Prefixing Column04 keeps this variant's publish
                                                     // and subscribe topics apart from the plain ones
                                                     // built in the first pass for the same row.
-                                                    XmlElement xmlElement17 = this.CreateTextElement(xmlDocument, StringTable.LookupString1315(), this.BuildPublishTopic(StringTable.LookupString1322(), text, o2.get_Column03(), StringTable.LookupString1294() + o2.get_Column04(), o2.get_Column05(), tagId, o2.get_Column06(), text6, o2.get_Column40()));
+                                                    XmlElement xmlElement17 = this.CreateTextElement(xmlDocument, StringTable.LookupString1315(), this.BuildPublishTopic(StringTable.LookupString1322(), text, o2.Column03, StringTable.LookupString1294() + o2.Column04, o2.Column05, tagId, o2.Column06, text6, o2.Column40));
                                                     xmlElement15.AppendChild(xmlElement17);
-                                                    bool flag12 = o2.get_Column06() != StringTable.LookupString1318() && o2.get_Column06() != StringTable.LookupString1142();
+                                                    bool flag12 = o2.Column06 != StringTable.LookupString1318() && o2.Column06 != StringTable.LookupString1142();
                                                     XmlElement xmlElement18;
                                                     if (flag12)
                                                     {
-                                                        XmlElement xmlElement19 = this.CreateTextElement(xmlDocument, StringTable.LookupString1319(), this.BuildSubscribeTopic(StringTable.LookupString1322(), text, o2.get_Column03(), StringTable.LookupString1294() + o2.get_Column04(), o2.get_Column05(), tagId, o2.get_Column06(), text6, o2.get_Column41()));
+                                                        XmlElement xmlElement19 = this.CreateTextElement(xmlDocument, StringTable.LookupString1319(), this.BuildSubscribeTopic(StringTable.LookupString1322(), text, o2.Column03, StringTable.LookupString1294() + o2.Column04, o2.Column05, tagId, o2.Column06, text6, o2.Column41));
                                                         xmlElement15.AppendChild(xmlElement19);
                                                     }
                                                     else
@@ -189,13 +174,13 @@ namespace Records
                                                         xmlElement18 = xmlDocument.CreateElement(StringTable.LookupString1319());
                                                         xmlElement15.AppendChild(xmlElement18);
                                                     }
-                                                    XmlElement xmlElement20 = this.CreateTextElement(xmlDocument, StringTable.LookupString1320(), o2.get_Column34());
+                                                    XmlElement xmlElement20 = this.CreateTextElement(xmlDocument, StringTable.LookupString1320(), o2.Column34);
                                                     xmlElement15.AppendChild(xmlElement20);
-                                                    XmlElement xmlElement21 = this.CreateTextElement(xmlDocument, StringTable.LookupString513(), converter.DataTypeToStringNumber(o2.get_Column05()));
+                                                    XmlElement xmlElement21 = this.CreateTextElement(xmlDocument, StringTable.LookupString513(), converter.DataTypeToStringNumber(o2.Column05));
                                                     xmlElement15.AppendChild(xmlElement21);
-                                                    XmlElement xmlElement22 = this.CreateTextElement(xmlDocument, StringTable.LookupString1321(), converter.GetProperty(converter.FunctionToWord(o2.get_Column06())));
+                                                    XmlElement xmlElement22 = this.CreateTextElement(xmlDocument, StringTable.LookupString1321(), converter.GetProperty(converter.FunctionToWord(o2.Column06)));
                                                     xmlElement15.AppendChild(xmlElement22);
-                                                    XmlElement xmlElement23 = this.CreateTextElement(xmlDocument, StringTable.LookupString547(), converter.BoolStringToIntString(o2.get_Column36()));
+                                                    XmlElement xmlElement23 = this.CreateTextElement(xmlDocument, StringTable.LookupString547(), converter.BoolStringToIntString(o2.Column36));
                                                     xmlElement15.AppendChild(xmlElement23);
                                                     root.AppendChild(xmlElement15);
                                                 }
@@ -291,18 +276,18 @@ namespace Records
                         foreach (DelimitedRow o in list4)
                         {
                             XmlElement xmlElement = xmlDocument.CreateElement(StringTable.LookupString1327());
-                            XmlElement xmlElement2 = this.CreateTextElement(xmlDocument, StringTable.LookupString1328(), converter.OPCUA_ScalingAndBitwise(StringTable.LookupString1196(), text, o.get_Column03(), o.get_Column04(), tagId, o.get_Column06()));
+                            XmlElement xmlElement2 = this.CreateTextElement(xmlDocument, StringTable.LookupString1328(), converter.OPCUA_ScalingAndBitwise(StringTable.LookupString1196(), text, o.Column03, o.Column04, tagId, o.Column06));
                             xmlElement.AppendChild(xmlElement2);
-                            XmlElement xmlElement3 = this.CreateTextElement(xmlDocument, StringTable.LookupString1329(), converter.FuntionCodeToAccess(o.get_Column06()));
+                            XmlElement xmlElement3 = this.CreateTextElement(xmlDocument, StringTable.LookupString1329(), converter.FuntionCodeToAccess(o.Column06));
                             xmlElement.AppendChild(xmlElement3);
-                            XmlElement xmlElement4 = this.CreateTextElement(xmlDocument, StringTable.LookupString1330(), converter.OPCUA_NameId(text, o.get_Column03(), o.get_Column04(), tagId, o.get_Column06()));
+                            XmlElement xmlElement4 = this.CreateTextElement(xmlDocument, StringTable.LookupString1330(), converter.OPCUA_NameId(text, o.Column03, o.Column04, tagId, o.Column06));
                             xmlElement.AppendChild(xmlElement4);
                             // Route and namespace persist across rows and across list entries,
                             // since the four values are declared outside both loops. A row whose
                             // Column13 gives both halves replaces both; one giving only the second
                             // half replaces only the second; one giving neither keeps the previous
                             // row's values, or the initial defaults for the first row.
-                            ValueTuple<string, string> valueTuple = this.SplitOnDelimiter(o.get_Column13(), '~');
+                            ValueTuple<string, string> valueTuple = this.SplitOnDelimiter(o.Column13, '~');
                             bool flag4 = valueTuple.Item2 != null && valueTuple.Item2 != StringTable.LookupString23() && valueTuple.Item1 != null && valueTuple.Item1 != StringTable.LookupString23();
                             if (flag4)
                             {
@@ -320,7 +305,7 @@ namespace Records
                             // Same carry-over rule as Column13, applied to the second pair. A row
                             // with an empty Column14 repeats the pair written for the previous
                             // row.
-                            ValueTuple<string, string> valueTuple2 = this.SplitOnDelimiter(o.get_Column14(), '~');
+                            ValueTuple<string, string> valueTuple2 = this.SplitOnDelimiter(o.Column14, '~');
                             bool flag6 = valueTuple2.Item2 != null && valueTuple2.Item2 != StringTable.LookupString23() && valueTuple2.Item1 != null && valueTuple2.Item1 != StringTable.LookupString23();
                             if (flag6)
                             {
@@ -346,14 +331,14 @@ namespace Records
                             // Only a non-empty Column15 replaces the value. Otherwise the last
                             // non-empty Column15 seen earlier in this call, or the initial
                             // default, is written again.
-                            bool flag8 = o.get_Column15() != StringTable.LookupString23() && o.get_Column15() != null;
+                            bool flag8 = o.Column15 != StringTable.LookupString23() && o.Column15 != null;
                             if (flag8)
                             {
-                                text6 = o.get_Column15();
+                                text6 = o.Column15;
                             }
                             XmlElement xmlElement9 = this.CreateTextElement(xmlDocument, StringTable.LookupString1335(), text6);
                             xmlElement.AppendChild(xmlElement9);
-                            this.AppendDataTypeElement(xmlDocument, xmlElement, o.get_Column10());
+                            this.AppendDataTypeElement(xmlDocument, xmlElement, o.Column10);
                             root.AppendChild(xmlElement);
                         }
                     }
@@ -429,18 +414,18 @@ namespace Records
                             XmlElement xmlElement = xmlDocument.CreateElement(StringTable.LookupString1337());
                             XmlElement xmlElement2 = this.CreateTextElement(xmlDocument, StringTable.LookupString1338(), StringTable.LookupString1176());
                             xmlElement.AppendChild(xmlElement2);
-                            XmlElement xmlElement3 = this.CreateTextElement(xmlDocument, StringTable.LookupString1328(), converter.OPCUA_NameId(text, o.get_Column03(), o.get_Column04(), tagId, o.get_Column06()));
+                            XmlElement xmlElement3 = this.CreateTextElement(xmlDocument, StringTable.LookupString1328(), converter.OPCUA_NameId(text, o.Column03, o.Column04, tagId, o.Column06));
                             xmlElement.AppendChild(xmlElement3);
-                            XmlElement xmlElement4 = this.CreateTextElement(xmlDocument, StringTable.LookupString1329(), converter.FuntionCodeToAccess(o.get_Column06()));
+                            XmlElement xmlElement4 = this.CreateTextElement(xmlDocument, StringTable.LookupString1329(), converter.FuntionCodeToAccess(o.Column06));
                             xmlElement.AppendChild(xmlElement4);
-                            XmlElement xmlElement5 = this.CreateTextElement(xmlDocument, StringTable.LookupString1339(), converter.DataTypeToStringNumber(o.get_Column05()));
+                            XmlElement xmlElement5 = this.CreateTextElement(xmlDocument, StringTable.LookupString1339(), converter.DataTypeToStringNumber(o.Column05));
                             xmlElement.AppendChild(xmlElement5);
                             // Fixed value written for every read node, whatever the row holds.
                             XmlElement xmlElement6 = this.CreateTextElement(xmlDocument, StringTable.LookupString1340(), StringTable.LookupString1284());
                             xmlElement.AppendChild(xmlElement6);
                             XmlElement xmlElement7 = this.CreateTextElement(xmlDocument, StringTable.LookupString1291(), StringTable.LookupString1176());
                             xmlElement.AppendChild(xmlElement7);
-                            this.AppendDataTypeElement(xmlDocument, xmlElement, o.get_Column10());
+                            this.AppendDataTypeElement(xmlDocument, xmlElement, o.Column10);
                             root.AppendChild(xmlElement);
                         }
                     }
@@ -509,22 +494,22 @@ namespace Records
                         {
                             string[] array2 = new string[]
                             {
-                                o.get_Column17(),
-                                o.get_Column18(),
-                                o.get_Column19(),
-                                o.get_Column20(),
-                                o.get_Column21(),
-                                o.get_Column22(),
-                                o.get_Column23(),
-                                o.get_Column24(),
-                                o.get_Column25(),
-                                o.get_Column26(),
-                                o.get_Column27(),
-                                o.get_Column28(),
-                                o.get_Column29(),
-                                o.get_Column30(),
-                                o.get_Column31(),
-                                o.get_Column32()
+                                o.Column17,
+                                o.Column18,
+                                o.Column19,
+                                o.Column20,
+                                o.Column21,
+                                o.Column22,
+                                o.Column23,
+                                o.Column24,
+                                o.Column25,
+                                o.Column26,
+                                o.Column27,
+                                o.Column28,
+                                o.Column29,
+                                o.Column30,
+                                o.Column31,
+                                o.Column32
                             };
                             // Columns 17 to 32 map to bit positions 0 to 15 in order. Blank
                             // columns are skipped, but the index still advances. For example,
@@ -542,13 +527,13 @@ namespace Records
                                     // The bit's node id is built from the label text of that bit
                                     // column, so two bits with the same label on one row produce
                                     // the same node id.
-                                    XmlElement xmlElement2 = this.CreateTextElement(xmlDocument, StringTable.LookupString1328(), converter.OPCUA_BitwiseNameId(text, tagId, o.get_Column03(), text3, o.get_Column06()));
+                                    XmlElement xmlElement2 = this.CreateTextElement(xmlDocument, StringTable.LookupString1328(), converter.OPCUA_BitwiseNameId(text, tagId, o.Column03, text3, o.Column06));
                                     xmlElement.AppendChild(xmlElement2);
-                                    XmlElement xmlElement3 = this.CreateTextElement(xmlDocument, StringTable.LookupString1330(), converter.OPCUA_NameId(text, o.get_Column03(), o.get_Column04(), tagId, o.get_Column06()));
+                                    XmlElement xmlElement3 = this.CreateTextElement(xmlDocument, StringTable.LookupString1330(), converter.OPCUA_NameId(text, o.Column03, o.Column04, tagId, o.Column06));
                                     xmlElement.AppendChild(xmlElement3);
                                     XmlElement xmlElement4 = this.CreateTextElement(xmlDocument, StringTable.LookupString1343(), i.ToString());
                                     xmlElement.AppendChild(xmlElement4);
-                                    this.AppendDataTypeElement(xmlDocument, xmlElement, o.get_Column10());
+                                    this.AppendDataTypeElement(xmlDocument, xmlElement, o.Column10);
                                     root.AppendChild(xmlElement);
                                 }
                             }
@@ -660,7 +645,7 @@ namespace Records
             bool flag10 = this.PublishStatusTags(StringTable.LookupString433(), this.InputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1353());
             bool flag11 = this.PublishReadWriteTags(StringTable.LookupString433(), this.InputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1354());
             bool flag12 = this.PublishWriteTags(StringTable.LookupString433(), this.InputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1355());
-            bool flag13 = this.BuildAndWriteEntries(StringTable.LookupString433(), this.InputNames, this.ItemsByKey, this.ItemsByKeyAlt, str + StringTable.LookupString1356());
+            bool flag13 = this.ExportWriteBlocks(StringTable.LookupString433(), this.InputNames, this.ItemsByKey, this.ItemsByKeyAlt, str + StringTable.LookupString1356());
             bool flag14 = this.PublishBooleanTags(StringTable.LookupString433(), this.InputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1357());
             // The last argument pairs 1359 with this suffix and 1361 with the next one. The write
             // section pairs them the other way round, and the two orders must not be unified
@@ -695,7 +680,7 @@ namespace Records
             bool flag10 = this.PublishStatusTags(StringTable.LookupString436(), this.OutputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1370());
             bool flag11 = this.PublishReadWriteTags(StringTable.LookupString436(), this.OutputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1371());
             bool flag12 = this.PublishWriteTags(StringTable.LookupString436(), this.OutputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1372());
-            bool flag13 = this.BuildAndWriteEntries(StringTable.LookupString436(), this.OutputNames, this.ItemsByKey, this.ItemsByKeyAlt, str + StringTable.LookupString1373());
+            bool flag13 = this.ExportWriteBlocks(StringTable.LookupString436(), this.OutputNames, this.ItemsByKey, this.ItemsByKeyAlt, str + StringTable.LookupString1373());
             bool flag14 = this.PublishBooleanTags(StringTable.LookupString436(), this.OutputNames, this.ItemsByKeyAlt, str + StringTable.LookupString1374());
             // Argument order here is the reverse of the scan section's: 1361 comes first, then
             // 1359.

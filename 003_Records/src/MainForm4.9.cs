@@ -21,34 +21,6 @@ namespace Records
     public partial class MainForm4 : System.Windows.Forms.Form
     {
         /// <summary>
-        /// The callback runs once per top-level window, and enumeration stops early when it returns
-        /// false.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-
-        /// <summary>
-        /// This reports the window's visible style, not whether it is covered or off screen.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-
-        /// <summary>
-        /// The return value is the thread id. The process id comes back through the out parameter.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint dwProcessId);
-
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindow")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint command);
-
-        /// <summary>
-        /// The length excludes the terminating null, so a text buffer needs one more character.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
-
-        /// <summary>
         /// Builds one JSON object per device, with a property per section holding the matched tags
         /// and their resolved address list, then saves it. Returns false when any step throws.
         /// </summary>
@@ -95,7 +67,7 @@ namespace Records
                         {
                             // Each comma-separated piece of the built list becomes one element of
                             // the JSON array.
-                            string[] addresses = BuildAddressList(tag.get_Column12(), notesByDevice).Split(new[] { ',' });
+                            string[] addresses = BuildAddressList(tag.Column12, notesByDevice).Split(new[] { ',' });
                             addressArray = new JArray(addresses);
 
                             // Both fields get the same looked-up text.
@@ -103,8 +75,8 @@ namespace Records
                             string secondValue = StringTable.LookupString23();
 
                             JObject item = new JObject();
-                            item.Add(StringTable.LookupString446(), tag.get_Column10());
-                            item.Add(StringTable.LookupString447(), tag.get_Column11());
+                            item.Add(StringTable.LookupString446(), tag.Column10);
+                            item.Add(StringTable.LookupString447(), tag.Column11);
                             item.Add(StringTable.LookupString1312(), firstValue);
                             item.Add(StringTable.LookupString1313(), secondValue);
                             item.Add(StringTable.LookupString1171(), addressArray);
@@ -179,13 +151,13 @@ namespace Records
                 {
                     // The match ignores case, but the note's own casing is kept in the output
                     // text.
-                    if (note.get_Column03().Equals(StringTable.LookupString1172(), StringComparison.OrdinalIgnoreCase))
+                    if (note.Column03.Equals(StringTable.LookupString1172(), StringComparison.OrdinalIgnoreCase))
                     {
-                        results.Add(StringTable.LookupString1392() + note.get_Column03() + StringTable.LookupString213());
+                        results.Add(StringTable.LookupString1392() + note.Column03 + StringTable.LookupString213());
                     }
                     else
                     {
-                        results.Add(note.get_Column03() + StringTable.LookupString1393());
+                        results.Add(note.Column03 + StringTable.LookupString1393());
                     }
                 }
             }
@@ -237,13 +209,13 @@ namespace Records
                         {
                             //[1]Function
                             // 確認功能碼，看是哪個 int or word or bit Read/Write
-                            string functionWord = converter.FunctionToWord(row.get_Column06());
+                            string functionWord = converter.FunctionToWord(row.Column06);
                             //[2]Address
-                            int address = int.Parse(row.get_Column08().ToString());
-                            NormalizeEmptyValue(row.get_Column10());
-                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.get_Column05(), address);
+                            int address = int.Parse(row.Column08.ToString());
+                            NormalizeEmptyValue(row.Column10);
+                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.Column05, address);
                             //[3]Boolean
-                            bool flag = converter.TextToBollinger(row.get_Column11().ToLower());
+                            bool flag = converter.TextToBollinger(row.Column11.ToLower());
 
                             JObject item = new JObject();
                             item.Add(StringTable.LookupString1135(), flag);
@@ -332,14 +304,14 @@ namespace Records
                         {
                             //[1]Function
                             // 確認功能碼，看是哪個 int or word or bit Read/Write
-                            string functionWord = converter.FunctionToWord(row.get_Column06());
-                            int functionNumber = converter.FunctionToNumber(row.get_Column06());
+                            string functionWord = converter.FunctionToWord(row.Column06);
+                            int functionNumber = converter.FunctionToNumber(row.Column06);
                             //[2]Address
-                            int address = int.Parse(row.get_Column08().ToString());
-                            bool flag = converter.TextToBollinger(row.get_Column09().ToLower());
-                            NormalizeEmptyValue(row.get_Column10());
+                            int address = int.Parse(row.Column08.ToString());
+                            bool flag = converter.TextToBollinger(row.Column09.ToLower());
+                            NormalizeEmptyValue(row.Column10);
 
-                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.get_Column05(), address);
+                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.Column05, address);
 
                             JObject item = new JObject();
                             // Every item in this file gets the same three values, set before the
@@ -428,14 +400,14 @@ namespace Records
                         {
                             //[1]Function
                             // 確認功能碼，看是哪個 int or word or bit Read/Write
-                            string functionWord = converter.FunctionToWord(row.get_Column06());
+                            string functionWord = converter.FunctionToWord(row.Column06);
 
                             //[2]Address
-                            int address = int.Parse(row.get_Column08().ToString());
-                            bool flag = converter.TextToBollinger(row.get_Column09().ToLower());
-                            string note = NormalizeEmptyValue(row.get_Column10());
+                            int address = int.Parse(row.Column08.ToString());
+                            bool flag = converter.TextToBollinger(row.Column09.ToLower());
+                            string note = NormalizeEmptyValue(row.Column10);
 
-                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.get_Column05(), address);
+                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.Column05, address);
                             int functionCode = MapFunctionToCode(functionWord);
                             int nextAddress = address + 1;
                             // The range text ends with the next address, so an address of 99 is
@@ -528,20 +500,20 @@ namespace Records
                         {
                             //[1]Function
                             // 確認功能碼，看是哪個 int or word or bit Read/Write
-                            string functionWord = converter.FunctionToWord(row.get_Column06());
-                            converter.FunctionToNumber(row.get_Column06());
+                            string functionWord = converter.FunctionToWord(row.Column06);
+                            converter.FunctionToNumber(row.Column06);
                             //[2]Address
-                            string prefixedName = StringTable.LookupString1294() + row.get_Column04();
-                            int address = int.Parse(row.get_Column08().ToString());
-                            bool flag = converter.TextToBollinger(row.get_Column09().ToLower());
-                            NormalizeEmptyValue(row.get_Column10());
-                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.get_Column05(), address);
+                            string prefixedName = StringTable.LookupString1294() + row.Column04;
+                            int address = int.Parse(row.Column08.ToString());
+                            bool flag = converter.TextToBollinger(row.Column09.ToLower());
+                            NormalizeEmptyValue(row.Column10);
+                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.Column05, address);
                             //[3]Boolean
 
-                            bool scaled = converter.TextToBollinger(row.get_Column12().ToLower());
+                            bool scaled = converter.TextToBollinger(row.Column12.ToLower());
 
-                            string rawRange = row.get_Column13();//DB101~105 V100~110
-                            string scaledRange = row.get_Column14();//DB101~105 V100~110
+                            string rawRange = row.Column13;//DB101~105 V100~110
+                            string scaledRange = row.Column14;//DB101~105 V100~110
                             string rawLow = StringTable.LookupString1176();
                             string rawHigh = StringTable.LookupString1324();
                             string scaledLow = StringTable.LookupString1325();
@@ -597,16 +569,16 @@ namespace Records
                             //Json PLC 條碼，封裝一個Key的物件
                             JObject item = new JObject();
                             item.Add(StringTable.LookupString516(), address);
-                            item.Add(StringTable.LookupString452(), row.get_Column04());
+                            item.Add(StringTable.LookupString452(), row.Column04);
                             item.Add(StringTable.LookupString1156(), rawLow);
                             item.Add(StringTable.LookupString1157(), rawHigh);
                             item.Add(StringTable.LookupString1195(), prefixedName);
                             item.Add(StringTable.LookupString1159(), scaledLow);
                             item.Add(StringTable.LookupString1160(), scaledHigh);
-                            item.Add(StringTable.LookupString1161(), row.get_Column15());
+                            item.Add(StringTable.LookupString1161(), row.Column15);
                             item.Add(StringTable.LookupString1155(), scaled);
-                            item.Add(StringTable.LookupString518(), row.get_Column16());
-                            item.Add(StringTable.LookupString513(), row.get_Column05());
+                            item.Add(StringTable.LookupString518(), row.Column16);
+                            item.Add(StringTable.LookupString513(), row.Column05);
                             JObject itemRef = item;
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
@@ -686,24 +658,24 @@ namespace Records
                         {
                             //[1]Function
                             // 確認功能碼，看是哪個 int or word or bit Read/Write
-                            string functionWord = converter.FunctionToWord(row.get_Column06());
-                            int functionNumber = converter.FunctionToNumber(row.get_Column06());
+                            string functionWord = converter.FunctionToWord(row.Column06);
+                            int functionNumber = converter.FunctionToNumber(row.Column06);
                             //[2]Address
-                            int baseAddress = int.Parse(row.get_Column07().ToString());
+                            int baseAddress = int.Parse(row.Column07.ToString());
                             // The function number, the separator text and the base address are
                             // joined as text and parsed back as one integer. A negative base
                             // address, or a result beyond Int32 range, throws here and aborts the
                             // export.
                             int combinedAddress = int.Parse(functionNumber.ToString() + StringTable.LookupString1400() + baseAddress.ToString());
-                            int address = int.Parse(row.get_Column08().ToString());
-                            bool flag = converter.TextToBollinger(row.get_Column09().ToLower());
-                            string note = NormalizeEmptyValue(row.get_Column10());
-                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.get_Column05(), address);
+                            int address = int.Parse(row.Column08.ToString());
+                            bool flag = converter.TextToBollinger(row.Column09.ToLower());
+                            string note = NormalizeEmptyValue(row.Column10);
+                            string key = converter.FunctionCodeDataTypeAddressCombination(functionWord, row.Column05, address);
 
                             JObject item = new JObject();
                             item.Add(StringTable.LookupString1134(), combinedAddress);
                             item.Add(StringTable.LookupString516(), address);
-                            item.Add(StringTable.LookupString452(), row.get_Column04());
+                            item.Add(StringTable.LookupString452(), row.Column04);
                             item.Add(StringTable.LookupString517(), flag);
                             item.Add(StringTable.LookupString518(), note);
 

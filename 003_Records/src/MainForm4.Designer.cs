@@ -16,21 +16,6 @@ namespace Records
 {
     public partial class MainForm4
     {
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc lpEnumFunc, IntPtr lParam);
-
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-
-        [DllImport("user32.dll", EntryPoint = "GetWindow")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
-
-        [DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
-
         public bool ExportCsv(string path_to_save, string filename, string file) // PATH 이름 포맷 
         {
             try
@@ -440,7 +425,7 @@ namespace Records
             }
             else
             {
-                ApplyFolder((object)editConfig.Text);
+                ShowStatus((object)editConfig.Text);
             }
 
             Application.DoEvents();
@@ -687,7 +672,7 @@ namespace Records
 	        hiddenColumnCheck.Name = StringTable.LookupString661();
 	        hiddenColumnCheck.Size = new Size(18, 18);
 	        hiddenColumnCheck.Location = uaq_pos.Location;
-	        hiddenColumnCheck.CheckedChanged += new EventHandler(OnHeaderCheckedChanged);
+	        hiddenColumnCheck.CheckedChanged += new EventHandler(OnSelectAllChanged);
 	        ResultsGrid.Controls.Add(hiddenColumnCheck);
 
 	        int v = 8;
@@ -809,77 +794,77 @@ namespace Records
 
             try
             {
-                caption30 = channelState.SecondaryStrings()[StringTable.LookupString669()];
-                valueBox20.Text = channelState.SecondaryStrings()[StringTable.LookupString670()].Replace(StringTable.LookupString12(), StringTable.LookupString38());
-                EmptyNoticeLabel.Text = channelState.SecondaryStrings()[StringTable.LookupString671()];
-                languageBox.Text = channelState.SecondaryStrings()[StringTable.LookupString672()];
-                exportButton.Text = channelState.SecondaryStrings()[StringTable.LookupString673()];
-                hostLabel.Text = channelState.SecondaryStrings()[StringTable.LookupString674()];
-                countLabel.Text = channelState.SecondaryStrings()[StringTable.LookupString675()];
-                sheetBox.Text = channelState.SecondaryStrings()[StringTable.LookupString676()];
-                defaultSheetName = channelState.SecondaryStrings()[StringTable.LookupString677()];
-                valueBox21.Text = channelState.SecondaryStrings()[StringTable.LookupString678()];
-                subtitleLabel.Text = channelState.SecondaryStrings()[StringTable.LookupString679()];
-                fileMenuItem.Text = channelState.SecondaryStrings()[StringTable.LookupString680()];
-                helpMenuItem.Text = channelState.SecondaryStrings()[StringTable.LookupString681()];
-                valueBox18.Text = channelState.SecondaryStrings()[StringTable.LookupString682()];
-                valueBox19.Text = channelState.SecondaryStrings()[StringTable.LookupString683()];
-                groupBox04.Text = channelState.SecondaryStrings()[StringTable.LookupString684()];
-                valueBox12.Text = channelState.SecondaryStrings()[StringTable.LookupString685()];
-                valueBox14.Text = channelState.SecondaryStrings()[StringTable.LookupString686()];
-                valueBox16.Text = channelState.SecondaryStrings()[StringTable.LookupString687()];
-                caption01 = channelState.SecondaryStrings()[StringTable.LookupString688()];
-                caption02 = channelState.SecondaryStrings()[StringTable.LookupString689()];
-                caption03 = channelState.SecondaryStrings()[StringTable.LookupString690()];
-                PendingStatusText = channelState.SecondaryStrings()[StringTable.LookupString691()];
-                caption06 = channelState.SecondaryStrings()[StringTable.LookupString692()];
-                caption07 = channelState.SecondaryStrings()[StringTable.LookupString693()];
-                caption08 = channelState.SecondaryStrings()[StringTable.LookupString694()];
-                caption09 = channelState.SecondaryStrings()[StringTable.LookupString695()];
-                caption10 = channelState.SecondaryStrings()[StringTable.LookupString696()];
-                caption11 = channelState.SecondaryStrings()[StringTable.LookupString697()];
-                ReadFailedMessage = channelState.SecondaryStrings()[StringTable.LookupString698()];
-                caption13 = channelState.SecondaryStrings()[StringTable.LookupString699()];
-                caption15 = channelState.SecondaryStrings()[StringTable.LookupString700()];
-                caption16 = channelState.SecondaryStrings()[StringTable.LookupString267()];
-                caption17 = channelState.SecondaryStrings()[StringTable.LookupString701()];
-                caption18 = channelState.SecondaryStrings()[StringTable.LookupString702()];
-                caption19 = channelState.SecondaryStrings()[StringTable.LookupString703()];
-                caption20 = channelState.SecondaryStrings()[StringTable.LookupString704()];
-                caption21 = channelState.SecondaryStrings()[StringTable.LookupString705()];
-                caption23 = channelState.SecondaryStrings()[StringTable.LookupString706()];
-                caption24 = channelState.SecondaryStrings()[StringTable.LookupString707()];
-                caption25 = channelState.SecondaryStrings()[StringTable.LookupString265()];
-                caption26 = channelState.SecondaryStrings()[StringTable.LookupString266()];
-                caption27 = channelState.SecondaryStrings()[StringTable.LookupString708()];
-                caption29 = channelState.SecondaryStrings()[StringTable.LookupString709()];
-                caption28 = channelState.SecondaryStrings()[StringTable.LookupString710()];
-                WriteFailedMessage = channelState.SecondaryStrings()[StringTable.LookupString711()];
-                caption22 = channelState.SecondaryStrings()[StringTable.LookupString712()];
-                StatusReporter.Text = channelState.SecondaryStrings()[StringTable.LookupString686()];
-                valueBox17.Text = channelState.SecondaryStrings()[StringTable.LookupString713()];
-                valueBox08.Text = channelState.SecondaryStrings()[StringTable.LookupString714()].Replace(StringTable.LookupString12(), StringTable.LookupString38());
-                caption31 = channelState.SecondaryStrings()[StringTable.LookupString715()];
-                caption32 = channelState.SecondaryStrings()[StringTable.LookupString716()];
-                caption33 = channelState.SecondaryStrings()[StringTable.LookupString717()];
-                caption34 = channelState.SecondaryStrings()[StringTable.LookupString718()];
-                valueBox09.Text = channelState.SecondaryStrings()[StringTable.LookupString719()];
-                groupBox05.Text = channelState.SecondaryStrings()[StringTable.LookupString720()];
-                ProcessErrorText = channelState.SecondaryStrings()[StringTable.LookupString264()];
+                caption30 = channelState.SecondaryStrings[StringTable.LookupString669()];
+                valueBox20.Text = channelState.SecondaryStrings[StringTable.LookupString670()].Replace(StringTable.LookupString12(), StringTable.LookupString38());
+                EmptyNoticeLabel.Text = channelState.SecondaryStrings[StringTable.LookupString671()];
+                languageBox.Text = channelState.SecondaryStrings[StringTable.LookupString672()];
+                exportButton.Text = channelState.SecondaryStrings[StringTable.LookupString673()];
+                hostLabel.Text = channelState.SecondaryStrings[StringTable.LookupString674()];
+                countLabel.Text = channelState.SecondaryStrings[StringTable.LookupString675()];
+                sheetBox.Text = channelState.SecondaryStrings[StringTable.LookupString676()];
+                defaultSheetName = channelState.SecondaryStrings[StringTable.LookupString677()];
+                valueBox21.Text = channelState.SecondaryStrings[StringTable.LookupString678()];
+                subtitleLabel.Text = channelState.SecondaryStrings[StringTable.LookupString679()];
+                fileMenuItem.Text = channelState.SecondaryStrings[StringTable.LookupString680()];
+                helpMenuItem.Text = channelState.SecondaryStrings[StringTable.LookupString681()];
+                valueBox18.Text = channelState.SecondaryStrings[StringTable.LookupString682()];
+                valueBox19.Text = channelState.SecondaryStrings[StringTable.LookupString683()];
+                groupBox04.Text = channelState.SecondaryStrings[StringTable.LookupString684()];
+                valueBox12.Text = channelState.SecondaryStrings[StringTable.LookupString685()];
+                valueBox14.Text = channelState.SecondaryStrings[StringTable.LookupString686()];
+                valueBox16.Text = channelState.SecondaryStrings[StringTable.LookupString687()];
+                caption01 = channelState.SecondaryStrings[StringTable.LookupString688()];
+                caption02 = channelState.SecondaryStrings[StringTable.LookupString689()];
+                caption03 = channelState.SecondaryStrings[StringTable.LookupString690()];
+                PendingStatusText = channelState.SecondaryStrings[StringTable.LookupString691()];
+                caption06 = channelState.SecondaryStrings[StringTable.LookupString692()];
+                caption07 = channelState.SecondaryStrings[StringTable.LookupString693()];
+                caption08 = channelState.SecondaryStrings[StringTable.LookupString694()];
+                caption09 = channelState.SecondaryStrings[StringTable.LookupString695()];
+                caption10 = channelState.SecondaryStrings[StringTable.LookupString696()];
+                caption11 = channelState.SecondaryStrings[StringTable.LookupString697()];
+                ReadFailedMessage = channelState.SecondaryStrings[StringTable.LookupString698()];
+                caption13 = channelState.SecondaryStrings[StringTable.LookupString699()];
+                caption15 = channelState.SecondaryStrings[StringTable.LookupString700()];
+                caption16 = channelState.SecondaryStrings[StringTable.LookupString267()];
+                caption17 = channelState.SecondaryStrings[StringTable.LookupString701()];
+                caption18 = channelState.SecondaryStrings[StringTable.LookupString702()];
+                caption19 = channelState.SecondaryStrings[StringTable.LookupString703()];
+                caption20 = channelState.SecondaryStrings[StringTable.LookupString704()];
+                caption21 = channelState.SecondaryStrings[StringTable.LookupString705()];
+                caption23 = channelState.SecondaryStrings[StringTable.LookupString706()];
+                caption24 = channelState.SecondaryStrings[StringTable.LookupString707()];
+                caption25 = channelState.SecondaryStrings[StringTable.LookupString265()];
+                caption26 = channelState.SecondaryStrings[StringTable.LookupString266()];
+                caption27 = channelState.SecondaryStrings[StringTable.LookupString708()];
+                caption29 = channelState.SecondaryStrings[StringTable.LookupString709()];
+                caption28 = channelState.SecondaryStrings[StringTable.LookupString710()];
+                WriteFailedMessage = channelState.SecondaryStrings[StringTable.LookupString711()];
+                caption22 = channelState.SecondaryStrings[StringTable.LookupString712()];
+                StatusReporter.Text = channelState.SecondaryStrings[StringTable.LookupString686()];
+                valueBox17.Text = channelState.SecondaryStrings[StringTable.LookupString713()];
+                valueBox08.Text = channelState.SecondaryStrings[StringTable.LookupString714()].Replace(StringTable.LookupString12(), StringTable.LookupString38());
+                caption31 = channelState.SecondaryStrings[StringTable.LookupString715()];
+                caption32 = channelState.SecondaryStrings[StringTable.LookupString716()];
+                caption33 = channelState.SecondaryStrings[StringTable.LookupString717()];
+                caption34 = channelState.SecondaryStrings[StringTable.LookupString718()];
+                valueBox09.Text = channelState.SecondaryStrings[StringTable.LookupString719()];
+                groupBox05.Text = channelState.SecondaryStrings[StringTable.LookupString720()];
+                ProcessErrorText = channelState.SecondaryStrings[StringTable.LookupString264()];
 
                 if (language_key == StringTable.LookupString721() || language_key == StringTable.LookupString722())
                 {
-                    tabPage01.Text = StringTable.LookupString723() + channelState.SecondaryStrings()[StringTable.LookupString724()] + StringTable.LookupString723();
-                    tabPageOne.Text = StringTable.LookupString725() + channelState.SecondaryStrings()[StringTable.LookupString726()] + StringTable.LookupString725();
-                    tabPageTwo.Text = StringTable.LookupString725() + channelState.SecondaryStrings()[StringTable.LookupString727()] + StringTable.LookupString725();
-                    tabPageThree.Text = StringTable.LookupString725() + channelState.SecondaryStrings()[StringTable.LookupString728()] + StringTable.LookupString725();
+                    tabPage01.Text = StringTable.LookupString723() + channelState.SecondaryStrings[StringTable.LookupString724()] + StringTable.LookupString723();
+                    tabPageOne.Text = StringTable.LookupString725() + channelState.SecondaryStrings[StringTable.LookupString726()] + StringTable.LookupString725();
+                    tabPageTwo.Text = StringTable.LookupString725() + channelState.SecondaryStrings[StringTable.LookupString727()] + StringTable.LookupString725();
+                    tabPageThree.Text = StringTable.LookupString725() + channelState.SecondaryStrings[StringTable.LookupString728()] + StringTable.LookupString725();
                 }
                 else
                 {
-                    tabPage01.Text = StringTable.LookupString729() + channelState.SecondaryStrings()[StringTable.LookupString724()] + StringTable.LookupString729();
-                    tabPageOne.Text = StringTable.LookupString729() + channelState.SecondaryStrings()[StringTable.LookupString726()] + StringTable.LookupString729();
-                    tabPageTwo.Text = StringTable.LookupString729() + channelState.SecondaryStrings()[StringTable.LookupString727()] + StringTable.LookupString729();
-                    tabPageThree.Text = StringTable.LookupString729() + channelState.SecondaryStrings()[StringTable.LookupString728()] + StringTable.LookupString729();
+                    tabPage01.Text = StringTable.LookupString729() + channelState.SecondaryStrings[StringTable.LookupString724()] + StringTable.LookupString729();
+                    tabPageOne.Text = StringTable.LookupString729() + channelState.SecondaryStrings[StringTable.LookupString726()] + StringTable.LookupString729();
+                    tabPageTwo.Text = StringTable.LookupString729() + channelState.SecondaryStrings[StringTable.LookupString727()] + StringTable.LookupString729();
+                    tabPageThree.Text = StringTable.LookupString729() + channelState.SecondaryStrings[StringTable.LookupString728()] + StringTable.LookupString729();
                 }
             }
             catch (Exception)
@@ -888,6 +873,222 @@ namespace Records
             }
 
             return retVal;
+        }
+
+        /// <summary>
+        /// Creates the controls MainForm4.cs declares, lays them out and attaches the handlers of
+        /// the screen. Captions start as the control names; Translate and LoadLanguageTexts set
+        /// the texts of the current language.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            SuspendLayout();
+
+            fileMenuItem = new ToolStripMenuItem { Name = nameof(fileMenuItem), Text = nameof(fileMenuItem) };
+            fileMenuItem.Click += OnStoreRefresh;
+            helpMenuItem = new ToolStripMenuItem { Name = nameof(helpMenuItem), Text = nameof(helpMenuItem) };
+            helpMenuItem.Click += OnLaunchClick;
+            ClientLabel = new ToolStripMenuItem { Name = nameof(ClientLabel), Text = nameof(ClientLabel) };
+            fN = new MenuStrip { Name = nameof(fN) };
+            fN.Items.AddRange(new ToolStripItem[] { fileMenuItem, helpMenuItem, ClientLabel });
+
+            hostLabel = new ToolStripLabel { Name = nameof(hostLabel), Text = nameof(hostLabel) };
+            countLabel = new ToolStripLabel { Name = nameof(countLabel), Text = nameof(countLabel) };
+            sheetLabel = new ToolStripLabel { Name = nameof(sheetLabel), Text = nameof(sheetLabel) };
+            separator1 = new ToolStripSeparator();
+            separator2 = new ToolStripSeparator();
+            separator3 = new ToolStripSeparator();
+            separator4 = new ToolStripSeparator();
+            languageBox = new ToolStripComboBox { Name = nameof(languageBox), DropDownStyle = ComboBoxStyle.DropDownList };
+            sheetBox = new ToolStripComboBox { Name = nameof(sheetBox) };
+            exportButton = new ToolStripButton { Name = nameof(exportButton), Text = nameof(exportButton) };
+            splitButton = new ToolStripSplitButton { Name = nameof(splitButton), Text = nameof(splitButton) };
+            splitButton.ButtonClick += OpenSettingsDialog;
+            toolStrip = new ToolStrip { Name = nameof(toolStrip) };
+            toolStrip.Items.AddRange(new ToolStripItem[] { hostLabel, countLabel, separator1, languageBox, separator2, sheetLabel, sheetBox, separator3, exportButton, separator4, splitButton });
+
+            // Device list: discovery settings on top, the job buttons on the right.
+            ResultsGrid = new DataGridView { Name = nameof(ResultsGrid), Dock = DockStyle.Fill };
+            WaitingLabel = NewLabel(nameof(WaitingLabel), 20, 20);
+            StatusLabel = NewLabel(nameof(StatusLabel), 20, 50);
+            EmptyNoticeLabel = NewLabel(nameof(EmptyNoticeLabel), 20, 80);
+            WaitingLabel.Visible = StatusLabel.Visible = EmptyNoticeLabel.Visible = false;
+            mainPanel = new Panel { Name = nameof(mainPanel), Dock = DockStyle.Fill };
+            mainPanel.Controls.AddRange(new Control[] { WaitingLabel, StatusLabel, EmptyNoticeLabel, ResultsGrid });
+            scanButton = new Button { Name = nameof(scanButton), Text = nameof(scanButton), Location = new Point(8, 8), Size = new Size(110, 30) };
+            scanButton.Click += OnScanClicked;
+            actionButton = new Button { Name = nameof(actionButton), Text = nameof(actionButton), Location = new Point(126, 8), Size = new Size(110, 30) };
+            actionButton.Click += OnStartScanClick;
+            label01 = NewLabel(nameof(label01), 250, 14);
+            intervalTextBox = new TextBox { Name = nameof(intervalTextBox), Location = new Point(330, 11), Width = 70 };
+            label02 = NewLabel(nameof(label02), 420, 14);
+            fileNameBox = new TextBox { Name = nameof(fileNameBox), Location = new Point(500, 11), Width = 420, ReadOnly = true };
+            statusLabel = NewLabel(nameof(statusLabel), 940, 14);
+            buttonPanel = new Panel { Name = nameof(buttonPanel), Dock = DockStyle.Top, Height = 46 };
+            buttonPanel.Controls.AddRange(new Control[] { scanButton, actionButton, label01, intervalTextBox, label02, fileNameBox, statusLabel });
+            groupBox04 = NewGroup(nameof(groupBox04), 0, 0);
+            valueBox12 = NewButton(groupBox04, nameof(valueBox12), OnUploadClick);
+            valueBox14 = NewButton(groupBox04, nameof(valueBox14), OnSyncClick);
+            valueBox16 = NewButton(groupBox04, nameof(valueBox16), OnRetryClick);
+            groupBox05 = NewGroup(nameof(groupBox05), 0, 1);
+            valueBox08 = NewButton(groupBox05, nameof(valueBox08), OnStartClick);
+            valueBox09 = NewButton(groupBox05, nameof(valueBox09), OnTick);
+            valueBox17 = NewButton(groupBox05, nameof(valueBox17), OnBackupClick);
+            panel01 = new Panel { Name = nameof(panel01), Dock = DockStyle.Right, Width = 250, AutoScroll = true };
+            panel01.Controls.AddRange(new Control[] { groupBox04, groupBox05 });
+            tabPage01 = NewPage(nameof(tabPage01), mainPanel, panel01, buttonPanel);
+
+            // Configuration, update and result jobs.
+            groupBox01 = NewGroup(nameof(groupBox01), 0, 0);
+            valueBox18 = NewButton(groupBox01, nameof(valueBox18), OnBackupClick2);
+            valueBox19 = NewButton(groupBox01, nameof(valueBox19), OnStartClick3);
+            valueBox01 = NewButton(groupBox01, nameof(valueBox01), null);
+            valueBox02 = NewButton(groupBox01, nameof(valueBox02), null);
+            groupBox02 = NewGroup(nameof(groupBox02), 1, 0);
+            valueBox20 = NewButton(groupBox02, nameof(valueBox20), ClearFlagAndStart);
+            valueBox21 = NewButton(groupBox02, nameof(valueBox21), OnUpdateClicked);
+            valueBox03 = NewButton(groupBox02, nameof(valueBox03), null);
+            valueBox04 = NewButton(groupBox02, nameof(valueBox04), null);
+            groupBox03 = NewGroup(nameof(groupBox03), 2, 0);
+            StatusReporter = NewButton(groupBox03, nameof(StatusReporter), OnCheckClick);
+            valueBox10 = NewButton(groupBox03, nameof(valueBox10), null);
+            valueBox06 = NewButton(groupBox03, nameof(valueBox06), null);
+            groupBox06 = NewGroup(nameof(groupBox06), 3, 0);
+            valueBox15 = NewButton(groupBox06, nameof(valueBox15), OnBackupClick3);
+            valueBox07 = NewButton(groupBox06, nameof(valueBox07), null);
+            valueBox13 = NewButton(groupBox06, nameof(valueBox13), null);
+            tabPageOne = NewPage(nameof(tabPageOne), groupBox01, groupBox02, groupBox03, groupBox06);
+
+            groupBox08 = NewGroup(nameof(groupBox08), 0, 0);
+            okButton = NewButton(groupBox08, nameof(okButton), OnVerifyClick);
+            valueBox22 = NewButton(groupBox08, nameof(valueBox22), null);
+            valueBox23 = NewButton(groupBox08, nameof(valueBox23), null);
+            groupBox09 = NewGroup(nameof(groupBox09), 1, 0);
+            valueBox24 = NewButton(groupBox09, nameof(valueBox24), null);
+            valueBox25 = NewButton(groupBox09, nameof(valueBox25), null);
+            groupBox10 = NewGroup(nameof(groupBox10), 2, 0);
+            valueBox26 = NewButton(groupBox10, nameof(valueBox26), null);
+            valueBox27 = NewButton(groupBox10, nameof(valueBox27), null);
+            groupBox11 = NewGroup(nameof(groupBox11), 3, 0);
+            valueBox28 = NewButton(groupBox11, nameof(valueBox28), null);
+            tabPageTwo = NewPage(nameof(tabPageTwo), groupBox08, groupBox09, groupBox10, groupBox11);
+
+            groupBox12 = NewGroup(nameof(groupBox12), 0, 0);
+            valueBox29 = NewButton(groupBox12, nameof(valueBox29), null);
+            valueBox30 = NewButton(groupBox12, nameof(valueBox30), null);
+            groupBox13 = NewGroup(nameof(groupBox13), 1, 0);
+            valueBox31 = NewButton(groupBox13, nameof(valueBox31), null);
+            valueBox32 = NewButton(groupBox13, nameof(valueBox32), null);
+            valueBox33 = NewButton(groupBox13, nameof(valueBox33), null);
+            valueBox34 = NewButton(groupBox13, nameof(valueBox34), null);
+            valueBox35 = NewButton(groupBox13, nameof(valueBox35), null);
+            valueBox36 = NewButton(groupBox13, nameof(valueBox36), null);
+            groupBox14 = NewGroup(nameof(groupBox14), 2, 0);
+            valueBox37 = NewButton(groupBox14, nameof(valueBox37), null);
+            groupBox15 = NewGroup(nameof(groupBox15), 3, 0);
+            valueBox38 = NewButton(groupBox15, nameof(valueBox38), null);
+            tabPageThree = NewPage(nameof(tabPageThree), groupBox12, groupBox13, groupBox14, groupBox15);
+
+            // Settings: scheduler, options and the settings-category push.
+            settingsGroup = NewGroup(nameof(settingsGroup), 0, 0);
+            connectionConfig = NewButton(settingsGroup, nameof(connectionConfig), OnOpenSettings);
+            valueBox39 = NewButton(settingsGroup, nameof(valueBox39), null);
+            optionsGroup = NewGroup(nameof(optionsGroup), 1, 0);
+            optionOneCheck = new CheckBox { Name = nameof(optionOneCheck), Text = nameof(optionOneCheck), Location = new Point(10, 22), AutoSize = true };
+            optionTwoCheck = new CheckBox { Name = nameof(optionTwoCheck), Text = nameof(optionTwoCheck), Location = new Point(10, 48), AutoSize = true };
+            protocolCombo = new ComboBox { Name = nameof(protocolCombo), Location = new Point(10, 76), Width = 210 };
+            sheetSelector = new ComboBox { Name = nameof(sheetSelector), Location = new Point(10, 106), Width = 210 };
+            inputTextBox = new TextBox { Name = nameof(inputTextBox), Location = new Point(10, 136), Width = 210 };
+            runButton = new Button { Name = nameof(runButton), Text = nameof(runButton), Location = new Point(10, 166), Size = new Size(210, 34) };
+            runButton.Click += OnRunRequested;
+            optionsGroup.Controls.AddRange(new Control[] { optionOneCheck, optionTwoCheck, protocolCombo, sheetSelector, inputTextBox, runButton });
+            optionsGroup.Height = 212;
+            groupBox16 = NewGroup(nameof(groupBox16), 2, 0);
+            groupBox17 = NewGroup(nameof(groupBox17), 3, 0);
+            tabPageFour = NewPage(nameof(tabPageFour), settingsGroup, optionsGroup, groupBox16, groupBox17);
+
+            // Result text, folders and the filtered view.
+            textBox01 = new TextBox { Name = nameof(textBox01), Location = new Point(8, 8), Size = new Size(600, 60), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
+            textBox01.KeyPress += SuppressKeyPress;
+            textBox01.KeyDown += HandleKeyDownCopy;
+            checkBox01 = new CheckBox { Name = nameof(checkBox01), Text = nameof(checkBox01), Location = new Point(620, 8), AutoSize = true };
+            label03 = NewLabel(nameof(label03), 620, 40);
+            panel02 = new Panel { Name = nameof(panel02), Dock = DockStyle.Top, Height = 76 };
+            panel02.Controls.AddRange(new Control[] { textBox01, checkBox01, label03 });
+            label04 = NewLabel(nameof(label04), 8, 12);
+            outputFolderBox = new TextBox { Name = nameof(outputFolderBox), Location = new Point(100, 9), Width = 420, ReadOnly = true };
+            label05 = NewLabel(nameof(label05), 540, 12);
+            fY = new TextBox { Name = nameof(fY), Location = new Point(630, 9), Width = 420, ReadOnly = true };
+            panel03 = new Panel { Name = nameof(panel03), Dock = DockStyle.Top, Height = 40 };
+            panel03.Controls.AddRange(new Control[] { label04, outputFolderBox, label05, fY });
+            filteredGrid = new DataGridView { Name = nameof(filteredGrid), Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false };
+            tabPage02 = NewPage(nameof(tabPage02), filteredGrid, panel03, panel02);
+
+            mainTabs = new TabControl { Name = nameof(mainTabs), Dock = DockStyle.Fill };
+            mainTabs.TabPages.AddRange(new TabPage[] { tabPage01, tabPageOne, tabPageTwo, tabPageThree, tabPageFour, tabPage02 });
+
+            listBox01 = new ListBox { Name = nameof(listBox01), Dock = DockStyle.Bottom, Height = 110, HorizontalScrollbar = true };
+            splitter = new Splitter { Name = nameof(splitter), Dock = DockStyle.Bottom };
+            subtitleLabel = new Label { Name = nameof(subtitleLabel), Text = nameof(subtitleLabel), Dock = DockStyle.Bottom, Height = 22, TextAlign = ContentAlignment.MiddleLeft };
+            // Ctrl + left click here asks for the key that ends the usage-time trial.
+            subtitleLabel.MouseClick += HandleCtrlLeftClick;
+
+            pollTimer = new System.Windows.Forms.Timer(components) { Interval = 1000, Enabled = true };
+            pollTimer.Tick += OnTimerTick;
+            refreshTimer = new System.Windows.Forms.Timer(components);
+            GA = new System.Windows.Forms.Timer(components);
+            GA.Tick += OnPollTimerTick;
+            gridContextMenu = new ContextMenuStrip(components) { Name = nameof(gridContextMenu) };
+            contextMenu = new ContextMenuStrip(components) { Name = nameof(contextMenu) };
+            toolTip = new ToolTip(components);
+            hintToolTip = new ToolTip(components);
+
+            AutoScaleMode = AutoScaleMode.Font;
+            ClientSize = new Size(1280, 800);
+            Controls.Add(mainTabs);
+            Controls.Add(splitter);
+            Controls.Add(listBox01);
+            Controls.Add(subtitleLabel);
+            Controls.Add(toolStrip);
+            Controls.Add(fN);
+            MainMenuStrip = fN;
+            Name = nameof(MainForm4);
+            Text = Name;
+            StartPosition = FormStartPosition.CenterScreen;
+            Load += OnFormLoad;
+            FormClosing += OnFormClosing;
+            ResumeLayout(false);
+            PerformLayout();
+        }
+
+        private ThemedButton NewButton(GroupBox group, string name, EventHandler click)
+        {
+            ThemedButton button = new ThemedButton { Name = name, Text = name, Location = new Point(10, 22 + 40 * group.Controls.Count), Size = new Size(210, 34) };
+            if (click != null)
+            {
+                button.Click += click;
+            }
+            group.Controls.Add(button);
+            group.Height = 34 + 40 * group.Controls.Count;
+            return button;
+        }
+
+        private static GroupBox NewGroup(string name, int column, int row)
+        {
+            return new GroupBox { Name = name, Text = name, Location = new Point(10 + 240 * column, 10 + 190 * row), Size = new Size(230, 34) };
+        }
+
+        private static Label NewLabel(string name, int x, int y)
+        {
+            return new Label { Name = name, Text = name, Location = new Point(x, y), AutoSize = true };
+        }
+
+        private static TabPage NewPage(string name, params Control[] controls)
+        {
+            TabPage page = new TabPage { Name = name, Text = name, UseVisualStyleBackColor = true };
+            page.Controls.AddRange(controls);
+            return page;
         }
     }
 }

@@ -3,6 +3,7 @@ using MailFunction;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
+using SecurityLibrary;
 using OpcUaAndMqttConvertInformation;
 using System;
 using System.Collections;
@@ -707,6 +708,8 @@ namespace Records
 
 		[DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
 		private static extern int GetWindowTextLength(IntPtr hWnd);
+
+		private delegate bool WindowEnumProc(IntPtr hWnd, IntPtr lParam);
 
 		private FileJournal Recorder = new FileJournal();
 
@@ -1521,7 +1524,7 @@ namespace Records
 								sendSocket.Bind(bindPoints);//綁定socket
 
 								// The start tick is taken once per address and passed to
-								// RecieveProcessData with every reply received on it.
+								// ParseDiscoveryReply with every reply received on it.
 								int dwStartTime = Environment.TickCount;
 								Thread.Sleep(2);//掃描設備前的延遲處理
 
@@ -1539,7 +1542,7 @@ namespace Records
 										refresher.Owner = this;
 										// epSender starts as the local bind point and is
 										// overwritten with the replying device's address and port,
-										// which RecieveProcessData then receives.
+										// which ParseDiscoveryReply then receives.
 										sendSocket.ReceiveFrom(receiveBytes, ref epSender);// 接收设备返回的数据信息
 
 										// The buffer is zeroed after each reply, so trimming '\0'
@@ -1548,7 +1551,7 @@ namespace Records
 										// one. The reply is decoded as UTF-8.
 										string recStr = Encoding.UTF8.GetString(receiveBytes).Trim('\0').ToString();
 
-										refresher.Items = RecieveProcessData(recStr, epSender, dwStartTime);
+										refresher.Items = ParseDiscoveryReply(recStr, epSender, dwStartTime);
 
 										// Count throws if Items is null; that exception is caught
 										// below and ends listening on this address.

@@ -14,17 +14,6 @@ namespace Records
 {
     public partial class MainForm4 : Form
     {
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
-        private static extern bool EnumWindows(WindowEnumProc callback, IntPtr lParam);
-        [DllImport("user32.dll", EntryPoint = "IsWindowVisible")]
-        private static extern bool IsWindowVisible(IntPtr hWnd);
-        [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
-        [DllImport("user32.dll", EntryPoint = "GetWindow")]
-        private static extern IntPtr GetWindow(IntPtr hWnd, uint command);
-        [DllImport("user32.dll", EntryPoint = "GetWindowTextLength")]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
-
         /// <summary>
         /// Writes one row per device of every entry in the source file: the entry key, the device's
         /// LookupString440 field, and the max value and gain when the max file has the device key.

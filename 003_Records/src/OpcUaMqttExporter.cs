@@ -307,7 +307,7 @@ namespace Records
                 XmlElement ModuleNameEL = Doc.CreateElement(StringTable.ModuleName());
                 // The name is chosen in this order: the name from the serial settings first, then
                 // the TagItem's module name, then a default.
-                ModuleNameEL.InnerText = Command?.Avatar() ?? info.ModuleName() ?? StringTable.In();
+                ModuleNameEL.InnerText = Command?.Avatar ?? info.ModuleName() ?? StringTable.In();
             ModuleEL.AppendChild(ModuleNameEL);
 
                 XmlElement Mitsibushi_PLCEL = Mitsibushi_PLC(Doc, Pro_Verify, info.ComPort(), Command);

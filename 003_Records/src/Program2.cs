@@ -27,15 +27,15 @@ namespace Records
 				// including this one, so more than one means another copy is running.
 				if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length > 1)
 				{
-					DuplicateInstanceDialog fmdMessage = new DuplicateInstanceDialog();
-					fmdMessage.SetMessage(StringTable.LookupString2490());
-					fmdMessage.SetTitle(StringTable.LookupString23());
+					NoticeForm fmdMessage = new NoticeForm();
+					fmdMessage.Message = StringTable.LookupString2490();
+					fmdMessage.Title = StringTable.LookupString23();
 					fmdMessage.ShowDialog();
 					Process.GetCurrentProcess().Kill();
 					return;
 				}
 			}
-			Application.Run(new LauncherForm());
+			Application.Run(new MainForm4());
 			// After the form closes, this process kills itself if it is the only one left with
 			// this name.
 			if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length == 1)

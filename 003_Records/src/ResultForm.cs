@@ -302,9 +302,7 @@ namespace Records {
         }
 
         private void ShowMessage(string message, string detail) {
-            Shell.DuplicateInstanceDialog dialog = new Shell.DuplicateInstanceDialog();
-            dialog.SetMessage(message);
-            dialog.SetDetail(detail);
+            Shell.NoticeForm dialog = new Shell.NoticeForm { Message = message, Title = detail };
             dialog.ShowDialog(this);
         }
 
@@ -476,7 +474,7 @@ namespace Records {
             this.Controls.Add(this.warningLabel);
             this.Controls.Add(this.rightPanel);
             this.Controls.Add(this.loadingLabel);
-            Icon = (Icon)resources.GetObject(StringTable.LookupString58());
+            Icon = Shell.AppIcon.GetIcon();
             this.Name = StringTable.LookupString113();
             StartPosition = FormStartPosition.CenterScreen;
             this.Text = StringTable.LookupString114();

@@ -403,31 +403,31 @@ namespace Records
                 {
                   
                     DelimitedRow detail = new DelimitedRow();
-                    detail.set_Column01(sheetName);
-                    detail.set_Column02(rowIndex + 1);
-                    detail.set_Column03(this.GetValue(row, detailMap, StringTable.EM()));
-                    detail.set_Column04(this.GetValue(row, detailMap, StringTable.ES()));
-                    detail.set_Column05(this.GetValue(row, detailMap, StringTable.ew()));
-                    detail.set_Column06(this.GetValue(row, detailMap, StringTable.eX()));
-                    detail.set_Column07(this.GetValue(row, detailMap, StringTable.ex()));
-                    detail.set_Column08(this.GetValue(row, detailMap, StringTable.eY()));
-                    detail.set_Column09(this.GetValue(row, detailMap, StringTable.ey()));
-                    detail.set_Column10(this.GetValue(row, detailMap, StringTable.eZ()));
-                    detail.set_Column33(this.GetValue(row, detailMap, StringTable.FO()));
-                    detail.set_Column12(this.GetValue(row, detailMap, StringTable.FA()));
-                    detail.set_Column13(this.GetValue(row, detailMap, StringTable.Fa()));
-                    detail.set_Column14(this.GetValue(row, detailMap, StringTable.FB()));
-                    detail.set_Column15(this.GetValue(row, detailMap, StringTable.Fb()));
-                    detail.set_Column16(this.GetValue(row, detailMap, StringTable.FC()));
-                    detail.set_Column34(this.GetValue(row, detailMap, StringTable.Fm()));
-                    detail.set_Column35(this.GetValue(row, detailMap, StringTable.FN()));
-                    detail.set_Column36(this.GetValue(row, detailMap, StringTable.Fn()));
-                    detail.set_Column37(this.GetValue(row, detailMap, StringTable.eD()));
-                    detail.set_Column38(this.GetValue(row, detailMap, StringTable.Fo()));
-                    detail.set_Column39(this.GetValue(row, detailMap, StringTable.FP()));
-                    detail.set_Column40(this.GetValue(row, detailMap, StringTable.Fp()));
+                    detail.Column01 = sheetName;
+                    detail.Column02 = rowIndex + 1;
+                    detail.Column03 = this.GetValue(row, detailMap, StringTable.EM());
+                    detail.Column04 = this.GetValue(row, detailMap, StringTable.ES());
+                    detail.Column05 = this.GetValue(row, detailMap, StringTable.ew());
+                    detail.Column06 = this.GetValue(row, detailMap, StringTable.eX());
+                    detail.Column07 = this.GetValue(row, detailMap, StringTable.ex());
+                    detail.Column08 = this.GetValue(row, detailMap, StringTable.eY());
+                    detail.Column09 = this.GetValue(row, detailMap, StringTable.ey());
+                    detail.Column10 = this.GetValue(row, detailMap, StringTable.eZ());
+                    detail.Column33 = this.GetValue(row, detailMap, StringTable.FO());
+                    detail.Column12 = this.GetValue(row, detailMap, StringTable.FA());
+                    detail.Column13 = this.GetValue(row, detailMap, StringTable.Fa());
+                    detail.Column14 = this.GetValue(row, detailMap, StringTable.FB());
+                    detail.Column15 = this.GetValue(row, detailMap, StringTable.Fb());
+                    detail.Column16 = this.GetValue(row, detailMap, StringTable.FC());
+                    detail.Column34 = this.GetValue(row, detailMap, StringTable.Fm());
+                    detail.Column35 = this.GetValue(row, detailMap, StringTable.FN());
+                    detail.Column36 = this.GetValue(row, detailMap, StringTable.Fn());
+                    detail.Column37 = this.GetValue(row, detailMap, StringTable.eD());
+                    detail.Column38 = this.GetValue(row, detailMap, StringTable.Fo());
+                    detail.Column39 = this.GetValue(row, detailMap, StringTable.FP());
+                    detail.Column40 = this.GetValue(row, detailMap, StringTable.Fp());
 
-                    detail.set_Column41(this.GetValue(row, detailMap, StringTable.FQ()));
+                    detail.Column41 = this.GetValue(row, detailMap, StringTable.FQ());
                     rows.Add(detail);
                 }
             }
@@ -591,30 +591,30 @@ namespace Records
                 {
                  
                     DelimitedRow detail = new DelimitedRow();
-                    detail.set_Column01(sheetName);
-                    detail.set_Column02(rowIndex + 1);
-                    detail.set_Column03(this.GetValue(row, detailMap, StringTable.EM()));
-                    detail.set_Column04(this.GetValue(row, detailMap, StringTable.ES()));
-                    detail.set_Column05(this.GetValue(row, detailMap, StringTable.ew()));
-                    detail.set_Column06(this.GetValue(row, detailMap, StringTable.eX()));
-                    detail.set_Column07(this.GetValue(row, detailMap, StringTable.ex()));
-                    detail.set_Column08(this.GetValue(row, detailMap, StringTable.eY()));
-                    detail.set_Column09(this.GetValue(row, detailMap, StringTable.ey()));
-                    detail.set_Column10(this.GetValue(row, detailMap, StringTable.eZ()));
-                    detail.set_Column33(this.GetValue(row, detailMap, StringTable.FO()));
-                    detail.set_Column12(this.GetValue(row, detailMap, StringTable.FA()));
-                    detail.set_Column13(this.GetValue(row, detailMap, StringTable.Fa()));
-                    detail.set_Column14(this.GetValue(row, detailMap, StringTable.FB()));
-                    detail.set_Column15(this.GetValue(row, detailMap, StringTable.Fb()));
-                    detail.set_Column16(this.GetValue(row, detailMap, StringTable.FC()));
-                    detail.set_Column34(this.GetValue(row, detailMap, StringTable.Fm()));
-                    detail.set_Column35(this.GetValue(row, detailMap, StringTable.FN()));
-                    detail.set_Column36(this.GetValue(row, detailMap, StringTable.Fn()));
-                    detail.set_Column37(this.GetValue(row, detailMap, StringTable.eD()));
-                    detail.set_Column38(this.GetValue(row, detailMap, StringTable.Fo()));
-                    detail.set_Column39(this.GetValue(row, detailMap, StringTable.FP()));
-                    detail.set_Column40(this.GetValue(row, detailMap, StringTable.Fp()));
-                    detail.set_Column41(this.GetValue(row, detailMap, StringTable.FQ()));
+                    detail.Column01 = sheetName;
+                    detail.Column02 = rowIndex + 1;
+                    detail.Column03 = this.GetValue(row, detailMap, StringTable.EM());
+                    detail.Column04 = this.GetValue(row, detailMap, StringTable.ES());
+                    detail.Column05 = this.GetValue(row, detailMap, StringTable.ew());
+                    detail.Column06 = this.GetValue(row, detailMap, StringTable.eX());
+                    detail.Column07 = this.GetValue(row, detailMap, StringTable.ex());
+                    detail.Column08 = this.GetValue(row, detailMap, StringTable.eY());
+                    detail.Column09 = this.GetValue(row, detailMap, StringTable.ey());
+                    detail.Column10 = this.GetValue(row, detailMap, StringTable.eZ());
+                    detail.Column33 = this.GetValue(row, detailMap, StringTable.FO());
+                    detail.Column12 = this.GetValue(row, detailMap, StringTable.FA());
+                    detail.Column13 = this.GetValue(row, detailMap, StringTable.Fa());
+                    detail.Column14 = this.GetValue(row, detailMap, StringTable.FB());
+                    detail.Column15 = this.GetValue(row, detailMap, StringTable.Fb());
+                    detail.Column16 = this.GetValue(row, detailMap, StringTable.FC());
+                    detail.Column34 = this.GetValue(row, detailMap, StringTable.Fm());
+                    detail.Column35 = this.GetValue(row, detailMap, StringTable.FN());
+                    detail.Column36 = this.GetValue(row, detailMap, StringTable.Fn());
+                    detail.Column37 = this.GetValue(row, detailMap, StringTable.eD());
+                    detail.Column38 = this.GetValue(row, detailMap, StringTable.Fo());
+                    detail.Column39 = this.GetValue(row, detailMap, StringTable.FP());
+                    detail.Column40 = this.GetValue(row, detailMap, StringTable.Fp());
+                    detail.Column41 = this.GetValue(row, detailMap, StringTable.FQ());
                     rows.Add(detail);
                 }
             }
@@ -717,38 +717,38 @@ namespace Records
                 else
                 {
                     DelimitedRow detail = new DelimitedRow();
-                    detail.set_Column01(sheetName);
-                    detail.set_Column02(rowIndex + 1);
-                    detail.set_Column03(this.GetValue(row, detailMap, StringTable.EM()));
-                    detail.set_Column04(this.GetValue(row, detailMap, StringTable.ES()));
-                    detail.set_Column05(this.GetValue(row, detailMap, StringTable.ew()));
-                    detail.set_Column06(this.GetValue(row, detailMap, StringTable.eX()));
-                    detail.set_Column07(this.GetValue(row, detailMap, StringTable.ex()));
-                    detail.set_Column08(this.GetValue(row, detailMap, StringTable.eY()));
-                    detail.set_Column09(this.GetValue(row, detailMap, StringTable.ey()));
-                    detail.set_Column10(this.GetValue(row, detailMap, StringTable.eZ()));
-                    detail.set_Column11(this.GetValue(row, detailMap, StringTable.ez()));
-                    detail.set_Column12(this.GetValue(row, detailMap, StringTable.FA()));
-                    detail.set_Column13(this.GetValue(row, detailMap, StringTable.Fa()));
-                    detail.set_Column14(this.GetValue(row, detailMap, StringTable.FB()));
-                    detail.set_Column15(this.GetValue(row, detailMap, StringTable.Fb()));
-                    detail.set_Column16(this.GetValue(row, detailMap, StringTable.FC()));
-                    detail.set_Column17(this.GetValue(row, detailMap, StringTable.Fc()));
-                    detail.set_Column18(this.GetValue(row, detailMap, StringTable.FD()));
-                    detail.set_Column19(this.GetValue(row, detailMap, StringTable.Fd()));
-                    detail.set_Column20(this.GetValue(row, detailMap, StringTable.FE()));
-                    detail.set_Column21(this.GetValue(row, detailMap, StringTable.Fe()));
-                    detail.set_Column22(this.GetValue(row, detailMap, StringTable.FF()));
-                    detail.set_Column23(this.GetValue(row, detailMap, StringTable.Ff()));
-                    detail.set_Column24(this.GetValue(row, detailMap, StringTable.FG()));
-                    detail.set_Column25(this.GetValue(row, detailMap, StringTable.Fg()));
-                    detail.set_Column26(this.GetValue(row, detailMap, StringTable.FH()));
-                    detail.set_Column27(this.GetValue(row, detailMap, StringTable.Fh()));
-                    detail.set_Column28(this.GetValue(row, detailMap, StringTable.FI()));
-                    detail.set_Column29(this.GetValue(row, detailMap, StringTable.Fi()));
-                    detail.set_Column30(this.GetValue(row, detailMap, StringTable.FJ()));
-                    detail.set_Column31(this.GetValue(row, detailMap, StringTable.Fj()));
-                    detail.set_Column32(this.GetValue(row, detailMap, StringTable.FK()));
+                    detail.Column01 = sheetName;
+                    detail.Column02 = rowIndex + 1;
+                    detail.Column03 = this.GetValue(row, detailMap, StringTable.EM());
+                    detail.Column04 = this.GetValue(row, detailMap, StringTable.ES());
+                    detail.Column05 = this.GetValue(row, detailMap, StringTable.ew());
+                    detail.Column06 = this.GetValue(row, detailMap, StringTable.eX());
+                    detail.Column07 = this.GetValue(row, detailMap, StringTable.ex());
+                    detail.Column08 = this.GetValue(row, detailMap, StringTable.eY());
+                    detail.Column09 = this.GetValue(row, detailMap, StringTable.ey());
+                    detail.Column10 = this.GetValue(row, detailMap, StringTable.eZ());
+                    detail.Column11 = this.GetValue(row, detailMap, StringTable.ez());
+                    detail.Column12 = this.GetValue(row, detailMap, StringTable.FA());
+                    detail.Column13 = this.GetValue(row, detailMap, StringTable.Fa());
+                    detail.Column14 = this.GetValue(row, detailMap, StringTable.FB());
+                    detail.Column15 = this.GetValue(row, detailMap, StringTable.Fb());
+                    detail.Column16 = this.GetValue(row, detailMap, StringTable.FC());
+                    detail.Column17 = this.GetValue(row, detailMap, StringTable.Fc());
+                    detail.Column18 = this.GetValue(row, detailMap, StringTable.FD());
+                    detail.Column19 = this.GetValue(row, detailMap, StringTable.Fd());
+                    detail.Column20 = this.GetValue(row, detailMap, StringTable.FE());
+                    detail.Column21 = this.GetValue(row, detailMap, StringTable.Fe());
+                    detail.Column22 = this.GetValue(row, detailMap, StringTable.FF());
+                    detail.Column23 = this.GetValue(row, detailMap, StringTable.Ff());
+                    detail.Column24 = this.GetValue(row, detailMap, StringTable.FG());
+                    detail.Column25 = this.GetValue(row, detailMap, StringTable.Fg());
+                    detail.Column26 = this.GetValue(row, detailMap, StringTable.FH());
+                    detail.Column27 = this.GetValue(row, detailMap, StringTable.Fh());
+                    detail.Column28 = this.GetValue(row, detailMap, StringTable.FI());
+                    detail.Column29 = this.GetValue(row, detailMap, StringTable.Fi());
+                    detail.Column30 = this.GetValue(row, detailMap, StringTable.FJ());
+                    detail.Column31 = this.GetValue(row, detailMap, StringTable.Fj());
+                    detail.Column32 = this.GetValue(row, detailMap, StringTable.FK());
                     rows.Add(detail);
                 }
             }
@@ -896,38 +896,38 @@ namespace Records
                 {
 
                     DelimitedRow detail = new DelimitedRow();
-                    detail.set_Column01(sheetName);
-                    detail.set_Column02(rowIndex + 1);
-                    detail.set_Column03(this.GetValue(row, detailMap, StringTable.EM()));
-                    detail.set_Column04(this.GetValue(row, detailMap, StringTable.ES()));
-                    detail.set_Column05(this.GetValue(row, detailMap, StringTable.ew()));
-                    detail.set_Column06(this.GetValue(row, detailMap, StringTable.eX()));
-                    detail.set_Column07(this.GetValue(row, detailMap, StringTable.ex()));
-                    detail.set_Column08(this.GetValue(row, detailMap, StringTable.eY()));
-                    detail.set_Column09(this.GetValue(row, detailMap, StringTable.ey()));
-                    detail.set_Column10(this.GetValue(row, detailMap, StringTable.eZ()));
-                    detail.set_Column11(this.GetValue(row, detailMap, StringTable.ez()));
-                    detail.set_Column12(this.GetValue(row, detailMap, StringTable.FA()));
-                    detail.set_Column13(this.GetValue(row, detailMap, StringTable.Fa()));
-                    detail.set_Column14(this.GetValue(row, detailMap, StringTable.FB()));
-                    detail.set_Column15(this.GetValue(row, detailMap, StringTable.Fb()));
-                    detail.set_Column16(this.GetValue(row, detailMap, StringTable.FC()));
-                    detail.set_Column17(this.GetValue(row, detailMap, StringTable.Fc()));
-                    detail.set_Column18(this.GetValue(row, detailMap, StringTable.FD()));
-                    detail.set_Column19(this.GetValue(row, detailMap, StringTable.Fd()));
-                    detail.set_Column20(this.GetValue(row, detailMap, StringTable.FE()));
-                    detail.set_Column21(this.GetValue(row, detailMap, StringTable.Fe()));
-                    detail.set_Column22(this.GetValue(row, detailMap, StringTable.FF()));
-                    detail.set_Column23(this.GetValue(row, detailMap, StringTable.Ff()));
-                    detail.set_Column24(this.GetValue(row, detailMap, StringTable.FG()));
-                    detail.set_Column25(this.GetValue(row, detailMap, StringTable.Fg()));
-                    detail.set_Column26(this.GetValue(row, detailMap, StringTable.FH()));
-                    detail.set_Column27(this.GetValue(row, detailMap, StringTable.Fh()));
-                    detail.set_Column28(this.GetValue(row, detailMap, StringTable.FI()));
-                    detail.set_Column29(this.GetValue(row, detailMap, StringTable.Fi()));
-                    detail.set_Column30(this.GetValue(row, detailMap, StringTable.FJ()));
-                    detail.set_Column31(this.GetValue(row, detailMap, StringTable.Fj()));
-                    detail.set_Column32(this.GetValue(row, detailMap, StringTable.FK()));
+                    detail.Column01 = sheetName;
+                    detail.Column02 = rowIndex + 1;
+                    detail.Column03 = this.GetValue(row, detailMap, StringTable.EM());
+                    detail.Column04 = this.GetValue(row, detailMap, StringTable.ES());
+                    detail.Column05 = this.GetValue(row, detailMap, StringTable.ew());
+                    detail.Column06 = this.GetValue(row, detailMap, StringTable.eX());
+                    detail.Column07 = this.GetValue(row, detailMap, StringTable.ex());
+                    detail.Column08 = this.GetValue(row, detailMap, StringTable.eY());
+                    detail.Column09 = this.GetValue(row, detailMap, StringTable.ey());
+                    detail.Column10 = this.GetValue(row, detailMap, StringTable.eZ());
+                    detail.Column11 = this.GetValue(row, detailMap, StringTable.ez());
+                    detail.Column12 = this.GetValue(row, detailMap, StringTable.FA());
+                    detail.Column13 = this.GetValue(row, detailMap, StringTable.Fa());
+                    detail.Column14 = this.GetValue(row, detailMap, StringTable.FB());
+                    detail.Column15 = this.GetValue(row, detailMap, StringTable.Fb());
+                    detail.Column16 = this.GetValue(row, detailMap, StringTable.FC());
+                    detail.Column17 = this.GetValue(row, detailMap, StringTable.Fc());
+                    detail.Column18 = this.GetValue(row, detailMap, StringTable.FD());
+                    detail.Column19 = this.GetValue(row, detailMap, StringTable.Fd());
+                    detail.Column20 = this.GetValue(row, detailMap, StringTable.FE());
+                    detail.Column21 = this.GetValue(row, detailMap, StringTable.Fe());
+                    detail.Column22 = this.GetValue(row, detailMap, StringTable.FF());
+                    detail.Column23 = this.GetValue(row, detailMap, StringTable.Ff());
+                    detail.Column24 = this.GetValue(row, detailMap, StringTable.FG());
+                    detail.Column25 = this.GetValue(row, detailMap, StringTable.Fg());
+                    detail.Column26 = this.GetValue(row, detailMap, StringTable.FH());
+                    detail.Column27 = this.GetValue(row, detailMap, StringTable.Fh());
+                    detail.Column28 = this.GetValue(row, detailMap, StringTable.FI());
+                    detail.Column29 = this.GetValue(row, detailMap, StringTable.Fi());
+                    detail.Column30 = this.GetValue(row, detailMap, StringTable.FJ());
+                    detail.Column31 = this.GetValue(row, detailMap, StringTable.Fj());
+                    detail.Column32 = this.GetValue(row, detailMap, StringTable.FK());
                     rows.Add(detail);
                 }
             }
@@ -1023,7 +1023,7 @@ namespace Records
                 case CellType.Numeric:
                     if (NPOI.SS.UserModel.DateUtil.IsCellDateFormatted(cell))
                     {
-                        DateTime date = cell.DateCellValue;
+                        DateTime date = cell.DateCellValue.Value;
                         // Dates use DateTime.ToString(), so the text follows the current culture's
                         // format.
                         return date.ToString();

@@ -164,6 +164,12 @@ namespace Records
 			return (int)Math.Round(value * factor);
 		}
 
+		// Control.DeviceDpi (.NET Framework 4.7) is missing from Mono's WinForms, where the scale
+		// stays 1 (96 dpi).
+		private static readonly PropertyInfo deviceDpiProperty = typeof(Control).GetProperty(nameof(Control.DeviceDpi));
+
+		private static float DpiScale(Control control) => deviceDpiProperty != null ? (int)deviceDpiProperty.GetValue(control) / 96f : 1f;
+
 		public static Font GetCachedFont(FontFamily family, float size, FontStyle style)
 		{
 			string key = family.Name + StringTable.LookupString2564() + size.ToString() + StringTable.LookupString2564() + style.ToString();
@@ -423,7 +429,7 @@ namespace Records
 			TabControl tabControl = (TabControl)sender;
 			// Scale is taken from the control's own DPI rather than the caller's factor, because
 			// painting can happen after a DPI change.
-			float scale = tabControl.DeviceDpi / 96f;
+			float scale = DpiScale(tabControl);
 			Rectangle tabRect = tabControl.GetTabRect(e.Index);
 			bool selected = e.Index == tabControl.SelectedIndex;
 			using (SolidBrush background = new SolidBrush(selected ? WhiteBackground : TabInactive))
@@ -463,7 +469,7 @@ namespace Records
 		public static void SetGroupBoxIcon(GroupBox groupBox, string glyph)
 		{
 			groupBoxIcons.Remove(groupBox);
-			Image icon = RenderGlyphImage(glyph, ErrorOrange, Scale(16, groupBox.DeviceDpi / 96f));
+			Image icon = RenderGlyphImage(glyph, ErrorOrange, Scale(16, DpiScale(groupBox)));
 			if (icon != null)
 			{
 				groupBoxIcons.Add(groupBox, icon);
@@ -474,7 +480,7 @@ namespace Records
 		public static void PaintGroupBox(object sender, PaintEventArgs e)
 		{
 			GroupBox groupBox = (GroupBox)sender;
-			float scale = groupBox.DeviceDpi / 96f;
+			float scale = DpiScale(groupBox);
 			Graphics graphics = e.Graphics;
 			// A missing or transparent parent falls back to white. The whole client area is
 			// cleared first, so nothing the native control painted shows through.
@@ -585,8 +591,8 @@ namespace Records
 			ThemedButton themedButton = button as ThemedButton;
 			if (themedButton != null)
 			{
-				themedButton.CornerRadius = Scale(12, scale);
-				themedButton.BorderWidth = 0;
+				themedButton.BorderRadius = Scale(12, scale);
+				themedButton.BorderSize = 0;
 				themedButton.BorderColor = primary ? PrimaryBlueDark : AccentBorder;
 			}
 			button.FlatAppearance.BorderColor = primary ? PrimaryBlueDark : AccentBorder;
@@ -629,7 +635,7 @@ namespace Records
 			{
 				return;
 			}
-			int size = Scale(30, button.DeviceDpi / 96f);
+			int size = Scale(30, DpiScale(button));
 			Bitmap scaled = new Bitmap(size, size);
 			using (Graphics graphics = Graphics.FromImage(scaled))
 			{
@@ -643,7 +649,7 @@ namespace Records
 
 		public static void SetButtonIconFromName(Button button, string glyph)
 		{
-			Image icon = RenderGlyphImage(glyph, ErrorOrange, Scale(20, button.DeviceDpi / 96f));
+			Image icon = RenderGlyphImage(glyph, ErrorOrange, Scale(20, DpiScale(button)));
 			if (icon == null)
 			{
 				return;
@@ -701,7 +707,7 @@ namespace Records
 				{
 					return;
 				}
-				float scale = button.DeviceDpi / 96f;
+				float scale = DpiScale(button);
 				int sidePadding = Scale(8, scale);
 				int iconGap = Scale(6, scale);
 				int extraPadding = Scale(8, scale);
@@ -786,7 +792,7 @@ namespace Records
 		private static void PaintButton(object sender, PaintEventArgs e)
 		{
 			Button button = (Button)sender;
-			float scale = button.DeviceDpi / 96f;
+			float scale = DpiScale(button);
 			Graphics graphics = e.Graphics;
 			ThemedButton themedButton = button as ThemedButton;
 			Color parentBack = button.Parent != null ? button.Parent.BackColor : WhiteBackground;
@@ -818,9 +824,9 @@ namespace Records
 			// otherwise. When pressed, the face moves down by that depth and covers the shadow.
 			int depth = Scale(button.Height >= Scale(32, scale) ? 2 : 1, scale);
 			int pressOffset = pressed ? depth : 0;
-			// ThemedButton radii are halved with a minimum of 2. For example, a CornerRadius of 24
+			// ThemedButton radii are halved with a minimum of 2. For example, a BorderRadius of 24
 			// gives 12.
-			int radius = themedButton != null ? Math.Max(2, themedButton.CornerRadius / 2) : Scale(4, scale);
+			int radius = themedButton != null ? Math.Max(2, themedButton.BorderRadius / 2) : Scale(4, scale);
 			// Both rectangles shrink by depth, so the face keeps the same size whether it is
 			// raised or pressed.
 			Rectangle shadowRect = new Rectangle(1, 1 + depth, button.Width - 3, button.Height - 3 - depth);
@@ -1047,7 +1053,7 @@ namespace Records
 				return;
 			}
 			themedForms.Add(form, null);
-			float scale = form.DeviceDpi / 96f;
+			float scale = DpiScale(form);
 			// Layout is suspended while the whole tree is changed, then resumed with a full layout
 			// pass.
 			form.SuspendLayout();
@@ -1086,7 +1092,7 @@ namespace Records
 
 		private static void OnControlAdded(object sender, ControlEventArgs e)
 		{
-			ApplyControlTheme(e.Control, e.Control.DeviceDpi / 96f);
+			ApplyControlTheme(e.Control, DpiScale(e.Control));
 		}
 
 		private static void ApplyControlTheme(Control control, float scale)

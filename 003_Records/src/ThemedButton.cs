@@ -48,8 +48,8 @@ namespace Records
 			pevent.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
 			// Border Styling
-			int radius = this.CornerRadius;
-			int borderSize = this.BorderWidth;
+			int radius = this.BorderRadius;
+			int borderSize = this.BorderSize;
 
 			RectangleF outer = new RectangleF(0, 0, Width, Height);
 			RectangleF inner = new RectangleF(1, 1, Width - 0.8F, Height - 1);
@@ -105,7 +105,7 @@ namespace Records
 		}
 
 		/// <summary>
-		/// Clamps only on resize, not in the CornerRadius setter: height 40 with radius 60 becomes
+		/// Clamps only on resize, not in the BorderRadius setter: height 40 with radius 60 becomes
 		/// 40.
 		/// </summary>
 		private void RoundedButton_Resize(object sender, System.EventArgs e)
@@ -116,7 +116,7 @@ namespace Records
 		}
 
 		[Category("RoundedButton")]
-		public int BorderWidth
+		public int BorderSize
 		{
 			get
 			{
@@ -130,7 +130,7 @@ namespace Records
 		}
 
 		[Category("RoundedButton")]
-		public int CornerRadius
+		public int BorderRadius
 		{
 			get
 			{
@@ -158,10 +158,10 @@ namespace Records
 		}
 
 		/// <summary>
-		/// FillColor and TextColor are aliases for BackColor and ForeColor.
+		/// BackgroundColor and TextColor are aliases for BackColor and ForeColor.
 		/// </summary>
 		[Category("RoundedButton")]
-		public Color FillColor
+		public Color BackgroundColor
 		{
 			get
 			{

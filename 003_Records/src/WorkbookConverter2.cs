@@ -644,7 +644,7 @@ namespace Records
                 WriteHeaderRow(row, workbook, moduleHeaders);
                 int rowIndex = 1;
                 List<string> modules = exporter.SelectModuleNames(deviceFilePath);
-                rowIndex = exporter.WriteModuleRows(rowIndex, sheet, modules);
+                rowIndex = exporter.WritePortRows(rowIndex, sheet, modules);
                 // Leaves a gap after the module rows. For example, if the module rows end with
                 // rowIndex 4, the device header goes on row 6 and the task header on row 9.
                 rowIndex += 2;
@@ -861,7 +861,7 @@ namespace Records
                 WriteHeaderRow(row, workbook, moduleHeaders);
                 int rowIndex = 1;
                 List<string> modules = exporter.SelectModuleNames(deviceFilePath);
-                rowIndex = exporter.WriteModuleRows(rowIndex, sheet, modules);
+                rowIndex = exporter.WritePortRows(rowIndex, sheet, modules);
                 rowIndex += 2;
                 row = sheet.CreateRow(rowIndex);
                 WriteHeaderRow(row, workbook, compactPrimaryHeaders);
@@ -880,7 +880,7 @@ namespace Records
                 WriteHeaderRow(row, workbook, moduleHeaders);
                 int rowIndex = 1;
                 List<string> modules = exporter.SelectModuleNames(deviceFilePath);
-                rowIndex = exporter.WriteModuleRows(rowIndex, sheet, modules);
+                rowIndex = exporter.WritePortRows(rowIndex, sheet, modules);
                 rowIndex += 2;
                 row = sheet.CreateRow(rowIndex);
                 WriteHeaderRow(row, workbook, compactSecondaryHeaders);
@@ -1298,7 +1298,7 @@ namespace Records
                             // format, not as the underlying serial number.
                             if (DateUtil.IsCellDateFormatted(cell))
                             {
-                                return cell.DateCellValue.ToString(StringTable.LookupString2620());
+                                return cell.DateCellValue.Value.ToString(StringTable.LookupString2620());
                             }
 
                             double number = cell.NumericCellValue;

@@ -2,6 +2,7 @@ using App.Strings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Records;
+using SecurityLibrary;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -358,9 +359,7 @@ namespace Shell
         //錯誤訊息
         private void ErrorMessage(string title, string message)
         {
-            MessageDialog n = new MessageDialog();
-            n.A(title);
-            n.a(message);
+            NoticeForm n = new NoticeForm { Title = title, Message = message };
             n.ShowDialog(this);
         }
 
@@ -757,10 +756,10 @@ namespace Shell
             // sandUpButton
             // 
             this.sandUpButton.BackColor = System.Drawing.Color.Gainsboro;
-            this.sandUpButton.FillColor = System.Drawing.Color.Gainsboro;
+            this.sandUpButton.BackgroundColor = System.Drawing.Color.Gainsboro;
             this.sandUpButton.BorderColor = System.Drawing.Color.PaleVioletRed;
-            this.sandUpButton.CornerRadius = 15;
-            this.sandUpButton.BorderWidth = 0;
+            this.sandUpButton.BorderRadius = 15;
+            this.sandUpButton.BorderSize = 0;
             this.sandUpButton.FlatAppearance.BorderSize = 0;
             this.sandUpButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.sandUpButton.Font = new System.Drawing.Font(StringTable.LookupString21(), 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using App.Strings;
 using Records;
+using SecurityLibrary;
 
 namespace Shell
 {
@@ -213,10 +214,10 @@ namespace Shell
             singleLabel.TabIndex = 3;
             singleLabel.Text = "·";
             okButton.BackColor = Color.Gainsboro;
-            okButton.FillColor = Color.Gainsboro;
+            okButton.BackgroundColor = Color.Gainsboro;
             okButton.BorderColor = Color.PaleVioletRed;
-            okButton.CornerRadius = 15;
-            okButton.BorderWidth = 0;
+            okButton.BorderRadius = 15;
+            okButton.BorderSize = 0;
             okButton.FlatAppearance.BorderSize = 0;
             okButton.FlatStyle = FlatStyle.Flat;
             okButton.Font = new Font("Segoe UI", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 136);
@@ -240,7 +241,7 @@ namespace Shell
             Controls.Add(moreButton);
             Controls.Add(titleLabel);
             FormBorderStyle = FormBorderStyle.FixedSingle;
-            Icon = (Icon)resources.GetObject("$this.Icon");
+            Icon = ImageResources.LoadIcon13();
             MaximizeBox = false;
             MinimizeBox = false;
             Name = "MessageForm";

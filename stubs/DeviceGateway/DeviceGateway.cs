@@ -1,0 +1,187 @@
+// Stand-in for the network gateway that Records finds and drives (a device: no software of it can
+// be had). It answers the UDP discovery on port 1082 and the TCP command channel on
+// MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
+// waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
+// server of the machine, not through this. Run: mono DeviceGateway.exe (Enter ends it), or start
+// it in-process with new DeviceGateway().Start().
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using App.Strings;
+using Records;
+
+namespace Stubs
+{
+    public class DeviceGateway : IDisposable
+    {
+        public const int DiscoveryPort = 1082;
+
+        private readonly UdpClient discovery = new UdpClient(new IPEndPoint(IPAddress.Any, DiscoveryPort));
+
+        private readonly TcpListener commands = new TcpListener(IPAddress.Loopback, MainForm4.CommandPort);
+
+        // Job code -> ("ready", "done"), from the branches of DispatchCommand2 and
+        // DispatchStatusCommand.
+        private readonly Dictionary<string, string[]> replies = new Dictionary<string, string[]>
+        {
+            { StringTable.LookupString994(), new[] { StringTable.LookupString856(), StringTable.LookupString857() } },
+            { StringTable.LookupString995(), new[] { StringTable.LookupString858(), StringTable.LookupString859() } },
+            { StringTable.LookupString1048(), new[] { StringTable.LookupString860(), StringTable.LookupString861() } },
+            { StringTable.LookupString996(), new[] { StringTable.LookupString862(), StringTable.LookupString863() } },
+            { StringTable.LookupString357(), new[] { StringTable.LookupString361(), StringTable.LookupString362() } },
+            { StringTable.LookupString1002(), new[] { StringTable.LookupString864(), StringTable.LookupString865() } },
+            { StringTable.LookupString1003(), new[] { StringTable.LookupString866(), StringTable.LookupString867() } },
+            { StringTable.LookupString650(), new[] { StringTable.LookupString868(), StringTable.LookupString869() } },
+            { StringTable.LookupString884(), new[] { StringTable.LookupString871(), StringTable.LookupString872() } },
+            { StringTable.LookupString1004(), new[] { StringTable.LookupString873(), StringTable.LookupString874() } },
+            { StringTable.LookupString1005(), new[] { StringTable.LookupString876(), StringTable.LookupString877() } },
+            { StringTable.LookupString1078(), new[] { StringTable.LookupString878(), StringTable.LookupString879() } },
+            { StringTable.LookupString901(), new[] { StringTable.LookupString886(), StringTable.LookupString887() } },
+            { StringTable.LookupString997(), new[] { StringTable.LookupString888(), StringTable.LookupString889() } },
+            { StringTable.LookupString998(), new[] { StringTable.LookupString890(), StringTable.LookupString891() } },
+            { StringTable.LookupString999(), new[] { StringTable.LookupString892(), StringTable.LookupString893() } },
+            { StringTable.LookupString1000(), new[] { StringTable.LookupString894(), StringTable.LookupString895() } },
+            { StringTable.LookupString1001(), new[] { StringTable.LookupString896(), StringTable.LookupString897() } },
+            { StringTable.LookupString1053(), new[] { StringTable.LookupString898(), StringTable.LookupString899() } },
+        };
+
+        /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
+        public string Model = "GW-" + StringTable.LookupString388();
+
+        public void Start()
+        {
+            commands.Start();
+            new Thread(AnswerDiscovery) { IsBackground = true }.Start();
+            new Thread(AcceptCommands) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            discovery.Close();
+            commands.Stop();
+        }
+
+        private void AnswerDiscovery()
+        {
+            try
+            {
+                while (true)
+                {
+                    IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] request = discovery.Receive(ref sender);
+                    if (request.Length == 2 && request[0] == 0x0A && request[1] == 0x60)
+                    {
+                        // model $ name $ address $ MAC $ port $ mode $ version $ serial
+                        string reply = string.Join("$", Model, "gateway", "127.0.0.1", "00-00-00-00-00-01", "8000", "", "1.0", "0001");
+                        byte[] data = Encoding.UTF8.GetBytes(reply);
+                        discovery.Send(data, data.Length, sender);
+                    }
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        private void AcceptCommands()
+        {
+            try
+            {
+                while (true)
+                {
+                    Socket client = commands.AcceptSocket();
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
+        private void Serve(Socket client)
+        {
+            try
+            {
+                string request = Read(client, 10000);
+                string[] codes = null;
+                foreach (KeyValuePair<string, string[]> job in replies)
+                {
+                    if (request != null && request.Split(new[] { StringTable.LookupString71() }, StringSplitOptions.None)[0] == job.Key)
+                    {
+                        codes = job.Value;
+                    }
+                }
+                if (codes == null)
+                {
+                    // Unknown job: the device-side error of DispatchCommand2 ('0').
+                    Send(client, StringTable.LookupString875());
+                }
+                else
+                {
+                    // The "ready" code carries the model, which the J4 handshake and the report
+                    // handlers read as the argument.
+                    Send(client, codes[0] + StringTable.LookupString71() + Model);
+                    // The step ends when the PC has sent something and then stays quiet.
+                    if (Read(client, 120000) != null)
+                    {
+                        while (Read(client, 2000) != null)
+                        {
+                        }
+                    }
+                    Send(client, codes[1]);
+                }
+                // Wait for the PC to close.
+                Read(client, 10000);
+            }
+            catch (SocketException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            finally
+            {
+                client.Close();
+            }
+        }
+
+        private static string Read(Socket client, int timeout)
+        {
+            byte[] buffer = new byte[1024];
+            client.ReceiveTimeout = timeout;
+            try
+            {
+                int count = client.Receive(buffer);
+                return count > 0 ? Encoding.UTF8.GetString(buffer, 0, count) : null;
+            }
+            catch (SocketException)
+            {
+                return null;
+            }
+        }
+
+        private static void Send(Socket client, string text)
+        {
+            client.Send(Encoding.UTF8.GetBytes(text));
+        }
+
+        public static void Main()
+        {
+            using (DeviceGateway gateway = new DeviceGateway())
+            {
+                gateway.Start();
+                Console.WriteLine("Device gateway stand-in: UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
+                Console.ReadLine();
+            }
+        }
+    }
+}
