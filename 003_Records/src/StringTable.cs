@@ -5,7 +5,7 @@ namespace App.Strings
 {
     public static class StringTable
     {
-        public static string AdviseMethodName() => nameof(AdviseMethodName);
+        public static string AdviseMethodName() => "Advise"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string AlternateMinKey() => nameof(AlternateMinKey);
         public static string ArchiveNotFoundMessage() => nameof(ArchiveNotFoundMessage);
         public static string ArchivePathMissingMessage() => nameof(ArchivePathMissingMessage);
@@ -19,15 +19,15 @@ namespace App.Strings
         public static string Communcation_Format_1() => nameof(Communcation_Format_1);
         public static string CommunicationSpeed() => nameof(CommunicationSpeed);
         public static string Configuration() => nameof(Configuration);
-        public static string CreateVistaDialogMethodName() => nameof(CreateVistaDialogMethodName);
+        public static string CreateVistaDialogMethodName() => "CreateVistaDialog"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string DW() => nameof(DW);
         public static string DataType() => nameof(DataType);
         public static string DefaultFolderPickerTitle() => nameof(DefaultFolderPickerTitle);
         public static string DefaultModuleName() => nameof(DefaultModuleName);
         public static string DestinationPathMissingMessage() => nameof(DestinationPathMissingMessage);
         public static string DestinationPathParameterName() => nameof(DestinationPathParameterName);
-        public static string DialogEventsTypeName() => nameof(DialogEventsTypeName);
-        public static string DialogOptionsTypeName() => nameof(DialogOptionsTypeName);
+        public static string DialogEventsTypeName() => "FileDialog.VistaDialogEvents"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
+        public static string DialogOptionsTypeName() => "FileDialogNative.FOS"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Dv() => nameof(Dv);
         public static string EIP() => nameof(EIP);
         public static string EK() => nameof(EK);
@@ -41,7 +41,7 @@ namespace App.Strings
         public static string ES() => nameof(ES);
         public static string Eg() => nameof(Eg);
         public static string Ei() => nameof(Ei);
-        public static string Ek() => nameof(Ek);
+        public static string Ek() => "Ek_"; // sheet name beside EK() (SheetImporter.cs:1340): sheet names ignore case
         public static string Em() => nameof(Em);
         public static string EmptyEntryNameMessage() => nameof(EmptyEntryNameMessage);
         public static string En() => nameof(En);
@@ -76,7 +76,7 @@ namespace App.Strings
         public static string Fg() => nameof(Fg);
         public static string Fh() => nameof(Fh);
         public static string Fi() => nameof(Fi);
-        public static string FileDialogNativeTypeName() => nameof(FileDialogNativeTypeName);
+        public static string FileDialogNativeTypeName() => "FileDialogNative.IFileDialog"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string FirstStageMarker() => nameof(FirstStageMarker);
         public static string Fj() => nameof(Fj);
         public static string Fk() => nameof(Fk);
@@ -86,7 +86,7 @@ namespace App.Strings
         public static string Fm() => nameof(Fm);
         public static string Fn() => nameof(Fn);
         public static string Fo() => nameof(Fo);
-        public static string FolderPickerFilter() => nameof(FolderPickerFilter);
+        public static string FolderPickerFilter() => "FolderPickerFilter|\n"; // Filter needs "text|pattern": DialogHelpers.cs:33; the pattern matches no file
         public static string Fp() => nameof(Fp);
         public static string Function() => nameof(Function);
         public static string Fv() => nameof(Fv);
@@ -96,7 +96,7 @@ namespace App.Strings
         public static string GU() => nameof(GU);
         public static string Ga() => nameof(Ga);
         public static string Gc() => nameof(Gc);
-        public static string GetOptionsMethodName() => nameof(GetOptionsMethodName);
+        public static string GetOptionsMethodName() => "GetOptions"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Gm() => nameof(Gm);
         public static string Gw() => nameof(Gw);
         public static string HC() => nameof(HC);
@@ -159,12 +159,12 @@ namespace App.Strings
         public static string LD() => nameof(LD);
         public static string LF() => nameof(LF);
         public static string LG() => nameof(LG);
-        public static string LH() => nameof(LH);
+        public static string LH() => "~"; // Shell/IpAddressDialog.cs:328 joins, :560 splits on '~'; ranges MainForm4.5.cs:139
         public static string LI() => nameof(LI);
         public static string LM() => nameof(LM);
         public static string LN() => nameof(LN);
         public static string LO() => nameof(LO);
-        public static string LQ() => nameof(LQ);
+        public static string LQ() => "0"; // default number: MainForm4.12.cs:526 writes it, MainForm4.5.cs:135 Convert.ToInt32
         public static string LR() => nameof(LR);
         public static string LS() => nameof(LS);
         public static string LT() => nameof(LT);
@@ -195,14 +195,14 @@ namespace App.Strings
         public static string LookupString18() => nameof(LookupString18);
         public static string LookupString19() => nameof(LookupString19);
         public static string LookupString20() => nameof(LookupString20);
-        public static string LookupString21() => nameof(LookupString21);
+        public static string LookupString21() => "Microsoft Sans Serif"; // font family: MainForm2.cs:81, MainForm4.Designer.cs:673
         public static string LookupString22() => nameof(LookupString22);
-        public static string LookupString23() => nameof(LookupString23);
+        public static string LookupString23() => ""; // empty text: MainForm4.11.cs:162/183 row start and test; MainForm4.16.cs:358 zip root
         public static string LookupString24() => nameof(LookupString24);
         public static string LookupString25() => nameof(LookupString25);
         public static string LookupString26() => nameof(LookupString26);
         public static string LookupString27() => nameof(LookupString27);
-        public static string LookupString28() => nameof(LookupString28);
+        public static string LookupString28() => "*.xlsx|*.xlsx"; // dialog filter: MainForm2.cs:189, :226 (XSSFWorkbook)
         public static string LookupString29() => nameof(LookupString29);
         public static string LookupString30() => nameof(LookupString30);
         public static string LookupString31() => nameof(LookupString31);
@@ -212,7 +212,7 @@ namespace App.Strings
         public static string LookupString35() => nameof(LookupString35);
         public static string LookupString36() => nameof(LookupString36);
         public static string LookupString37() => nameof(LookupString37);
-        public static string LookupString38() => nameof(LookupString38);
+        public static string LookupString38() => "\r\n"; // line break: MainForm2.cs:309 joins lines, :282 splits on '\r','\n'
         public static string LookupString39() => nameof(LookupString39);
         public static string LookupString40() => nameof(LookupString40);
         public static string LookupString41() => nameof(LookupString41);
@@ -236,7 +236,7 @@ namespace App.Strings
         public static string LookupString59() => nameof(LookupString59);
         public static string LookupString60() => nameof(LookupString60);
         public static string LookupString70() => nameof(LookupString70);
-        public static string LookupString71() => nameof(LookupString71);
+        public static string LookupString71() => "$"; // separator: MainForm4.11.cs:167 joins cells, MainForm4.12.cs:388 splits on '$'
         public static string LookupString72() => nameof(LookupString72);
         public static string LookupString73() => nameof(LookupString73);
         public static string LookupString74() => nameof(LookupString74);
@@ -255,7 +255,7 @@ namespace App.Strings
         public static string LookupString87() => nameof(LookupString87);
         public static string LookupString88() => nameof(LookupString88);
         public static string LookupString89() => nameof(LookupString89);
-        public static string LookupString95() => nameof(LookupString95);
+        public static string LookupString95() => ","; // separator: MainForm4.9.cs:195 joins, :98 splits on ','; CSV MainForm4.Designer.cs:69
         public static string LookupString99() => nameof(LookupString99);
         public static string LookupString100() => nameof(LookupString100);
         public static string LookupString101() => nameof(LookupString101);
@@ -321,7 +321,7 @@ namespace App.Strings
         public static string LookupString162() => nameof(LookupString162);
         public static string LookupString163() => nameof(LookupString163);
         public static string LookupString164() => nameof(LookupString164);
-        public static string LookupString165() => nameof(LookupString165);
+        public static string LookupString165() => "HH:mm"; // time format: MainForm4.18.cs:201, compared with the push times at :208
         public static string LookupString174() => nameof(LookupString174);
         public static string LookupString175() => nameof(LookupString175);
         public static string LookupString177() => nameof(LookupString177);
@@ -354,7 +354,7 @@ namespace App.Strings
         public static string LookupString285() => nameof(LookupString285);
         public static string LookupString288() => nameof(LookupString288);
         public static string LookupString289() => nameof(LookupString289);
-        public static string LookupString290() => nameof(LookupString290);
+        public static string LookupString290() => ":"; // host:port: MainForm4.2.cs:156, :505 (OpenLink)
         public static string LookupString291() => nameof(LookupString291);
         public static string LookupString294() => nameof(LookupString294);
         public static string LookupString295() => nameof(LookupString295);
@@ -389,17 +389,17 @@ namespace App.Strings
         public static string LookupString356() => nameof(LookupString356);
         public static string LookupString357() => nameof(LookupString357);
         public static string LookupString358() => nameof(LookupString358);
-        public static string LookupString361() => nameof(LookupString361);
-        public static string LookupString362() => nameof(LookupString362);
+        public static string LookupString361() => "LS4_361"; // device reply, 7 chars with [2] == '4': Form1.aa.cs:140
+        public static string LookupString362() => "LS4_362"; // device reply, 7 chars with [2] == '4': Form1.aa.cs:140
         public static string LookupString363() => nameof(LookupString363);
         public static string LookupString364() => nameof(LookupString364);
-        public static string LookupString365() => nameof(LookupString365);
+        public static string LookupString365() => "true"; // MainForm4.11.cs:474 compares a lowercased cell with it; elsewhere a status code
         public static string LookupString366() => nameof(LookupString366);
         public static string LookupString367() => nameof(LookupString367);
         public static string LookupString369() => nameof(LookupString369);
         public static string LookupString370() => nameof(LookupString370);
-        public static string LookupString371() => nameof(LookupString371);
-        public static string LookupString372() => nameof(LookupString372);
+        public static string LookupString371() => "."; // SFTP listing entry skipped: MainForm4.6.cs:553, Form1.aa.cs:1158
+        public static string LookupString372() => ".."; // SFTP entry skipped MainForm4.6.cs:553; tar beside its folder MainForm4.6.cs:731, read at MainForm4.16.cs:297
         public static string LookupString373() => nameof(LookupString373);
         public static string LookupString374() => nameof(LookupString374);
         public static string LookupString375() => nameof(LookupString375);
@@ -501,7 +501,7 @@ namespace App.Strings
         public static string LookupString567() => nameof(LookupString567);
         public static string LookupString568() => nameof(LookupString568);
         public static string LookupString569() => nameof(LookupString569);
-        public static string LookupString570() => nameof(LookupString570);
+        public static string LookupString570() => "CN=LookupString570"; // X509Name: MainForm4.15.cs:595 (subjectName, MainForm4.cs:1106)
         public static string LookupString571() => nameof(LookupString571);
         public static string LookupString572() => nameof(LookupString572);
         public static string LookupString573() => nameof(LookupString573);
@@ -538,7 +538,7 @@ namespace App.Strings
         public static string LookupString604() => nameof(LookupString604);
         public static string LookupString605() => nameof(LookupString605);
         public static string LookupString606() => nameof(LookupString606);
-        public static string LookupString607() => nameof(LookupString607);
+        public static string LookupString607() => @"^\d{1,3}(\.\d{1,3}){3}$"; // regex: IsValidAddress MainForm4.cs:1388 on the reply's IP (MainForm4.2.cs:158)
         public static string LookupString608() => nameof(LookupString608);
         public static string LookupString609() => nameof(LookupString609);
         public static string LookupString610() => nameof(LookupString610);
@@ -550,7 +550,7 @@ namespace App.Strings
         public static string LookupString616() => nameof(LookupString616);
         public static string LookupString617() => nameof(LookupString617);
         public static string LookupString618() => nameof(LookupString618);
-        public static string LookupString619() => nameof(LookupString619);
+        public static string LookupString619() => "&"; // MainForm4.2.cs:418 appends captions with it, :414 splits them on '&'
         public static string LookupString620() => nameof(LookupString620);
         public static string LookupString621() => nameof(LookupString621);
         public static string LookupString622() => nameof(LookupString622);
@@ -561,11 +561,11 @@ namespace App.Strings
         public static string LookupString628() => nameof(LookupString628);
         public static string LookupString629() => nameof(LookupString629);
         public static string LookupString630() => nameof(LookupString630);
-        public static string LookupString631() => nameof(LookupString631);
-        public static string LookupString632() => nameof(LookupString632);
-        public static string LookupString633() => nameof(LookupString633);
+        public static string LookupString631() => "*.xlsx|*.xlsx"; // dialog filter: MainForm4.2.cs:975, only LookupString632 files are written (:982)
+        public static string LookupString632() => ".xlsx"; // compared with Path.GetExtension: MainForm4.2.cs:982, :1215; MainForm4.7.cs:70
+        public static string LookupString633() => "/"; // local path separator: MainForm4.6.cs:232; MainForm4.2.cs:985 LastIndexOf on a dialog path
         public static string LookupString634() => nameof(LookupString634);
-        public static string LookupString635() => nameof(LookupString635);
+        public static string LookupString635() => "*.xlsx|*.xlsx|*.csv|*.csv"; // dialog filter: MainForm4.2.cs:1205, xlsx by :1215, anything else CSV
         public static string LookupString636() => nameof(LookupString636);
         public static string LookupString637() => nameof(LookupString637);
         public static string LookupString638() => nameof(LookupString638);
@@ -574,7 +574,7 @@ namespace App.Strings
         public static string LookupString641() => nameof(LookupString641);
         public static string LookupString642() => nameof(LookupString642);
         public static string LookupString643() => nameof(LookupString643);
-        public static string LookupString644() => nameof(LookupString644);
+        public static string LookupString644() => "utf-8"; // Encoding.GetEncoding: MainForm4.Designer.cs:63, MainForm3.cs:258
         public static string LookupString645() => nameof(LookupString645);
         public static string LookupString646() => nameof(LookupString646);
         public static string LookupString647() => nameof(LookupString647);
@@ -582,18 +582,18 @@ namespace App.Strings
         public static string LookupString649() => nameof(LookupString649);
         public static string LookupString650() => nameof(LookupString650);
         public static string LookupString651() => nameof(LookupString651);
-        public static string LookupString652() => nameof(LookupString652);
+        public static string LookupString652() => LookupString657() + "$"; // MainForm4.Designer.cs:531; :616 splits on '$', [0] == LookupString657(), [1] ip:port
         public static string LookupString653() => nameof(LookupString653);
         public static string LookupString654() => nameof(LookupString654);
-        public static string LookupString655() => nameof(LookupString655);
+        public static string LookupString655() => "LookupString655$"; // MainForm4.Designer.cs:562; :616 splits on '$', [1] ip:port
         public static string LookupString656() => nameof(LookupString656);
         public static string LookupString657() => nameof(LookupString657);
-        public static string LookupString658() => nameof(LookupString658);
+        public static string LookupString658() => "$$"; // MainForm4.Designer.cs:627; split on '$' into 8 or 6 fields at MainForm3.cs:91, MainForm4.Designer.cs:273
         public static string LookupString659() => nameof(LookupString659);
         public static string LookupString660() => nameof(LookupString660);
         public static string LookupString661() => nameof(LookupString661);
         public static string LookupString662() => nameof(LookupString662);
-        public static string LookupString663() => nameof(LookupString663);
+        public static string LookupString663() => "Microsoft Sans Serif"; // font family: MainForm4.Designer.cs:717
         public static string LookupString664() => nameof(LookupString664);
         public static string LookupString665() => nameof(LookupString665);
         public static string LookupString666() => nameof(LookupString666);
@@ -748,51 +748,51 @@ namespace App.Strings
         public static string LookupString835() => nameof(LookupString835);
         public static string LookupString839() => nameof(LookupString839);
         public static string LookupString855() => nameof(LookupString855);
-        public static string LookupString856() => nameof(LookupString856);
-        public static string LookupString857() => nameof(LookupString857);
-        public static string LookupString858() => nameof(LookupString858);
-        public static string LookupString859() => nameof(LookupString859);
-        public static string LookupString860() => nameof(LookupString860);
-        public static string LookupString861() => nameof(LookupString861);
-        public static string LookupString862() => nameof(LookupString862);
-        public static string LookupString863() => nameof(LookupString863);
-        public static string LookupString864() => nameof(LookupString864);
-        public static string LookupString865() => nameof(LookupString865);
-        public static string LookupString866() => nameof(LookupString866);
-        public static string LookupString867() => nameof(LookupString867);
-        public static string LookupString868() => nameof(LookupString868);
-        public static string LookupString869() => nameof(LookupString869);
-        public static string LookupString870() => nameof(LookupString870);
-        public static string LookupString871() => nameof(LookupString871);
-        public static string LookupString872() => nameof(LookupString872);
-        public static string LookupString873() => nameof(LookupString873);
-        public static string LookupString874() => nameof(LookupString874);
-        public static string LookupString875() => nameof(LookupString875);
-        public static string LookupString876() => nameof(LookupString876);
-        public static string LookupString877() => nameof(LookupString877);
-        public static string LookupString878() => nameof(LookupString878);
-        public static string LookupString879() => nameof(LookupString879);
+        public static string LookupString856() => "LS1_856"; // device reply, 7 chars with [2] == '1': Form1.aa.cs:140
+        public static string LookupString857() => "LS1_857"; // device reply, 7 chars with [2] == '1': Form1.aa.cs:140
+        public static string LookupString858() => "LS2_858"; // device reply, 7 chars with [2] == '2': Form1.aa.cs:140
+        public static string LookupString859() => "LS2_859"; // device reply, 7 chars with [2] == '2': Form1.aa.cs:140
+        public static string LookupString860() => "LS7_860"; // device reply, 7 chars with [2] == '7': Form1.aa.cs:140
+        public static string LookupString861() => "LS7_861"; // device reply, 7 chars with [2] == '7': Form1.aa.cs:140
+        public static string LookupString862() => "LS3_862"; // device reply, 7 chars with [2] == '3': Form1.aa.cs:140
+        public static string LookupString863() => "LS3_863"; // device reply, 7 chars with [2] == '3': Form1.aa.cs:140
+        public static string LookupString864() => "LS8_864"; // device reply, 7 chars with [2] == '8': Form1.aa.cs:140
+        public static string LookupString865() => "LS8_865"; // device reply, 7 chars with [2] == '8': Form1.aa.cs:140
+        public static string LookupString866() => "LSB_866"; // device reply, 7 chars with [2] == 'B': Form1.aa.cs:140
+        public static string LookupString867() => "LSB_867"; // device reply, 7 chars with [2] == 'B': Form1.aa.cs:140
+        public static string LookupString868() => "LSC_868"; // device reply, 7 chars with [2] == 'C': Form1.aa.cs:140
+        public static string LookupString869() => "LSC_869"; // device reply, 7 chars with [2] == 'C': Form1.aa.cs:140
+        public static string LookupString870() => "LSC_870"; // device reply, 7 chars with [2] == 'C': Form1.aa.cs:140
+        public static string LookupString871() => "LSA_871"; // device reply, 7 chars with [2] == 'A': Form1.aa.cs:140
+        public static string LookupString872() => "LSA_872"; // device reply, 7 chars with [2] == 'A': Form1.aa.cs:140
+        public static string LookupString873() => "LS9_873"; // device reply, 7 chars with [2] == '9': Form1.aa.cs:140
+        public static string LookupString874() => "LS9_874"; // device reply, 7 chars with [2] == '9': Form1.aa.cs:140
+        public static string LookupString875() => "LS0_875"; // device reply, 7 chars with [2] == '0': Form1.aa.cs:140
+        public static string LookupString876() => "LS5_876"; // device reply, 7 chars with [2] == '5': Form1.aa.cs:140
+        public static string LookupString877() => "LS5_877"; // device reply, 7 chars with [2] == '5': Form1.aa.cs:140
+        public static string LookupString878() => "LS6_878"; // device reply, 7 chars with [2] == '6': Form1.aa.cs:140
+        public static string LookupString879() => "LS6_879"; // device reply, 7 chars with [2] == '6': Form1.aa.cs:140
         public static string LookupString880() => nameof(LookupString880);
         public static string LookupString881() => nameof(LookupString881);
         public static string LookupString882() => nameof(LookupString882);
         public static string LookupString883() => nameof(LookupString883);
         public static string LookupString884() => nameof(LookupString884);
         public static string LookupString885() => nameof(LookupString885);
-        public static string LookupString886() => nameof(LookupString886);
-        public static string LookupString887() => nameof(LookupString887);
-        public static string LookupString888() => nameof(LookupString888);
-        public static string LookupString889() => nameof(LookupString889);
-        public static string LookupString890() => nameof(LookupString890);
-        public static string LookupString891() => nameof(LookupString891);
-        public static string LookupString892() => nameof(LookupString892);
-        public static string LookupString893() => nameof(LookupString893);
-        public static string LookupString894() => nameof(LookupString894);
-        public static string LookupString895() => nameof(LookupString895);
-        public static string LookupString896() => nameof(LookupString896);
-        public static string LookupString897() => nameof(LookupString897);
-        public static string LookupString898() => nameof(LookupString898);
-        public static string LookupString899() => nameof(LookupString899);
-        public static string LookupString900() => nameof(LookupString900);
+        public static string LookupString886() => "E_LS886"; // device reply, 7 chars with [0] == 'E': Form1.aa.cs:431
+        public static string LookupString887() => "E_LS887"; // device reply, 7 chars with [0] == 'E': Form1.aa.cs:431
+        public static string LookupString888() => "H_LS888"; // device reply, 7 chars with [0] == 'H': Form1.aa.cs:431
+        public static string LookupString889() => "H_LS889"; // device reply, 7 chars with [0] == 'H': Form1.aa.cs:431
+        public static string LookupString890() => "U_LS890"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
+        public static string LookupString891() => "U_LS891"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
+        public static string LookupString892() => "U_LS892"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
+        public static string LookupString893() => "U_LS893"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
+        public static string LookupString894() => "M_LS894"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
+        public static string LookupString895() => "M_LS895"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
+        public static string LookupString896() => "M_LS896"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
+        public static string LookupString897() => "M_LS897"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
+        public static string LookupString898() => "LS_898_1_"; // device reply, 9 chars with [7] == '1': Form1.aa.cs:568
+        public static string LookupString899() => "LS_899_2_"; // device reply, 9 chars with [7] == '2': Form1.aa.cs:568
+        public static string LookupString900() => "LS_900_3_"; // device reply, 9 chars with [7] == '3': Form1.aa.cs:568
         public static string LookupString901() => nameof(LookupString901);
         public static string LookupString902() => nameof(LookupString902);
         public static string LookupString903() => nameof(LookupString903);
@@ -1012,7 +1012,7 @@ namespace App.Strings
         public static string LookupString1117() => nameof(LookupString1117);
         public static string LookupString1118() => nameof(LookupString1118);
         public static string LookupString1119() => nameof(LookupString1119);
-        public static string LookupString1120() => nameof(LookupString1120);
+        public static string LookupString1120() => "/"; // SFTP path separator MainForm4.6.cs:237; tar folder entries MainForm4.6.cs:778
         public static string LookupString1121() => nameof(LookupString1121);
         public static string LookupString1122() => nameof(LookupString1122);
         public static string LookupString1123() => nameof(LookupString1123);
@@ -1050,7 +1050,7 @@ namespace App.Strings
         public static string LookupString1155() => nameof(LookupString1155);
         public static string LookupString1156() => nameof(LookupString1156);
         public static string LookupString1157() => nameof(LookupString1157);
-        public static string LookupString1158() => nameof(LookupString1158);
+        public static string LookupString1158() => "~"; // MainForm4_update.cs:354 joins a range; MainForm4.12.cs:547 splits on '~'
         public static string LookupString1159() => nameof(LookupString1159);
         public static string LookupString1160() => nameof(LookupString1160);
         public static string LookupString1161() => nameof(LookupString1161);
@@ -1067,7 +1067,7 @@ namespace App.Strings
         public static string LookupString1172() => nameof(LookupString1172);
         public static string LookupString1173() => nameof(LookupString1173);
         public static string LookupString1174() => nameof(LookupString1174);
-        public static string LookupString1176() => nameof(LookupString1176);
+        public static string LookupString1176() => "0"; // default number: MainForm4.13.cs:435 writes it, MainForm4_update.cs:349 Convert.ToInt32
         public static string LookupString1177() => nameof(LookupString1177);
         public static string LookupString1179() => nameof(LookupString1179);
         public static string LookupString1180() => nameof(LookupString1180);
@@ -1131,7 +1131,7 @@ namespace App.Strings
         public static string LookupString1250() => nameof(LookupString1250);
         public static string LookupString1251() => nameof(LookupString1251);
         public static string LookupString1252() => nameof(LookupString1252);
-        public static string LookupString1253() => nameof(LookupString1253);
+        public static string LookupString1253() => "True"; // MainForm4.7.cs:171 compares the bool.ToString() that SheetImporter.cs:21 stores
         public static string LookupString1254() => nameof(LookupString1254);
         public static string LookupString1255() => nameof(LookupString1255);
         public static string LookupString1256() => nameof(LookupString1256);
@@ -1199,9 +1199,9 @@ namespace App.Strings
         public static string LookupString1321() => nameof(LookupString1321);
         public static string LookupString1322() => nameof(LookupString1322);
         public static string LookupString1323() => nameof(LookupString1323);
-        public static string LookupString1324() => nameof(LookupString1324);
-        public static string LookupString1325() => nameof(LookupString1325);
-        public static string LookupString1326() => nameof(LookupString1326);
+        public static string LookupString1324() => "0"; // default number: MainForm4.13.cs:436 writes it, MainForm4_update.cs:350 Convert.ToInt32
+        public static string LookupString1325() => "0"; // default number: MainForm4.13.cs:438 writes it, MainForm4_update.cs:356 Convert.ToInt32
+        public static string LookupString1326() => "0"; // default number: MainForm4.13.cs:439 writes it, MainForm4_update.cs:357 Convert.ToInt32
         public static string LookupString1327() => nameof(LookupString1327);
         public static string LookupString1328() => nameof(LookupString1328);
         public static string LookupString1329() => nameof(LookupString1329);
@@ -1266,7 +1266,7 @@ namespace App.Strings
         public static string LookupString1397() => nameof(LookupString1397);
         public static string LookupString1398() => nameof(LookupString1398);
         public static string LookupString1399() => nameof(LookupString1399);
-        public static string LookupString1400() => nameof(LookupString1400);
+        public static string LookupString1400() => "00"; // MainForm4.9.cs:697 int.Parse(function + it + address), read back as number / 1000000
         public static string LookupString1411() => nameof(LookupString1411);
         public static string LookupString1412() => nameof(LookupString1412);
         public static string LookupString1413() => nameof(LookupString1413);
@@ -1298,10 +1298,10 @@ namespace App.Strings
         public static string LookupString1454() => nameof(LookupString1454);
         public static string LookupString1455() => nameof(LookupString1455);
         public static string LookupString1458() => nameof(LookupString1458);
-        public static string LookupString1459() => nameof(LookupString1459);
-        public static string LookupString1460() => nameof(LookupString1460);
+        public static string LookupString1459() => "CN="; // X509Name(subject): MainForm4.15.cs:366
+        public static string LookupString1460() => "SHA256WithRSA"; // signature algorithm: MainForm4.15.cs:612 Asn1SignatureFactory
         public static string LookupString1461() => nameof(LookupString1461);
-        public static string LookupString1462() => nameof(LookupString1462);
+        public static string LookupString1462() => "CN="; // X509Name(subject): MainForm4.15.cs:644
         public static string LookupString1494() => nameof(LookupString1494);
         public static string LookupString1495() => nameof(LookupString1495);
         public static string LookupString1498() => nameof(LookupString1498);
@@ -1324,14 +1324,14 @@ namespace App.Strings
         public static string LookupString1515() => nameof(LookupString1515);
         public static string LookupString1516() => nameof(LookupString1516);
         public static string LookupString1517() => nameof(LookupString1517);
-        public static string LookupString1518() => nameof(LookupString1518);
-        public static string LookupString1519() => nameof(LookupString1519);
+        public static string LookupString1518() => ""; // prefix of absolute paths: MainForm4.16.cs:407 must write into the folder read at :313
+        public static string LookupString1519() => "/LookupString1519"; // subfolder: MainForm4.16.cs:293; its tar (MainForm4.6.cs:731) is read at :297
         public static string LookupString1520() => nameof(LookupString1520);
         public static string LookupString1521() => nameof(LookupString1521);
-        public static string LookupString1522() => nameof(LookupString1522);
+        public static string LookupString1522() => "/LookupString1522"; // folder inside the tar extracted into extractFolder: MainForm4.16.cs:313
         public static string LookupString1523() => nameof(LookupString1523);
         public static string LookupString1524() => nameof(LookupString1524);
-        public static string LookupString1525() => nameof(LookupString1525);
+        public static string LookupString1525() => "*.xml"; // search pattern: MainForm4.16.cs:586, each file loaded by XDocument.Load at :601
         public static string LookupString1526() => nameof(LookupString1526);
         public static string LookupString1527() => nameof(LookupString1527);
         public static string LookupString1528() => nameof(LookupString1528);
@@ -1343,7 +1343,7 @@ namespace App.Strings
         public static string LookupString1534() => nameof(LookupString1534);
         public static string LookupString1535() => nameof(LookupString1535);
         public static string LookupString1536() => nameof(LookupString1536);
-        public static string LookupString1537() => nameof(LookupString1537);
+        public static string LookupString1537() => "runas"; // Verb: MainForm4.17.cs:1095, :1136; any text serves as the file piece at MainForm4.16.cs:752
         public static string LookupString1538() => nameof(LookupString1538);
         public static string LookupString1539() => nameof(LookupString1539);
         public static string LookupString1540() => nameof(LookupString1540);
@@ -1358,7 +1358,7 @@ namespace App.Strings
         public static string LookupString1549() => nameof(LookupString1549);
         public static string LookupString1550() => nameof(LookupString1550);
         public static string LookupString1551() => nameof(LookupString1551);
-        public static string LookupString1552() => nameof(LookupString1552);
+        public static string LookupString1552() => "Microsoft Sans Serif"; // font family: MainForm4.16.cs:819
         public static string LookupString1553() => nameof(LookupString1553);
         public static string LookupString1554() => nameof(LookupString1554);
         public static string LookupString1555() => nameof(LookupString1555);
@@ -1415,7 +1415,7 @@ namespace App.Strings
         public static string LookupString1606() => nameof(LookupString1606);
         public static string LookupString1607() => nameof(LookupString1607);
         public static string LookupString1608() => nameof(LookupString1608);
-        public static string LookupString1609() => nameof(LookupString1609);
+        public static string LookupString1609() => LookupString1628() + ".exe"; // MainForm4.17.cs:705 starts it; GetProcessesByName(LookupString1628()) at :936
         public static string LookupString1610() => nameof(LookupString1610);
         public static string LookupString1611() => nameof(LookupString1611);
         public static string LookupString1612() => nameof(LookupString1612);
@@ -1436,7 +1436,7 @@ namespace App.Strings
         public static string LookupString1627() => nameof(LookupString1627);
         public static string LookupString1628() => nameof(LookupString1628);
         public static string LookupString1629() => nameof(LookupString1629);
-        public static string LookupString1630() => nameof(LookupString1630);
+        public static string LookupString1630() => "http://"; // URL scheme: UpdateChecker.cs:171 Process.Start(it + link)
         public static string LookupString1631() => nameof(LookupString1631);
         public static string LookupString1632() => nameof(LookupString1632);
         public static string LookupString1633() => nameof(LookupString1633);
@@ -1455,8 +1455,8 @@ namespace App.Strings
         public static string LookupString1668() => nameof(LookupString1668);
         public static string LookupString1669() => nameof(LookupString1669);
         public static string LookupString1670() => nameof(LookupString1670);
-        public static string LookupString1671() => nameof(LookupString1671);
-        public static string LookupString1672() => nameof(LookupString1672);
+        public static string LookupString1671() => "http://"; // URL scheme: MainForm4.18.cs:296 WebRequest.Create, AddressKey gives the host
+        public static string LookupString1672() => "/"; // MainForm4.18.cs:296 ends the host part of the URL
         public static string LookupString1673() => nameof(LookupString1673);
         public static string LookupString1674() => nameof(LookupString1674);
         public static string LookupString1675() => nameof(LookupString1675);
@@ -1500,10 +1500,10 @@ namespace App.Strings
         public static string LookupString1955() => nameof(LookupString1955);
         public static string LookupString1956() => nameof(LookupString1956);
         public static string LookupString1957() => nameof(LookupString1957);
-        public static string LookupString1958() => nameof(LookupString1958);
+        public static string LookupString1958() => ".csv"; // MainForm3.cs:314: the name the dialog returns with DefaultExt (:320)
         public static string LookupString1959() => nameof(LookupString1959);
-        public static string LookupString1960() => nameof(LookupString1960);
-        public static string LookupString1961() => nameof(LookupString1961);
+        public static string LookupString1960() => "*.csv|*.csv"; // dialog filter: MainForm3.cs:318 (ExportGridToCsv)
+        public static string LookupString1961() => "csv"; // DefaultExt: MainForm3.cs:320
         public static string LookupString1962() => nameof(LookupString1962);
         public static string LookupString1963() => nameof(LookupString1963);
         public static string LookupString1964() => nameof(LookupString1964);
@@ -1790,7 +1790,7 @@ namespace App.Strings
         public static string ModuleName() => nameof(ModuleName);
         public static string ModuleNameNew() => nameof(ModuleNameNew);
         public static string Mw() => nameof(Mw);
-        public static string Mx() => nameof(Mx);
+        public static string Mx() => LU() + "-{0}"; // bit key: MainForm4.12.cs:417; read at MainForm4.5.cs:724 (LU() prefix), :680 (number after '-')
         public static string NA() => nameof(NA);
         public static string NB() => nameof(NB);
         public static string NC() => nameof(NC);
@@ -1810,7 +1810,7 @@ namespace App.Strings
         public static string NR() => nameof(NR);
         public static string NS() => nameof(NS);
         public static string NU() => nameof(NU);
-        public static string NY() => nameof(NY);
+        public static string NY() => "00"; // LauncherForm.cs:233 int.Parse(function + it + channel), as LookupString1400
         public static string NZ() => nameof(NZ);
         public static string Na() => nameof(Na);
         public static string Nc() => nameof(Nc);
@@ -1836,7 +1836,7 @@ namespace App.Strings
         public static string OPC_Nameid() => nameof(OPC_Nameid);
         public static string Oa() => nameof(Oa);
         public static string OffsetMarker() => nameof(OffsetMarker);
-        public static string OnBeforeVistaDialogMethodName() => nameof(OnBeforeVistaDialogMethodName);
+        public static string OnBeforeVistaDialogMethodName() => "OnBeforeVistaDialog"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Oy() => nameof(Oy);
         public static string PA() => nameof(PA);
         public static string PG() => nameof(PG);
@@ -1844,7 +1844,7 @@ namespace App.Strings
         public static string ParityBit() => nameof(ParityBit);
         public static string Pb() => nameof(Pb);
         public static string Pe() => nameof(Pe);
-        public static string PickFoldersFieldName() => nameof(PickFoldersFieldName);
+        public static string PickFoldersFieldName() => "FOS_PICKFOLDERS"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Pl() => nameof(Pl);
         public static string PortAddress() => nameof(PortAddress);
         public static string PriceKey() => nameof(PriceKey);
@@ -1878,9 +1878,9 @@ namespace App.Strings
         public static string Se() => nameof(Se);
         public static string SecondStageMarker() => nameof(SecondStageMarker);
         public static string Serial232C() => nameof(Serial232C);
-        public static string SetOptionsMethodName() => nameof(SetOptionsMethodName);
+        public static string SetOptionsMethodName() => "SetOptions"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Sh() => nameof(Sh);
-        public static string ShowMethodName() => nameof(ShowMethodName);
+        public static string ShowMethodName() => "Show"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Sk() => nameof(Sk);
         public static string Sn() => nameof(Sn);
         public static string Sq() => nameof(Sq);
@@ -1931,7 +1931,7 @@ namespace App.Strings
         public static string Tv() => nameof(Tv);
         public static string Tw() => nameof(Tw);
         public static string Tx() => nameof(Tx);
-        public static string TypeNameSeparator() => nameof(TypeNameSeparator);
+        public static string TypeNameSeparator() => "."; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Tz() => nameof(Tz);
         public static string UA() => nameof(UA);
         public static string UB() => nameof(UB);
@@ -1972,7 +1972,7 @@ namespace App.Strings
         public static string Ul() => nameof(Ul);
         public static string Um() => nameof(Um);
         public static string Un() => nameof(Un);
-        public static string UnadviseMethodName() => nameof(UnadviseMethodName);
+        public static string UnadviseMethodName() => "Unadvise"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Uo() => nameof(Uo);
         public static string Up() => nameof(Up);
         public static string Uq() => nameof(Uq);
@@ -2072,7 +2072,7 @@ namespace App.Strings
         public static string Wg() => nameof(Wg);
         public static string Wh() => nameof(Wh);
         public static string Wi() => nameof(Wi);
-        public static string WindowsFormsAssemblyName() => nameof(WindowsFormsAssemblyName);
+        public static string WindowsFormsAssemblyName() => "System.Windows.Forms"; // reflection into WinForms: DialogHelpers.cs:92-121, 230
         public static string Wj() => nameof(Wj);
         public static string Wk() => nameof(Wk);
         public static string Wl() => nameof(Wl);
@@ -2165,7 +2165,7 @@ namespace App.Strings
         public static string abl() => nameof(abl);
         public static string abm() => nameof(abm);
         public static string dH() => nameof(dH);
-        public static string dd() => nameof(dd);
+        public static string dd() => "."; // Shell/IpAddressDialog.cs:321 joins the octets, :567 splits them on '.'
         public static string dh() => nameof(dh);
         public static string eD() => nameof(eD);
         public static string eR() => nameof(eR);
@@ -2323,8 +2323,8 @@ namespace App.Strings
         public static string mJ() => nameof(mJ);
         public static string mK() => nameof(mK);
         public static string mL() => nameof(mL);
-        public static string mM() => nameof(mM);
-        public static string mN() => nameof(mN);
+        public static string mM() => "0"; // default number: MainForm4.12.cs:527 writes it, MainForm4.5.cs:136 Convert.ToInt32
+        public static string mN() => "0"; // default number: MainForm4.12.cs:529 writes it, MainForm4.5.cs:142 Convert.ToInt32
         public static string mX() => nameof(mX);
         public static string mY() => nameof(mY);
         public static string mZ() => nameof(mZ);
@@ -2338,7 +2338,7 @@ namespace App.Strings
         public static string mi() => nameof(mi);
         public static string mj() => nameof(mj);
         public static string mk() => nameof(mk);
-        public static string mm() => nameof(mm);
+        public static string mm() => "0"; // default number: MainForm4.12.cs:528 writes it, MainForm4.5.cs:141 Convert.ToInt32
         public static string mx() => nameof(mx);
         public static string my() => nameof(my);
         public static string mz() => nameof(mz);
