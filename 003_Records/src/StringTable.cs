@@ -745,7 +745,7 @@ namespace App.Strings
         public static string LookupString826() => nameof(LookupString826);
         public static string LookupString827() => nameof(LookupString827);
         public static string LookupString828() => nameof(LookupString828);
-        public static string LookupString835() => nameof(LookupString835);
+        public static string LookupString835() => "1x"; // function code of DI: WorkbookConverter2.cs:1071 (GetTypeLabel)
         public static string LookupString839() => nameof(LookupString839);
         public static string LookupString855() => nameof(LookupString855);
         public static string LookupString856() => "LS1_856"; // device reply, 7 chars with [2] == '1': Form1.aa.cs:140
@@ -1034,8 +1034,8 @@ namespace App.Strings
         public static string LookupString1139() => nameof(LookupString1139);
         public static string LookupString1140() => nameof(LookupString1140);
         public static string LookupString1141() => nameof(LookupString1141);
-        public static string LookupString1142() => nameof(LookupString1142);
-        public static string LookupString1143() => nameof(LookupString1143);
+        public static string LookupString1142() => "4x"; // function code of AO: WorkbookConverter2.cs:1077 (GetTypeLabel)
+        public static string LookupString1143() => "3x"; // function code of AI: WorkbookConverter2.cs:1080 (GetTypeLabel)
         public static string LookupString1144() => nameof(LookupString1144);
         public static string LookupString1145() => nameof(LookupString1145);
         public static string LookupString1146() => nameof(LookupString1146);
@@ -1069,7 +1069,7 @@ namespace App.Strings
         public static string LookupString1174() => nameof(LookupString1174);
         public static string LookupString1176() => "0"; // default number: MainForm4.13.cs:435 writes it, MainForm4_update.cs:349 Convert.ToInt32
         public static string LookupString1177() => nameof(LookupString1177);
-        public static string LookupString1179() => nameof(LookupString1179);
+        public static string LookupString1179() => Lr(); // the notes sheet and its key: WorkbookConverter2.cs:680 writes it, SheetImporter.cs:160-162 reads it as Lr()
         public static string LookupString1180() => nameof(LookupString1180);
         public static string LookupString1181() => nameof(LookupString1181);
         public static string LookupString1183() => nameof(LookupString1183);
@@ -1170,8 +1170,8 @@ namespace App.Strings
         public static string LookupString1289() => nameof(LookupString1289);
         public static string LookupString1290() => nameof(LookupString1290);
         public static string LookupString1291() => nameof(LookupString1291);
-        public static string LookupString1292() => nameof(LookupString1292);
-        public static string LookupString1293() => nameof(LookupString1293);
+        public static string LookupString1292() => "AI"; // function word (002 FunctionToWord "3x"): MainForm4.13.cs:216 maps it to code 4
+        public static string LookupString1293() => "AO"; // function word (002 FunctionToWord "4x"): MainForm4.13.cs:212 maps it to code 3
         public static string LookupString1294() => nameof(LookupString1294);
         public static string LookupString1295() => nameof(LookupString1295);
         public static string LookupString1296() => nameof(LookupString1296);
@@ -1193,7 +1193,7 @@ namespace App.Strings
         public static string LookupString1315() => nameof(LookupString1315);
         public static string LookupString1316() => nameof(LookupString1316);
         public static string LookupString1317() => nameof(LookupString1317);
-        public static string LookupString1318() => nameof(LookupString1318);
+        public static string LookupString1318() => "0x"; // function code of DO: WorkbookConverter2.cs:1074 (GetTypeLabel)
         public static string LookupString1319() => nameof(LookupString1319);
         public static string LookupString1320() => nameof(LookupString1320);
         public static string LookupString1321() => nameof(LookupString1321);
@@ -1285,8 +1285,8 @@ namespace App.Strings
         public static string LookupString1426() => nameof(LookupString1426);
         public static string LookupString1427() => nameof(LookupString1427);
         public static string LookupString1428() => nameof(LookupString1428);
-        public static string LookupString1429() => nameof(LookupString1429);
-        public static string LookupString1430() => nameof(LookupString1430);
+        public static string LookupString1429() => "DI"; // function word (002 FunctionToWord "1x"): MainForm4.13.cs:208 maps it to code 2
+        public static string LookupString1430() => "DO"; // function word (002 FunctionToWord "0x"): MainForm4.13.cs:204 maps it to code 1
         public static string LookupString1431() => nameof(LookupString1431);
         public static string LookupString1432() => nameof(LookupString1432);
         public static string LookupString1433() => nameof(LookupString1433);
