@@ -671,7 +671,7 @@ namespace Records
             List<string> list = FindMatchingEntries(message, array[0]);
             if (list.Count() > 0)
             {
-                ReportServerLog(list);
+                InvokeOnUi(() => AddOrUpdateDevice(list));
             }
             SendMessage(socket, StringTable.LookupString914());
         }

@@ -283,7 +283,7 @@ namespace Records
         /// <summary>
         /// 指定文字列で指定行リスト抽出
         /// </summary>
-        private List<string> FilterByKeyword(string keyword, List<string> lines)
+        private List<string> FilterRowsContaining(List<string> lines, string keyword)
         {
             // Keeps the lines that contain the keyword anywhere, in their original order.
             // IndexOf(string) compares using the current culture.

@@ -83,9 +83,9 @@ namespace Records
 			text2 = folder + StringTable.Ni();
 			bool flag5 = ExportArrayJson(text2, points, options);
 			text2 = folder + StringTable.NG();
-			bool flag6 = WriteSummaryJson(text2, tags);
+			bool flag6 = SaveFullTagMap(text2, tags);
 			text2 = folder + StringTable.NK();
-			bool flag7 = WriteCommandJson(text2, text, tags);
+			bool flag7 = SaveMqttTopics(text2, text, tags);
 			bool flag8 = true;
 			if (!HasExtendedColumns)
 			{
@@ -284,7 +284,7 @@ namespace Records
 					// A section's key is its field 1. Matching entries become properties named by
 					// their field 0, each holding EM() set to their field 2. Two matching entries
 					// with the same field 0 make JObject.Add throw, and the export fails.
-					List<string> list = FilterByKeyword(text3, entries);
+					List<string> list = FilterRowsContaining(entries, text3);
 					if (list.Count() != 0)
 					{
 						foreach (string item2 in list)
@@ -523,7 +523,7 @@ namespace Records
 					string text2 = StringTable.LookupString23();
 					int num = 1;
 					string text3 = array[1];
-					List<string> list = FilterByKeyword(text3, entries);
+					List<string> list = FilterRowsContaining(entries, text3);
 					if (list.Count() != 0)
 					{
 						foreach (string item2 in list)

@@ -75,7 +75,7 @@ namespace Records
 				StringTable.LookupString1517(), StringTable.LookupString1583());
 			this.LoadFolder(folder, StringTable.LookupString1584());
 
-			var certificateFiles = FindCertificateFiles();
+			var certificateFiles = DetectFiles();
 
 			// The passed-in flag is replaced here, so its incoming value has no effect.
 			succeeded = this.ValidateCertificates(certificateFiles.Item1, certificateFiles.Item2);
@@ -457,7 +457,7 @@ namespace Records
 					StringTable.LookupString1517(), StringTable.LookupString1583());
 
 				this.LoadFolder(certificateFolder, StringTable.LookupString1605());
-				var certificateFiles = FindCertificateFiles();
+				var certificateFiles = DetectFiles();
 
 				if (certificateFiles.Item1 && certificateFiles.Item2)
 				{
@@ -750,7 +750,7 @@ namespace Records
 			if (Fr)
 			{
 				this.RunOnUiThread(StringTable.LookupString1080());
-				var valueSets = dv.Select(DelimitedValueSet.a).ToList();
+				var valueSets = dv.Select(DelimitedValueSet.Parse).ToList();
 
 				// ToDictionary throws on a repeated label.
 				var setsByLabel = valueSets.ToDictionary(DelegateCache.Instance.ReadSelectableLabel, DelegateCache.Instance.PassSelectableItem);
@@ -1005,7 +1005,7 @@ namespace Records
 			FX = false;
 
 			StartTimer();
-			this.StartProcessAndNotify(baseDirectory, executablePath, BK);
+			this.StartProcessAndNotify(baseDirectory, executablePath, ExitOnUiThread);
 		}
 
 		/// <summary>

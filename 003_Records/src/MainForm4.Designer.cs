@@ -993,7 +993,7 @@ namespace Records
             // Settings: scheduler, options and the settings-category push.
             settingsGroup = NewGroup(nameof(settingsGroup), 0, 0);
             connectionConfig = NewButton(settingsGroup, nameof(connectionConfig), OnOpenSettings);
-            valueBox39 = NewButton(settingsGroup, nameof(valueBox39), null);
+            valueBox39 = NewButton(settingsGroup, nameof(valueBox39), RefreshOnEvent);
             optionsGroup = NewGroup(nameof(optionsGroup), 1, 0);
             optionOneCheck = new CheckBox { Name = nameof(optionOneCheck), Text = nameof(optionOneCheck), Location = new Point(10, 22), AutoSize = true };
             optionTwoCheck = new CheckBox { Name = nameof(optionTwoCheck), Text = nameof(optionTwoCheck), Location = new Point(10, 48), AutoSize = true };
@@ -1034,7 +1034,7 @@ namespace Records
             // Ctrl + left click here asks for the key that ends the usage-time trial.
             subtitleLabel.MouseClick += HandleCtrlLeftClick;
 
-            pollTimer = new System.Windows.Forms.Timer(components) { Interval = 1000, Enabled = true };
+            pollTimer = new System.Windows.Forms.Timer(components) { Interval = 1000 };
             pollTimer.Tick += OnTimerTick;
             refreshTimer = new System.Windows.Forms.Timer(components);
             GA = new System.Windows.Forms.Timer(components);

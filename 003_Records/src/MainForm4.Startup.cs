@@ -56,7 +56,10 @@ namespace Records
         /// </summary>
         private void WireEvents()
         {
-            ResultsGrid.CellValueChanged += OnCellValueChanged;
+            // The handler reads the box's uncommitted EditedFormattedValue and sets box values
+            // itself, so it runs on the click: on CellValueChanged each of its writes would call
+            // it again.
+            ResultsGrid.CellContentClick += OnCellValueChanged;
             ResultsGrid.CellMouseDoubleClick += OnCellMouseDoubleClick;
             ResultsGrid.MouseClick += CopyRowToClipboard;
         }

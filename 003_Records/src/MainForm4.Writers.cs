@@ -140,18 +140,6 @@ namespace Records
             return written;
         }
 
-        // Same file and rows as SaveFullTagMap in the current export.
-        private bool WriteSummaryJson(string path, List<string> rows)
-        {
-            return SaveFullTagMap(path, rows);
-        }
-
-        // Same shape (path, section, rows) as SaveMqttTopics.
-        private bool WriteCommandJson(string path, string section, List<string> rows)
-        {
-            return SaveMqttTopics(path, section, rows);
-        }
-
         /// <summary>
         /// One JSON file per section and entry list: rows of the entry's module (Column03), one per
         /// point, keyed by function, data type and address under the entry number.
@@ -363,12 +351,6 @@ namespace Records
                 }
             }
             return ids.Distinct().OrderBy(id => id).ToList();
-        }
-
-        // Same rule as FilterByKeyword: the rows holding the value anywhere, in their order.
-        private List<string> FilterRowsContaining(List<string> rows, string value)
-        {
-            return FilterByKeyword(value, rows);
         }
     }
 }

@@ -1476,7 +1476,7 @@ namespace Records
 			int TaipUdpPort = 10820;
 			bool BackupResult = false;
 
-			IPEndPoint sendEndpoint = new IPEndPoint(IPAddress.Broadcast, TaipTcpPort);
+			IPEndPoint sendEndpoint = new IPEndPoint(IPAddress.Parse(EZ_UAQ_Utility_Framework4_7.Properties.Settings.Default.DiscoveryAddress), TaipTcpPort);
 
 			var adapters = NetworkInterface.GetAllNetworkInterfaces();
 			foreach (NetworkInterface adapter in adapters)

@@ -898,7 +898,7 @@ namespace App.Strings
         public static string LookupString1003() => nameof(LookupString1003);
         public static string LookupString1004() => nameof(LookupString1004);
         public static string LookupString1005() => nameof(LookupString1005);
-        public static string LookupString1006() => nameof(LookupString1006);
+        public static string LookupString1006() => "*.*|*.*"; // file dialog filter of the upload: MainForm4.3.cs:318, 652 (SelectFile)
         public static string LookupString1007() => nameof(LookupString1007);
         public static string LookupString1008() => nameof(LookupString1008);
         public static string LookupString1009() => nameof(LookupString1009);
@@ -1267,7 +1267,7 @@ namespace App.Strings
         public static string LookupString1398() => nameof(LookupString1398);
         public static string LookupString1399() => nameof(LookupString1399);
         public static string LookupString1400() => "00"; // MainForm4.9.cs:697 int.Parse(function + it + address), read back as number / 1000000
-        public static string LookupString1411() => nameof(LookupString1411);
+        public static string LookupString1411() => "*.xlsx|*.xlsx"; // file dialog filter of the workbooks: MainForm4.11.cs:13, MainForm4.16.cs:741
         public static string LookupString1412() => nameof(LookupString1412);
         public static string LookupString1413() => nameof(LookupString1413);
         public static string LookupString1414() => nameof(LookupString1414);
@@ -1390,7 +1390,7 @@ namespace App.Strings
         public static string LookupString1581() => nameof(LookupString1581);
         public static string LookupString1582() => nameof(LookupString1582);
         public static string LookupString1583() => nameof(LookupString1583);
-        public static string LookupString1584() => nameof(LookupString1584);
+        public static string LookupString1584() => "*.xlsx"; // file search pattern of the workbooks LoadFolder lists: MainForm4.17.cs:76
         public static string LookupString1585() => nameof(LookupString1585);
         public static string LookupString1586() => nameof(LookupString1586);
         public static string LookupString1587() => nameof(LookupString1587);
@@ -1404,14 +1404,14 @@ namespace App.Strings
         public static string LookupString1595() => nameof(LookupString1595);
         public static string LookupString1596() => nameof(LookupString1596);
         public static string LookupString1597() => nameof(LookupString1597);
-        public static string LookupString1598() => nameof(LookupString1598);
+        public static string LookupString1598() => "*.xlsx|*.xlsx"; // file dialog filter of the workbooks: MainForm4.17.cs:332
         public static string LookupString1599() => nameof(LookupString1599);
         public static string LookupString1600() => nameof(LookupString1600);
         public static string LookupString1601() => nameof(LookupString1601);
         public static string LookupString1602() => nameof(LookupString1602);
         public static string LookupString1603() => nameof(LookupString1603);
         public static string LookupString1604() => nameof(LookupString1604);
-        public static string LookupString1605() => nameof(LookupString1605);
+        public static string LookupString1605() => "*.xlsx"; // file search pattern of the workbooks LoadFolder lists: MainForm4.17.cs:459
         public static string LookupString1606() => nameof(LookupString1606);
         public static string LookupString1607() => nameof(LookupString1607);
         public static string LookupString1608() => nameof(LookupString1608);

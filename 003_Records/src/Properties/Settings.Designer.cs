@@ -57,5 +57,17 @@ namespace EZ_UAQ_Utility_Framework4_7.Properties {
                 this["PushSecondTime"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string DiscoveryAddress {
+            get {
+                return ((string)(this["DiscoveryAddress"]));
+            }
+            set {
+                this["DiscoveryAddress"] = value;
+            }
+        }
     }
 }

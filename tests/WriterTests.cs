@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading.Tasks;
+using App.Strings;
+using Newtonsoft.Json.Linq;
+using OpcUaAndMqttConvertInformation;
+using Records;
+using Xunit;
+
+namespace Tests
+{
+    public class WriterTests
+    {
+        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        private static DelimitedRow Point() => new DelimitedRow { Column03 = "mod", Column04 = "v1", Column05 = "word", Column06 = "4x", Column08 = "10", Column09 = "true" };
+
+        [Fact]
+        public void APointInBothWorkbooksIsWrittenOnceToTheGatewayConfiguration()
+        {
+            var form = (MainForm4)FormatterServices.GetUninitializedObject(typeof(MainForm4));
+            typeof(MainForm4).GetField("converter", Any).SetValue(form, new OpcUaAndMqttFunction());
+            string section = StringTable.LookupString433();
+            var mapping = new Dictionary<string, List<DelimitedRow>> { [section] = new List<DelimitedRow> { Point() } };
+            var config = new Dictionary<string, List<DelimitedRow>> { [section] = new List<DelimitedRow> { Point() } };
+            string path = Path.GetTempFileName();
+
+            // A second copy of the point would make the export fail with a duplicate key (and a
+            // message box), so it runs apart with a time limit.
+            var export = Task.Run(() => (bool)typeof(MainForm4).GetMethod("ExportWriteBlocks", Any)
+                .Invoke(form, new object[] { section, new List<string> { "1$mod" }, mapping, config, path }));
+
+            Assert.True(export.Wait(20000) && export.Result);
+            Assert.Single((JObject)JObject.Parse(File.ReadAllText(path))["1"]);
+        }
+    }
+}
