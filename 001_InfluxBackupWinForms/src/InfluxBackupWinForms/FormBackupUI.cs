@@ -489,12 +489,12 @@ namespace InfluxBackupWinForms
             cfg.BackupDir = txtBackupDir.Text;
 
             string bucketValue = txtBucket.Text.Trim();
-            // An empty bucket box is saved as an empty string, not an empty array. Otherwise it is
-            // a list split on commas with blank entries dropped; entries are not trimmed, so "a,
-            // b" becomes ["a", " b"].
-            if (bucketValue.ToLower() == "")
+            // An empty bucket box, or "all" in any casing, is saved as that string, not an array.
+            // Otherwise it is a list split on commas with blank entries dropped; entries are not
+            // trimmed, so "a, b" becomes ["a", " b"].
+            if (bucketValue == "" || bucketValue.ToLower() == "all")
             {
-                cfg.Buckets = "";
+                cfg.Buckets = bucketValue;
             }
             else
             {

@@ -181,5 +181,11 @@ namespace InfluxBackupWinForms
 
         [JsonProperty("scheduling_enable")]
         public string SchedulingEnable { get; set; } = "";
+
+        /// <summary>
+        /// "true" unlocks the connection fields of the form; the form saves "false".
+        /// </summary>
+        [JsonProperty("rentelin")]
+        public string Rentelin { get; set; } = "";
     }
 }

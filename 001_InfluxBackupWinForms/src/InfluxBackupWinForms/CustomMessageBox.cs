@@ -1,0 +1,47 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace InfluxBackupWinForms
+{
+    /// <summary>
+    /// The program's own message box: the text, then OK, or Yes and No.
+    /// </summary>
+    public static class CustomMessageBox
+    {
+        public static DialogResult Show(string text, string caption)
+        {
+            return Show(text, caption, MessageBoxButtons.OK);
+        }
+
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons)
+        {
+            using (var form = new Form())
+            {
+                form.Text = caption;
+                form.FormBorderStyle = FormBorderStyle.FixedDialog;
+                form.StartPosition = FormStartPosition.CenterScreen;
+                form.MaximizeBox = false;
+                form.MinimizeBox = false;
+                form.AutoSize = true;
+                form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                form.Padding = new Padding(20);
+
+                Label label = new Label() { AutoSize = true, MaximumSize = new Size(420, 0), Text = text };
+                var panel = new FlowLayoutPanel() { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+                bool yesNo = buttons == MessageBoxButtons.YesNo;
+                Button buttonOk = new Button() { Text = yesNo ? "Yes" : "OK", DialogResult = yesNo ? DialogResult.Yes : DialogResult.OK };
+                panel.Controls.Add(buttonOk);
+                if (yesNo)
+                {
+                    Button buttonNo = new Button() { Text = "No", DialogResult = DialogResult.No };
+                    panel.Controls.Add(buttonNo);
+                    form.CancelButton = buttonNo;
+                }
+
+                form.Controls.Add(label); form.Controls.Add(panel);
+                form.AcceptButton = buttonOk;
+                return form.ShowDialog();
+            }
+        }
+    }
+}
