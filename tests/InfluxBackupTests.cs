@@ -47,8 +47,12 @@ namespace Tests
         {
             var client = new InfluxClient(server.Url, "my-org");
             client.AuthToken("test-token");
-            Task.Run(() => client.WriteAsync(bucket, lines)).Wait();
+            Wait(() => client.WriteAsync(bucket, lines));
         }
+
+        // Tests stay synchronous: an async test moves the tests after it off the thread whose
+        // Windows Forms timers and message loop the UI tests use.
+        static void Wait(Func<Task> job) => Task.Run(job).Wait();
 
         static long Ns(DateTime utc) => (utc.Ticks - 621355968000000000) * 100;
 
@@ -104,8 +108,8 @@ namespace Tests
             cfg.Buckets = new JArray("restored");
             var service = new InfluxBackupService();
 
-            Task.Run(() => service.RestoreAsync(new[] { file }, "restored", cfg, null)).Wait();
-            Task.Run(() => service.BackupAsync("default", cfg, null)).Wait();
+            Wait(() => service.RestoreAsync(new[] { file }, "restored", cfg, null));
+            Wait(() => service.BackupAsync("default", cfg, null));
 
             Assert.Equal(lines, Lines(Files("restored").Single()).OrderBy(l => l, StringComparer.Ordinal));
         }

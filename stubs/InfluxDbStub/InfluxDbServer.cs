@@ -84,7 +84,7 @@ namespace InfluxDbStub
             res.Close();
         }
 
-        private static string Error(string code, string message) => new JObject { ["code"] = code, ["message"] = message }.ToString();
+        private static string Error(string code, string message) => new JObject { ["code"] = code, ["message"] = message }.ToString(Newtonsoft.Json.Formatting.None);
 
         private int Serve(HttpListenerRequest req, HttpListenerResponse res, string text, out string body, ref string type)
         {
