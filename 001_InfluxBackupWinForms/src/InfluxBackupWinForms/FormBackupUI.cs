@@ -568,7 +568,7 @@ namespace InfluxBackupWinForms
                     // The first bucket in the comma list is offered as the default target. Closing
                     // the dialog returns "", which is rejected below.
                     string targetBucket = ShowInputBox("Please enter the target Bucket name to restore:", "Data restoration", txtBucket.Text.Split(new[] { ',' })[0]);
-                    if (string.IsNullOrWhiteSpace(targetBucket) || targetBucket.ToLower() == "")
+                    if (string.IsNullOrWhiteSpace(targetBucket) || targetBucket.ToLower() == "all")
                     {
                         CustomMessageBox.Show("Please enter a single, specific Bucket name!", "Data restoration");
                         return;
