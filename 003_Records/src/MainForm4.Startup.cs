@@ -23,6 +23,8 @@ namespace Records
             // once when the marker file exists.
             usageFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, nameof(usageFilePath));
             usageTimer = new UsageTimerEnabled(mainTabs, ItemLimit, usageFilePath);
+            // The constructor starts counting; StartUsageTimer starts it again when no key is found.
+            usageTimer.Stop();
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace Stubs
     {
         public const int DiscoveryPort = 1082;
 
-        private readonly UdpClient discovery = new UdpClient(new IPEndPoint(IPAddress.Any, DiscoveryPort));
+        private readonly UdpClient discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
 
         private readonly TcpListener commands = new TcpListener(IPAddress.Loopback, MainForm4.CommandPort);
 
@@ -74,8 +74,9 @@ namespace Stubs
                     byte[] request = discovery.Receive(ref sender);
                     if (request.Length == 2 && request[0] == 0x0A && request[1] == 0x60)
                     {
-                        // model $ name $ address $ MAC $ port $ mode $ version $ serial
-                        string reply = string.Join("$", Model, "gateway", "127.0.0.1", "00-00-00-00-00-01", "8000", "", "1.0", "0001");
+                        // model $ name $ address $ version $ web port $ mode, as ParseDeviceFields
+                        // reads it; the PC appends the sender's address and the elapsed time.
+                        string reply = string.Join("$", Model, "gateway", "127.0.0.1", "1.0", "8000", "");
                         byte[] data = Encoding.UTF8.GetBytes(reply);
                         discovery.Send(data, data.Length, sender);
                     }
