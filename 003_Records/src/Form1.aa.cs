@@ -754,7 +754,7 @@ namespace Records
             remoteFileQueue.Clear();
             remoteDirectories.Clear();
             string result = StringTable.LookupString369();
-            SftpClient ftpClient = new SftpClient(host, broadcastPort, sftpUser, sftpPassword);
+            SftpClient ftpClient = new SftpClient(host, broadcastPort, sftpUserName, sftpPassword);
             bool ftpConnect = ConnectSftp(ftpClient);
             if (ftpConnect)
             {
@@ -1274,7 +1274,7 @@ namespace Records
                 throw new ArgumentException(StringTable.LookupString358() + profileName);
             }
             // Item1 and Item2 are stored encrypted and Item3 is the remote directory, used as is.
-            sftpUser = AesCrypto.Decrypt(tuple.Item1);
+            sftpUserName = AesCrypto.Decrypt(tuple.Item1);
             sftpPassword = AesCrypto.Decrypt(tuple.Item2);
             remoteDirectory = tuple.Item3;
         }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using App.Strings;
 using IxreRex;
+using Newtonsoft.Json.Linq;
 using UsageTimerLibrary;
 
 namespace Records
@@ -25,6 +26,22 @@ namespace Records
             usageTimer = new UsageTimerEnabled(mainTabs, ItemLimit, usageFilePath);
             // The constructor starts counting; StartUsageTimer starts it again when no key is found.
             usageTimer.Stop();
+            LoadConnectionProfiles();
+        }
+
+        /// <summary>
+        /// Fills connectionProfiles from SftpProfiles.json beside the program: one entry per device
+        /// family, in the order of the families below, with the SFTP user, password and remote
+        /// folder. User and password are kept encrypted, as ApplyConnectionProfile decrypts them.
+        /// </summary>
+        private void LoadConnectionProfiles()
+        {
+            string[] families = { StringTable.LookupString388(), StringTable.LookupString392(), StringTable.LookupString396(), StringTable.LookupString400(), StringTable.LookupString403() };
+            JArray entries = JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SftpProfiles.json")));
+            for (int i = 0; i < families.Length && i < entries.Count; i++)
+            {
+                connectionProfiles[families[i]] = (AesCrypto.Encrypt((string)entries[i]["user"]), AesCrypto.Encrypt((string)entries[i]["password"]), (string)entries[i]["folder"]);
+            }
         }
 
         /// <summary>
