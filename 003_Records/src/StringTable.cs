@@ -1775,7 +1775,7 @@ namespace App.Strings
         public static string MI() => nameof(MI);
         public static string MM() => nameof(MM);
         public static string MS() => nameof(MS);
-        public static string MW() => nameof(MW);
+        public static string MW() => "AO"; // function word (002 FunctionToWord "4x"): LauncherForm.cs:122, 681 and MainForm4.12.cs:386 compare it; ConfigExporter.cs:1154 pairs it with the AO mappings
         public static string MX() => nameof(MX);
         public static string Ma() => nameof(Ma);
         public static string MarginMarker() => nameof(MarginMarker);
@@ -1789,7 +1789,7 @@ namespace App.Strings
         public static string Module() => nameof(Module);
         public static string ModuleName() => nameof(ModuleName);
         public static string ModuleNameNew() => nameof(ModuleNameNew);
-        public static string Mw() => nameof(Mw);
+        public static string Mw() => "AI"; // function word (002 FunctionToWord "3x"): LauncherForm.cs:681 and MainForm4.12.cs:386 compare it; ConfigExporter.cs:1153 pairs it with the AI mappings
         public static string Mx() => LU() + "-{0}"; // bit key: MainForm4.12.cs:417; read at MainForm4.5.cs:724 (LU() prefix), :680 (number after '-')
         public static string NA() => nameof(NA);
         public static string NB() => nameof(NB);
@@ -2355,7 +2355,7 @@ namespace App.Strings
         public static string ne() => nameof(ne);
         public static string nf() => nameof(nf);
         public static string ng() => nameof(ng);
-        public static string nm() => nameof(nm);
+        public static string nm() => "DO"; // function word (002 FunctionToWord "0x"): LauncherForm.cs:122 compares it; ConfigExporter.cs:1152 pairs it with the DO mappings
         public static string nn() => nameof(nn);
         public static string no() => nameof(no);
         public static string oA() => nameof(oA);
