@@ -253,15 +253,19 @@ namespace Records
 
         /// <summary>
         /// The third section (LookupString437) of ValidateAllExports, beside ValidateScanSection and
-        /// ValidateWriteSection: its names (ExtraNames), then the files ExportTagGroup writes for it.
+        /// ValidateWriteSection: its names (ExtraNames), the files ExportTagGroup writes for it, and
+        /// the module, point and schedule files that J8 reads back for this section's sheet.
         /// </summary>
         private bool RunDeviceCycle(string folder)
         {
             WriteDefaultFile(folder);
             bool namesSaved = WriteGroupedJsonFile(StringTable.LookupString437(), ProcessItemsThird, ProcessItemsFourth, tagNames, ScanRowsByKey, ScanRowsByKeyAlt, folder);
+            bool modulesSaved = BuildAndWriteEntries(StringTable.LookupString437(), ExtraNames, ScanRowsByKey, ScanRowsByKeyAlt, folder + StringTable.LookupString1378());
+            bool pointsSaved = ExportMappedPoints(StringTable.LookupString437(), ExtraNames, ItemsByKey, ItemsByKeyAlt, folder + StringTable.LookupString1377());
+            bool scheduleSaved = BuildAndWriteEntries(StringTable.LookupString437(), ExtraNames, ScanRowsByKeyAlt, CheckRowsByKey, folder + StringTable.LookupString1380());
             bool activeSaved = ExportFunctionCodes(StringTable.LookupString437(), ExtraNames, ItemsByKey, folder + StringTable.LookupString1379());
             bool flagSaved = PublishStatusTags(StringTable.LookupString437(), ExtraNames, ItemsByKeyAlt, folder + StringTable.LookupString1381());
-            return namesSaved && activeSaved && flagSaved;
+            return namesSaved && modulesSaved && pointsSaved && scheduleSaved && activeSaved && flagSaved;
         }
 
         /// <summary>

@@ -2,15 +2,21 @@
 // be had). It answers the UDP discovery on port 1082 and the TCP command channel on
 // MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
 // waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
-// server of the machine, not through this. Run: mono DeviceGateway.exe (Enter ends it), or start
-// it in-process with new DeviceGateway().Start().
+// server of the machine, not through this; the packages the PC uploads there are unpacked in the
+// gateway's folder (Folder), where later jobs read them back. Run: mono DeviceGateway.exe (Enter
+// ends it), or start it in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using App.Strings;
+using ICSharpCode.SharpZipLib.Tar;
+using Ionic.Zip;
+using Newtonsoft.Json.Linq;
 using Records;
 
 namespace Stubs
@@ -47,6 +53,31 @@ namespace Stubs
             { StringTable.LookupString1001(), new[] { StringTable.LookupString896(), StringTable.LookupString897() } },
             { StringTable.LookupString1053(), new[] { StringTable.LookupString898(), StringTable.LookupString899() } },
         };
+
+        /// <summary>
+        /// The PC's message that ends the step of a job whose step is an SFTP transfer; the done
+        /// code follows it. Other jobs end their step when the PC stays quiet.
+        /// </summary>
+        private readonly Dictionary<string, string> stepEnds = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1004(), StringTable.LookupString932() },
+            { StringTable.LookupString1002(), StringTable.LookupString1128() },
+            { StringTable.LookupString995(), StringTable.LookupString1123() },
+            { StringTable.LookupString357(), StringTable.LookupString366() },
+            { StringTable.LookupString997(), StringTable.LookupString903() },
+            { StringTable.LookupString998(), StringTable.LookupString905() },
+            { StringTable.LookupString999(), StringTable.LookupString907() },
+            { StringTable.LookupString1000(), StringTable.LookupString909() },
+            { StringTable.LookupString1001(), StringTable.LookupString911() },
+            { StringTable.LookupString1053(), StringTable.LookupString913() },
+        };
+
+        /// <summary>
+        /// The gateway's own files: the folder of its SFTP account (the first entry of
+        /// SftpProfiles.json beside this program). The configuration and certificate packages the
+        /// PC uploads (tar, or zip) are unpacked here, where the PC reads them back; null: none.
+        /// </summary>
+        public string Folder = ReadProfileFolder();
 
         /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
         public string Model = "GW-" + StringTable.LookupString388();
@@ -132,7 +163,18 @@ namespace Stubs
                     // handlers read as the argument.
                     Send(client, codes[0] + StringTable.LookupString71() + Model);
                     // The step ends when the PC has sent something and then stays quiet.
-                    if (Read(client, 120000) != null)
+                    DateTime started = DateTime.Now;
+                    string job = request.Split(new[] { StringTable.LookupString71() }, StringSplitOptions.None)[0];
+                    string message = Read(client, 120000);
+                    if (stepEnds.TryGetValue(job, out string end))
+                    {
+                        while (message != null && !message.Contains(end))
+                        {
+                            message = Read(client, 120000);
+                        }
+                        Install(started);
+                    }
+                    else if (message != null)
                     {
                         while (Read(client, 2000) != null)
                         {
@@ -153,6 +195,42 @@ namespace Stubs
             {
                 client.Close();
             }
+        }
+
+        /// <summary>
+        /// Unpacks each package uploaded during the step into Folder, as the gateway installs it.
+        /// The package itself stays, so that the PC can download it again.
+        /// </summary>
+        private void Install(DateTime since)
+        {
+            if (Folder == null || !Directory.Exists(Folder))
+            {
+                return;
+            }
+            foreach (string file in Directory.GetFiles(Folder).Where(file => File.GetLastWriteTime(file) >= since.AddSeconds(-1)))
+            {
+                if (file.EndsWith(StringTable.LookupString825()))
+                {
+                    using (Stream stream = File.OpenRead(file))
+                    using (TarArchive archive = TarArchive.CreateInputTarArchive(stream, Encoding.UTF8))
+                    {
+                        archive.ExtractContents(Folder);
+                    }
+                }
+                else if (file.EndsWith(StringTable.LookupString824()))
+                {
+                    using (ZipFile archive = ZipFile.Read(file))
+                    {
+                        archive.ExtractAll(Folder, ExtractExistingFileAction.OverwriteSilently);
+                    }
+                }
+            }
+        }
+
+        private static string ReadProfileFolder()
+        {
+            string profiles = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SftpProfiles.json");
+            return File.Exists(profiles) ? (string)JArray.Parse(File.ReadAllText(profiles))[0]["folder"] : null;
         }
 
         private static string Read(Socket client, int timeout)
