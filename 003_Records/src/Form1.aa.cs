@@ -628,9 +628,9 @@ namespace Records
             string endPoint = socket.RemoteEndPoint.ToString();
             AppendLog(endPoint + connectedLogText);
             string status = StringTable.LookupString23();
-            // When comparison is off, status is set to the success value, so the reply is always
-            // sent and no remote sync happens.
-            if (compareEnabled)
+            // When no new certificates were chosen (OnVerifyClick's prompt, Fx), status is set to
+            // the success value, so the reply is always sent and no remote sync happens.
+            if (Fx)
             {
                 ProcessCommand(command, currentItemName, currentItemKind, CurrentItemName, currentItemPath, extra);
                 Thread.Sleep(10);
@@ -1277,8 +1277,10 @@ namespace Records
             sftpUserName = AesCrypto.Decrypt(tuple.Item1);
             sftpPassword = AesCrypto.Decrypt(tuple.Item2);
             remoteDirectory = tuple.Item3;
-            // The device's tree is read back (J8, J9) from the same folder.
-            remoteRootPath = tuple.Item3;
+            // The device's configuration tree is read back (J8, J9) from the folder of that name
+            // in the account's folder, where the device unpacks the package J12 uploads (rooted
+            // at LookupString930); the account's folder itself keeps the packages.
+            remoteRootPath = tuple.Item3 + StringTable.LookupString930() + StringTable.LookupString1120();
         }
         #endregion
 

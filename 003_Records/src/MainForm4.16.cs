@@ -253,9 +253,8 @@ namespace Records
             CurrentSessionId = this.GetDeviceType(profile);
             for (int index = 0; index < hostList.Count(); index++)
             {
-                // deviceTypes and PendingItemKeys are indexed by host position, so both must be at
-                // least as long as hostList.
-                currentDeviceType = deviceTypes[index];
+                // PendingItemKeys (the device type of each row) is indexed by host position.
+                currentDeviceType = PendingItemKeys[index];
                 CurrentItemName = hostList[index];
                 this.WriteLog(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356());
                 string request = profile + StringTable.LookupString71() + ConversionResult;
@@ -316,9 +315,11 @@ namespace Records
                 // type the selection dialog receives.
                 for (int index = 0; index < hostList.Count(); index++)
                 {
-                    currentDeviceType = deviceTypes[index];
+                    currentDeviceType = PendingItemKeys[index];
                 }
-                bool confirmed = this.ShowSelectionDialog(currentDeviceType, entries, settingsFolder);
+                // This runs on a worker thread; the dialog and the form's Hide and Show belong to
+                // the UI thread (under Mono a window opened from another thread never shows).
+                bool confirmed = (bool)this.Invoke(new Func<bool>(() => this.ShowSelectionDialog(currentDeviceType, entries, settingsFolder)));
                 TopMost = false;
                 if (confirmed == true)
                 {

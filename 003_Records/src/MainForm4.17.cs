@@ -1194,7 +1194,8 @@ namespace Records
 
 		private void StartIfChecked(string code, string mode)
 		{
-			if (TryValidateCertificate())
+			// The stored issuing certificate is made first when it is missing.
+			if (CheckStorageFiles(false) && TryValidateCertificate())
 			{
 				ReplayDelay = -1;
 				ReplayDelay = this.ShowOptionsDialog(false);

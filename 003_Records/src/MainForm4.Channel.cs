@@ -121,7 +121,7 @@ namespace Records
         {
             string folder = Path.Combine(StringTable.LookupString930(), category);
             DeleteDirectory(folder);
-            RetryUntilSuccess(Path.Combine(folder, StringTable.LookupString372()));
+            RetryUntilSuccess(folder);
             OutputDirectory = folder;
             InitializeValidity();
             if (!TryValidateCertificate())
@@ -133,7 +133,8 @@ namespace Records
             bool written;
             if (category == StringTable.LookupString72())
             {
-                written = WritePemCertificatePair(name, kind, host, folder, certificateFile, keyFile);
+                // This writer joins folder and file name without a separator.
+                written = WritePemCertificatePair(name, kind, host, folder + StringTable.LookupString633(), certificateFile, keyFile);
             }
             else if (category == StringTable.LookupString79())
             {
@@ -153,7 +154,7 @@ namespace Records
             }
             if (written)
             {
-                CreateBackup(kind, category, folder);
+                CreateBackup(name, category, folder);
             }
         }
 

@@ -40,7 +40,6 @@ namespace Records
 		private List<string> itemDefinitions = new List<string>();
 		private List<string> pendingResults = new List<string>();
 		private List<string> receivedResults = new List<string>();
-		private List<string> deviceTypes = new List<string>();
 		private object logLock = new object();
 		private static Random random = new Random();
 
@@ -73,7 +72,6 @@ namespace Records
 
 		private string selectedFilePath;
 		private string datedFolder;
-		private bool compareEnabled;
 		private bool exceptionRaised;
 		private bool fileTransferDone;
 		private bool kickedOff;

@@ -384,7 +384,7 @@ namespace App.Strings
         public static string LookupString349() => nameof(LookupString349);
         public static string LookupString350() => nameof(LookupString350);
         public static string LookupString353() => nameof(LookupString353);
-        public static string LookupString354() => nameof(LookupString354);
+        public static string LookupString354() => LookupString357() + LookupString71(); // J14 request "code, separator, key" (MainForm4.16.cs:507): the upload that DispatchFileAction(LookupString357) beside it waits for
         public static string LookupString355() => nameof(LookupString355);
         public static string LookupString356() => nameof(LookupString356);
         public static string LookupString357() => nameof(LookupString357);
@@ -1017,7 +1017,7 @@ namespace App.Strings
         public static string LookupString1122() => nameof(LookupString1122);
         public static string LookupString1123() => nameof(LookupString1123);
         public static string LookupString1124() => nameof(LookupString1124);
-        public static string LookupString1125() => nameof(LookupString1125);
+        public static string LookupString1125() => "yyyyMMddHHmmss"; // date format: MainForm4.15.cs:348 (certificate subject), MainForm4.4.cs:964
         public static string LookupString1126() => nameof(LookupString1126);
         public static string LookupString1127() => nameof(LookupString1127);
         public static string LookupString1128() => nameof(LookupString1128);
@@ -1331,9 +1331,9 @@ namespace App.Strings
         public static string LookupString1519() => "/LookupString1519"; // subfolder: MainForm4.16.cs:293; its tar (MainForm4.6.cs:731) is read at :297
         public static string LookupString1520() => nameof(LookupString1520);
         public static string LookupString1521() => nameof(LookupString1521);
-        public static string LookupString1522() => "/LookupString1522"; // folder inside the tar extracted into extractFolder: MainForm4.16.cs:313
+        public static string LookupString1522() => "/LookupString1223"; // the XML folder of the device's package (the J12 folder LookupString1223 below LookupString930), extracted into extractFolder: MainForm4.16.cs:313
         public static string LookupString1523() => nameof(LookupString1523);
-        public static string LookupString1524() => nameof(LookupString1524);
+        public static string LookupString1524() => LookupString995() + LookupString71(); // J14 request "code, separator, key" (MainForm4.16.cs:487): the download of the device's files into password zips, answered as J10's LookupString995 (SyncRemoteHost into the folder read at :295)
         public static string LookupString1525() => "*.xml"; // search pattern: MainForm4.16.cs:586, each file loaded by XDocument.Load at :601
         public static string LookupString1526() => nameof(LookupString1526);
         public static string LookupString1527() => nameof(LookupString1527);

@@ -74,8 +74,9 @@ namespace Stubs
 
         /// <summary>
         /// The gateway's own files: the folder of its SFTP account (the first entry of
-        /// SftpProfiles.json beside this program). The configuration and certificate packages the
-        /// PC uploads (tar, or zip) are unpacked here, where the PC reads them back; null: none.
+        /// SftpProfiles.json beside this program). The packages the PC uploads there (tar, or zip)
+        /// are unpacked into its configuration tree, the subfolder LookupString930, where the PC
+        /// reads them back; null: none.
         /// </summary>
         public string Folder = ReadProfileFolder();
 
@@ -172,7 +173,7 @@ namespace Stubs
                         {
                             message = Read(client, 120000);
                         }
-                        Install(started);
+                        Install(started, certificateJobs.Contains(job));
                     }
                     else if (message != null)
                     {
@@ -197,16 +198,21 @@ namespace Stubs
             }
         }
 
+        // Settings jobs whose packages carry certificates, which the gateway installs and drops.
+        private readonly string[] certificateJobs = { StringTable.LookupString997(), StringTable.LookupString998(), StringTable.LookupString999(), StringTable.LookupString1000(), StringTable.LookupString1001(), StringTable.LookupString1053() };
+
         /// <summary>
-        /// Unpacks each package uploaded during the step into Folder, as the gateway installs it.
-        /// The package itself stays, so that the PC can download it again.
+        /// Unpacks each package uploaded during the step into the configuration tree, as the
+        /// gateway installs it. A certificate package is then removed; a settings package stays,
+        /// as the package the PC downloads to edit (J14).
         /// </summary>
-        private void Install(DateTime since)
+        private void Install(DateTime since, bool drop)
         {
             if (Folder == null || !Directory.Exists(Folder))
             {
                 return;
             }
+            string tree = Path.Combine(Folder, StringTable.LookupString930());
             foreach (string file in Directory.GetFiles(Folder).Where(file => File.GetLastWriteTime(file) >= since.AddSeconds(-1)))
             {
                 if (file.EndsWith(StringTable.LookupString825()))
@@ -214,15 +220,23 @@ namespace Stubs
                     using (Stream stream = File.OpenRead(file))
                     using (TarArchive archive = TarArchive.CreateInputTarArchive(stream, Encoding.UTF8))
                     {
-                        archive.ExtractContents(Folder);
+                        archive.ExtractContents(tree);
                     }
                 }
                 else if (file.EndsWith(StringTable.LookupString824()))
                 {
                     using (ZipFile archive = ZipFile.Read(file))
                     {
-                        archive.ExtractAll(Folder, ExtractExistingFileAction.OverwriteSilently);
+                        archive.ExtractAll(tree, ExtractExistingFileAction.OverwriteSilently);
                     }
+                }
+                else
+                {
+                    continue;
+                }
+                if (drop)
+                {
+                    File.Delete(file);
                 }
             }
         }
