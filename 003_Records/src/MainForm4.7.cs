@@ -161,7 +161,7 @@ namespace Records
             // failing one is reported.
             if (!deviceSecond || !readSecond || !writeSecond) { ReportMismatch(StringTable.LookupString1254(), !deviceSecond, !readSecond, !writeSecond); return false; }
             if (!deviceThird || !readThird || !writeThird) { ReportMismatch(StringTable.LookupString516(), !deviceThird, !readThird, !writeThird); return false; }
-            if (!deviceFirst || !readFirst || !writeFirst) { ReportMismatch(StringTable.LookupString452(), deviceFirst, readFirst, writeFirst); return false; }
+            if (!deviceFirst || !readFirst || !writeFirst) { ReportMismatch(StringTable.LookupString452(), !deviceFirst, !readFirst, !writeFirst); return false; }
             return true;
         }
         private void ClearAllCollections()
