@@ -1119,7 +1119,7 @@ namespace App.Strings
         public static string LookupString1238() => nameof(LookupString1238);
         public static string LookupString1239() => nameof(LookupString1239);
         public static string LookupString1240() => nameof(LookupString1240);
-        public static string LookupString1241() => nameof(LookupString1241);
+        public static string LookupString1241() => Ei(); // sheet of the configuration workbook whose module DetectFiles takes as the device name: MainForm4.7.cs:58 reads it with ReadSheetRows, which fails on a sheet the workbook lacks
         public static string LookupString1242() => nameof(LookupString1242);
         public static string LookupString1243() => lx(); // device type: MainForm4.7.cs:138 gives it, SheetImporter.cs:1163 compares it with lx()
         public static string LookupString1244() => nameof(LookupString1244);

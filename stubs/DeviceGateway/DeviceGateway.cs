@@ -80,8 +80,12 @@ namespace Stubs
         /// </summary>
         public string Folder = ReadProfileFolder();
 
-        /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
-        public string Model = "GW-" + StringTable.LookupString388();
+        /// <summary>
+        /// Field 0 of the discovery reply; it carries the family marker, the marker of the
+        /// family's SFTP profile, the device type whose port names the workbooks' check knows
+        /// (J12) and the marker of the devices whose settings package J14 edits.
+        /// </summary>
+        public string Model = "GW-" + StringTable.LookupString388() + "-" + StringTable.LookupString1012() + "-" + StringTable.LookupString1242() + "-" + StringTable.LookupString989();
 
         public void Start()
         {
