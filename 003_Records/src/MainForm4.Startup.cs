@@ -207,6 +207,8 @@ namespace Records
             public void ApplyState()
             {
                 Owner.CompleteScan();
+                // Undoes the DisableControls of OnScanClicked.
+                Owner.EnableControls();
             }
         }
 
