@@ -851,6 +851,15 @@ namespace Records
                 valueBox09.Text = channelState.SecondaryStrings[StringTable.LookupString719()];
                 groupBox05.Text = channelState.SecondaryStrings[StringTable.LookupString720()];
                 ProcessErrorText = channelState.SecondaryStrings[StringTable.LookupString264()];
+                // Messages that neither label set carries: the entry under the field's own name.
+                SuccessMessage = LanguageManager.TranslateFrom(language_key, nameof(SuccessMessage));
+                FailureMessage = LanguageManager.TranslateFrom(language_key, nameof(FailureMessage));
+                PendingFilePath = LanguageManager.TranslateFrom(language_key, nameof(PendingFilePath));
+                dB = LanguageManager.TranslateFrom(language_key, nameof(dB));
+                Dr = LanguageManager.TranslateFrom(language_key, nameof(Dr));
+                noSelectionMessage = LanguageManager.TranslateFrom(language_key, nameof(noSelectionMessage));
+                unsupportedTypeMessage = LanguageManager.TranslateFrom(language_key, nameof(unsupportedTypeMessage));
+                emptyListMessage = LanguageManager.TranslateFrom(language_key, nameof(emptyListMessage));
 
                 if (language_key == StringTable.LookupString721() || language_key == StringTable.LookupString722())
                 {
