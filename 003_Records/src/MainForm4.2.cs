@@ -538,7 +538,6 @@ namespace Records
                         bool flag3 = (bool)dataGridViewRow.Cells[0].EditedFormattedValue;
                         if (flag3)
                         {
-                            this.ResultsGrid[bb.ColumnIndex, bb.RowIndex].Value = false;
                             this.Cx = false;
                             // Clearing autoScan here makes the next OnSelectAllChanged pass leave
                             // the row boxes as they are when the header box is unchecked below.
@@ -557,7 +556,6 @@ namespace Records
                         bool flag5 = !(bool)dataGridViewRow2.Cells[0].EditedFormattedValue;
                         if (flag5)
                         {
-                            this.ResultsGrid[bb.ColumnIndex, bb.RowIndex].Value = true;
                             this.Cx = true;
                             flag4 = false;
                             break;
