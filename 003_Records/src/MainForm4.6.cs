@@ -169,10 +169,11 @@ namespace Records {
         private void CopyRowToClipboard(object sender, MouseEventArgs e) {
             // selectedColumn is used as the row index. With hiddenColumnIndex above 0, only that
             // cell is copied. Otherwise columns from 1 on are joined, each followed by
-            // LookupString95(), the last one included. A null cell value throws.
-            if(hiddenColumnIndex > 0 && selectedColumn >= 0) { Clipboard.SetText(ResultsGrid.Rows[selectedColumn].Cells[hiddenColumnIndex].Value.ToString()); return; }
+            // LookupString95(), the last one included. A null cell counts as empty text, and an
+            // empty single cell leaves the clipboard as it is (SetText refuses empty text).
+            if(hiddenColumnIndex > 0 && selectedColumn >= 0) { string cell = Convert.ToString(ResultsGrid.Rows[selectedColumn].Cells[hiddenColumnIndex].Value); if(cell.Length > 0) { Clipboard.SetText(cell); } return; }
             string text = LookupString23();
-            for(int column = 1; column < ResultsGrid.ColumnCount; column++) { text = text + ResultsGrid.Rows[selectedColumn].Cells[column].Value.ToString() + LookupString95(); }
+            for(int column = 1; column < ResultsGrid.ColumnCount; column++) { text = text + Convert.ToString(ResultsGrid.Rows[selectedColumn].Cells[column].Value) + LookupString95(); }
             Clipboard.SetText(text);
         }
 

@@ -80,7 +80,17 @@ namespace Records
             // it again.
             ResultsGrid.CellContentClick += OnCellValueChanged;
             ResultsGrid.CellMouseDoubleClick += OnCellMouseDoubleClick;
-            ResultsGrid.MouseClick += CopyRowToClipboard;
+            // The clicked row and column are kept for CopyRowToClipboard; a header click copies
+            // nothing.
+            ResultsGrid.CellMouseClick += (sender, e) =>
+            {
+                if (e.RowIndex >= 0)
+                {
+                    selectedColumn = e.RowIndex;
+                    hiddenColumnIndex = e.ColumnIndex;
+                    CopyRowToClipboard(sender, e);
+                }
+            };
         }
 
         private void InitialDataGridView()
