@@ -2,8 +2,8 @@
 // be had). It answers the UDP discovery on port 1082 and the TCP command channel on
 // MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
 // waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
-// server of the machine, not through this. Run: mono DeviceGateway.exe (Enter ends it), or start
-// it in-process with new DeviceGateway().Start().
+// server of the machine, not through this. Run: mono DeviceGateway.exe [address] (127.0.0.1 unless
+// given; Enter ends it), or start it in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -19,9 +19,31 @@ namespace Stubs
     {
         public const int DiscoveryPort = 1082;
 
-        private readonly UdpClient discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
+        // Discovery is read on every address, so that a broadcast reaches each gateway on this
+        // machine, and answered from the gateway's own address, which the PC lists.
+        private readonly UdpClient discovery = new UdpClient();
 
-        private readonly TcpListener commands = new TcpListener(IPAddress.Loopback, MainForm4.CommandPort);
+        private readonly UdpClient answers;
+
+        private readonly TcpListener commands;
+
+        /// <summary>The gateway's own address: 127.0.0.1, or another loopback address for a second one.</summary>
+        public readonly IPAddress Address;
+
+        private readonly DateTime started = DateTime.Now;
+
+        public DeviceGateway() : this(IPAddress.Loopback)
+        {
+        }
+
+        public DeviceGateway(IPAddress address)
+        {
+            Address = address;
+            discovery.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            discovery.Client.Bind(new IPEndPoint(IPAddress.Any, DiscoveryPort));
+            answers = new UdpClient(new IPEndPoint(address, 0));
+            commands = new TcpListener(address, MainForm4.CommandPort);
+        }
 
         // Job code -> ("ready", "done"), from the branches of DispatchCommand2 and
         // DispatchStatusCommand.
@@ -61,6 +83,7 @@ namespace Stubs
         public void Dispose()
         {
             discovery.Close();
+            answers.Close();
             commands.Stop();
         }
 
@@ -76,9 +99,9 @@ namespace Stubs
                     {
                         // model $ name $ address $ version $ web port $ mode, as ParseDeviceFields
                         // reads it; the PC appends the sender's address and the elapsed time.
-                        string reply = string.Join("$", Model, "gateway", "127.0.0.1", "1.0", "8000", "");
+                        string reply = string.Join("$", Model, "gateway", Address, "1.0", "8000", "");
                         byte[] data = Encoding.UTF8.GetBytes(reply);
-                        discovery.Send(data, data.Length, sender);
+                        answers.Send(data, data.Length, sender);
                     }
                 }
             }
@@ -129,8 +152,11 @@ namespace Stubs
                 else
                 {
                     // The "ready" code carries the model, which the J4 handshake and the report
-                    // handlers read as the argument.
-                    Send(client, codes[0] + StringTable.LookupString71() + Model);
+                    // handlers read as the argument. The J4 query's report has four fields, which
+                    // ProcessReceivedMessages reads after the address: model, version, name and
+                    // the seconds the gateway has been running.
+                    string report = codes[0] == StringTable.LookupString868() ? string.Join(StringTable.LookupString71(), Model, "1.0", "gateway", (int)(DateTime.Now - started).TotalSeconds) : Model;
+                    Send(client, codes[0] + StringTable.LookupString71() + report);
                     // The step ends when the PC has sent something and then stays quiet.
                     if (Read(client, 120000) != null)
                     {
@@ -175,12 +201,12 @@ namespace Stubs
             client.Send(Encoding.UTF8.GetBytes(text));
         }
 
-        public static void Main()
+        public static void Main(string[] args)
         {
-            using (DeviceGateway gateway = new DeviceGateway())
+            using (DeviceGateway gateway = new DeviceGateway(IPAddress.Parse(args.Length > 0 ? args[0] : "127.0.0.1")))
             {
                 gateway.Start();
-                Console.WriteLine("Device gateway stand-in: UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
+                Console.WriteLine("Device gateway stand-in on " + gateway.Address + ": UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
                 Console.ReadLine();
             }
         }
