@@ -845,10 +845,14 @@ namespace Records
             bool flag = this.lastError == StringTable.LookupString12();
             if (flag)
             {
-                this.AppendLog(this.DeviceSheetName);
-                this.FillStatusColumn();
-                this.ShowPendingRecords();
-                this.AppendLog(this.finishPath);
+                // The grid and the record list are the UI thread's.
+                this.InvokeOnUi(() =>
+                {
+                    this.AppendLog(this.DeviceSheetName);
+                    this.FillStatusColumn();
+                    this.ShowPendingRecords();
+                    this.AppendLog(this.finishPath);
+                });
             }
             else
             {

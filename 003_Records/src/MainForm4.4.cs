@@ -143,6 +143,13 @@ namespace Records
         // 연결 상태 정보
         public void AppendLog(string ba)
         {
+            // Worker threads hand the line to the UI thread: Mono's X11 driver hangs when the
+            // list box scrolls on another thread.
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new Action<string>(this.AppendLog), ba);
+                return;
+            }
             string bb = DateTime.Now.ToString(StringTable.LookupString1023());
             this.listBox01.Items.Add(StringTable.LookupString1024() + bb + StringTable.LookupString1025() + ba);
             this.listBox01.SelectedIndex = this.listBox01.Items.Count - 1;

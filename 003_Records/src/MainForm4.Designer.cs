@@ -396,6 +396,9 @@ namespace Records
                 Thread.Sleep(500);
             } while (CompletedCount != hostList.Count && !(LastStatus == StringTable.LookupString651()));
 
+            // The controls are the UI thread's.
+            InvokeOnUi(() =>
+            {
             EnableControls();
             EnableTransferControls();
 
@@ -403,6 +406,7 @@ namespace Records
 			WaitingLabel.Visible = false;
 			StatusLabel.Visible = false;
 			StatusLabel.Text = StringTable.LookupString23();
+            });
             CompletedCount = 0;
 
             ThrottleActive = false;
