@@ -168,6 +168,9 @@ namespace Records{
           this.grid.ColumnHeadersDefaultCellStyle.BackColor = System.Drawing.Color.DimGray;
           this.grid.ColumnHeadersDefaultCellStyle.ForeColor = System.Drawing.Color.Snow;
           this.grid.EnableHeadersVisualStyles = false;
+          // The form has no control for its own export: the list's context menu starts it.
+          this.grid.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
+          this.grid.ContextMenuStrip.Items.Add(StringTable.LookupString1959(), null, (sender, e) => this.ShowExportDialog());
         }
 
         public void SetCurrentKey(string value)
@@ -330,6 +333,7 @@ namespace Records{
               // fileName is the generated name, so the directory scan matches it rather than the
               // name the user may have typed.
               this.exportSucceeded = this.ExportGridToCsv(directory, fileName, path);
+              new global::Shell.NoticeForm { Message = this.exportSucceeded ? this.firstText : this.secondText, Title = StringTable.LookupString23() }.ShowDialog(this);
             }
           }
         }

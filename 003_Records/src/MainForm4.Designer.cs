@@ -916,6 +916,8 @@ namespace Records
             languageBox = new ToolStripComboBox { Name = nameof(languageBox), DropDownStyle = ComboBoxStyle.DropDownList };
             sheetBox = new ToolStripComboBox { Name = nameof(sheetBox) };
             exportButton = new ToolStripButton { Name = nameof(exportButton), Text = nameof(exportButton) };
+            // The device list with the last results, through the LookupString629 export.
+            exportButton.Click += (sender, e) => HandleExportChoice(true, StringTable.LookupString629());
             splitButton = new ToolStripSplitButton { Name = nameof(splitButton), Text = nameof(splitButton) };
             splitButton.ButtonClick += OpenSettingsDialog;
             toolStrip = new ToolStrip { Name = nameof(toolStrip) };
