@@ -86,6 +86,8 @@ namespace Records
             // Column 0 holds the key. Saving reads it from the hidden cell, so the column must
             // stay in the table.
             this.languageGrid.Columns[0].Visible = false;
+            // The current row can't be hidden (Mono makes row 0 current when the table is bound).
+            this.languageGrid.CurrentCell = this.languageGrid.Rows[1].Cells[1];
             this.languageGrid.Rows[0].Visible = false;
             this.languageGrid.Columns[1].Width = 431;
             this.languageGrid.Columns[2].Width = 431;
@@ -155,6 +157,9 @@ namespace Records
             {
                 Process.Start(Application.ExecutablePath, App.Strings.StringTable.LookupString27());
                 Application.Exit();
+                // Called in this modal dialog, Exit ends only the dialog's message loop under
+                // Mono, and this process would stay without a window.
+                Environment.Exit(0);
             }
             catch (Exception)
             {
