@@ -80,6 +80,7 @@ namespace Records
             // it again.
             ResultsGrid.CellContentClick += OnCellValueChanged;
             ResultsGrid.CellMouseDoubleClick += OnCellMouseDoubleClick;
+            languageBox.SelectedIndexChanged += OnLanguageSelected;
             // The clicked row and column are kept for CopyRowToClipboard; a header click copies
             // nothing.
             ResultsGrid.CellMouseClick += (sender, e) =>
@@ -91,6 +92,22 @@ namespace Records
                     CopyRowToClipboard(sender, e);
                 }
             };
+        }
+
+        /// <summary>
+        /// The language chosen by its display name is saved and applied as PopulateLanguages
+        /// applies the detected one. LoadLanguageTexts sets the box to the same name again.
+        /// </summary>
+        private void OnLanguageSelected(object sender, EventArgs e)
+        {
+            string code = LanguageManager.FindLanguageCode(languageBox.Text);
+            if (code != null && code != DialogTarget)
+            {
+                LanguageManager.SaveLanguage(code);
+                DialogTarget = code;
+                LanguageManager.DefaultLanguageCode = code;
+                ApplyLanguage(code);
+            }
         }
 
         private void InitialDataGridView()
