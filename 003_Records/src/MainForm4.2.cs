@@ -529,7 +529,9 @@ namespace Records
             bool flag = bb.RowIndex >= 0 && bb.ColumnIndex == 0;
             if (flag)
             {
-                bool flag2 = (bool)this.ResultsGrid.Rows[bb.RowIndex].Cells[bb.ColumnIndex].EditedFormattedValue;
+                // The state before the click: the box has already toggled its edited value
+                // (Mono does so before CellContentClick), and the writes below set the new state.
+                bool flag2 = (bool)this.ResultsGrid.Rows[bb.RowIndex].Cells[bb.ColumnIndex].FormattedValue;
                 if (flag2)
                 {
                     foreach (object obj in this.ResultsGrid.Rows)
@@ -538,6 +540,7 @@ namespace Records
                         bool flag3 = (bool)dataGridViewRow.Cells[0].EditedFormattedValue;
                         if (flag3)
                         {
+                            this.ResultsGrid[bb.ColumnIndex, bb.RowIndex].Value = false;
                             this.Cx = false;
                             // Clearing autoScan here makes the next OnSelectAllChanged pass leave
                             // the row boxes as they are when the header box is unchecked below.
@@ -556,6 +559,7 @@ namespace Records
                         bool flag5 = !(bool)dataGridViewRow2.Cells[0].EditedFormattedValue;
                         if (flag5)
                         {
+                            this.ResultsGrid[bb.ColumnIndex, bb.RowIndex].Value = true;
                             this.Cx = true;
                             flag4 = false;
                             break;

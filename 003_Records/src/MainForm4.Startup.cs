@@ -75,9 +75,9 @@ namespace Records
         /// </summary>
         private void WireEvents()
         {
-            // The handler reads the box's uncommitted EditedFormattedValue and sets box values
-            // itself, so it runs on the click: on CellValueChanged each of its writes would call
-            // it again.
+            // The handler reads the clicked box's state before the click and the other boxes'
+            // uncommitted EditedFormattedValue, and sets box values itself, so it runs on the
+            // click: on CellValueChanged each of its writes would call it again.
             ResultsGrid.CellContentClick += OnCellValueChanged;
             ResultsGrid.CellMouseDoubleClick += OnCellMouseDoubleClick;
             languageBox.SelectedIndexChanged += OnLanguageSelected;
