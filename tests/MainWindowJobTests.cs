@@ -145,18 +145,26 @@ namespace Tests
             Run(null, (form, dialogs) =>
             {
                 DataGridView grid = Field<DataGridView>(form, "ResultsGrid");
+                CheckBox all = Field<CheckBox>(form, "hiddenColumnCheck");
                 form.CompleteScan();
                 // As discovery adds them: the box column holds no value yet.
                 grid.Rows.Add(null, "GW", null, "127.0.0.1:8000", "127.0.0.1", "1.0", "", "5", "");
                 grid.Rows.Add(null, "GW", "b", "127.0.0.2:8000", "127.0.0.2", "1.0", "", "6", "");
 
+                // Each click sets its box at once; with every box ticked the header box is too.
                 Click(grid, 0, 1);
-                Assert.Equal(true, grid[0, 1].EditedFormattedValue);
+                Assert.Equal(true, grid[0, 1].Value);
+                Assert.False(all.Checked);
                 Assert.Equal("GW,b,127.0.0.2:8000,127.0.0.2,1.0,,6,,", Clipboard.GetText());
                 Click(grid, 0, 0);
-                Assert.Equal(true, grid[0, 0].EditedFormattedValue);
-                Assert.Equal(true, grid[0, 1].EditedFormattedValue);
+                Assert.Equal(true, grid[0, 0].Value);
+                Assert.True(all.Checked);
                 Assert.Equal("GW,,127.0.0.1:8000,127.0.0.1,1.0,,5,,", Clipboard.GetText());
+                Click(grid, 0, 0);
+                Assert.Equal(false, grid[0, 0].Value);
+                Assert.Equal(true, grid[0, 1].Value);
+                Assert.False(all.Checked);
+                Click(grid, 0, 0);
 
                 // A data cell is copied alone; an empty one leaves the clipboard as it is.
                 Click(grid, 2, 1);
