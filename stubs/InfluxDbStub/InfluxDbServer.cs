@@ -64,7 +64,9 @@ namespace InfluxDbStub
             return port;
         }
 
-        public void Dispose() => listener.Close();
+        // Closes two seconds later: Mono's HttpListener ends the process when it closes while it is
+        // reading a request, such as the start-up /metrics query of a form that a test has just left.
+        public void Dispose() => Task.Delay(2000).ContinueWith(t => listener.Close());
 
         private void Handle(HttpListenerContext ctx)
         {

@@ -42,7 +42,9 @@ namespace InfluxBackupWinForms
         private const string ScheduledArg = "/scheduled";
         private System.Windows.Forms.Timer _scheduleCheckTimer;
         private DateTime _lastAutoBackupDate = DateTime.MinValue;
-        private readonly bool _isInteractiveSession = Environment.UserInteractive;
+        // Mono reports UserInteractive as false even on a desktop; its Windows Forms run only with a
+        // display, so a Mono session counts as interactive.
+        private readonly bool _isInteractiveSession = Environment.UserInteractive || Type.GetType("Mono.Runtime") != null;
 
         // Event signalled once the backup schedule has been enabled. It is only
         // opened if another process has already created it.
