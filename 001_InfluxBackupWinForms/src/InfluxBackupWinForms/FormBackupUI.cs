@@ -84,10 +84,10 @@ namespace InfluxBackupWinForms
             if (scheduled)
             {
                 // A scheduled launch starts hidden in the tray: minimized, off the taskbar, and
-                // hidden again once Load fires, because Show() would otherwise display it.
+                // hidden again once Shown fires; a Hide() in Load is undone by the Show() after it.
                 WindowState = FormWindowState.Minimized;
                 ShowInTaskbar = false;
-                Load += (s, e) => Hide();
+                Shown += (s, e) => Hide();
             }
             else if (_isInteractiveSession)
             {
