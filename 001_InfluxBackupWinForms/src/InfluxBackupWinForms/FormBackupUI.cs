@@ -226,7 +226,8 @@ namespace InfluxBackupWinForms
                 // close reasons fall to the else branch and really close.
                 e.Cancel = true;
                 this.Hide();
-                ShowInTaskbar = false;
+                // ShowInTaskbar stays: a hidden window has no taskbar button, and under Mono setting
+                // it recreates the window, which shows it again.
                 _notifyIcon?.ShowBalloonTip(2000,
                     "The program has been minimized to the system tray",
                     "The schedule is still running in the background and will automatically back up at the set time each day.",
