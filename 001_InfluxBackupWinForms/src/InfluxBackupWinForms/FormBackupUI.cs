@@ -697,6 +697,13 @@ namespace InfluxBackupWinForms
                         CustomMessageBox.Show("Failed to create a scheduled task. Please check if you have administrator privileges or if the task name is duplicated.", "InfluxDB Tool");
                     }
                 }
+                // A schedule switched off stopped the check timer and hid the tray icon; switched
+                // on again, it needs both back.
+                if (SchedulingEnable == "true")
+                {
+                    _scheduleCheckTimer.Start();
+                    if (_notifyIcon != null) _notifyIcon.Visible = true;
+                }
                 // This text is set even when creating the task failed.
                 btn_Scheduling.Text = "📅 Disable Schedule";
             }
