@@ -22,12 +22,10 @@ namespace InfluxBackupWinForms
                 form.StartPosition = FormStartPosition.CenterScreen;
                 form.MaximizeBox = false;
                 form.MinimizeBox = false;
-                form.AutoSize = true;
-                form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
                 form.Padding = new Padding(20);
 
-                Label label = new Label() { AutoSize = true, MaximumSize = new Size(420, 0), Text = text };
-                var panel = new FlowLayoutPanel() { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+                Label label = new Label() { Dock = DockStyle.Fill, Text = text };
+                var panel = new FlowLayoutPanel() { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true, WrapContents = false };
                 bool yesNo = buttons == MessageBoxButtons.YesNo;
                 Button buttonOk = new Button() { Text = yesNo ? "Yes" : "OK", DialogResult = yesNo ? DialogResult.Yes : DialogResult.OK };
                 panel.Controls.Add(buttonOk);
@@ -39,6 +37,10 @@ namespace InfluxBackupWinForms
                 }
 
                 form.Controls.Add(label); form.Controls.Add(panel);
+                // Sized here and not by AutoSize, which under Mono neither wraps the label nor grows
+                // the form: the text wrapped at 420 pixels, the padding and the row of buttons.
+                Size textSize = label.GetPreferredSize(new Size(420, 0));
+                form.ClientSize = new Size(System.Math.Max(textSize.Width, panel.PreferredSize.Width) + 40, textSize.Height + 40 + panel.PreferredSize.Height);
                 form.AcceptButton = buttonOk;
                 return form.ShowDialog();
             }
