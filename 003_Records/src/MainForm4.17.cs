@@ -43,9 +43,9 @@ namespace Records
 			if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
 				// OutputDirectory receives the full file path, not its folder.
-				dk = dialog.FileName;
-				dL = System.IO.Path.GetFileName(dk);
-				OutputDirectory = dk;
+				selectedFilePath = dialog.FileName;
+				dL = System.IO.Path.GetFileName(selectedFilePath);
+				OutputDirectory = selectedFilePath;
 				fileNameBox.Text = OutputDirectory;
 				IsActive = true;
 			}
