@@ -1277,6 +1277,8 @@ namespace Records
             sftpUserName = AesCrypto.Decrypt(tuple.Item1);
             sftpPassword = AesCrypto.Decrypt(tuple.Item2);
             remoteDirectory = tuple.Item3;
+            // The device's tree is read back (J8, J9) from the same folder.
+            remoteRootPath = tuple.Item3;
         }
         #endregion
 
