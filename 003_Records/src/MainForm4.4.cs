@@ -915,15 +915,15 @@ namespace Records
                 }
 
                 string bi = be + StringTable.LookupString824();
-                string bg;
+                string bg = bb + StringTable.LookupString1120() + bi;
 
-                // Local
-                using (ZipFile zip = new ZipFile())
+                // Local: every file of the host goes into the host's one archive, so an archive
+                // already written is opened again rather than replaced.
+                using (ZipFile zip = File.Exists(bg) ? ZipFile.Read(bg) : new ZipFile())
                 {
                     zip.Password = this.ConversionResult;
                     zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestSpeed;
-                    bg = bb + StringTable.LookupString1120() + bi;
-                    zip.AddEntry(bf, ay);
+                    zip.UpdateEntry(bf, ay);
                     zip.Save(bg);
                 }
 
@@ -933,7 +933,7 @@ namespace Records
                 using (ZipFile Zip = ZipFile.Read(args0))
                 {
                     Zip.Password = args3;
-                    Zip.ExtractAll(args1, ExtractExistingFileAction.OverwriteSilently);
+                    Zip[bf].Extract(args1, ExtractExistingFileAction.OverwriteSilently);
                 }
 
                 string bk;
