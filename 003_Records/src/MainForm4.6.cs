@@ -594,7 +594,11 @@ namespace Records {
                     continue;
                 }
                 RetryUntilSuccess(currentLocalPath);
+                int queued = remoteDirectories.Count;
                 ListRemoteFiles2(client, currentRemotePath);
+                // The folders of a subfolder are queued under their path from the root, which the
+                // joins above expect.
+                for(int index = queued; index < remoteDirectories.Count; index++) { remoteDirectories[index] = currentDirectory + LookupString1120() + remoteDirectories[index]; }
             }
             if(failures > 0) { result = LookupString369(); } else { result = LookupString365(); }
             return result;
