@@ -73,6 +73,9 @@ namespace Stubs
         /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
         public string Model = "GW-" + StringTable.LookupString388();
 
+        /// <summary>The requests received on the command channel ("job code, separator, key").</summary>
+        public readonly List<string> Requests = new List<string>();
+
         public void Start()
         {
             commands.Start();
@@ -136,6 +139,10 @@ namespace Stubs
             try
             {
                 string request = Read(client, 10000);
+                lock (Requests)
+                {
+                    Requests.Add(request);
+                }
                 string[] codes = null;
                 foreach (KeyValuePair<string, string[]> job in replies)
                 {
