@@ -155,7 +155,7 @@ namespace Tests
         };
 
         /// <summary>Puts files on the device (name -> content, a name may hold a folder) and removes them after the job.</summary>
-        private static void OnDevice(Dictionary<string, string> files, Action job)
+        private static void OnDevice(Dictionary<string, string> files, Action<string> job)
         {
             string tag = "df-" + Path.GetRandomFileName().Replace(".", "");
             string root = Path.Combine(DeviceFolder, tag);
@@ -167,7 +167,7 @@ namespace Tests
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllText(path, file.Value);
                 }
-                job();
+                job(tag);
             }
             finally
             {
@@ -272,13 +272,13 @@ namespace Tests
             var files = new Dictionary<string, string> { { "TAG/top.txt", "top" }, { "TAG/inner/deeper/low.txt", "two folders down" } };
             try
             {
-                OnDevice(files, () => Run(ChooseFolder(target), (form, gateway, dialogs) =>
+                OnDevice(files, tag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
                 {
                     Click(form, "valueBox16");
                     Assert.True(WaitFor(() => Usable(form), 60));
                     string[] fetched = Directory.GetFiles(target, "*.txt", SearchOption.AllDirectories);
-                    Assert.Equal("top", File.ReadAllText(fetched.Single(path => path.EndsWith("/top.txt"))));
-                    Assert.Equal("two folders down", File.ReadAllText(fetched.Single(path => path.EndsWith("/inner/deeper/low.txt"))));
+                    Assert.Equal("top", File.ReadAllText(fetched.Single(path => path.EndsWith(tag + "/top.txt"))));
+                    Assert.Equal("two folders down", File.ReadAllText(fetched.Single(path => path.EndsWith(tag + "/inner/deeper/low.txt"))));
                     Assert.Empty(dialogs);
                 }));
             }
@@ -297,7 +297,7 @@ namespace Tests
             string second = "df-" + Path.GetRandomFileName();
             try
             {
-                OnDevice(new Dictionary<string, string> { { first, "first record" }, { second, "second record" } }, () => Run(ChooseFolder(target), (form, gateway, dialogs) =>
+                OnDevice(new Dictionary<string, string> { { first, "first record" }, { second, "second record" } }, tag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
                 {
                     Click(form, "valueBox09");
                     Assert.True(WaitFor(() => Usable(form), 60));
@@ -357,13 +357,13 @@ namespace Tests
             var files = new Dictionary<string, string> { { "TAG/result-1.csv", "1;2;3" }, { "TAG/run/result-2.csv", "4;5;6" } };
             try
             {
-                OnDevice(files, () => Run(ChooseFolder(target), (form, gateway, dialogs) =>
+                OnDevice(files, tag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
                 {
                     Click(form, "StatusReporter");
                     Assert.True(WaitFor(() => Usable(form), 60));
                     string[] fetched = Directory.GetFiles(target, "*.csv", SearchOption.AllDirectories);
-                    Assert.Equal("1;2;3", File.ReadAllText(fetched.Single(path => path.EndsWith("/result-1.csv"))));
-                    Assert.Equal("4;5;6", File.ReadAllText(fetched.Single(path => path.EndsWith("/run/result-2.csv"))));
+                    Assert.Equal("1;2;3", File.ReadAllText(fetched.Single(path => path.EndsWith(tag + "/result-1.csv"))));
+                    Assert.Equal("4;5;6", File.ReadAllText(fetched.Single(path => path.EndsWith(tag + "/run/result-2.csv"))));
                     Assert.Equal(StringTable.LookupString1048() + StringTable.LookupString71() + Key, gateway.Requests.Single());
                     Assert.Empty(dialogs);
                 }));
