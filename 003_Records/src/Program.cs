@@ -6,7 +6,7 @@ namespace Records
 {
     internal class Program
     {
-        static void Run(string[] args)
+        internal static void Run(string[] args)
         {
             Console.WriteLine(StringTable.LookupStartMessage());
 

@@ -20,6 +20,12 @@ namespace Records
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 			string[] args = Environment.GetCommandLineArgs();
+			// Two file paths: the console comparison of two workbooks, without the window.
+			if (args.Length == 3)
+			{
+				Program.Run(new string[] { args[1], args[2] });
+				return;
+			}
 			// The single-instance check is skipped when the first argument matches a fixed value.
 			if (args.Length <= 1 || args[1] != StringTable.LookupString27())
 			{
