@@ -172,15 +172,18 @@ namespace Records
         }
 
         /// <summary>
-        /// Reply LS886 (J18): the device's data is kept in Notifications as "key, host, data" for
-        /// the report, includeScaling marks that data came, and the reply code is echoed.
+        /// Reply LS886 (J18): the device's certificate status (JSON) is kept in Notifications as
+        /// "key, host, kind#value, ..." (ConvertJsonSummary) for the report and ResultForm, and as
+        /// "key, host, JSON" for MainForm; includeScaling marks that data came, and the reply code
+        /// is echoed.
         /// </summary>
         private void ReplyToClient(Socket socket, string argument)
         {
             string host = socket.RemoteEndPoint.ToString().Split(':')[0];
             int index = hostList.IndexOf(host);
             string key = index >= 0 ? PendingItemKeys[index] : StringTable.LookupString23();
-            Notifications.Add(key + StringTable.LookupString71() + host + StringTable.LookupString71() + argument);
+            Notifications.Add(key + StringTable.LookupString71() + host + StringTable.LookupString71() + ConvertJsonSummary(argument));
+            certificateStatus.Add(key + StringTable.LookupString71() + host + StringTable.LookupString71() + argument);
             includeScaling = true;
             SendMessage(socket, StringTable.LookupString886());
         }

@@ -890,6 +890,7 @@ namespace Records
             helpMenuItem = new ToolStripMenuItem { Name = nameof(helpMenuItem), Text = nameof(helpMenuItem) };
             helpMenuItem.Click += OnLaunchClick;
             ClientLabel = new ToolStripMenuItem { Name = nameof(ClientLabel), Text = nameof(ClientLabel) };
+            ClientLabel.Click += OnCompareListClick;
             fN = new MenuStrip { Name = nameof(fN) };
             fN.Items.AddRange(new ToolStripItem[] { fileMenuItem, helpMenuItem, ClientLabel });
 
@@ -943,16 +944,16 @@ namespace Records
             groupBox01 = NewGroup(nameof(groupBox01), 0, 0);
             valueBox18 = NewButton(groupBox01, nameof(valueBox18), OnBackupClick2);
             valueBox19 = NewButton(groupBox01, nameof(valueBox19), OnStartClick3);
-            valueBox01 = NewButton(groupBox01, nameof(valueBox01), null);
-            valueBox02 = NewButton(groupBox01, nameof(valueBox02), null);
+            valueBox01 = NewButton(groupBox01, nameof(valueBox01), OnImportTextClick);
+            valueBox02 = NewButton(groupBox01, nameof(valueBox02), OnImportJsonClick);
             groupBox02 = NewGroup(nameof(groupBox02), 1, 0);
             valueBox20 = NewButton(groupBox02, nameof(valueBox20), ClearFlagAndStart);
             valueBox21 = NewButton(groupBox02, nameof(valueBox21), OnUpdateClicked);
-            valueBox03 = NewButton(groupBox02, nameof(valueBox03), null);
-            valueBox04 = NewButton(groupBox02, nameof(valueBox04), null);
+            valueBox03 = NewButton(groupBox02, nameof(valueBox03), OnExportWorkbookClick);
+            valueBox04 = NewButton(groupBox02, nameof(valueBox04), OnAccessAddressClick);
             groupBox03 = NewGroup(nameof(groupBox03), 2, 0);
             StatusReporter = NewButton(groupBox03, nameof(StatusReporter), OnCheckClick);
-            valueBox10 = NewButton(groupBox03, nameof(valueBox10), null);
+            valueBox10 = NewButton(groupBox03, nameof(valueBox10), OnPdfReportClick);
             valueBox06 = NewButton(groupBox03, nameof(valueBox06), null);
             groupBox06 = NewGroup(nameof(groupBox06), 3, 0);
             valueBox15 = NewButton(groupBox06, nameof(valueBox15), OnBackupClick3);
@@ -962,10 +963,10 @@ namespace Records
 
             groupBox08 = NewGroup(nameof(groupBox08), 0, 0);
             okButton = NewButton(groupBox08, nameof(okButton), OnVerifyClick);
-            valueBox22 = NewButton(groupBox08, nameof(valueBox22), null);
-            valueBox23 = NewButton(groupBox08, nameof(valueBox23), null);
+            valueBox22 = NewButton(groupBox08, nameof(valueBox22), OnReviewCertificatesClick);
+            valueBox23 = NewButton(groupBox08, nameof(valueBox23), OnStatusGridClick);
             groupBox09 = NewGroup(nameof(groupBox09), 1, 0);
-            valueBox24 = NewButton(groupBox09, nameof(valueBox24), null);
+            valueBox24 = NewButton(groupBox09, nameof(valueBox24), OnRestoreCertificateClick);
             valueBox25 = NewButton(groupBox09, nameof(valueBox25), null);
             groupBox10 = NewGroup(nameof(groupBox10), 2, 0);
             valueBox26 = NewButton(groupBox10, nameof(valueBox26), null);

@@ -90,9 +90,9 @@ namespace App.Strings
         public static string Fp() => nameof(Fp);
         public static string Function() => nameof(Function);
         public static string Fv() => nameof(Fv);
-        public static string GD() => nameof(GD);
+        public static string GD() => LookupString630(); // file name prefix: ExportSingleSheet writes it (MainForm4.2.cs:953, gd), DataCompareForm.cs:71 reads it
         public static string GE() => nameof(GE);
-        public static string GF() => nameof(GF);
+        public static string GF() => LookupString634(); // file name prefix: ExportWorkbook writes it (MainForm4.2.cs:1183, gf), DataCompareForm.cs:69 reads it
         public static string GU() => nameof(GU);
         public static string Ga() => nameof(Ga);
         public static string Gc() => nameof(Gc);
@@ -819,9 +819,9 @@ namespace App.Strings
         public static string LookupString924() => nameof(LookupString924);
         public static string LookupString925() => nameof(LookupString925);
         public static string LookupString926() => nameof(LookupString926);
-        public static string LookupString927() => nameof(LookupString927);
+        public static string LookupString927() => "#"; // separator: Form1.aa.cs:858 joins kind and value, ResultForm.cs:94 and MainForm4.2.cs:1134 split on '#'
         public static string LookupString928() => nameof(LookupString928);
-        public static string LookupString929() => nameof(LookupString929);
+        public static string LookupString929() => "{0}"; // number format: Form1.aa.cs:864; ResultForm.cs:184 reads the number as a count
         public static string LookupString930() => nameof(LookupString930);
         public static string LookupString931() => nameof(LookupString931);
         public static string LookupString932() => nameof(LookupString932);
@@ -1162,7 +1162,7 @@ namespace App.Strings
         public static string LookupString1281() => nameof(LookupString1281);
         public static string LookupString1282() => nameof(LookupString1282);
         public static string LookupString1283() => nameof(LookupString1283);
-        public static string LookupString1284() => nameof(LookupString1284);
+        public static string LookupString1284() => "1"; // compared with a JSON number: MainForm.cs:117, 121
         public static string LookupString1285() => nameof(LookupString1285);
         public static string LookupString1286() => nameof(LookupString1286);
         public static string LookupString1287() => nameof(LookupString1287);
@@ -2406,7 +2406,7 @@ namespace App.Strings
         public static string sC() => nameof(sC);
         public static string sE() => nameof(sE);
         public static string sO() => nameof(sO);
-        public static string sR() => nameof(sR);
+        public static string sR() => ".csv"; // compared with Path.GetExtension: DataCompareForm.cs:65
         public static string sW() => nameof(sW);
         public static string sX() => nameof(sX);
         public static string sY() => nameof(sY);

@@ -51,6 +51,21 @@ namespace Stubs
         /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
         public string Model = "GW-" + StringTable.LookupString388();
 
+        /// <summary>
+        /// The certificate status that the status job (LS901) reports: per certificate kind
+        /// (the keys MainForm and ConvertJsonSummary read) installed, valid, days left.
+        /// </summary>
+        public string Status = new Newtonsoft.Json.Linq.JObject
+        {
+            { StringTable.LookupString919(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString920(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString921(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString922(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString923(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString924(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString926(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+        }.ToString(Newtonsoft.Json.Formatting.None);
+
         public void Start()
         {
             commands.Start();
@@ -129,8 +144,8 @@ namespace Stubs
                 else
                 {
                     // The "ready" code carries the model, which the J4 handshake and the report
-                    // handlers read as the argument.
-                    Send(client, codes[0] + StringTable.LookupString71() + Model);
+                    // handlers read as the argument; that of the status job the status.
+                    Send(client, codes[0] + StringTable.LookupString71() + (codes[0] == StringTable.LookupString886() ? Status : Model));
                     // The step ends when the PC has sent something and then stays quiet.
                     if (Read(client, 120000) != null)
                     {
