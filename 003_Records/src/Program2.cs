@@ -17,8 +17,6 @@ namespace Records
 		[STAThread]
 		static void Main()
 		{
-			Application.EnableVisualStyles();
-			Application.SetCompatibleTextRenderingDefault(false);
 			string[] args = Environment.GetCommandLineArgs();
 			// Two file paths: the console comparison of two workbooks, without the window.
 			if (args.Length == 3)
@@ -26,6 +24,8 @@ namespace Records
 				Program.Run(new string[] { args[1], args[2] });
 				return;
 			}
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
 			// The single-instance check is skipped when the first argument matches a fixed value.
 			if (args.Length <= 1 || args[1] != StringTable.LookupString27())
 			{

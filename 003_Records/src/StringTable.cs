@@ -290,12 +290,12 @@ namespace App.Strings
         public static string LookupString130() => nameof(LookupString130);
         public static string LookupString131() => nameof(LookupString131);
         public static string LookupString132() => nameof(LookupString132);
-        public static string LookupString133() => nameof(LookupString133);
-        public static string LookupString134() => nameof(LookupString134);
-        public static string LookupString135() => nameof(LookupString135);
+        public static string LookupString133() => "*.*|*.*"; // dialog filter of the certificate to restore: InstallerForm.cs:123
+        public static string LookupString134() => "*.*|*.*"; // dialog filter of the key to restore: InstallerForm.cs:142
+        public static string LookupString135() => "*.zip|*.zip"; // dialog filter of the archive that InstallerForm.cs:162 opens as a zip (:290)
         public static string LookupString136() => nameof(LookupString136);
         public static string LookupString137() => nameof(LookupString137);
-        public static string LookupString138() => nameof(LookupString138);
+        public static string LookupString138() => LookupString1461(); // key file name: InstallerForm.cs:223 restores it into the folder where MainForm4.15.cs:447 and MainForm4.Certificates.cs:82 read it
         public static string LookupString139() => nameof(LookupString139);
         public static string LookupString140() => nameof(LookupString140);
         public static string LookupString141() => nameof(LookupString141);

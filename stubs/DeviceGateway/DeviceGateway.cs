@@ -2,7 +2,7 @@
 // be had). It answers the UDP discovery on port 1082 and the TCP command channel on
 // MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
 // waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
-// server of the machine, not through this. Run: mono DeviceGateway.exe (Enter ends it), or start
+// server of the machine, not through this. Run: mono DeviceGateway.exe [STATUS] (Enter ends it), or start
 // it in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
@@ -190,10 +190,15 @@ namespace Stubs
             client.Send(Encoding.UTF8.GetBytes(text));
         }
 
-        public static void Main()
+        /// <summary>An argument, if given, is the certificate status (JSON) to report.</summary>
+        public static void Main(string[] args)
         {
             using (DeviceGateway gateway = new DeviceGateway())
             {
+                if (args.Length > 0)
+                {
+                    gateway.Status = args[0];
+                }
                 gateway.Start();
                 Console.WriteLine("Device gateway stand-in: UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
                 Console.ReadLine();
