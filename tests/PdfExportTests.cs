@@ -31,7 +31,7 @@ namespace Tests
         /// One page, one line of text per string. Each character gets a one-byte code in order of
         /// first use and the font's ToUnicode map gives the text back, so no font file is needed.
         /// </summary>
-        private static void WritePdf(string path, params string[] lines)
+        internal static void WritePdf(string path, params string[] lines)
         {
             List<char> chars = new List<char>();
             StringBuilder text = new StringBuilder("BT /F1 10 Tf 14 TL 40 800 Td\n");
