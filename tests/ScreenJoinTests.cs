@@ -45,6 +45,7 @@ namespace Tests
             bool expired = AppSettings.Default.ShowTimeZeo;
             var answers = new Queue<string>(files);
             var answered = new Dictionary<Form, int>();
+            var seen = new Dictionary<Form, DateTime>();
             bool busy = false;
             Directory.CreateDirectory(folder);
             try
@@ -82,9 +83,27 @@ namespace Tests
                                         open.BeginInvoke(new Action(accept.PerformClick));
                                     }
                                 }
-                                else if (window == null || window(open))
+                                else
                                 {
-                                    open.Close();
+                                    // A window that its hook keeps open longer than 20 s, or
+                                    // whose hook throws, is closed, so a broken job ends the test.
+                                    if (!seen.ContainsKey(open))
+                                    {
+                                        seen[open] = DateTime.Now;
+                                    }
+                                    bool close = DateTime.Now > seen[open].AddSeconds(20);
+                                    try
+                                    {
+                                        close |= window == null || window(open);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        close = true;
+                                    }
+                                    if (close)
+                                    {
+                                        open.Close();
+                                    }
                                 }
                             }
                         }
