@@ -529,7 +529,9 @@ namespace Records
             bool flag = bb.RowIndex >= 0 && bb.ColumnIndex == 0;
             if (flag)
             {
-                bool flag2 = (bool)this.ResultsGrid.Rows[bb.RowIndex].Cells[bb.ColumnIndex].EditedFormattedValue;
+                // The state before the click: the box has already toggled its edited value
+                // (Mono does so before CellContentClick), and the writes below set the new state.
+                bool flag2 = (bool)this.ResultsGrid.Rows[bb.RowIndex].Cells[bb.ColumnIndex].FormattedValue;
                 if (flag2)
                 {
                     foreach (object obj in this.ResultsGrid.Rows)
@@ -847,10 +849,14 @@ namespace Records
             bool flag = this.lastError == StringTable.LookupString12();
             if (flag)
             {
-                this.AppendLog(this.DeviceSheetName);
-                this.FillStatusColumn();
-                this.ShowPendingRecords();
-                this.AppendLog(this.finishPath);
+                // The grid and the record list are the UI thread's.
+                this.InvokeOnUi(() =>
+                {
+                    this.AppendLog(this.DeviceSheetName);
+                    this.FillStatusColumn();
+                    this.ShowPendingRecords();
+                    this.AppendLog(this.finishPath);
+                });
             }
             else
             {

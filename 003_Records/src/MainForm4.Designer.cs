@@ -396,6 +396,9 @@ namespace Records
                 Thread.Sleep(500);
             } while (CompletedCount != hostList.Count && !(LastStatus == StringTable.LookupString651()));
 
+            // The controls are the UI thread's.
+            InvokeOnUi(() =>
+            {
             EnableControls();
             EnableTransferControls();
 
@@ -403,6 +406,7 @@ namespace Records
 			WaitingLabel.Visible = false;
 			StatusLabel.Visible = false;
 			StatusLabel.Text = StringTable.LookupString23();
+            });
             CompletedCount = 0;
 
             ThrottleActive = false;
@@ -851,6 +855,15 @@ namespace Records
                 valueBox09.Text = channelState.SecondaryStrings[StringTable.LookupString719()];
                 groupBox05.Text = channelState.SecondaryStrings[StringTable.LookupString720()];
                 ProcessErrorText = channelState.SecondaryStrings[StringTable.LookupString264()];
+                // Messages that neither label set carries: the entry under the field's own name.
+                SuccessMessage = LanguageManager.TranslateFrom(language_key, nameof(SuccessMessage));
+                FailureMessage = LanguageManager.TranslateFrom(language_key, nameof(FailureMessage));
+                PendingFilePath = LanguageManager.TranslateFrom(language_key, nameof(PendingFilePath));
+                dB = LanguageManager.TranslateFrom(language_key, nameof(dB));
+                Dr = LanguageManager.TranslateFrom(language_key, nameof(Dr));
+                noSelectionMessage = LanguageManager.TranslateFrom(language_key, nameof(noSelectionMessage));
+                unsupportedTypeMessage = LanguageManager.TranslateFrom(language_key, nameof(unsupportedTypeMessage));
+                emptyListMessage = LanguageManager.TranslateFrom(language_key, nameof(emptyListMessage));
 
                 if (language_key == StringTable.LookupString721() || language_key == StringTable.LookupString722())
                 {
@@ -904,6 +917,8 @@ namespace Records
             languageBox = new ToolStripComboBox { Name = nameof(languageBox), DropDownStyle = ComboBoxStyle.DropDownList };
             sheetBox = new ToolStripComboBox { Name = nameof(sheetBox) };
             exportButton = new ToolStripButton { Name = nameof(exportButton), Text = nameof(exportButton) };
+            // The device list with the last results, through the LookupString629 export.
+            exportButton.Click += (sender, e) => HandleExportChoice(true, StringTable.LookupString629());
             splitButton = new ToolStripSplitButton { Name = nameof(splitButton), Text = nameof(splitButton) };
             splitButton.ButtonClick += OpenSettingsDialog;
             toolStrip = new ToolStrip { Name = nameof(toolStrip) };

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using App.Strings;
 using IxreRex;
+using Newtonsoft.Json.Linq;
 using UsageTimerLibrary;
 
 namespace Records
@@ -25,6 +26,22 @@ namespace Records
             usageTimer = new UsageTimerEnabled(mainTabs, ItemLimit, usageFilePath);
             // The constructor starts counting; StartUsageTimer starts it again when no key is found.
             usageTimer.Stop();
+            LoadConnectionProfiles();
+        }
+
+        /// <summary>
+        /// Fills connectionProfiles from SftpProfiles.json beside the program: one entry per device
+        /// family, in the order of the families below, with the SFTP user, password and remote
+        /// folder. User and password are kept encrypted, as ApplyConnectionProfile decrypts them.
+        /// </summary>
+        private void LoadConnectionProfiles()
+        {
+            string[] families = { StringTable.LookupString388(), StringTable.LookupString392(), StringTable.LookupString396(), StringTable.LookupString400(), StringTable.LookupString403() };
+            JArray entries = JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SftpProfiles.json")));
+            for (int i = 0; i < families.Length && i < entries.Count; i++)
+            {
+                connectionProfiles[families[i]] = (AesCrypto.Encrypt((string)entries[i]["user"]), AesCrypto.Encrypt((string)entries[i]["password"]), (string)entries[i]["folder"]);
+            }
         }
 
         /// <summary>
@@ -58,12 +75,39 @@ namespace Records
         /// </summary>
         private void WireEvents()
         {
-            // The handler reads the box's uncommitted EditedFormattedValue and sets box values
-            // itself, so it runs on the click: on CellValueChanged each of its writes would call
-            // it again.
+            // The handler reads the clicked box's state before the click and the other boxes'
+            // uncommitted EditedFormattedValue, and sets box values itself, so it runs on the
+            // click: on CellValueChanged each of its writes would call it again.
             ResultsGrid.CellContentClick += OnCellValueChanged;
             ResultsGrid.CellMouseDoubleClick += OnCellMouseDoubleClick;
-            ResultsGrid.MouseClick += CopyRowToClipboard;
+            languageBox.SelectedIndexChanged += OnLanguageSelected;
+            // The clicked row and column are kept for CopyRowToClipboard; a header click copies
+            // nothing.
+            ResultsGrid.CellMouseClick += (sender, e) =>
+            {
+                if (e.RowIndex >= 0)
+                {
+                    selectedColumn = e.RowIndex;
+                    hiddenColumnIndex = e.ColumnIndex;
+                    CopyRowToClipboard(sender, e);
+                }
+            };
+        }
+
+        /// <summary>
+        /// The language chosen by its display name is saved and applied as PopulateLanguages
+        /// applies the detected one. LoadLanguageTexts sets the box to the same name again.
+        /// </summary>
+        private void OnLanguageSelected(object sender, EventArgs e)
+        {
+            string code = LanguageManager.FindLanguageCode(languageBox.Text);
+            if (code != null && code != DialogTarget)
+            {
+                LanguageManager.SaveLanguage(code);
+                DialogTarget = code;
+                LanguageManager.DefaultLanguageCode = code;
+                ApplyLanguage(code);
+            }
         }
 
         private void InitialDataGridView()
@@ -207,6 +251,8 @@ namespace Records
             public void ApplyState()
             {
                 Owner.CompleteScan();
+                // Undoes the DisableControls of OnScanClicked.
+                Owner.EnableControls();
             }
         }
 
