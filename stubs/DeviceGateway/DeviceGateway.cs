@@ -2,8 +2,8 @@
 // be had). It answers the UDP discovery on port 1082 and the TCP command channel on
 // MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
 // waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
-// server of the machine, not through this. Run: mono DeviceGateway.exe [address] (127.0.0.1 unless
-// given; Enter ends it), or start it in-process with new DeviceGateway().Start().
+// server of the machine, not through this. Run: mono DeviceGateway.exe [address [status]] (127.0.0.1
+// unless given; Enter ends it), or start it in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -75,6 +75,21 @@ namespace Stubs
 
         /// <summary>The requests received on the command channel ("job code, separator, key").</summary>
         public readonly List<string> Requests = new List<string>();
+
+        /// <summary>
+        /// The certificate status that the status job (LS901) reports: per certificate kind
+        /// (the keys MainForm and ConvertJsonSummary read) installed, valid, days left.
+        /// </summary>
+        public string Status = new Newtonsoft.Json.Linq.JObject
+        {
+            { StringTable.LookupString919(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString920(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString921(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString922(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString923(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString924(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString926(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+        }.ToString(Newtonsoft.Json.Formatting.None);
 
         public void Start()
         {
@@ -161,9 +176,9 @@ namespace Stubs
                     // The "ready" code carries the model, which the J4 handshake and the report
                     // handlers read as the argument. The J4 query's report has four fields, which
                     // ProcessReceivedMessages reads after the address: model, version, name and
-                    // the seconds the gateway has been running.
+                    // the seconds the gateway has been running. That of the status job is the status.
                     string report = codes[0] == StringTable.LookupString868() ? string.Join(StringTable.LookupString71(), Model, "1.0", "gateway", (int)(DateTime.Now - started).TotalSeconds) : Model;
-                    Send(client, codes[0] + StringTable.LookupString71() + report);
+                    Send(client, codes[0] + StringTable.LookupString71() + (codes[0] == StringTable.LookupString886() ? Status : report));
                     // The step ends when the PC has sent something and then stays quiet.
                     if (Read(client, 120000) != null)
                     {
@@ -208,10 +223,15 @@ namespace Stubs
             client.Send(Encoding.UTF8.GetBytes(text));
         }
 
+        /// <summary>The arguments, if given, are the address and the certificate status (JSON) to report.</summary>
         public static void Main(string[] args)
         {
             using (DeviceGateway gateway = new DeviceGateway(IPAddress.Parse(args.Length > 0 ? args[0] : "127.0.0.1")))
             {
+                if (args.Length > 1)
+                {
+                    gateway.Status = args[1];
+                }
                 gateway.Start();
                 Console.WriteLine("Device gateway stand-in on " + gateway.Address + ": UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
                 Console.ReadLine();
