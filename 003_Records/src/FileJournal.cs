@@ -493,14 +493,19 @@ namespace Records
         /// <param name="logPath"></param>
         public void AppendRecord(string oldValue, string newValue, string user, string way, string logPath, string data)
         {
-            RecordFileCheck(logPath);
-            // The fields are appended in the order data, old value, new value, user, way, each
-            // separated by the same delimiter.
-            string historyData = data + StringTable.LookupString12() + oldValue + StringTable.LookupString12() + newValue + StringTable.LookupString12() + user + StringTable.LookupString12() + way + StringTable.LookupString38();
-
-            using (StreamWriter historyFileS = new StreamWriter(logPath, true))
+            // A run's start record and a device's reply record can come from two threads at once,
+            // and the file takes one writer at a time.
+            lock (this)
             {
-                historyFileS.Write(historyData);
+                RecordFileCheck(logPath);
+                // The fields are appended in the order data, old value, new value, user, way, each
+                // separated by the same delimiter.
+                string historyData = data + StringTable.LookupString12() + oldValue + StringTable.LookupString12() + newValue + StringTable.LookupString12() + user + StringTable.LookupString12() + way + StringTable.LookupString38();
+
+                using (StreamWriter historyFileS = new StreamWriter(logPath, true))
+                {
+                    historyFileS.Write(historyData);
+                }
             }
         }
         //历史信息记录文件检查
