@@ -26,7 +26,6 @@ namespace MailFunction
             string[] ArrportNo = { "smtp.gmail.com_587", "smtp.mail.yahoo.com_587", "mail.lannotra.com_587" };
 
             SmtpClient oSMTP = new SmtpClient();
-            oSMTP.UseDefaultCredentials = true;
             for (int i = 0; i < ArrServer.Length; i++)
             {
                 // Matches the domain anywhere in the sender, and the first match wins. With no
