@@ -34,6 +34,9 @@ namespace Records
             string Body = StringTable.LookupString23();
             string strAccount = StringTable.LookupString901();
 
+            // The ticked rows are collected as a scan collects them (StartScan).
+            ClearQueues();
+            CountCheckedRows();
             Thread thread = new Thread(SyncSelectedRows);
             thread.Start();
             DisableTransferControls();
@@ -285,6 +288,7 @@ namespace Records
             {
                 bool SendEmail = false;
                 bool SendLine = false;
+                LoadScheduleSettings();
 
                 //1.需要通知Y
                 if (ScheduleEnabled)
@@ -403,6 +407,31 @@ namespace Records
         {
             AesEncryptionDynamic aes = new AesEncryptionDynamic(HostName, Port, ServerHostname);
             return aes.Decrypt(EncryptionString);
+        }
+        /// <summary>
+        /// Reads the schedule that SchedulerForm keeps in Settings. The mail password is stored
+        /// encrypted under SchedulerForm.PasswordKey's key.
+        /// </summary>
+        private void LoadScheduleSettings()
+        {
+            EZ_UAQ_Utility_Framework4_7.Properties.Settings settings = EZ_UAQ_Utility_Framework4_7.Properties.Settings.Default;
+            FirstSlotEnabled = settings.FirstSlotEnabled;
+            SecondSlotEnabled = settings.SecondSlotEnabled;
+            MondayEnabled = settings.MondayEnabled;
+            TuesdayEnabled = settings.TuesdayEnabled;
+            IsScaled = settings.WednesdayEnabled;
+            ThursdayEnabled = settings.ThursdayEnabled;
+            FridayEnabled = settings.FridayEnabled;
+            SaturdayEnabled = settings.SaturdayEnabled;
+            SundayEnabled = settings.SundayEnabled;
+            MailNotifyEnabled = settings.MailNotifyEnabled;
+            WebRequestEnabled = settings.WebRequestEnabled;
+            AddressKey = settings.AddressKey;
+            ValueKey = settings.ValueKey;
+            // SendMailNoAttachments takes the recipient, the sender and the sender's password.
+            MailSender = settings.MailRecipient;
+            ExportFolder = settings.MailSender;
+            MailSubjectPrefix = settings.MailPassword.Length > 0 ? DecryptSetting(Environment.MachineName, 587, Environment.UserName, settings.MailPassword) : settings.MailPassword;
         }
         private void OnOpenSettings(object sender, EventArgs e)
         {

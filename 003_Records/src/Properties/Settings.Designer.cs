@@ -69,5 +69,197 @@ namespace EZ_UAQ_Utility_Framework4_7.Properties {
                 this["DiscoveryAddress"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool FirstSlotEnabled {
+            get {
+                return ((bool)(this["FirstSlotEnabled"]));
+            }
+            set {
+                this["FirstSlotEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SecondSlotEnabled {
+            get {
+                return ((bool)(this["SecondSlotEnabled"]));
+            }
+            set {
+                this["SecondSlotEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool MondayEnabled {
+            get {
+                return ((bool)(this["MondayEnabled"]));
+            }
+            set {
+                this["MondayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool TuesdayEnabled {
+            get {
+                return ((bool)(this["TuesdayEnabled"]));
+            }
+            set {
+                this["TuesdayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool WednesdayEnabled {
+            get {
+                return ((bool)(this["WednesdayEnabled"]));
+            }
+            set {
+                this["WednesdayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool ThursdayEnabled {
+            get {
+                return ((bool)(this["ThursdayEnabled"]));
+            }
+            set {
+                this["ThursdayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool FridayEnabled {
+            get {
+                return ((bool)(this["FridayEnabled"]));
+            }
+            set {
+                this["FridayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SaturdayEnabled {
+            get {
+                return ((bool)(this["SaturdayEnabled"]));
+            }
+            set {
+                this["SaturdayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SundayEnabled {
+            get {
+                return ((bool)(this["SundayEnabled"]));
+            }
+            set {
+                this["SundayEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool MailNotifyEnabled {
+            get {
+                return ((bool)(this["MailNotifyEnabled"]));
+            }
+            set {
+                this["MailNotifyEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool WebRequestEnabled {
+            get {
+                return ((bool)(this["WebRequestEnabled"]));
+            }
+            set {
+                this["WebRequestEnabled"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string MailRecipient {
+            get {
+                return ((string)(this["MailRecipient"]));
+            }
+            set {
+                this["MailRecipient"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string MailSender {
+            get {
+                return ((string)(this["MailSender"]));
+            }
+            set {
+                this["MailSender"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string MailPassword {
+            get {
+                return ((string)(this["MailPassword"]));
+            }
+            set {
+                this["MailPassword"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string AddressKey {
+            get {
+                return ((string)(this["AddressKey"]));
+            }
+            set {
+                this["AddressKey"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ValueKey {
+            get {
+                return ((string)(this["ValueKey"]));
+            }
+            set {
+                this["ValueKey"] = value;
+            }
+        }
     }
 }
