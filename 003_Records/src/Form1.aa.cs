@@ -180,7 +180,7 @@ namespace Records
                         case '7':
                             if (command == StringTable.LookupString860())
                             {
-                                if (transferMode == StringTable.LookupString880())
+                                if (updateVersion == StringTable.LookupString880())
                                 {
                                     new Thread(worker.SendFollowUp)
                                     {
@@ -397,6 +397,17 @@ namespace Records
                 }
             }
 
+            // The device's answer to the version request of ResetForVersion: its item definition
+            // ("name$key#value..."), which the update (J17) and the companion tool (J20) look up.
+            if (command == StringTable.LookupString1081())
+            {
+                handled = true;
+                itemDefinitions.Add(argument);
+                dv.Add(argument);
+                isUpdatePrepared = true;
+                Fr = true;
+                CloseSocket(worker.Socket);
+            }
             if (!handled)
             {
                 CloseWithStatus(command, worker.Socket);

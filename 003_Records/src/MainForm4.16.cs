@@ -964,6 +964,9 @@ namespace Records
             // started.
             if (!itemDefinitions.Select(b => DelimitedValueSet.Parse(b)).ToList().ToDictionary(b => b.Name, b => b).TryGetValue(itemName, out DelimitedValueSet definition))
             {
+                // The controls that ContinueUpdate disabled are enabled again, as on its own stop.
+                LastStatus = StringTable.LookupString651();
+                new Thread(FinishProcessing).Start();
                 return;
             }
             setup.HasSecondOption = definition.HasValue(StringTable.LookupString1567());
@@ -1077,6 +1080,8 @@ namespace Records
             isUpdatePrepared = false;
             LastStatus = StringTable.LookupString23();
             itemDefinitions.Clear();
+            Fr = false;
+            dv.Clear();
             isManifestWritten = false;
 
         }
@@ -1254,14 +1259,22 @@ namespace Records
         }
         public void RunInstallerAndWait(string path)
         {
-            // WaitForExit blocks the calling thread until the started process ends.
-            Process.Start(new ProcessStartInfo
+            // WaitForExit blocks the calling thread until the started process ends. A start that
+            // fails is written to the console, as in StartProcessAndNotify, and the update goes on.
+            try
             {
-                FileName = StringTable.LookupString1579(),
-                Arguments = StringTable.LookupString1580() + path + StringTable.LookupString1581(),
-                UseShellExecute = false,
-                CreateNoWindow = true
-            }).WaitForExit();
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = StringTable.LookupString1579(),
+                    Arguments = StringTable.LookupString1580() + path + StringTable.LookupString1581(),
+                    UseShellExecute = false,
+                    CreateNoWindow = true
+                }).WaitForExit();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(StringTable.LookupString1559() + ex.Message);
+            }
         }
         private bool CopyFileToDirectory(string targetFolder, string sourceFile)
         {

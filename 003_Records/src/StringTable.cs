@@ -1342,7 +1342,7 @@ namespace App.Strings
         public static string LookupString1533() => nameof(LookupString1533);
         public static string LookupString1534() => nameof(LookupString1534);
         public static string LookupString1535() => nameof(LookupString1535);
-        public static string LookupString1536() => nameof(LookupString1536);
+        public static string LookupString1536() => "dat_pin_id_Temp.xlsx"; // compared with WorkbookConverter.ConvertWorkbook's result: MainForm4.16.cs:746
         public static string LookupString1537() => "runas"; // Verb: MainForm4.17.cs:1095, :1136; any text serves as the file piece at MainForm4.16.cs:752
         public static string LookupString1538() => nameof(LookupString1538);
         public static string LookupString1539() => nameof(LookupString1539);
@@ -1452,7 +1452,7 @@ namespace App.Strings
         public static string LookupString1664() => nameof(LookupString1664);
         public static string LookupString1665() => nameof(LookupString1665);
         public static string LookupString1666() => nameof(LookupString1666);
-        public static string LookupString1668() => nameof(LookupString1668);
+        public static string LookupString1668() => "yyyy-MM-dd"; // date format: MainForm4.18.cs:141, the report's date
         public static string LookupString1669() => nameof(LookupString1669);
         public static string LookupString1670() => nameof(LookupString1670);
         public static string LookupString1671() => "http://"; // URL scheme: MainForm4.18.cs:296 WebRequest.Create, AddressKey gives the host

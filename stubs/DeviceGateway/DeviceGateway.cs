@@ -6,6 +6,7 @@
 // given; Enter ends it), or start it in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -68,6 +69,29 @@ namespace Stubs
             { StringTable.LookupString1000(), new[] { StringTable.LookupString894(), StringTable.LookupString895() } },
             { StringTable.LookupString1001(), new[] { StringTable.LookupString896(), StringTable.LookupString897() } },
             { StringTable.LookupString1053(), new[] { StringTable.LookupString898(), StringTable.LookupString899() } },
+            // J17's upload of the update file, taken on the '7' replies in update mode.
+            { StringTable.LookupString1036(), new[] { StringTable.LookupString860(), StringTable.LookupString861() } },
+        };
+
+        // Requests that join the job code and the key without a separator: code -> the job whose
+        // replies they get (J17's result download before the update).
+        private readonly Dictionary<string, string> joined = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1531(), StringTable.LookupString1048() },
+        };
+
+        /// <summary>
+        /// What the gateway reports of itself to the version request (LS1566 + key + version):
+        /// its parts as "key#value", after its own address, which names the definition. The update
+        /// (J17) takes a part with a value, the companion tool (J20) the flags set to True.
+        /// </summary>
+        public Dictionary<string, string> Parts = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1567(), "" },
+            { StringTable.LookupString1568(), "1.0" },
+            { StringTable.LookupString1612(), "True" },
+            { StringTable.LookupString1613(), "False" },
+            { StringTable.LookupString1614(), "False" },
         };
 
         /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
@@ -144,7 +168,20 @@ namespace Stubs
                         codes = job.Value;
                     }
                 }
-                if (codes == null)
+                foreach (KeyValuePair<string, string> job in joined)
+                {
+                    if (request != null && request.StartsWith(job.Key))
+                    {
+                        codes = replies[job.Value];
+                    }
+                }
+                if (request != null && request.StartsWith(StringTable.LookupString1566()))
+                {
+                    // The version request is answered with the job's own code and the definition.
+                    string name = ((IPEndPoint)client.LocalEndPoint).Address.ToString();
+                    Send(client, StringTable.LookupString1081() + StringTable.LookupString71() + name + StringTable.LookupString71() + string.Join(StringTable.LookupString71(), Parts.Select(part => part.Key + "#" + part.Value)));
+                }
+                else if (codes == null)
                 {
                     // Unknown job: the device-side error of DispatchCommand2 ('0').
                     Send(client, StringTable.LookupString875());
