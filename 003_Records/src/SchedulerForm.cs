@@ -28,16 +28,16 @@ namespace Records
         {
             firstTimePicker = new DateTimePicker { Name = "firstTimePicker", Format = DateTimePickerFormat.Time, ShowUpDown = true, Location = new Point(160, 10), Width = 200 };
             secondTimePicker = new DateTimePicker { Name = "secondTimePicker", Format = DateTimePickerFormat.Time, ShowUpDown = true, Location = new Point(160, 45), Width = 200 };
-            okButton = new Button { Name = "okButton", Text = "OK", DialogResult = DialogResult.OK, Location = new Point(205, 400) };
-            cancelButton = new Button { Name = "cancelButton", Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(285, 400) };
+            okButton = new Button { Name = "okButton", Text = "OK", DialogResult = DialogResult.OK, Location = new Point(385, 400) };
+            cancelButton = new Button { Name = "cancelButton", Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(465, 400) };
             Controls.AddRange(new Control[] { firstTimePicker, secondTimePicker, okButton, cancelButton });
             string[] flags = { "FirstSlotEnabled", "SecondSlotEnabled", "MondayEnabled", "TuesdayEnabled", "WednesdayEnabled", "ThursdayEnabled", "FridayEnabled", "SaturdayEnabled", "SundayEnabled", "MailNotifyEnabled", "WebRequestEnabled" };
             checkBoxes = new CheckBox[flags.Length];
             for (int i = 0; i < flags.Length; i++)
             {
                 // The two slots beside their times, then the days four to a row, then the channels.
-                Point location = i < 2 ? new Point(10, 10 + 35 * i) : i < 9 ? new Point(10 + 120 * ((i - 2) % 4), 85 + 30 * ((i - 2) / 4)) : new Point(10 + 180 * (i - 9), 155);
-                checkBoxes[i] = new CheckBox { Name = flags[i], Location = location, Width = i < 9 ? 120 : 180 };
+                Point location = i < 2 ? new Point(10, 10 + 35 * i) : i < 9 ? new Point(10 + 135 * ((i - 2) % 4), 85 + 30 * ((i - 2) / 4)) : new Point(10 + 180 * (i - 9), 155);
+                checkBoxes[i] = new CheckBox { Name = flags[i], Location = location, Width = i < 2 ? 150 : i < 9 ? 135 : 180 };
             }
             string[] texts = { "MailRecipient", "MailSender", "MailPassword", "AddressKey", "ValueKey" };
             textBoxes = new TextBox[texts.Length];
@@ -53,7 +53,7 @@ namespace Records
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;
-            ClientSize = new Size(480, 440);
+            ClientSize = new Size(560, 440);
             StartPosition = FormStartPosition.CenterParent;
             Name = "SchedulerForm";
             Text = Name;

@@ -74,10 +74,11 @@ namespace Stubs
         };
 
         // Requests that join the job code and the key without a separator: code -> the job whose
-        // replies they get (J17's result download before the update).
+        // replies they get (J17's download of the devices' results before the update, answered
+        // with the download replies, as the upload in update mode takes the '7' ones).
         private readonly Dictionary<string, string> joined = new Dictionary<string, string>
         {
-            { StringTable.LookupString1531(), StringTable.LookupString1048() },
+            { StringTable.LookupString1531(), StringTable.LookupString996() },
         };
 
         /// <summary>
@@ -194,12 +195,15 @@ namespace Stubs
                     // the seconds the gateway has been running.
                     string report = codes[0] == StringTable.LookupString868() ? string.Join(StringTable.LookupString71(), Model, "1.0", "gateway", (int)(DateTime.Now - started).TotalSeconds) : Model;
                     Send(client, codes[0] + StringTable.LookupString71() + report);
-                    // The step ends when the PC has sent something and then stays quiet.
-                    if (Read(client, 120000) != null)
+                    // The step ends when the PC has sent something and then stays quiet. A step
+                    // that ends with the PC's acknowledgement after an SFTP transfer of its own
+                    // (the '7' and '3' file steps) waits for that, or for the PC to close.
+                    string step = Read(client, 120000);
+                    bool acknowledged = codes[0] == StringTable.LookupString860() || codes[0] == StringTable.LookupString862();
+                    while (step != null && !(acknowledged && (step.Contains(StringTable.LookupString882()) || step.Contains(StringTable.LookupString932()))))
                     {
-                        while (Read(client, 2000) != null)
-                        {
-                        }
+                        string next = Read(client, acknowledged ? 120000 : 2000);
+                        step = next == null ? null : step + next;
                     }
                     Send(client, codes[1]);
                 }
