@@ -159,6 +159,24 @@ namespace Tests
         }
 
         [Fact]
+        public void J17_AnUpdateForAHostWithoutDefinitionEnablesTheWindowAgain()
+        {
+            using (var gateway = new DeviceGateway { Model = "GW-" + StringTable.LookupString396() })
+            {
+                Run(gateway, (form, dialogs) =>
+                {
+                    // No version reply came, so no definition names the host.
+                    Assert.Equal(StringTable.LookupString365(), Call(form, "DetectRequiredAction"));
+                    Call(form, "DisableTransferControls");
+                    string folder = Environment.CurrentDirectory;
+                    Call(form, "ApplyUpdateStep", "127.0.0.1", folder, Path.Combine(folder, StringTable.LookupString1577()), folder, folder);
+                    Assert.True(WaitFor(() => Field<TabControl>(form, "mainTabs").Enabled && Field<ToolStrip>(form, "toolStrip").Enabled, 10));
+                    Assert.Empty(dialogs);
+                });
+            }
+        }
+
+        [Fact]
         public void J20_AfterTheVersionReplyTheToolIsStartedWithTheDevicesFlags()
         {
             using (var gateway = new DeviceGateway { Model = "GW-" + StringTable.LookupString396() })
