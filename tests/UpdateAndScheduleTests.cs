@@ -277,13 +277,15 @@ namespace Tests
                         return true;
                     });
 
-                    // Both carry the ticked device's key, address and answer (its model).
-                    string line = gateway.Model + StringTable.LookupString1664() + "127.0.0.1" + StringTable.LookupString1665() + gateway.Model;
+                    // Both carry the ticked device's key and address and its answer: the status
+                    // summary, which begins with the first certificate kind. The web notice's URL
+                    // ends at the summary's first '#' (a fragment).
+                    string line = gateway.Model + StringTable.LookupString1664() + "127.0.0.1" + StringTable.LookupString1665() + StringTable.LookupString72();
                     Assert.Contains(line, Uri.UnescapeDataString(notice));
                     SmtpMessage message = mail.ReceivedEmail[0];
                     Assert.Equal("records@plant.example", message.FromAddress.Address);
                     Assert.Equal("ops@plant.example", message.ToAddresses.Single().Address);
-                    Assert.Contains(line, message.MessageParts[0].BodyData);
+                    Assert.Contains(line + StringTable.LookupString927(), message.MessageParts[0].BodyData);
                 }
             }
             finally
