@@ -6,6 +6,7 @@
 // unless given; Enter ends it), or start it in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -68,6 +69,30 @@ namespace Stubs
             { StringTable.LookupString1000(), new[] { StringTable.LookupString894(), StringTable.LookupString895() } },
             { StringTable.LookupString1001(), new[] { StringTable.LookupString896(), StringTable.LookupString897() } },
             { StringTable.LookupString1053(), new[] { StringTable.LookupString898(), StringTable.LookupString899() } },
+            // J17's upload of the update file, taken on the '7' replies in update mode.
+            { StringTable.LookupString1036(), new[] { StringTable.LookupString860(), StringTable.LookupString861() } },
+        };
+
+        // Requests that join the job code and the key without a separator: code -> the job whose
+        // replies they get (J17's download of the devices' results before the update, answered
+        // with the download replies, as the upload in update mode takes the '7' ones).
+        private readonly Dictionary<string, string> joined = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1531(), StringTable.LookupString996() },
+        };
+
+        /// <summary>
+        /// What the gateway reports of itself to the version request (LS1566 + key + version):
+        /// its parts as "key#value", after its own address, which names the definition. The update
+        /// (J17) takes a part with a value, the companion tool (J20) the flags set to True.
+        /// </summary>
+        public Dictionary<string, string> Parts = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1567(), "" },
+            { StringTable.LookupString1568(), "1.0" },
+            { StringTable.LookupString1612(), "True" },
+            { StringTable.LookupString1613(), "False" },
+            { StringTable.LookupString1614(), "False" },
         };
 
         /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
@@ -166,7 +191,20 @@ namespace Stubs
                         codes = job.Value;
                     }
                 }
-                if (codes == null)
+                foreach (KeyValuePair<string, string> job in joined)
+                {
+                    if (request != null && request.StartsWith(job.Key))
+                    {
+                        codes = replies[job.Value];
+                    }
+                }
+                if (request != null && request.StartsWith(StringTable.LookupString1566()))
+                {
+                    // The version request is answered with the job's own code and the definition.
+                    string name = ((IPEndPoint)client.LocalEndPoint).Address.ToString();
+                    Send(client, StringTable.LookupString1081() + StringTable.LookupString71() + name + StringTable.LookupString71() + string.Join(StringTable.LookupString71(), Parts.Select(part => part.Key + "#" + part.Value)));
+                }
+                else if (codes == null)
                 {
                     // Unknown job: the device-side error of DispatchCommand2 ('0').
                     Send(client, StringTable.LookupString875());
@@ -179,12 +217,15 @@ namespace Stubs
                     // the seconds the gateway has been running. That of the status job is the status.
                     string report = codes[0] == StringTable.LookupString868() ? string.Join(StringTable.LookupString71(), Model, "1.0", "gateway", (int)(DateTime.Now - started).TotalSeconds) : Model;
                     Send(client, codes[0] + StringTable.LookupString71() + (codes[0] == StringTable.LookupString886() ? Status : report));
-                    // The step ends when the PC has sent something and then stays quiet.
-                    if (Read(client, 120000) != null)
+                    // The step ends when the PC has sent something and then stays quiet. A step
+                    // that ends with the PC's acknowledgement after an SFTP transfer of its own
+                    // (the '7' and '3' file steps) waits for that, or for the PC to close.
+                    string step = Read(client, 120000);
+                    bool acknowledged = codes[0] == StringTable.LookupString860() || codes[0] == StringTable.LookupString862();
+                    while (step != null && !(acknowledged && (step.Contains(StringTable.LookupString882()) || step.Contains(StringTable.LookupString932()))))
                     {
-                        while (Read(client, 2000) != null)
-                        {
-                        }
+                        string next = Read(client, acknowledged ? 120000 : 2000);
+                        step = next == null ? null : step + next;
                     }
                     Send(client, codes[1]);
                 }
