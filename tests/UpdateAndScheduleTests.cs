@@ -278,10 +278,9 @@ namespace Tests
                     });
 
                     // Both carry the ticked device's key and address and its answer: the status
-                    // summary, which begins with the first certificate kind. The web notice's URL
-                    // ends at the summary's first '#' (a fragment).
+                    // summary, which begins with the first certificate kind and its value.
                     string line = gateway.Model + StringTable.LookupString1664() + "127.0.0.1" + StringTable.LookupString1665() + StringTable.LookupString72();
-                    Assert.Contains(line, Uri.UnescapeDataString(notice));
+                    Assert.Contains(line + StringTable.LookupString927(), Uri.UnescapeDataString(notice));
                     SmtpMessage message = mail.ReceivedEmail[0];
                     Assert.Equal("records@plant.example", message.FromAddress.Address);
                     Assert.Equal("ops@plant.example", message.ToAddresses.Single().Address);

@@ -223,7 +223,7 @@ namespace Records
         private void PostToWeb(string MailContent)
         {
             // The request runs synchronously, so the tick waits for the server's full response.
-            StreamReader wrfile = new StreamReader(WebRequest.Create(StringTable.LookupString1671() + AddressKey + StringTable.LookupString1672() + ValueKey + StringTable.LookupString1673() + MailContent).GetResponse().GetResponseStream());
+            StreamReader wrfile = new StreamReader(WebRequest.Create(StringTable.LookupString1671() + AddressKey + StringTable.LookupString1672() + ValueKey + StringTable.LookupString1673() + Uri.EscapeDataString(MailContent)).GetResponse().GetResponseStream());
             string text = StringTable.LookupString23();
             StringBuilder data = new StringBuilder();
             while (text != null)
