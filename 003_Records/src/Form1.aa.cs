@@ -180,7 +180,7 @@ namespace Records
                         case '7':
                             if (command == StringTable.LookupString860())
                             {
-                                if (transferMode == StringTable.LookupString880())
+                                if (updateVersion == StringTable.LookupString880())
                                 {
                                     new Thread(worker.SendFollowUp)
                                     {
@@ -397,6 +397,17 @@ namespace Records
                 }
             }
 
+            // The device's answer to the version request of ResetForVersion: its item definition
+            // ("name$key#value..."), which the update (J17) and the companion tool (J20) look up.
+            if (command == StringTable.LookupString1081())
+            {
+                handled = true;
+                itemDefinitions.Add(argument);
+                dv.Add(argument);
+                isUpdatePrepared = true;
+                Fr = true;
+                CloseSocket(worker.Socket);
+            }
             if (!handled)
             {
                 CloseWithStatus(command, worker.Socket);
@@ -1277,10 +1288,8 @@ namespace Records
             sftpUserName = AesCrypto.Decrypt(tuple.Item1);
             sftpPassword = AesCrypto.Decrypt(tuple.Item2);
             remoteDirectory = tuple.Item3;
-            // The device's configuration tree is read back (J8, J9) from the folder of that name
-            // in the account's folder, where the device unpacks the package J12 uploads (rooted
-            // at LookupString930); the account's folder itself keeps the packages.
-            remoteRootPath = tuple.Item3 + StringTable.LookupString930() + StringTable.LookupString1120();
+            // The device's tree is read back (J8, J9) from the same folder.
+            remoteRootPath = tuple.Item3;
         }
         #endregion
 

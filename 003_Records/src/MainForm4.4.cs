@@ -143,6 +143,13 @@ namespace Records
         // 연결 상태 정보
         public void AppendLog(string ba)
         {
+            // Worker threads hand the line to the UI thread: Mono's X11 driver hangs when the
+            // list box scrolls on another thread.
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new Action<string>(this.AppendLog), ba);
+                return;
+            }
             string bb = DateTime.Now.ToString(StringTable.LookupString1023());
             this.listBox01.Items.Add(StringTable.LookupString1024() + bb + StringTable.LookupString1025() + ba);
             this.listBox01.SelectedIndex = this.listBox01.Items.Count - 1;
@@ -908,15 +915,15 @@ namespace Records
                 }
 
                 string bi = be + StringTable.LookupString824();
-                string bg;
+                string bg = bb + StringTable.LookupString1120() + bi;
 
-                // Local
-                using (ZipFile zip = new ZipFile())
+                // Local: every file of the host goes into the host's one archive, so an archive
+                // already written is opened again rather than replaced.
+                using (ZipFile zip = File.Exists(bg) ? ZipFile.Read(bg) : new ZipFile())
                 {
                     zip.Password = this.ConversionResult;
                     zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestSpeed;
-                    bg = bb + StringTable.LookupString1120() + bi;
-                    zip.AddEntry(bf, ay);
+                    zip.UpdateEntry(bf, ay);
                     zip.Save(bg);
                 }
 
@@ -926,7 +933,7 @@ namespace Records
                 using (ZipFile Zip = ZipFile.Read(args0))
                 {
                     Zip.Password = args3;
-                    Zip.ExtractAll(args1, ExtractExistingFileAction.OverwriteSilently);
+                    Zip[bf].Extract(args1, ExtractExistingFileAction.OverwriteSilently);
                 }
 
                 string bk;

@@ -75,12 +75,39 @@ namespace Records
         /// </summary>
         private void WireEvents()
         {
-            // The handler reads the box's uncommitted EditedFormattedValue and sets box values
-            // itself, so it runs on the click: on CellValueChanged each of its writes would call
-            // it again.
+            // The handler reads the clicked box's state before the click and the other boxes'
+            // uncommitted EditedFormattedValue, and sets box values itself, so it runs on the
+            // click: on CellValueChanged each of its writes would call it again.
             ResultsGrid.CellContentClick += OnCellValueChanged;
             ResultsGrid.CellMouseDoubleClick += OnCellMouseDoubleClick;
-            ResultsGrid.MouseClick += CopyRowToClipboard;
+            languageBox.SelectedIndexChanged += OnLanguageSelected;
+            // The clicked row and column are kept for CopyRowToClipboard; a header click copies
+            // nothing.
+            ResultsGrid.CellMouseClick += (sender, e) =>
+            {
+                if (e.RowIndex >= 0)
+                {
+                    selectedColumn = e.RowIndex;
+                    hiddenColumnIndex = e.ColumnIndex;
+                    CopyRowToClipboard(sender, e);
+                }
+            };
+        }
+
+        /// <summary>
+        /// The language chosen by its display name is saved and applied as PopulateLanguages
+        /// applies the detected one. LoadLanguageTexts sets the box to the same name again.
+        /// </summary>
+        private void OnLanguageSelected(object sender, EventArgs e)
+        {
+            string code = LanguageManager.FindLanguageCode(languageBox.Text);
+            if (code != null && code != DialogTarget)
+            {
+                LanguageManager.SaveLanguage(code);
+                DialogTarget = code;
+                LanguageManager.DefaultLanguageCode = code;
+                ApplyLanguage(code);
+            }
         }
 
         private void InitialDataGridView()
@@ -224,6 +251,8 @@ namespace Records
             public void ApplyState()
             {
                 Owner.CompleteScan();
+                // Undoes the DisableControls of OnScanClicked.
+                Owner.EnableControls();
             }
         }
 

@@ -3,8 +3,9 @@
 // MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
 // waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
 // server of the machine, not through this; the packages the PC uploads there are unpacked in the
-// gateway's folder (Folder), where later jobs read them back. Run: mono DeviceGateway.exe (Enter
-// ends it), or start it in-process with new DeviceGateway().Start().
+// gateway's configuration tree (Folder), where later jobs read them back. Run: mono
+// DeviceGateway.exe [address [status]] (127.0.0.1 unless given; Enter ends it), or start it
+// in-process with new DeviceGateway().Start().
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,9 +26,31 @@ namespace Stubs
     {
         public const int DiscoveryPort = 1082;
 
-        private readonly UdpClient discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort));
+        // Discovery is read on every address, so that a broadcast reaches each gateway on this
+        // machine, and answered from the gateway's own address, which the PC lists.
+        private readonly UdpClient discovery = new UdpClient();
 
-        private readonly TcpListener commands = new TcpListener(IPAddress.Loopback, MainForm4.CommandPort);
+        private readonly UdpClient answers;
+
+        private readonly TcpListener commands;
+
+        /// <summary>The gateway's own address: 127.0.0.1, or another loopback address for a second one.</summary>
+        public readonly IPAddress Address;
+
+        private readonly DateTime started = DateTime.Now;
+
+        public DeviceGateway() : this(IPAddress.Loopback)
+        {
+        }
+
+        public DeviceGateway(IPAddress address)
+        {
+            Address = address;
+            discovery.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            discovery.Client.Bind(new IPEndPoint(IPAddress.Any, DiscoveryPort));
+            answers = new UdpClient(new IPEndPoint(address, 0));
+            commands = new TcpListener(address, MainForm4.CommandPort);
+        }
 
         // Job code -> ("ready", "done"), from the branches of DispatchCommand2 and
         // DispatchStatusCommand.
@@ -52,11 +75,36 @@ namespace Stubs
             { StringTable.LookupString1000(), new[] { StringTable.LookupString894(), StringTable.LookupString895() } },
             { StringTable.LookupString1001(), new[] { StringTable.LookupString896(), StringTable.LookupString897() } },
             { StringTable.LookupString1053(), new[] { StringTable.LookupString898(), StringTable.LookupString899() } },
+            // J17's upload of the update file, taken on the '7' replies in update mode.
+            { StringTable.LookupString1036(), new[] { StringTable.LookupString860(), StringTable.LookupString861() } },
+        };
+
+        // Requests that join the job code and the key without a separator: code -> the job whose
+        // replies they get (J17's download of the devices' results before the update, answered
+        // with the download replies, as the upload in update mode takes the '7' ones).
+        private readonly Dictionary<string, string> joined = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1531(), StringTable.LookupString996() },
         };
 
         /// <summary>
+        /// What the gateway reports of itself to the version request (LS1566 + key + version):
+        /// its parts as "key#value", after its own address, which names the definition. The update
+        /// (J17) takes a part with a value, the companion tool (J20) the flags set to True.
+        /// </summary>
+        public Dictionary<string, string> Parts = new Dictionary<string, string>
+        {
+            { StringTable.LookupString1567(), "" },
+            { StringTable.LookupString1568(), "1.0" },
+            { StringTable.LookupString1612(), "True" },
+            { StringTable.LookupString1613(), "False" },
+            { StringTable.LookupString1614(), "False" },
+        };
+
+        /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
+        /// <summary>
         /// The PC's message that ends the step of a job whose step is an SFTP transfer; the done
-        /// code follows it. Other jobs end their step when the PC stays quiet.
+        /// code follows it, after the packages received are installed.
         /// </summary>
         private readonly Dictionary<string, string> stepEnds = new Dictionary<string, string>
         {
@@ -71,6 +119,9 @@ namespace Stubs
             { StringTable.LookupString1001(), StringTable.LookupString911() },
             { StringTable.LookupString1053(), StringTable.LookupString913() },
         };
+
+        // Settings jobs whose packages carry certificates, which the gateway installs and drops.
+        private readonly string[] certificateJobs = { StringTable.LookupString997(), StringTable.LookupString998(), StringTable.LookupString999(), StringTable.LookupString1000(), StringTable.LookupString1001(), StringTable.LookupString1053() };
 
         /// <summary>
         /// The gateway's own files: the folder of its SFTP account (the first entry of
@@ -87,6 +138,24 @@ namespace Stubs
         /// </summary>
         public string Model = "GW-" + StringTable.LookupString388() + "-" + StringTable.LookupString1012() + "-" + StringTable.LookupString1242() + "-" + StringTable.LookupString989();
 
+        /// <summary>The requests received on the command channel ("job code, separator, key").</summary>
+        public readonly List<string> Requests = new List<string>();
+
+        /// <summary>
+        /// The certificate status that the status job (LS901) reports: per certificate kind
+        /// (the keys MainForm and ConvertJsonSummary read) installed, valid, days left.
+        /// </summary>
+        public string Status = new Newtonsoft.Json.Linq.JObject
+        {
+            { StringTable.LookupString919(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString920(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString921(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString922(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString923(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString924(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+            { StringTable.LookupString926(), new Newtonsoft.Json.Linq.JArray(1, 1, 200) },
+        }.ToString(Newtonsoft.Json.Formatting.None);
+
         public void Start()
         {
             commands.Start();
@@ -97,6 +166,7 @@ namespace Stubs
         public void Dispose()
         {
             discovery.Close();
+            answers.Close();
             commands.Stop();
         }
 
@@ -112,9 +182,9 @@ namespace Stubs
                     {
                         // model $ name $ address $ version $ web port $ mode, as ParseDeviceFields
                         // reads it; the PC appends the sender's address and the elapsed time.
-                        string reply = string.Join("$", Model, "gateway", "127.0.0.1", "1.0", "8000", "");
+                        string reply = string.Join("$", Model, "gateway", Address, "1.0", "8000", "");
                         byte[] data = Encoding.UTF8.GetBytes(reply);
-                        discovery.Send(data, data.Length, sender);
+                        answers.Send(data, data.Length, sender);
                     }
                 }
             }
@@ -149,6 +219,10 @@ namespace Stubs
             try
             {
                 string request = Read(client, 10000);
+                lock (Requests)
+                {
+                    Requests.Add(request);
+                }
                 string[] codes = null;
                 foreach (KeyValuePair<string, string[]> job in replies)
                 {
@@ -157,7 +231,20 @@ namespace Stubs
                         codes = job.Value;
                     }
                 }
-                if (codes == null)
+                foreach (KeyValuePair<string, string> job in joined)
+                {
+                    if (request != null && request.StartsWith(job.Key))
+                    {
+                        codes = replies[job.Value];
+                    }
+                }
+                if (request != null && request.StartsWith(StringTable.LookupString1566()))
+                {
+                    // The version request is answered with the job's own code and the definition.
+                    string name = ((IPEndPoint)client.LocalEndPoint).Address.ToString();
+                    Send(client, StringTable.LookupString1081() + StringTable.LookupString71() + name + StringTable.LookupString71() + string.Join(StringTable.LookupString71(), Parts.Select(part => part.Key + "#" + part.Value)));
+                }
+                else if (codes == null)
                 {
                     // Unknown job: the device-side error of DispatchCommand2 ('0').
                     Send(client, StringTable.LookupString875());
@@ -165,25 +252,28 @@ namespace Stubs
                 else
                 {
                     // The "ready" code carries the model, which the J4 handshake and the report
-                    // handlers read as the argument.
-                    Send(client, codes[0] + StringTable.LookupString71() + Model);
-                    // The step ends when the PC has sent something and then stays quiet.
-                    DateTime started = DateTime.Now;
+                    // handlers read as the argument. The J4 query's report has four fields, which
+                    // ProcessReceivedMessages reads after the address: model, version, name and
+                    // the seconds the gateway has been running. That of the status job is the status.
+                    string report = codes[0] == StringTable.LookupString868() ? string.Join(StringTable.LookupString71(), Model, "1.0", "gateway", (int)(DateTime.Now - started).TotalSeconds) : Model;
+                    Send(client, codes[0] + StringTable.LookupString71() + (codes[0] == StringTable.LookupString886() ? Status : report));
+                    // The step ends when the PC has sent something and then stays quiet. A step
+                    // that ends with the PC's acknowledgement after an SFTP transfer of its own
+                    // (the '7' and '3' file steps, and those of stepEnds) waits for that, or for
+                    // the PC to close.
+                    DateTime stepStarted = DateTime.Now;
                     string job = request.Split(new[] { StringTable.LookupString71() }, StringSplitOptions.None)[0];
-                    string message = Read(client, 120000);
-                    if (stepEnds.TryGetValue(job, out string end))
+                    bool ends = stepEnds.TryGetValue(job, out string end);
+                    string step = Read(client, 120000);
+                    bool acknowledged = codes[0] == StringTable.LookupString860() || codes[0] == StringTable.LookupString862();
+                    while (step != null && !(acknowledged && (step.Contains(StringTable.LookupString882()) || step.Contains(StringTable.LookupString932()))) && !(ends && step.Contains(end)))
                     {
-                        while (message != null && !message.Contains(end))
-                        {
-                            message = Read(client, 120000);
-                        }
-                        Install(started, certificateJobs.Contains(job));
+                        string next = Read(client, acknowledged || ends ? 120000 : 2000);
+                        step = next == null ? null : step + next;
                     }
-                    else if (message != null)
+                    if (ends)
                     {
-                        while (Read(client, 2000) != null)
-                        {
-                        }
+                        Install(stepStarted, certificateJobs.Contains(job));
                     }
                     Send(client, codes[1]);
                 }
@@ -202,9 +292,6 @@ namespace Stubs
             }
         }
 
-        // Settings jobs whose packages carry certificates, which the gateway installs and drops.
-        private readonly string[] certificateJobs = { StringTable.LookupString997(), StringTable.LookupString998(), StringTable.LookupString999(), StringTable.LookupString1000(), StringTable.LookupString1001(), StringTable.LookupString1053() };
-
         /// <summary>
         /// Unpacks each package uploaded during the step into the configuration tree, as the
         /// gateway installs it. A certificate package is then removed; a settings package stays,
@@ -217,7 +304,8 @@ namespace Stubs
                 return;
             }
             string tree = Path.Combine(Folder, StringTable.LookupString930());
-            foreach (string file in Directory.GetFiles(Folder).Where(file => File.GetLastWriteTime(file) >= since.AddSeconds(-1)))
+            // Oldest first, so that the newest package's files are the ones that stay.
+            foreach (string file in Directory.GetFiles(Folder).Where(file => File.GetLastWriteTime(file) >= since).OrderBy(File.GetLastWriteTime))
             {
                 if (file.EndsWith(StringTable.LookupString825()))
                 {
@@ -271,12 +359,17 @@ namespace Stubs
             client.Send(Encoding.UTF8.GetBytes(text));
         }
 
-        public static void Main()
+        /// <summary>The arguments, if given, are the address and the certificate status (JSON) to report.</summary>
+        public static void Main(string[] args)
         {
-            using (DeviceGateway gateway = new DeviceGateway())
+            using (DeviceGateway gateway = new DeviceGateway(IPAddress.Parse(args.Length > 0 ? args[0] : "127.0.0.1")))
             {
+                if (args.Length > 1)
+                {
+                    gateway.Status = args[1];
+                }
                 gateway.Start();
-                Console.WriteLine("Device gateway stand-in: UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
+                Console.WriteLine("Device gateway stand-in on " + gateway.Address + ": UDP " + DiscoveryPort + ", TCP " + MainForm4.CommandPort + ". Enter ends it.");
                 Console.ReadLine();
             }
         }

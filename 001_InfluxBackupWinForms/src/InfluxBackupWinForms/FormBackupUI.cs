@@ -42,7 +42,9 @@ namespace InfluxBackupWinForms
         private const string ScheduledArg = "/scheduled";
         private System.Windows.Forms.Timer _scheduleCheckTimer;
         private DateTime _lastAutoBackupDate = DateTime.MinValue;
-        private readonly bool _isInteractiveSession = Environment.UserInteractive;
+        // Mono reports UserInteractive as false even on a desktop; its Windows Forms run only with a
+        // display, so a Mono session counts as interactive.
+        private readonly bool _isInteractiveSession = Environment.UserInteractive || Type.GetType("Mono.Runtime") != null;
 
         // Event signalled once the backup schedule has been enabled. It is only
         // opened if another process has already created it.
@@ -82,10 +84,10 @@ namespace InfluxBackupWinForms
             if (scheduled)
             {
                 // A scheduled launch starts hidden in the tray: minimized, off the taskbar, and
-                // hidden again once Load fires, because Show() would otherwise display it.
+                // hidden again once Shown fires; a Hide() in Load is undone by the Show() after it.
                 WindowState = FormWindowState.Minimized;
                 ShowInTaskbar = false;
-                Load += (s, e) => Hide();
+                Shown += (s, e) => Hide();
             }
             else if (_isInteractiveSession)
             {
@@ -224,7 +226,8 @@ namespace InfluxBackupWinForms
                 // close reasons fall to the else branch and really close.
                 e.Cancel = true;
                 this.Hide();
-                ShowInTaskbar = false;
+                // ShowInTaskbar stays: a hidden window has no taskbar button, and under Mono setting
+                // it recreates the window, which shows it again.
                 _notifyIcon?.ShowBalloonTip(2000,
                     "The program has been minimized to the system tray",
                     "The schedule is still running in the background and will automatically back up at the set time each day.",
@@ -693,6 +696,13 @@ namespace InfluxBackupWinForms
                         SchedulingEnable = "false";
                         CustomMessageBox.Show("Failed to create a scheduled task. Please check if you have administrator privileges or if the task name is duplicated.", "InfluxDB Tool");
                     }
+                }
+                // A schedule switched off stopped the check timer and hid the tray icon; switched
+                // on again, it needs both back.
+                if (SchedulingEnable == "true")
+                {
+                    _scheduleCheckTimer.Start();
+                    if (_notifyIcon != null) _notifyIcon.Visible = true;
                 }
                 // This text is set even when creating the task failed.
                 btn_Scheduling.Text = "📅 Disable Schedule";
