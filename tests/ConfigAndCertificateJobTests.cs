@@ -358,6 +358,12 @@ namespace Tests
                         Assert.Equal(new[] { "10", "20", "5" }, rows.Select(row => row.GetCell(5).ToString()));
                     }
                 }
+                // The brokers sheet holds the workbook's broker, read back from the device.
+                using (var stream = File.OpenRead(StringTable.LookupString1163() + name))
+                {
+                    ISheet brokers = new XSSFWorkbook(stream).GetSheet(StringTable.Lr());
+                    Assert.Contains(Enumerable.Range(0, brokers.LastRowNum + 1).Select(brokers.GetRow), row => row?.GetCell(2)?.ToString() == StringTable.LookupString1181());
+                }
                 Assert.Equal(new[] { "Browse For Folder" }, dialogs);
             });
         }

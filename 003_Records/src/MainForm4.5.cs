@@ -214,7 +214,7 @@ namespace Records
 			// index points past the last row created, without the trailing blank row.
 			try
 			{
-				string path = BasePath + StringTable.LN();
+				string path = BasePath + StringTable.LookupString1170();
 				using (IEnumerator<KeyValuePair<string, JToken>> enumerator = bc.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -319,7 +319,7 @@ namespace Records
 				WriteStyledHeaderCell(ba2, 1, StringTable.LS(), ba);
 				WriteStyledHeaderCell(ba2, 2, StringTable.Em(), ba);
 				WriteStyledHeaderCell(ba2, 3, StringTable.EN(), ba);
-				string text = File.ReadAllText(BasePath + StringTable.LN());
+				string text = File.ReadAllText(BasePath + StringTable.LookupString1170());
 				if (text != StringTable.LR())
 				{
 					foreach (KeyValuePair<string, JToken> keyValuePair in JObject.Parse(text))
