@@ -300,6 +300,10 @@ namespace Records
 
         private bool ExportTopicConfigJson(string filePath, List<string> lines)
         {
+            // Nothing calls it: J12 writes the brokers file (LN() at the package root, which J8
+            // reads) through PublishScanResults (MainForm4.Writers.cs) in ValidateAllExports, with
+            // the "name$host$port$id" lines AppendGroupElement reads. The "host$port$id" lines made
+            // here serve LookupRowValue, which only the uncalled XML writers below reach.
             bool result = false;
             try
             {
@@ -460,6 +464,10 @@ namespace Records
         /// <summary>
         /// All seven exports run before any result is checked, so one failure does not stop the
         /// others from writing their files. The result is true only if every export succeeded.
+        /// Nothing calls it: SaveRecordSet writes these files through ValidateAllOutputs
+        /// (MainForm4.11.cs), where WriteAlarmXml and WriteDeviceXml write the two that
+        /// SaveConfiguration and ExportTagList write here, and RunConversion through
+        /// ValidateOutputs (MainForm4.7.cs). Only the MI() file is extra, and nothing reads it.
         /// </summary>
         private bool ValidateAllConditions(string folder, string valueFolder, string xmlPath, List<string> lines)
         {
@@ -715,6 +723,8 @@ namespace Records
 
         private bool ExportAllXml(string filePath, List<string> lines)
         {
+            // Nothing calls it: it writes the same MI() file as ExportXmlDocument(filePath, lines)
+            // above, which only ValidateAllConditions calls, and nothing reads that file.
             List<string> commonTopics = new List<string>();
             bool result = false;
             try
