@@ -380,7 +380,8 @@ namespace Records
 
         /// <summary>
         /// Same row filter as the typed file. The first and fifth defaults come from the same
-        /// lookup, so those two fields always start equal.
+        /// lookup, so those two fields always start equal. Nothing calls it: the point details file
+        /// of this shape, which J8 reads, is written by ExportDetailedPoints (MainForm4.8.cs).
         /// </summary>
         private bool SaveFullJsonFile(string filePath, List<string> rows)
         {
@@ -646,7 +647,8 @@ namespace Records
             // The first section runs from the LookupString1453 marker to the LookupString1454
             // marker, and the second from there to sectionEndMarker. The third pairs
             // second-section entries with lines after sectionEndMarker. This method only appends
-            // to BitwiseDetails and NameIdRows, so repeated calls accumulate rows there.
+            // to BitwiseDetails and NameIdRows, so repeated calls accumulate rows there. Nothing
+            // calls it: ParseMqttSections (MainForm4.12.cs) fills the same lists in SaveRecordSet.
             List<string> firstSection = new List<string>();
             List<string> secondSection = new List<string>();
             List<string> matchedSection = new List<string>();
@@ -788,7 +790,8 @@ namespace Records
             // Same scheme as SplitSectionsByMarker with other markers. The first section ends at
             // LookupString1455, and the header section runs from LookupString565 to
             // LookupString558. LookupString558 also starts the matching step. Results are appended
-            // to FunctionItemHeaders and FunctionItemNames.
+            // to FunctionItemHeaders and FunctionItemNames. Nothing calls it: ParseOpcUaSections
+            // (MainForm4.12.cs) fills the same lists in SaveRecordSet.
             List<string> firstSection = new List<string>();
             List<string> headerSection = new List<string>();
             List<string> matchedSection = new List<string>();
@@ -846,7 +849,9 @@ namespace Records
         {
             bool exported = false;
             // The full export needs both lists non-empty. If either is empty, only the named files
-            // are written and extraRows is not used.
+            // are written and extraRows is not used. Nothing calls it: SaveRecordSet exports the
+            // same section through IsReadConfigValid (MainForm4.12.cs), whose full branch writes
+            // every file ExportNamedFiles names.
             if (firstList.Count > 0 && secondList.Count > 0)
             {
                 exported = this.ExportAllFormats(path, rows, firstList, secondList, extraRows);
