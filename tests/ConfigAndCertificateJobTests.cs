@@ -72,9 +72,9 @@ namespace Tests
         /// A workbook in the layout SheetImporter reads: the brokers (Lr), the point sheet Ei, and
         /// the module sheets EK and Ek_ with their ports; each sheet holds one module with three
         /// points, a word output, a word input and a bit output. The mistake repeats a point name
-        /// of the point sheet.
+        /// of the point sheet; the clash gives the Ek_ module the EK module's Ep value as its EP.
         /// </summary>
-        private static void WriteWorkbook(string path, bool repeatedName = false)
+        private static void WriteWorkbook(string path, bool repeatedName = false, bool clash = false)
         {
             string[] detail = { StringTable.EM(), StringTable.ES(), StringTable.ew(), StringTable.eX(), StringTable.ex(), StringTable.eY(), StringTable.ey(), StringTable.eZ(), StringTable.ez(), StringTable.FA(), StringTable.Fa(), StringTable.FB(), StringTable.Fb(), StringTable.FC() };
             string[][] points = { new[] { "temp", "word", "4x", "10" }, new[] { "flow", "word", "3x", "20" }, new[] { "pump", "bit", "0x", "5" } };
@@ -101,7 +101,7 @@ namespace Tests
                     Row(sheet, r++, ports[1], 9600.0, 8.0, "N", 1.0, 500.0);
                     r++;
                     Row(sheet, r++, StringTable.Eq(), StringTable.EM(), StringTable.En(), StringTable.EO(), StringTable.ER(), StringTable.Er(), StringTable.EP(), StringTable.Ep(), StringTable.EQ());
-                    Row(sheet, r++, ports[0], module, 1.0, 1.0, "true", 1.0, 1.0, 500.0, 0.0);
+                    Row(sheet, r++, ports[0], module, 1.0, 1.0, "true", 1.0, clash && s == 2 ? 500.0 : 1.0, 500.0, 0.0);
                 }
                 Row(sheet, ++r, detail);
                 foreach (string[] point in points)
@@ -331,6 +331,12 @@ namespace Tests
                 // The point sheet of the mapping workbook is named under the name heading.
                 Assert.Equal(StringTable.LookupString452() + " " + StringTable.Ei(), dialogs.Single());
                 Assert.False(File.Exists(StringTable.LookupString1256() + StringTable.LookupString825()));
+                // An EK title that is also an Ek_ class name: the mapping workbook and the value are
+                // named.
+                WriteWorkbook(mapping, false, true);
+                dialogs.Clear();
+                Assert.False(Convert(form, mapping, config, false));
+                Assert.Equal(StringTable.LookupString1255() + " 500", dialogs.Single());
             });
         }
 

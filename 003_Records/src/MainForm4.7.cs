@@ -179,10 +179,10 @@ namespace Records
                 {   string deviceType = GetDeviceType2(schema);
                     var mapping = Validator.LoadWorkbook(mappingFilePath, deviceType);
                     // The mapping workbook must pass before the config workbook is loaded at all.
-                    if (IsFullConfigValid(StringTable.LookupString1255(), mapping.Item3, mapping.Item4, mapping.Item5)) 
+                    if (IsFullConfigValid(StringTable.LookupString1255(), mapping.Item3, mapping.Item4, mapping.Item5) && CheckDuplicateNames(mapping.Item1, StringTable.LookupString1255())) 
                     {
                         var config = Validator.LoadWorkbookWithSummary(configFilePath, deviceType);
-                        if (IsFullConfigValid(StringTable.LookupString84(), config.Item4, config.Item5, config.Item6)) 
+                        if (IsFullConfigValid(StringTable.LookupString84(), config.Item4, config.Item5, config.Item6) && CheckDuplicateNames(config.Item1, StringTable.LookupString84())) 
                         {
                             // These are assigned only after both workbooks pass, so a failed
                             // validation leaves the previous collections in place.

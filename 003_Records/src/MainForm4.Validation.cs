@@ -90,7 +90,7 @@ namespace Records
         {
             bool valid = false;
             var config = Validator.LoadWorkbookWithSummary(configPath, GetDeviceType2(SchemaName));
-            if (IsFullConfigValid(StringTable.LookupString84(), config.Item4, config.Item5, config.Item6))
+            if (IsFullConfigValid(StringTable.LookupString84(), config.Item4, config.Item5, config.Item6) && CheckDuplicateNames(config.Item1, StringTable.LookupString84()))
             {
                 ScanRowsByKeyAlt = config.Item1; ItemsByKeyAlt = config.Item2; CheckRowsByKey = config.Item3; ProcessItemsAlt = config.Item7; ProcessItemsFourth = config.Rest.Item1;
                 bool namesUnique = ValidateUniqueNames(ProcessItems, ProcessItemsAlt, RequiredProcessNames, ScanRowsByKey, ScanRowsByKeyAlt);
