@@ -19,6 +19,7 @@ using Stubs;
 using UsageTimerLibrary;
 using Xunit;
 using AppSettings = EZ_UAQ_Utility_Framework4_7.Properties.Settings;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
@@ -27,8 +28,6 @@ namespace Tests
     // continued behind its licence check, which the stand-in refuses.
     public class ConfigAndCertificateJobTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
         private const string Key = "KEY14";
 
         private static object Field(MainForm4 form, string name) => typeof(MainForm4).GetField(name, Any).GetValue(form);
@@ -37,20 +36,7 @@ namespace Tests
 
         private static object Call(MainForm4 form, string name, params object[] args) => typeof(MainForm4).GetMethods(Any).First(method => method.Name == name && method.GetParameters().Length == args.Length).Invoke(form, args);
 
-        private static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
-
         private static string Base(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
-
-        private static bool WaitFor(Func<bool> condition, double seconds)
-        {
-            DateTime until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
 
         private static void Row(ISheet sheet, int index, params object[] cells)
         {

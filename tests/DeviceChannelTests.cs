@@ -5,13 +5,12 @@ using System.Windows.Forms;
 using App.Strings;
 using Records;
 using Xunit;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
     public class DeviceChannelTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
         // Only the members these paths touch are set; the form itself is not built.
         private static MainForm4 NewForm()
         {

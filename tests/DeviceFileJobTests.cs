@@ -14,6 +14,7 @@ using Stubs;
 using UsageTimerLibrary;
 using Xunit;
 using AppSettings = EZ_UAQ_Utility_Framework4_7.Properties.Settings;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
@@ -25,27 +26,10 @@ namespace Tests
     {
         private const string Key = "k3y-of-the-user";
 
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
-
         private static object Call(MainForm4 form, string name, params object[] args) => typeof(MainForm4).GetMethod(name, Any).Invoke(form, args);
-
-        private static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
 
         /// <summary>The gateway's folder on the SFTP server: that of the family the tests use (LS396, the third entry).</summary>
         private static string DeviceFolder => (string)JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SftpProfiles.json")))[2]["folder"];
-
-        private static bool WaitFor(Func<bool> condition, double seconds)
-        {
-            DateTime until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
 
         private static bool Usable(MainForm4 form) => Field<TabControl>(form, "mainTabs").Enabled && Field<ToolStrip>(form, "toolStrip").Enabled && Field<DataGridView>(form, "ResultsGrid").Enabled;
 

@@ -20,16 +20,16 @@ namespace Tests
     // The main program's jobs, run through their handlers on a MainForm4 loaded as Program2 shows it.
     public class MainForm4JobTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        internal static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
+        internal static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
 
         private static object Call(MainForm4 form, string name, params object[] args) => typeof(MainForm4).GetMethod(name, Any).Invoke(form, args);
 
         // The trial library's settings class is internal to it.
-        private static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
+        internal static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
 
-        private static bool WaitFor(Func<bool> condition, double seconds)
+        internal static bool WaitFor(Func<bool> condition, double seconds)
         {
             DateTime until = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < until)
@@ -41,11 +41,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// Loads the form in a temporary working folder and runs a job on it. Any other window that
-        /// opens (a dialog, a prompt, a notice) is closed at once and its title recorded, so nothing
-        /// waits. The trial's saved state is put back afterwards.
+        /// Loads the form in a temporary working folder and runs a job on it. Any other window of
+        /// the UI thread that opens (a dialog, a prompt, a notice) is offered to answer first; one it
+        /// does not take is closed at once and its title recorded, so nothing waits. The trial's
+        /// saved state is put back afterwards.
         /// </summary>
-        private static void Run(Action<MainForm4> beforeLoad, Action<MainForm4, List<string>> job)
+        internal static void Run(Action<MainForm4> beforeLoad, Action<MainForm4, List<string>> job, Func<Form, bool> answer = null)
         {
             string previous = Environment.CurrentDirectory;
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -63,10 +64,13 @@ namespace Tests
                 {
                     guard.Tick += (s, e) =>
                     {
-                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != form).ToList())
+                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != form && open.InvokeRequired == false).ToList())
                         {
-                            dialogs.Add(open.Text);
-                            open.Close();
+                            if (answer == null || !answer(open))
+                            {
+                                dialogs.Add(open.Text);
+                                open.Close();
+                            }
                         }
                     };
                     beforeLoad?.Invoke(form);

@@ -5,13 +5,12 @@ using System.Windows.Forms;
 using App.Strings;
 using Records;
 using Xunit;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
     public class MainForm4StartTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
         private static T Field<T>(MainForm4 form, string name) => (T)typeof(MainForm4).GetField(name, Any).GetValue(form);
 
         [Fact]

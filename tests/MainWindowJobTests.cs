@@ -15,6 +15,7 @@ using Stubs;
 using UsageTimerLibrary;
 using Xunit;
 using AppSettings = EZ_UAQ_Utility_Framework4_7.Properties.Settings;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
@@ -22,79 +23,6 @@ namespace Tests
     // export, and the language choice, each on a MainForm4 loaded as Program2 shows it.
     public class MainWindowJobTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
-
-        private static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
-
-        private static bool WaitFor(Func<bool> condition, double seconds)
-        {
-            DateTime until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
-
-        /// <summary>
-        /// Loads the form in a temporary working folder with the shipped language file and runs a
-        /// job on it. Every other window of the UI thread is offered to answer first; one it does
-        /// not take is closed at once and its title recorded. The trial's saved state is put back.
-        /// </summary>
-        private static void Run(Action<MainForm4> beforeLoad, Action<MainForm4, List<string>> job, Func<Form, bool> answer = null)
-        {
-            string previous = Environment.CurrentDirectory;
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            object used = Usage["UsageTime"];
-            bool expired = AppSettings.Default.ShowTimeZeo;
-            Directory.CreateDirectory(folder);
-            var dialogs = new List<string>();
-            try
-            {
-                Environment.CurrentDirectory = folder;
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.GU()), StringTable.GU());
-                using (MainForm4 form = new MainForm4())
-                using (var guard = new System.Windows.Forms.Timer { Interval = 100 })
-                {
-                    guard.Tick += (s, e) =>
-                    {
-                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != form && open.InvokeRequired == false).ToList())
-                        {
-                            if (answer == null || !answer(open))
-                            {
-                                dialogs.Add(open.Text);
-                                open.Close();
-                            }
-                        }
-                    };
-                    beforeLoad?.Invoke(form);
-                    form.Show();
-                    Application.DoEvents();
-                    guard.Start();
-                    try
-                    {
-                        job(form, dialogs);
-                    }
-                    finally
-                    {
-                        Field<UsageTimerEnabled>(form, "usageTimer").Stop();
-                    }
-                }
-            }
-            finally
-            {
-                Environment.CurrentDirectory = previous;
-                Directory.Delete(folder, true);
-                Usage["UsageTime"] = used;
-                Usage.Save();
-                AppSettings.Default.ShowTimeZeo = expired;
-                AppSettings.Default.Save();
-            }
-        }
-
         /// <summary>A left click on the middle of a grid cell, as the window receives it.</summary>
         private static void Click(DataGridView grid, int column, int row)
         {

@@ -15,18 +15,13 @@ using Stubs;
 using UsageTimerLibrary;
 using Xunit;
 using AppSettings = EZ_UAQ_Utility_Framework4_7.Properties.Settings;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
     // The screens and exports that MainForm4's spare buttons open, each started by its control.
     public class ScreenJoinTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
-
-        private static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
-
         private static readonly string[] Icons = { StringTable.LookupString2480(), StringTable.LookupString2481(), StringTable.LookupString2482(), StringTable.LookupString2483() };
 
         private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));

@@ -22,6 +22,7 @@ using Stubs;
 using UsageTimerLibrary;
 using Xunit;
 using AppSettings = EZ_UAQ_Utility_Framework4_7.Properties.Settings;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
@@ -31,26 +32,9 @@ namespace Tests
     // listener.
     public class UpdateAndScheduleTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
-        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
-
         private static void Set(object owner, string name, object value) => owner.GetType().GetField(name, Any).SetValue(owner, value);
 
         private static object Call(MainForm4 form, string name, params object[] args) => typeof(MainForm4).GetMethod(name, Any).Invoke(form, args);
-
-        private static ApplicationSettingsBase Usage => (ApplicationSettingsBase)Type.GetType("UsageTimerLibrary.Properties.Settings, UsageTimerLibrary", true).GetProperty("Default").GetValue(null);
-
-        private static bool WaitFor(Func<bool> condition, double seconds)
-        {
-            DateTime until = DateTime.Now.AddSeconds(seconds);
-            while (!condition() && DateTime.Now < until)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
 
         /// <summary>
         /// Loads the form in a temporary working folder with the shipped language file, with one

@@ -8,13 +8,12 @@ using Newtonsoft.Json.Linq;
 using OpcUaAndMqttConvertInformation;
 using Records;
 using Xunit;
+using static Tests.MainForm4JobTests;
 
 namespace Tests
 {
     public class WriterTests
     {
-        private static readonly BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
         private static DelimitedRow Point() => new DelimitedRow { Column03 = "mod", Column04 = "v1", Column05 = "word", Column06 = "4x", Column08 = "10", Column09 = "true" };
 
         [Fact]
