@@ -35,61 +35,30 @@ namespace Tests
 
         /// <summary>
         /// Loads the form in a temporary working folder with the gateway (a device of family LS396)
-        /// running and its row ticked, then runs the job. Each other window is offered to answer;
-        /// one it does not take is closed and its message (or title) recorded. The trial's saved
-        /// state is put back afterwards.
+        /// running and its row ticked, then runs the job (through MainForm4JobTests.Run). Each other
+        /// window of the UI thread is offered to answer; one it does not take is closed and its
+        /// message (or title) recorded. The trial's saved state is put back afterwards.
         /// </summary>
         private static void Run(Func<Form, bool> answer, Action<MainForm4, DeviceGateway, List<string>> job)
         {
-            string previous = Environment.CurrentDirectory;
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            object used = Usage["UsageTime"];
-            bool expired = AppSettings.Default.ShowTimeZeo;
-            Directory.CreateDirectory(folder);
-            var dialogs = new List<string>();
-            try
+            var notices = new List<string>();
+            using (var gateway = new DeviceGateway { Model = "GW-" + StringTable.LookupString396() })
             {
-                Environment.CurrentDirectory = folder;
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.GU()), StringTable.GU());
-                using (var gateway = new DeviceGateway { Model = "GW-" + StringTable.LookupString396() })
-                using (MainForm4 form = new MainForm4())
-                using (var guard = new System.Windows.Forms.Timer { Interval = 100 })
+                gateway.Start();
+                MainForm4JobTests.Run(null, (form, dialogs) =>
                 {
-                    gateway.Start();
-                    guard.Tick += (s, e) =>
-                    {
-                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != form).ToList())
-                        {
-                            if (!answer(open))
-                            {
-                                dialogs.Add((open as Shell.NoticeForm)?.Message ?? open.Text);
-                                open.Close();
-                            }
-                        }
-                    };
-                    form.Show();
-                    Application.DoEvents();
-                    guard.Start();
                     form.CompleteScan();
                     Field<DataGridView>(form, "ResultsGrid").Rows.Add(true, gateway.Model, "gateway", "127.0.0.1:8000", "127.0.0.1", "1.0", "", "5", "");
-                    try
+                    job(form, gateway, notices);
+                }, open =>
+                {
+                    if (!answer(open))
                     {
-                        job(form, gateway, dialogs);
+                        notices.Add((open as Shell.NoticeForm)?.Message ?? open.Text);
+                        open.Close();
                     }
-                    finally
-                    {
-                        Field<UsageTimerEnabled>(form, "usageTimer").Stop();
-                    }
-                }
-            }
-            finally
-            {
-                Environment.CurrentDirectory = previous;
-                Directory.Delete(folder, true);
-                Usage["UsageTime"] = used;
-                Usage.Save();
-                AppSettings.Default.ShowTimeZeo = expired;
-                AppSettings.Default.Save();
+                    return true;
+                });
             }
         }
 

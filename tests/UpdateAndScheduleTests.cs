@@ -44,33 +44,11 @@ namespace Tests
         /// </summary>
         private static void Run(DeviceGateway gateway, Action<MainForm4, List<string>> job, Func<Form, bool> answer = null)
         {
-            string previous = Environment.CurrentDirectory;
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            object used = Usage["UsageTime"];
             var settings = AppSettings.Default.Properties.Cast<SettingsProperty>().ToDictionary(property => property.Name, property => AppSettings.Default[property.Name]);
-            Directory.CreateDirectory(folder);
-            var dialogs = new List<string>();
             try
             {
-                Environment.CurrentDirectory = folder;
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.GU()), StringTable.GU());
-                using (MainForm4 form = new MainForm4())
-                using (var guard = new System.Windows.Forms.Timer { Interval = 100 })
+                MainForm4JobTests.Run(null, (form, dialogs) =>
                 {
-                    guard.Tick += (s, e) =>
-                    {
-                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(open => open != form && !open.InvokeRequired).ToList())
-                        {
-                            if (answer == null || !answer(open))
-                            {
-                                dialogs.Add(open.Text);
-                                open.Close();
-                            }
-                        }
-                    };
-                    form.Show();
-                    Application.DoEvents();
-                    guard.Start();
                     try
                     {
                         form.CompleteScan();
@@ -79,17 +57,12 @@ namespace Tests
                     }
                     finally
                     {
-                        Field<UsageTimerEnabled>(form, "usageTimer").Stop();
                         Field<System.Windows.Forms.Timer>(form, "pollTimer").Stop();
                     }
-                }
+                }, answer);
             }
             finally
             {
-                Environment.CurrentDirectory = previous;
-                Directory.Delete(folder, true);
-                Usage["UsageTime"] = used;
-                Usage.Save();
                 foreach (KeyValuePair<string, object> setting in settings)
                 {
                     AppSettings.Default[setting.Key] = setting.Value;
