@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -31,24 +32,37 @@ namespace Tests
         /// <summary>The gateway's folder on the SFTP server: that of the family the tests use (LS396, the third entry).</summary>
         private static string DeviceFolder => (string)JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SftpProfiles.json")))[2]["folder"];
 
+        /// <summary>
+        /// The second device's SFTP server (127.0.0.2, started by .ci/run) jails the account in
+        /// this folder, so that the profile's folder there is a tree of the second device's own.
+        /// </summary>
+        private const string SecondDeviceRoot = "/srv/device2";
+
         private static bool Usable(MainForm4 form) => Field<TabControl>(form, "mainTabs").Enabled && Field<ToolStrip>(form, "toolStrip").Enabled && Field<DataGridView>(form, "ResultsGrid").Enabled;
 
         /// <summary>
         /// Loads the form in a temporary working folder with the gateway (a device of family LS396)
-        /// running and its row ticked, then runs the job (through MainForm4JobTests.Run). Each other
+        /// running and its row ticked (with two, a second one on 127.0.0.2 too), then runs the job
+        /// (through MainForm4JobTests.Run). Each other
         /// window of the UI thread is offered to answer; one it does not take is closed and its
         /// message (or title) recorded. The trial's saved state is put back afterwards.
         /// </summary>
-        private static void Run(Func<Form, bool> answer, Action<MainForm4, DeviceGateway, List<string>> job)
+        private static void Run(Func<Form, bool> answer, Action<MainForm4, DeviceGateway, List<string>> job, bool two = false)
         {
             var notices = new List<string>();
             using (var gateway = new DeviceGateway { Model = "GW-" + StringTable.LookupString396() })
+            using (var second = two ? new DeviceGateway(IPAddress.Parse("127.0.0.2")) { Model = gateway.Model } : null)
             {
                 gateway.Start();
+                second?.Start();
                 MainForm4JobTests.Run(null, (form, dialogs) =>
                 {
                     form.CompleteScan();
                     Field<DataGridView>(form, "ResultsGrid").Rows.Add(true, gateway.Model, "gateway", "127.0.0.1:8000", "127.0.0.1", "1.0", "", "5", "");
+                    if (second != null)
+                    {
+                        Field<DataGridView>(form, "ResultsGrid").Rows.Add(true, second.Model, "gateway", "127.0.0.2:8000", "127.0.0.2", "1.0", "", "6", "");
+                    }
                     job(form, gateway, notices);
                 }, open =>
                 {
@@ -107,16 +121,20 @@ namespace Tests
             return true;
         };
 
-        /// <summary>Puts files on the device (name -> content, a name may hold a folder) and removes them after the job.</summary>
-        private static void OnDevice(Dictionary<string, string> files, Action<string> job)
+        /// <summary>
+        /// Puts files on the device (name -> content, a name may hold a folder), on the second one
+        /// with its root, and removes them after the job.
+        /// </summary>
+        private static void OnDevice(Dictionary<string, string> files, Action<string> job, string deviceRoot = "")
         {
             string tag = "df-" + Path.GetRandomFileName().Replace(".", "");
-            string root = Path.Combine(DeviceFolder, tag);
+            string folder = deviceRoot + DeviceFolder;
+            string root = Path.Combine(folder, tag);
             try
             {
                 foreach (KeyValuePair<string, string> file in files)
                 {
-                    string path = Path.Combine(DeviceFolder, file.Key.Replace("TAG", tag));
+                    string path = Path.Combine(folder, file.Key.Replace("TAG", tag));
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.WriteAllText(path, file.Value);
                 }
@@ -126,7 +144,7 @@ namespace Tests
             {
                 foreach (string file in files.Keys)
                 {
-                    File.Delete(Path.Combine(DeviceFolder, file.Replace("TAG", tag)));
+                    File.Delete(Path.Combine(folder, file.Replace("TAG", tag)));
                 }
                 if (Directory.Exists(root))
                 {
@@ -154,20 +172,23 @@ namespace Tests
             {
                 Run(ChooseFile(() => chosen), (form, gateway, dialogs) =>
                 {
-                    foreach (string file in new[] { zip, plain })
+                    // The zip once more with a wrong key: it goes up locked, the device keeps it
+                    // as it is, and still answers the next job.
+                    foreach (string[] upload in new[] { new[] { zip, Key }, new[] { zip, "not the key" }, new[] { plain, Key } })
                     {
-                        chosen = file;
+                        chosen = upload[0];
                         // Refused at IsLicenseValid; behind it the key prompt gives the key and
                         // UploadAll runs, while the finisher the click started waits.
                         Click(form, "valueBox12");
                         Assert.True(Usable(form));
-                        typeof(MainForm4).GetField("ConversionResult", Any).SetValue(form, Key);
+                        typeof(MainForm4).GetField("ConversionResult", Any).SetValue(form, upload[1]);
                         Call(form, "UploadAll", StringTable.LookupString357());
                         Assert.False(Usable(form));
                         Assert.True(WaitFor(() => Usable(form), 60));
                     }
                     Assert.Equal("second upload, from the zip", File.ReadAllText(Path.Combine(DeviceFolder, inner)));
                     Assert.Equal("first upload", File.ReadAllText(Path.Combine(DeviceFolder, Path.GetFileName(plain))));
+                    Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(Path.Combine(DeviceFolder, Path.GetFileName(zip))));
                     // The copy unpacked for the upload does not stay beside the zip.
                     Assert.Equal(new[] { zip, plain }.OrderBy(name => name), Directory.GetFiles(local).OrderBy(name => name));
                     Assert.Empty(dialogs);
@@ -177,6 +198,7 @@ namespace Tests
             {
                 File.Delete(Path.Combine(DeviceFolder, inner));
                 File.Delete(Path.Combine(DeviceFolder, Path.GetFileName(plain)));
+                File.Delete(Path.Combine(DeviceFolder, Path.GetFileName(zip)));
                 Directory.Delete(local, true);
             }
         }
@@ -242,34 +264,40 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_TheDevicesFilesComeBackInAPasswordZipThatOpensWithTheKey()
+        public void J10_EachDevicesFilesComeBackInAPasswordZipOfItsOwnThatOpensWithTheKey()
         {
             string target = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(target);
             string first = "df-" + Path.GetRandomFileName();
             string second = "df-" + Path.GetRandomFileName();
+            string other = "df-" + Path.GetRandomFileName();
             try
             {
-                OnDevice(new Dictionary<string, string> { { first, "first record" }, { second, "second record" } }, tag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
+                OnDevice(new Dictionary<string, string> { { first, "first record" }, { second, "second record" } }, tag => OnDevice(new Dictionary<string, string> { { other, "other device's record" } }, otherTag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
                 {
                     Click(form, "valueBox09");
                     Assert.True(WaitFor(() => Usable(form), 60));
-                    string zip = Directory.GetFiles(target, "*", SearchOption.AllDirectories).Single();
-                    using (ZipFile archive = ZipFile.Read(zip))
+                    string[] zips = Directory.GetFiles(target, "*", SearchOption.AllDirectories);
+                    Assert.Equal(2, zips.Length);
+                    foreach (var device in new[] { new[] { "127.0.0.1", first, "first record", second, "second record", other }, new[] { "127.0.0.2", other, "other device's record", null, null, first } })
                     {
-                        archive.Password = Key;
-                        foreach (var entry in new[] { new[] { first, "first record" }, new[] { second, "second record" } })
+                        using (ZipFile archive = ZipFile.Read(zips.Single(zip => Path.GetFileName(zip).Contains(device[0]))))
                         {
-                            using (var content = new MemoryStream())
+                            archive.Password = Key;
+                            for (int entry = 1; entry < 5 && device[entry] != null; entry += 2)
                             {
-                                archive[entry[0]].Extract(content);
-                                Assert.Equal(entry[1], System.Text.Encoding.UTF8.GetString(content.ToArray()));
+                                using (var content = new MemoryStream())
+                                {
+                                    archive[device[entry]].Extract(content);
+                                    Assert.Equal(device[entry + 1], System.Text.Encoding.UTF8.GetString(content.ToArray()));
+                                }
                             }
+                            Assert.Null(archive[device[5]]);
+                            Assert.Throws<BadPasswordException>(() => archive[device[1]].ExtractWithPassword(new MemoryStream(), "not the key"));
                         }
-                        Assert.Throws<BadPasswordException>(() => archive[first].ExtractWithPassword(new MemoryStream(), "not the key"));
                     }
                     Assert.Empty(dialogs);
-                }));
+                }, true), SecondDeviceRoot));
             }
             finally
             {
@@ -303,23 +331,29 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_TheResultFilesAreCollected()
+        public void J15_EachDevicesResultFilesAreCollectedInAFolderOfItsOwn()
         {
             string target = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(target);
             var files = new Dictionary<string, string> { { "TAG/result-1.csv", "1;2;3" }, { "TAG/run/result-2.csv", "4;5;6" } };
+            var otherFiles = new Dictionary<string, string> { { "TAG/run/result-3.csv", "7;8;9" } };
             try
             {
-                OnDevice(files, tag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
+                OnDevice(files, tag => OnDevice(otherFiles, otherTag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
                 {
                     Click(form, "StatusReporter");
                     Assert.True(WaitFor(() => Usable(form), 60));
                     string[] fetched = Directory.GetFiles(target, "*.csv", SearchOption.AllDirectories);
+                    string folder = StringTable.LookupString1118() + "127.0.0.1" + StringTable.LookupString1212() + "/";
+                    string otherFolder = StringTable.LookupString1118() + "127.0.0.2" + StringTable.LookupString1212() + "/";
                     Assert.Equal("1;2;3", File.ReadAllText(fetched.Single(path => path.EndsWith(tag + "/result-1.csv"))));
                     Assert.Equal("4;5;6", File.ReadAllText(fetched.Single(path => path.EndsWith(tag + "/run/result-2.csv"))));
+                    Assert.Equal("7;8;9", File.ReadAllText(fetched.Single(path => path.EndsWith(otherTag + "/run/result-3.csv"))));
+                    Assert.All(fetched.Where(path => path.Contains(tag + "/")), path => Assert.Contains(folder, path));
+                    Assert.All(fetched.Where(path => path.Contains(otherTag + "/")), path => Assert.Contains(otherFolder, path));
                     Assert.Equal(StringTable.LookupString1048() + StringTable.LookupString71() + Key, gateway.Requests.Single());
                     Assert.Empty(dialogs);
-                }));
+                }, true), SecondDeviceRoot));
             }
             finally
             {

@@ -100,6 +100,19 @@ namespace Tests
                 Click(grid, 2, 0);
                 Assert.Equal("b", Clipboard.GetText());
                 Assert.Equal(2, form.CountCheckedRows());
+
+                // The header box sets every box, and leaves no tick of the box clicked last: a
+                // later click changes that one box alone.
+                all.Checked = false;
+                Click(grid, 0, 1);
+                all.Checked = true;
+                Assert.Equal(2, form.CountCheckedRows());
+                all.Checked = false;
+                Assert.Equal(0, form.CountCheckedRows());
+                Click(grid, 0, 0);
+                Assert.Equal(true, grid[0, 0].Value);
+                Assert.Equal(false, grid[0, 1].Value);
+                Assert.False(all.Checked);
                 Assert.Empty(dialogs);
             });
         }

@@ -500,6 +500,9 @@ namespace Records
 
         private void OnSelectAllChanged(object ba, EventArgs bb)
         {
+            // The box clicked last may still be in edit; its edited tick is committed first, so
+            // that the writes below are not overruled by it at the next click.
+            this.ResultsGrid.EndEdit();
             bool @checked = this.hiddenColumnCheck.Checked;
             if (@checked)
             {

@@ -785,7 +785,7 @@ namespace Records
                 {
                     string[] bf = ((string)bm).Split('$');
 
-                    string bg = FindMappedValue(this.CurrentItemName) + StringTable.LookupString1118() + this.CurrentItemName + StringTable.LookupString1124();
+                    string bg = FindMappedValue(ba.ToString()) + StringTable.LookupString1118() + ba.ToString() + StringTable.LookupString1124();
                     string bh = this.OutputDirectory + StringTable.LookupString633() + bg;
                     RetryUntilSuccess(bh);
 

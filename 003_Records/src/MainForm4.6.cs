@@ -469,8 +469,11 @@ namespace Records {
 
         /// <summary>
         /// Same flow as SyncFromServer, except that every listed entry is queued, the folder suffix
-        /// comes from mode, and BasePath is left unchanged.
+        /// comes from mode, and BasePath is left unchanged. The folder is named after host.
+        /// Each device's reply runs it on a thread of its own, and the walk fills the shared
+        /// remoteFiles and remoteDirectories, so two devices' walks run one after the other.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public string SyncWithServer(string host, string mode = null) {
             remoteFiles.Clear();
             remoteDirectories.Clear();
@@ -479,8 +482,8 @@ namespace Records {
             string result = LookupString369();
             if(connected) {
                 if(ListRemoteFiles2(client, remoteRootPath) != LookupString12()) {
-                    string itemKey = FindMappedValue(CurrentItemName);
-                    string targetPath = OutputDirectory + LookupString633() + itemKey + LookupString1118() + CurrentItemName + MapStatusLabel(mode);
+                    string itemKey = FindMappedValue(host);
+                    string targetPath = OutputDirectory + LookupString633() + itemKey + LookupString1118() + host + MapStatusLabel(mode);
                     localTargetPath = targetPath;
                     RetryUntilSuccess(localTargetPath);
                     if(remoteDirectories.Count > 0) {

@@ -7,7 +7,8 @@ using App.Strings;
 
 namespace Records
 {
-    // Command channel to the gateways: one TCP connection per job and host (protocol.md § 3).
+    // Command channel to the gateways: one TCP connection per job and host, whose replies go to
+    // the dispatchers DispatchCommand2 and DispatchStatusCommand.
     public partial class MainForm4
     {
         /// <summary>

@@ -1,7 +1,8 @@
 // Stand-in for the network gateway that Records finds and drives (a device: no software of it can
-// be had). It answers the UDP discovery on port 1082 and the TCP command channel on
-// MainForm4.CommandPort as protocol.md describes: for a job code it sends the job's "ready" code,
-// waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
+// be had). It answers the UDP discovery on port 1082 (the reply that ParseDeviceFields reads) and
+// the TCP command channel on MainForm4.CommandPort with the codes that Records' dispatchers
+// DispatchCommand2 and DispatchStatusCommand handle: for a job code it sends the job's "ready"
+// code, waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
 // server of the machine, not through this; the packages the PC uploads there are unpacked in the
 // gateway's configuration tree (Folder), where later jobs read them back. Run: mono
 // DeviceGateway.exe [address [status]] (127.0.0.1 unless given; Enter ends it), or start it
@@ -101,7 +102,6 @@ namespace Stubs
             { StringTable.LookupString1614(), "False" },
         };
 
-        /// <summary>Field 0 of the discovery reply; it carries the family marker.</summary>
         /// <summary>
         /// The PC's message that ends the step of a job whose step is an SFTP transfer; the done
         /// code follows it, after the packages received are installed.
@@ -317,9 +317,18 @@ namespace Stubs
                 }
                 else if (file.EndsWith(StringTable.LookupString824()))
                 {
-                    using (ZipFile archive = ZipFile.Read(file))
+                    // A zip it cannot open (locked with a key it has not got, or damaged) stays
+                    // in the folder as an uploaded file, as a plain file does.
+                    try
                     {
-                        archive.ExtractAll(tree, ExtractExistingFileAction.OverwriteSilently);
+                        using (ZipFile archive = ZipFile.Read(file))
+                        {
+                            archive.ExtractAll(tree, ExtractExistingFileAction.OverwriteSilently);
+                        }
+                    }
+                    catch (ZipException)
+                    {
+                        continue;
                     }
                 }
                 else
