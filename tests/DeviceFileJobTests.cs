@@ -33,8 +33,8 @@ namespace Tests
         private static string DeviceFolder => (string)JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SftpProfiles.json")))[2]["folder"];
 
         /// <summary>
-        /// The second device's SFTP server (127.0.0.2, started by .ci/run) jails the account in
-        /// this folder, so that the profile's folder there is a tree of the second device's own.
+        /// The SFTP server of .ci/run jails the account in this folder on the second device's
+        /// address 127.0.0.2, so that the profile's folder there is a tree of that device's own.
         /// </summary>
         private const string SecondDeviceRoot = "/srv/device2";
 
@@ -43,9 +43,8 @@ namespace Tests
         /// <summary>
         /// Loads the form in a temporary working folder with the gateway (a device of family LS396)
         /// running and its row ticked (with two, a second one on 127.0.0.2 too), then runs the job
-        /// (through MainForm4JobTests.Run). Each other
-        /// window of the UI thread is offered to answer; one it does not take is closed and its
-        /// message (or title) recorded. The trial's saved state is put back afterwards.
+        /// (through MainForm4JobTests.Run). Each other window of the UI thread is offered to
+        /// answer; one it does not take is closed and its message (or title) recorded. The trial's saved state is put back afterwards.
         /// </summary>
         private static void Run(Func<Form, bool> answer, Action<MainForm4, DeviceGateway, List<string>> job, bool two = false)
         {
@@ -268,32 +267,32 @@ namespace Tests
         {
             string target = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(target);
-            string first = "df-" + Path.GetRandomFileName();
-            string second = "df-" + Path.GetRandomFileName();
-            string other = "df-" + Path.GetRandomFileName();
+            var files = new Dictionary<string, string> { { "df-" + Path.GetRandomFileName(), "first record" }, { "df-" + Path.GetRandomFileName(), "second record" } };
+            var otherFiles = new Dictionary<string, string> { { "df-" + Path.GetRandomFileName(), "other device's record" } };
             try
             {
-                OnDevice(new Dictionary<string, string> { { first, "first record" }, { second, "second record" } }, tag => OnDevice(new Dictionary<string, string> { { other, "other device's record" } }, otherTag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
+                OnDevice(files, tag => OnDevice(otherFiles, otherTag => Run(ChooseFolder(target), (form, gateway, dialogs) =>
                 {
                     Click(form, "valueBox09");
                     Assert.True(WaitFor(() => Usable(form), 60));
                     string[] zips = Directory.GetFiles(target, "*", SearchOption.AllDirectories);
                     Assert.Equal(2, zips.Length);
-                    foreach (var device in new[] { new[] { "127.0.0.1", first, "first record", second, "second record", other }, new[] { "127.0.0.2", other, "other device's record", null, null, first } })
+                    // Each device's zip holds its own files, none of the other's.
+                    foreach (var device in new[] { Tuple.Create("127.0.0.1", files, otherFiles), Tuple.Create("127.0.0.2", otherFiles, files) })
                     {
-                        using (ZipFile archive = ZipFile.Read(zips.Single(zip => Path.GetFileName(zip).Contains(device[0]))))
+                        using (ZipFile archive = ZipFile.Read(zips.Single(zip => Path.GetFileName(zip).Contains(device.Item1))))
                         {
                             archive.Password = Key;
-                            for (int entry = 1; entry < 5 && device[entry] != null; entry += 2)
+                            foreach (KeyValuePair<string, string> entry in device.Item2)
                             {
                                 using (var content = new MemoryStream())
                                 {
-                                    archive[device[entry]].Extract(content);
-                                    Assert.Equal(device[entry + 1], System.Text.Encoding.UTF8.GetString(content.ToArray()));
+                                    archive[entry.Key].Extract(content);
+                                    Assert.Equal(entry.Value, System.Text.Encoding.UTF8.GetString(content.ToArray()));
                                 }
                             }
-                            Assert.Null(archive[device[5]]);
-                            Assert.Throws<BadPasswordException>(() => archive[device[1]].ExtractWithPassword(new MemoryStream(), "not the key"));
+                            Assert.All(device.Item3.Keys, name => Assert.Null(archive[name]));
+                            Assert.Throws<BadPasswordException>(() => archive[device.Item2.Keys.First()].ExtractWithPassword(new MemoryStream(), "not the key"));
                         }
                     }
                     Assert.Empty(dialogs);

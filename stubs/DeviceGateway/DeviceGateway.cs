@@ -2,9 +2,9 @@
 // be had). It answers the UDP discovery on port 1082 (the reply that ParseDeviceFields reads) and
 // the TCP command channel on MainForm4.CommandPort with the codes that Records' dispatchers
 // DispatchCommand2 and DispatchStatusCommand handle: for a job code it sends the job's "ready"
-// code, waits for the PC's messages of that step, then sends the "done" code. Files go through the SFTP
-// server of the machine, not through this; the packages the PC uploads there are unpacked in the
-// gateway's configuration tree (Folder), where later jobs read them back. Run: mono
+// code, waits for the PC's messages of that step, then sends the "done" code. Files go through
+// the SFTP server of the machine, not through this; the packages the PC uploads there are unpacked
+// in the gateway's configuration tree (Folder), where later jobs read them back. Run: mono
 // DeviceGateway.exe [address [status]] (127.0.0.1 unless given; Enter ends it), or start it
 // in-process with new DeviceGateway().Start().
 using System;
