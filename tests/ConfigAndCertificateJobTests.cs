@@ -290,6 +290,10 @@ namespace Tests
                 string tree = Path.Combine(gateway.Folder, StringTable.LookupString930());
                 string points = Path.Combine(tree, StringTable.LookupString436(), StringTable.LookupString1363().TrimStart('/'));
                 Assert.True(WaitFor(() => File.Exists(points), 60));
+                // The stand-in has begun to unpack; reads start once it has ended.
+                lock (gateway.Installing)
+                {
+                }
                 // The package arrived over SFTP and the device unpacked it: the points of the
                 // workbook's module sheet, keyed by function word, data type and address.
                 Assert.True(File.Exists(Path.Combine(gateway.Folder, StringTable.LookupString1256() + StringTable.LookupString825())));
@@ -369,7 +373,13 @@ namespace Tests
                 Run(Model(StringTable.LookupString989()), (form, gateway, dialogs) =>
                 {
                     string xml = Path.Combine(Install(form, gateway), StringTable.LookupString1522().TrimStart('/'), StringTable.LookupString1259().TrimStart('/'));
-                    Func<string[]> ids = () => Regex.Matches(File.ReadAllText(xml), "<" + StringTable.LookupString1328() + ">([^<]*)<").Cast<Match>().Select(match => match.Groups[1].Value).ToArray();
+                    Func<string[]> ids = () =>
+                    {
+                        lock (gateway.Installing)
+                        {
+                            return Regex.Matches(File.ReadAllText(xml), "<" + StringTable.LookupString1328() + ">([^<]*)<").Cast<Match>().Select(match => match.Groups[1].Value).ToArray();
+                        }
+                    };
                     string[] before = ids();
                     Call(form, "ClearFlagAndStart", null, EventArgs.Empty);
                     Assert.True(WaitFor(() => ids().Length == before.Length - 1, 90));
@@ -431,6 +441,10 @@ namespace Tests
                 Call(form, "StartIfChecked", StringTable.LookupString1053(), StringTable.LookupString77());
                 string certificate = Path.Combine(gateway.Folder, StringTable.LookupString930(), StringTable.LookupString137());
                 Assert.True(WaitFor(() => File.Exists(certificate), 60));
+                // The stand-in has begun to unpack; reads start once it has ended.
+                lock (gateway.Installing)
+                {
+                }
                 X509Certificate issued = ReadCertificate(certificate);
                 issued.Verify(Issuer.GetPublicKey());
                 Assert.Equal(Issuer.SubjectDN, issued.IssuerDN);
@@ -451,6 +465,10 @@ namespace Tests
                 Call(form, "StartServer", StringTable.LookupString997(), StringTable.LookupString72());
                 string certificate = Path.Combine(gateway.Folder, StringTable.LookupString930(), StringTable.LookupString137());
                 Assert.True(WaitFor(() => File.Exists(certificate), 60));
+                // The stand-in has begun to unpack; reads start once it has ended.
+                lock (gateway.Installing)
+                {
+                }
                 // The category of the device's answer (LookupString72) gets a self-signed server
                 // certificate for the device's address, with its own key beside it.
                 X509Certificate issued = ReadCertificate(certificate);

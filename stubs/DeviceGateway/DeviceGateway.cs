@@ -142,6 +142,13 @@ namespace Stubs
         public readonly List<string> Requests = new List<string>();
 
         /// <summary>
+        /// Held while a step's packages are unpacked. Mono refuses to write a file that another
+        /// handle of the same process holds open, so a reader in the process that starts the
+        /// stand-in takes it to read the tree whole.
+        /// </summary>
+        public readonly object Installing = new object();
+
+        /// <summary>
         /// The certificate status that the status job (LS901) reports: per certificate kind
         /// (the keys MainForm and ConvertJsonSummary read) installed, valid, days left.
         /// </summary>
@@ -273,7 +280,10 @@ namespace Stubs
                     }
                     if (ends)
                     {
-                        Install(stepStarted, certificateJobs.Contains(job));
+                        lock (Installing)
+                        {
+                            Install(stepStarted, certificateJobs.Contains(job));
+                        }
                     }
                     Send(client, codes[1]);
                 }
