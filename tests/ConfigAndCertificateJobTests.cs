@@ -256,6 +256,19 @@ namespace Tests
 
         private static string Model(params string[] markers) => string.Join("-", new[] { "GW", StringTable.LookupString388(), StringTable.LookupString1012(), StringTable.LookupString1242() }.Concat(markers));
 
+        /// <summary>
+        /// Waits until the stand-in has unpacked the file, and then until its unpacking has ended,
+        /// so that the reads that follow meet no file it still writes.
+        /// </summary>
+        private static bool Installed(DeviceGateway gateway, string path)
+        {
+            bool found = WaitFor(() => File.Exists(path), 60);
+            lock (gateway.Installing)
+            {
+                return found;
+            }
+        }
+
         private static X509Certificate ReadCertificate(string path)
         {
             using (TextReader reader = File.OpenText(path))
@@ -289,11 +302,7 @@ namespace Tests
                 Assert.True(Convert(form, mapping, config, true));
                 string tree = Path.Combine(gateway.Folder, StringTable.LookupString930());
                 string points = Path.Combine(tree, StringTable.LookupString436(), StringTable.LookupString1363().TrimStart('/'));
-                Assert.True(WaitFor(() => File.Exists(points), 60));
-                // The stand-in has begun to unpack; reads start once it has ended.
-                lock (gateway.Installing)
-                {
-                }
+                Assert.True(Installed(gateway, points));
                 // The package arrived over SFTP and the device unpacked it: the points of the
                 // workbook's module sheet, keyed by function word, data type and address.
                 Assert.True(File.Exists(Path.Combine(gateway.Folder, StringTable.LookupString1256() + StringTable.LookupString825())));
@@ -440,11 +449,7 @@ namespace Tests
                 Assert.True((bool)Field(form, "Fx"));
                 Call(form, "StartIfChecked", StringTable.LookupString1053(), StringTable.LookupString77());
                 string certificate = Path.Combine(gateway.Folder, StringTable.LookupString930(), StringTable.LookupString137());
-                Assert.True(WaitFor(() => File.Exists(certificate), 60));
-                // The stand-in has begun to unpack; reads start once it has ended.
-                lock (gateway.Installing)
-                {
-                }
+                Assert.True(Installed(gateway, certificate));
                 X509Certificate issued = ReadCertificate(certificate);
                 issued.Verify(Issuer.GetPublicKey());
                 Assert.Equal(Issuer.SubjectDN, issued.IssuerDN);
@@ -464,11 +469,7 @@ namespace Tests
                 // Behind the licence check of the single-target branch.
                 Call(form, "StartServer", StringTable.LookupString997(), StringTable.LookupString72());
                 string certificate = Path.Combine(gateway.Folder, StringTable.LookupString930(), StringTable.LookupString137());
-                Assert.True(WaitFor(() => File.Exists(certificate), 60));
-                // The stand-in has begun to unpack; reads start once it has ended.
-                lock (gateway.Installing)
-                {
-                }
+                Assert.True(Installed(gateway, certificate));
                 // The category of the device's answer (LookupString72) gets a self-signed server
                 // certificate for the device's address, with its own key beside it.
                 X509Certificate issued = ReadCertificate(certificate);

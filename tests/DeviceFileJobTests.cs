@@ -44,7 +44,8 @@ namespace Tests
         /// Loads the form in a temporary working folder with the gateway (a device of family LS396)
         /// running and its row ticked (with two, a second one on 127.0.0.2 too), then runs the job
         /// (through MainForm4JobTests.Run). Each other window of the UI thread is offered to
-        /// answer; one it does not take is closed and its message (or title) recorded. The trial's saved state is put back afterwards.
+        /// answer; one it does not take is closed and its message (or title) recorded. The trial's
+        /// saved state is put back afterwards.
         /// </summary>
         private static void Run(Func<Form, bool> answer, Action<MainForm4, DeviceGateway, List<string>> job, bool two = false)
         {
