@@ -714,8 +714,11 @@ namespace InfluxBackupWinForms
                 Is_btn_Scheduling = true;
                 StopScheduleAndExit();
 
-                btn_Scheduling.Text = "📅 Enable Schedule";
-                SetUIState(true);
+                if (SchedulingEnable != "true")
+                {
+                    btn_Scheduling.Text = "📅 Enable Schedule";
+                    SetUIState(true);
+                }
                 
                 Is_btn_Scheduling = false;
             }
