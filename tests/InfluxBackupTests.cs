@@ -99,7 +99,7 @@ namespace Tests
         [Fact]
         public void RestoreWritesTheFilesIntoTheBucket()
         {
-            var lines = new[] { "count,line=A n=7i 1700000001000000000", "note,line=A text=\"a b\" 1700000002000000000", "temp,line=A,site=north\\ hall value=1.5 1700000000123456789" };
+            var lines = new[] { "big,line=A n=9007199254740993i 1700000003000000000", "big,line=A u=18446744073709551615u 1700000003000000000", "count,line=A n=7i 1700000001000000000", "note,line=A text=\"a b\" 1700000002000000000", "note,line=A text=\"say \\\"hi\\\", ok\" 1700000004000000000", "temp,line=A,site=north\\ hall value=1.5 1700000000123456789" };
             Directory.CreateDirectory(backupDir);
             string file = Path.Combine(backupDir, "in.lp.gz");
             using (var writer = new StreamWriter(new GZipStream(File.Create(file), CompressionMode.Compress)))

@@ -180,37 +180,43 @@ namespace InfluxBackupWinForms
 
                         int count = 0;
                         DateTime cursor = startDt;
-                        using (var fs = new FileStream(fpath, FileMode.Create, FileAccess.Write, FileShare.None, 65536))
-                        using (var gz = new GZipStream(fs, CompressionLevel.Fastest))
-                        using (var writer = new System.IO.StreamWriter(gz, new UTF8Encoding(false), 65536))
+                        try
                         {
-                            // Windows are half-open [cursor, wEnd). The last one is shortened to
-                            // end at nowUtc; for example, with "1d", a start 2.5 days back gives
-                            // windows of 1d, 1d and 0.5d.
-                            while (cursor < nowUtc)
+                            using (var fs = new FileStream(fpath, FileMode.Create, FileAccess.Write, FileShare.None, 65536))
+                            using (var gz = new GZipStream(fs, CompressionLevel.Fastest))
+                            using (var writer = new System.IO.StreamWriter(gz, new UTF8Encoding(false), 65536))
                             {
-                                DateTime wEnd = cursor + windowSpan;
-                                if (wEnd > nowUtc) wEnd = nowUtc;
-
-                                progress?.Report($"  [{bn}] 下載區段: {cursor.ToLocalTime():MM-dd HH:mm} ~ {wEnd.ToLocalTime():MM-dd HH:mm} ...");
-
-                                int pointsInWindow = await StreamWindowAsync(client, bn, cursor, wEnd, writer, progress);
-                                count += pointsInWindow;
-
-                                progress?.Report($"    [{bn}] → 本區段 {pointsInWindow:N0} 筆，累計 {count:N0} 筆");
-
-                                cursor = wEnd;
-                                
-                                // 即時更新狀態防短當
-                                lock (lockObj)
+                                // Windows are half-open [cursor, wEnd). The last one is shortened to
+                                // end at nowUtc; for example, with "1d", a start 2.5 days back gives
+                                // windows of 1d, 1d and 0.5d.
+                                while (cursor < nowUtc)
                                 {
-                                    state.Buckets[bn] = new BucketState
-                                    {
-                                        Name = bn,
-                                        LastTime = cursor.ToString("yyyy-MM-ddTHH:mm:ssZ")
-                                    };
-                                    state.Save(profile);
+                                    DateTime wEnd = cursor + windowSpan;
+                                    if (wEnd > nowUtc) wEnd = nowUtc;
+
+                                    progress?.Report($"  [{bn}] 下載區段: {cursor.ToLocalTime():MM-dd HH:mm} ~ {wEnd.ToLocalTime():MM-dd HH:mm} ...");
+
+                                    int pointsInWindow = await StreamWindowAsync(client, bn, cursor, wEnd, writer, progress);
+                                    count += pointsInWindow;
+
+                                    progress?.Report($"    [{bn}] → 本區段 {pointsInWindow:N0} 筆，累計 {count:N0} 筆");
+
+                                    cursor = wEnd;
                                 }
+                            }
+                        }
+                        finally
+                        {
+                            // 即時更新狀態防短當: the state moves to the end of the last whole
+                            // window only once the file is closed, so its points are on disk.
+                            lock (lockObj)
+                            {
+                                state.Buckets[bn] = new BucketState
+                                {
+                                    Name = bn,
+                                    LastTime = cursor.ToString("yyyy-MM-ddTHH:mm:ssZ")
+                                };
+                                state.Save(profile);
                             }
                         }
 
@@ -469,9 +475,9 @@ namespace InfluxBackupWinForms
             if (vtype == "double" || vtype == "float")
                 return double.TryParse(val, out _) ? val : "\"" + EscapeStr(val) + "\"";
             if (vtype == "long")
-                return double.TryParse(val, out double d) ? ((long)d).ToString() + "i" : null;
+                return long.TryParse(val, out long d) ? d.ToString() + "i" : null;
             if (vtype == "unsignedLong")
-                return double.TryParse(val, out double u) ? ((ulong)u).ToString() + "u" : null;
+                return ulong.TryParse(val, out ulong u) ? u.ToString() + "u" : null;
             if (vtype == "boolean")
             {
                 string vb = val.ToLower();
@@ -513,7 +519,7 @@ namespace InfluxBackupWinForms
 
         /// <summary>
         /// Simple CSV split: quote characters toggle quoting and are removed, and commas inside
-        /// quotes stay in the field. A doubled quote ("") does not produce a quote character.
+        /// quotes stay in the field. A doubled quote ("") inside quotes gives one quote character.
         /// </summary>
         private string[] ParseCsvLine(string line)
         {
@@ -525,7 +531,15 @@ namespace InfluxBackupWinForms
                 char c = line[i];
                 if (c == '"')
                 {
-                    inQuotes = !inQuotes;
+                    if (inQuotes && i + 1 < line.Length && line[i + 1] == '"')
+                    {
+                        sb.Append('"');
+                        i++;
+                    }
+                    else
+                    {
+                        inQuotes = !inQuotes;
+                    }
                 }
                 else if (c == ',' && !inQuotes)
                 {
