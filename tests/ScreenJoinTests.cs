@@ -419,6 +419,9 @@ namespace Tests
             List<string>[] names = ImportDevices("valueBox02", Device("io1", "Door"), Device("io2", "Lamp"), ".json");
             // The gateway workbook lists both devices, then one row per point.
             Assert.Equal(6, names[1].Count(name => name.StartsWith("io1") || name.StartsWith("io2")));
+            // Two devices of one alias and version: the points of the second name its own instance.
+            names = ImportDevices("valueBox02", Device("io1", "Door"), Device("io1", "Lamp"), ".json");
+            Assert.Equal(3, names[1].Count(name => name == "io1" + StringTable.kN() + "2"));
         }
 
         [Fact]

@@ -446,8 +446,10 @@ namespace Records
 
         private int WriteGatewayChannelRows(int num, ISheet sheet, List<DeviceConfig> configs)
         {
+            int position = 0;
             foreach (DeviceConfig config in configs)
             {
+                position++;
                 string prefix;
                 if (config.DeviceType != null && config.DeviceType != StringTable.LookupString23())
                 {
@@ -459,16 +461,15 @@ namespace Records
                 }
                 string version = config.Version;
                 string keyStart = prefix + StringTable.LookupString71() + version + StringTable.LookupString71();
-                // Matches on prefix plus version plus separator, so a version that is a prefix of
-                // another can't match the wrong device.
-                string deviceKey = deviceKeys.FirstOrDefault(k => k.StartsWith(keyStart));
+                // Matches the whole key, including this config's position, so configs that share
+                // a prefix and version each find their own device row.
+                string deviceKey = deviceKeys.FirstOrDefault(k => k == keyStart + position);
                 int instance = 0;
                 if (deviceKey != null)
                 {
-                    // Instance number is the text after the last '$' in the first stored key with
-                    // this prefix and version. int.Parse throws if that text is not numeric, and
-                    // the caller's catch turns that into a message. Two configs with the same
-                    // prefix and version both get the instance of the earlier one.
+                    // Instance number is the text after the last '$' in the matching stored key.
+                    // int.Parse throws if that text is not numeric, and the caller's catch turns
+                    // that into a message.
                     instance = int.Parse(deviceKey.Split('$').Last());
                 }
                 prefix = prefix + StringTable.kN() + instance;
@@ -720,8 +721,10 @@ namespace Records
 
         private int WriteModbusChannelRows(int num, ISheet sheet, List<DeviceConfig> configs)
         {
+            int position = 0;
             foreach (DeviceConfig config in configs)
             {
+                position++;
                 string prefix;
                 if (config.DeviceType != null && config.DeviceType != StringTable.LookupString23())
                 {
@@ -734,8 +737,9 @@ namespace Records
                 string version = config.Version;
                 string keyStart = prefix + StringTable.LookupString71() + version + StringTable.LookupString71();
                 // deviceKeys is an instance field that is never cleared. Keys from earlier exports
-                // on this object stay in it, and FirstOrDefault returns the oldest match.
-                string deviceKey = deviceKeys.FirstOrDefault(k => k.StartsWith(keyStart));
+                // on this object stay in it, but the match includes this config's position, so
+                // any match gives this config's own instance.
+                string deviceKey = deviceKeys.FirstOrDefault(k => k == keyStart + position);
                 int instance = 0;
                 if (deviceKey != null)
                 {
