@@ -221,8 +221,16 @@ namespace Tests
         [Fact]
         public void CompareList_MarksTheRowsOfTheFileAndOfTheGridThatHaveNoMatch()
         {
+            // The port is not compared, only the host.
+            Assert.Equal(new[] { false, true, false, true }, Compare("Model,Name,Address,IP", "GW-a,gw,127.0.0.1:9000,127.0.0.1", "GW-c,gw,10.0.0.3:8000,10.0.0.3"));
+            // A file of fewer columns than the compared ones matches no row.
+            Assert.Equal(new[] { true, true, true, true }, Compare("Model,Name", "GW-a,gw", "GW-c,gw"));
+        }
+
+        private static List<bool> Compare(params string[] lines)
+        {
             string csv = Temp(".csv");
-            File.WriteAllLines(csv, new[] { "Model,Name,Address,IP", "GW-a,gw,127.0.0.1:9000,127.0.0.1", "GW-c,gw,10.0.0.3:8000,10.0.0.3" });
+            File.WriteAllLines(csv, lines);
             var painted = new List<bool>();
             DateTime? opened = null;
             try
@@ -238,7 +246,7 @@ namespace Tests
                     {
                         return true;
                     }
-                    // Each grid is marked by its own thread after the form loads.
+                    // Each grid is marked after the form loads.
                     opened = opened ?? DateTime.Now;
                     if (DateTime.Now < opened.Value.AddSeconds(2))
                     {
@@ -255,8 +263,7 @@ namespace Tests
             {
                 File.Delete(csv);
             }
-            // The port is not compared, only the host.
-            Assert.Equal(new[] { false, true, false, true }, painted);
+            return painted;
         }
 
         [Fact]

@@ -122,6 +122,9 @@ namespace Records {
                     XSSFSheet xSSFSheet = (XSSFSheet)xSSFWorkbook.GetSheetAt(0);
                     for (int i = 0; i <= xSSFSheet.LastRowNum; i++) {
                         XSSFRow xSSFRow = (XSSFRow)xSSFSheet.GetRow(i);
+                        if (xSSFRow == null) {
+                            continue;
+                        }
                         DataRow dataRow = table.NewRow();
                         for (int j = 0; j < xSSFRow.Cells.Count; j++) {
                             // Sheet row 0 supplies the column names. All later rows are data, and
@@ -131,7 +134,9 @@ namespace Records {
                             } else {
                                 // Data rows start at sheet row 1, but the table numbering below
                                 // starts again at 1. Sheet row 1 becomes table row 1.
-                                dataRow[j + 1] = xSSFRow.GetCell(j).ToString();
+                                if (xSSFRow.GetCell(j) != null) {
+                                    dataRow[j + 1] = xSSFRow.GetCell(j).ToString();
+                                }
                             }
                         }
 
@@ -167,6 +172,9 @@ namespace Records {
                     XSSFSheet xSSFSheet = (XSSFSheet)xSSFWorkbook.GetSheetAt(0);
                     for (int i = 0; i <= xSSFSheet.LastRowNum; i++) {
                         XSSFRow xSSFRow = (XSSFRow)xSSFSheet.GetRow(i);
+                        if (xSSFRow == null) {
+                            continue;
+                        }
                         DataRow dataRow = table.NewRow();
                         for (int j = 0; j < xSSFRow.Cells.Count; j++) {
                             if (i == 0) {
@@ -212,6 +220,9 @@ namespace Records {
                     XSSFSheet xSSFSheet = (XSSFSheet)xSSFWorkbook.GetSheetAt(0);
                     for (int i = 0; i <= xSSFSheet.LastRowNum; i++) {
                         XSSFRow xSSFRow = (XSSFRow)xSSFSheet.GetRow(i);
+                        if (xSSFRow == null) {
+                            continue;
+                        }
                         DataRow dataRow = table.NewRow();
                         for (int j = 0; j < xSSFRow.Cells.Count; j++) {
                             if (i == 0) {
@@ -286,10 +297,10 @@ namespace Records {
         }
 
         private void compareButton_Click(object sender, EventArgs e) {
-            // Each direction runs on its own thread and only paints its own grid. Neither thread
-            // waits for the other, so the two can finish in either order.
-            new Thread(MarkUnmatchedReferenceRows).Start();
-            new Thread(MarkUnmatchedFileRows).Start();
+            // Each direction is queued on the UI thread and only paints its own grid. The two
+            // run one after the other in the order queued.
+            BeginInvoke((MethodInvoker)MarkUnmatchedReferenceRows);
+            BeginInvoke((MethodInvoker)MarkUnmatchedFileRows);
         }
 
         private void MarkUnmatchedReferenceRows() {
@@ -302,7 +313,7 @@ namespace Records {
                 for (int j = 0; j < fileGrid.Rows.Count; j++) {
                     DataGridViewRow dataGridViewRow2 = fileGrid.Rows[j];
                     int num = 0;
-                    for (int k = 1; k <= 4; k++) {
+                    for (int k = 1; k <= 4 && k < dataGridViewRow.Cells.Count && k < dataGridViewRow2.Cells.Count; k++) {
                         object obj = StringTable.LookupString23();
                         object value = StringTable.LookupString23();
                         if (k == 3) {
@@ -352,7 +363,7 @@ namespace Records {
                 for (int j = 0; j < referenceGrid.Rows.Count; j++) {
                     DataGridViewRow dataGridViewRow2 = referenceGrid.Rows[j];
                     int num = 0;
-                    for (int k = 1; k <= 4; k++) {
+                    for (int k = 1; k <= 4 && k < dataGridViewRow.Cells.Count && k < dataGridViewRow2.Cells.Count; k++) {
                         object obj = StringTable.LookupString23();
                         object value = StringTable.LookupString23();
                         if (k == 3) {
