@@ -272,9 +272,9 @@ namespace Records
                 e.Handled = true;
             }
 
-            // 0xa is 10 characters. The limit is checked against the quantity box whichever box
-            // raised the event.
-            if (textBoxQty.Text.Length >= 0xa)
+            // 0xa is 10 characters. The limit is checked against the box that raised the
+            // event.
+            if (((TextBox)sender).Text.Length >= 0xa)
                 e.Handled = true;
         }
         #endregion
