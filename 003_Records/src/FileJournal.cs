@@ -444,11 +444,39 @@ namespace Records
         //检查文件占用大小是否溢出
         void FileFolderCheck(string logFilePath)
         {
-            // folderMaxSize is compared against the length of the index file itself, not the
-            // recording folder. When it is exceeded, one line is dropped per call.
-            if (new FileInfo(logFilePath) is var fileInfo && fileInfo.Exists && fileInfo.Length > folderMaxSize)
+            // folderMaxSize is compared against the total size of the recordings listed in the
+            // index. While it is exceeded, the oldest recordings are deleted with their lines.
+            if (!File.Exists(logFilePath))
+                return;
+            List<string> records = File.ReadAllLines(logFilePath, Encoding.UTF8).ToList();
+            List<string> paths = records.Select(line =>
             {
-                RemoveFirstLine(logFilePath);
+                string[] parts = line.Split('$');
+                return parts.Length >= 5 ? FindArchiveFile(parts[0].Trim().TrimStart('\uFEFF'), parts[1], parts[2], parts[4]) : null;
+            }).ToList();
+            long total = paths.Where(p => p != null).Distinct().Sum(p => new FileInfo(p).Length);
+            bool changed = false;
+            for (int i = records.Count - 1; i >= 0 && total > folderMaxSize; i--)
+            {
+                // Two lines can name the same file; it is counted and deleted once.
+                if (paths[i] == null || !File.Exists(paths[i]))
+                    continue;
+                long length = new FileInfo(paths[i]).Length;
+                DelelteFile(paths[i]);
+                if (File.Exists(paths[i]))
+                    continue;
+                total -= length;
+                string RstFolder = GetDatedFolder(records[i].Split('$')[0].Trim().TrimStart('\uFEFF'));
+                if (RstFolder != null)
+                {
+                    DeleteDirIfEmpty(RstFolder);
+                }
+                records.RemoveAt(i);
+                changed = true;
+            }
+            if (changed)
+            {
+                File.WriteAllLines(logFilePath, records, Encoding.UTF8);
             }
         }
         //删除文件的最后一行
