@@ -1052,8 +1052,12 @@ namespace Records
 
         private void HandleCleanupCommand(string status)
         {
-            // This method matches by substring, while the groups above use exact equality. status
-            // must not be null, because IndexOf is called on it directly.
+            // This method matches by substring, while the groups above use exact equality. A null
+            // status matches nothing and cleans nothing.
+            if (status == null)
+            {
+                return;
+            }
             if (status.IndexOf(StringTable.LookupString592()) >= 0 || status.IndexOf(StringTable.LookupString594()) >= 0 || status.IndexOf(StringTable.LookupString596()) >= 0 || status.IndexOf(StringTable.LookupString598()) >= 0 || status.IndexOf(StringTable.LookupString600()) >= 0)
             {
                 DeleteFile(OutputDirectory);
