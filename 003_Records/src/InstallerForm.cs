@@ -168,14 +168,27 @@ namespace Records
 
         /// <summary>
         /// The data file plus second file pair takes precedence: when both paths are filled, the
-        /// archive path is ignored. The completion message is shown without checking the result of
-        /// the copies, and any copy exception propagates to the caller.
+        /// archive path is ignored. If reading or copying the files fails, the failure message is
+        /// shown instead of the completion message.
         /// </summary>
         private void CreateBackup_Click(object sender, EventArgs e)
         {
             if (!string.IsNullOrEmpty(txtSelectedZIPPath.Text) && !string.IsNullOrEmpty(txtCMPPath.Text))
             {
-                RestoreDatafilesBackup(txtSelectedZIPPath.Text, txtCMPPath.Text);
+                try
+                {
+                    RestoreDatafilesBackup(txtSelectedZIPPath.Text, txtCMPPath.Text);
+                }
+                catch (IOException)
+                {
+                    MessageForm(failedMessage, StringTable.LookupString23());
+                    return;
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    MessageForm(failedMessage, StringTable.LookupString23());
+                    return;
+                }
                 MessageForm(completedMessage, StringTable.LookupString23());
                 Close();
                 return;
@@ -212,6 +225,10 @@ namespace Records
         /// </summary>
         private void RestoreDatafilesBackup(string zipFile, string cmpFile)
         {
+            // Both sources are opened first, so an unreadable file stops the restore before
+            // anything is deleted.
+            using (File.OpenRead(zipFile)) { }
+            using (File.OpenRead(cmpFile)) { }
             DeleteFolder(pathCmp);
             DeleteFolder(pathRCP);
             WaitForDirectory(pathCmp);
