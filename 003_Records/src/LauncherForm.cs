@@ -357,7 +357,7 @@ namespace Records
                         var value = entry;
                         if (root.ContainsKey(groupKey))
                         {
-                            ((JObject)root[groupKey]).Add(new JObject(value));
+                            ((JObject)root[groupKey]).Merge(value);
                         }
                         else
                         {
