@@ -238,6 +238,13 @@ namespace Tests
                 Field<ToolStripSplitButton>(form, "splitButton").PerformButtonClick();
                 Assert.Equal(new[] { StringTable.LookupString60() }, dialogs);
             });
+
+            // Language data without the base section still opens the editor, with no rows.
+            using (var editor = new MainForm2())
+            {
+                editor.CreateControl();
+                typeof(MainForm2).GetMethod("BindLanguageGrid", Any).Invoke(editor, new object[] { new JObject() });
+            }
         }
     }
 }

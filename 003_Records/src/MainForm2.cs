@@ -44,8 +44,8 @@ namespace Records
 
         private void BindLanguageGrid(JObject data)
         {
-            // A missing section leaves the grid with columns but no rows. Row 0 and column 0 are
-            // still hidden below, which needs at least one row to exist.
+            // A missing section leaves the grid with columns but no rows. Column 0 is still
+            // hidden below, and row 0 is hidden only when a data row exists.
             JObject JObject = data[App.Strings.StringTable.LookupString17()] as JObject;
             var DataTable = new System.Data.DataTable();
             DataTable.Columns.Add(App.Strings.StringTable.LookupString18());
@@ -86,9 +86,12 @@ namespace Records
             // Column 0 holds the key. Saving reads it from the hidden cell, so the column must
             // stay in the table.
             this.languageGrid.Columns[0].Visible = false;
-            // The current row can't be hidden (Mono makes row 0 current when the table is bound).
-            this.languageGrid.CurrentCell = this.languageGrid.Rows[1].Cells[1];
-            this.languageGrid.Rows[0].Visible = false;
+            if (DataTable.Rows.Count > 0)
+            {
+                // The current row can't be hidden (Mono makes row 0 current when the table is bound).
+                this.languageGrid.CurrentCell = this.languageGrid.Rows[1].Cells[1];
+                this.languageGrid.Rows[0].Visible = false;
+            }
             this.languageGrid.Columns[1].Width = 431;
             this.languageGrid.Columns[2].Width = 431;
             this.languageGrid.Columns[2].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
