@@ -34,5 +34,16 @@ namespace Tests
             Assert.True(export.Wait(20000) && export.Result);
             Assert.Single((JObject)JObject.Parse(File.ReadAllText(path))["1"]);
         }
+
+        [Fact]
+        public void EntriesSharingAKeyStayOneObjectThatTheReaderCasts()
+        {
+            var form = (MainForm4)FormatterServices.GetUninitializedObject(typeof(MainForm4));
+            var root = new JObject();
+            MethodInfo append = typeof(MainForm4).GetMethod("AppendEntry", Any);
+            append.Invoke(form, new object[] { root, "1", "h", "p", 1, 2, 3 });
+            append.Invoke(form, new object[] { root, "1", "h", "p", 4, 5, 6 });
+            Assert.Equal(6, (int)((JObject)root["1"])[StringTable.Eo()]);
+        }
     }
 }

@@ -105,7 +105,7 @@ namespace Records
                     };
                     if (jobject.ContainsKey(text))
                     {
-                        ((JObject)jobject[text]).Add(new JObject(jobject2));
+                        ((JObject)jobject[text]).Merge(jobject2);
                     }
                     else
                     {
@@ -246,7 +246,7 @@ namespace Records
             };
             if (ba.ContainsKey(bb))
             {
-                ((JObject)ba[bb]).Add(new JObject(jobject));
+                ((JObject)ba[bb]).Merge(jobject);
                 return;
             }
             ba.Add(new JProperty(bb, new JObject(jobject)));
@@ -285,7 +285,7 @@ namespace Records
                 };
                 if (bb.ContainsKey(bc))
                 {
-                    ((JObject)bb[bc]).Add(new JObject(value));
+                    ((JObject)bb[bc]).Merge(value);
                     return;
                 }
                 bb.Add(new JProperty(bc, new JObject(value)));
@@ -306,7 +306,7 @@ namespace Records
                 };
                 if (bb.ContainsKey(bc))
                 {
-                    ((JObject)bb[bc]).Add(new JObject(value2));
+                    ((JObject)bb[bc]).Merge(value2);
                     return;
                 }
                 bb.Add(new JProperty(bc, new JObject(value2)));
@@ -477,7 +477,7 @@ namespace Records
                             jobject2 = new JObject();
                             if (jobject.ContainsKey(mp))
                             {
-                                ((JObject)jobject[mp]).Add(new JObject(jobject2));
+                                ((JObject)jobject[mp]).Merge(jobject2);
                                 break;
                             }
                             jobject.Add(new JProperty(mp, jobject2));
