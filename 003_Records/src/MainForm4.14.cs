@@ -246,7 +246,7 @@ namespace Records
 					JObject jObject2 = new JObject((object)new JProperty(StringTable.nb(), value), (object)new JProperty(StringTable.Fk(), value2), (object)new JProperty(StringTable.FL(), value3), (object)new JProperty(StringTable.Fl(), value4), (object)new JProperty(StringTable.FM(), value5), (object)new JProperty(StringTable.Eo(), value6));
 					if (jObject.ContainsKey(empty))
 					{
-						((JObject)jObject[empty]).Add(new JObject(jObject2));
+						((JObject)jObject[empty]).Merge(jObject2);
 					}
 					else
 					{
@@ -308,7 +308,7 @@ namespace Records
 					jObject2 = new JObject();
 					if (jObject.ContainsKey(text3))
 					{
-						((JObject)jObject[text3]).Add(new JObject(jObject2));
+						((JObject)jObject[text3]).Merge(jObject2);
 					}
 					else
 					{
@@ -356,7 +356,7 @@ namespace Records
 					JObject jObject2 = new JObject((object)new JProperty(StringTable.kX(), value), (object)new JProperty(StringTable.EO(), value2), (object)new JProperty(StringTable.ER(), value3), (object)new JProperty(StringTable.Lb(), value4));
 					if (jObject.ContainsKey(text))
 					{
-						((JObject)jObject[text]).Add(new JObject(jObject2));
+						((JObject)jObject[text]).Merge(jObject2);
 					}
 					else
 					{
@@ -548,7 +548,7 @@ namespace Records
 					jObject2 = new JObject();
 					if (jObject.ContainsKey(text3))
 					{
-						((JObject)jObject[text3]).Add(new JObject(jObject2));
+						((JObject)jObject[text3]).Merge(jObject2);
 					}
 					else
 					{
@@ -590,7 +590,7 @@ namespace Records
 					JObject jObject2 = new JObject((object)new JProperty(StringTable.kX(), value), (object)new JProperty(StringTable.EO(), value2));
 					if (jObject.ContainsKey(text))
 					{
-						((JObject)jObject[text]).Add(new JObject(jObject2));
+						((JObject)jObject[text]).Merge(jObject2);
 					}
 					else
 					{
@@ -632,7 +632,7 @@ namespace Records
 					JObject jObject2 = new JObject((object)new JProperty(StringTable.kX(), value), (object)new JProperty(StringTable.EO(), value2));
 					if (jObject.ContainsKey(text))
 					{
-						((JObject)jObject[text]).Add(new JObject(jObject2));
+						((JObject)jObject[text]).Merge(jObject2);
 					}
 					else
 					{
