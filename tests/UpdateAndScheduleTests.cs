@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -169,6 +170,26 @@ namespace Tests
                     Assert.Contains(StringTable.LookupString1559(), written.ToString());
                     Assert.Empty(dialogs);
                 });
+            }
+        }
+
+        [Fact]
+        public void J18_TheTimeOfASwitchedOffSlotSendsNothingAndLeavesTheOtherSlotFree()
+        {
+            foreach (bool firstOn in new[] { true, false })
+            {
+                var form = (MainForm4)FormatterServices.GetUninitializedObject(typeof(MainForm4));
+                foreach (string day in new[] { "MondayEnabled", "TuesdayEnabled", "IsScaled", "ThursdayEnabled", "FridayEnabled", "SaturdayEnabled", "SundayEnabled" })
+                {
+                    typeof(MainForm4).GetField(day, Any).SetValue(form, true);
+                }
+                typeof(MainForm4).GetField("FirstSlotEnabled", Any).SetValue(form, firstOn);
+                typeof(MainForm4).GetField("SecondSlotEnabled", Any).SetValue(form, !firstOn);
+                // The switched-off slot's time is now, the other slot's is not.
+                typeof(MainForm4).GetField(firstOn ? "SecondPushTime" : "FirstPushTime", Any).SetValue(form, DateTime.Now.ToString(StringTable.LookupString165()));
+                typeof(MainForm4).GetField(firstOn ? "FirstPushTime" : "SecondPushTime", Any).SetValue(form, "--:--");
+                Call(form, "OnTimerTick", null, EventArgs.Empty);
+                Assert.False((bool)typeof(MainForm4).GetField("SlotAlreadyHandled", Any).GetValue(form));
             }
         }
 

@@ -134,8 +134,8 @@ namespace Records
 
                 // Matching uses exact string equality on the formatted time, so a slot fires only
                 // on ticks within the format's resolution. SlotAlreadyHandled stops repeated ticks
-                // inside that window from sending again.
-                if (To == FirstTime || To == SecondTime)
+                // inside that window from sending again. A disabled slot's time is not matched.
+                if ((To == FirstTime && FirstSlotEnabled == true) || (To == SecondTime && SecondSlotEnabled == true))
                 {
                     if (SlotAlreadyHandled != true)
                     {
@@ -675,7 +675,10 @@ namespace Records
                         XmlElement eWrite = CreateTextElement(xDoc, StringTable.LookupString1335(), rw);
                         el.AppendChild(eWrite);
 
-                        Writelog = itemArr[17];
+                        if (itemArr.Length > 17)
+                        {
+                            Writelog = itemArr[17];
+                        }
                         XmlElement eT = CreateTextElement(xDoc, StringTable.LookupString518(), Writelog);
                         el.AppendChild(eT);
 
