@@ -648,6 +648,7 @@ namespace Records
                 }
 
                 // 전송
+                bool bn = false;
                 foreach (object bo in bf)
                 {
                     string[] bh = ((string)bo).Split('$');
@@ -672,7 +673,7 @@ namespace Records
                         if (!this.DownloadWithRetry(be, bj, bk, bl, bi, bh[0]))
                         {
                             bc = StringTable.LookupString369();
-                            File.Delete(bj);
+                            bn = true;
                         }
                         else
                         {
@@ -683,6 +684,10 @@ namespace Records
                     {
                         bc = StringTable.LookupString365();
                     }
+                }
+                if (bn)
+                {
+                    bc = StringTable.LookupString369();
                 }
             }
             else
@@ -781,6 +786,7 @@ namespace Records
                 }
 
                 // 전송
+                bool bn = false;
                 foreach (object bm in bd)
                 {
                     string[] bf = ((string)bm).Split('$');
@@ -800,7 +806,7 @@ namespace Records
                         if (!this.DownloadWithRetry(be, bj, bi, bk, bg, bf[0]))
                         {
                             bb = StringTable.LookupString369();
-                            File.Delete(bj);
+                            bn = true;
                         }
                         else
                         {
@@ -811,6 +817,10 @@ namespace Records
                     {
                         bb = StringTable.LookupString365();
                     }
+                }
+                if (bn)
+                {
+                    bb = StringTable.LookupString369();
                 }
             }
             else
