@@ -234,19 +234,23 @@ namespace Records
 						{
 							foreach (KeyValuePair<string, JToken> keyValuePair2 in jobject2)
 							{
-								_ = keyValuePair2.Key;
+								if (keyValuePair2.Key != key)
+								{
+									continue;
+								}
 								JObject jobject3 = (JObject)keyValuePair2.Value;
-								// Every entry in the file rewrites cells 6 to 8 of the same row,
-								// so only the last entry's values stay in the sheet.
+								// Only the entry whose key matches the device writes cells 6 to 8
+								// of its row.
 								row.CreateCell(6).SetCellValue((double)Convert.ToInt16(jobject3[StringTable.EP()]));
 								row.CreateCell(7).SetCellValue((double)Convert.ToInt16(jobject3[StringTable.Ep()]));
 								string ba2 = jobject3[StringTable.Ln()].ToString();
 								string ba3 = ReadRegisterRange(path, ba2);
-								// A result holding the separator is a list and is written as text.
+								// A result holding the separator is a list and, like the empty
+								// default, is written as text.
 								// Anything else is parsed as Int16, which throws on non-numeric
 								// text or values above 32767, and the catch then ends the whole
 								// section.
-								if (ba3.IndexOf(StringTable.LookupString95()) >= 0)
+								if (ba3.IndexOf(StringTable.LookupString95()) >= 0 || ba3 == StringTable.LookupString23())
 								{
 									row.CreateCell(8).SetCellValue(ba3);
 								}

@@ -649,6 +649,10 @@ namespace Records
                                     foreach (KeyValuePair<string, JToken> schema in schemas)
                                     {
                                         string schemaKey = schema.Key;
+                                        if (schemaKey != deviceKey)
+                                        {
+                                            continue;
+                                        }
                                         JObject schemaValue = (JObject)schema.Value;
 
                                         //寫入MinValue
@@ -660,10 +664,10 @@ namespace Records
                                         //寫入MatchMaxValue 比對兩張json表得到MaxValueOfBACnetSchema
                                         string rangeKey = schemaValue[StringTable.LookupString1171()].ToString();
                                         string rangeValue = ReadRegisterRange(rangePath, rangeKey);
-                                        // A range value containing the LookupString95 text is
-                                        // written as text. Any other value must parse as a 16-bit
-                                        // integer, or the section stops at the catch.
-                                        if (rangeValue.IndexOf(StringTable.LookupString95()) >= 0)
+                                        // A range value containing the LookupString95 text, or the
+                                        // empty default, is written as text. Any other value must
+                                        // parse as a 16-bit integer, or the section stops at the catch.
+                                        if (rangeValue.IndexOf(StringTable.LookupString95()) >= 0 || rangeValue == StringTable.LookupString23())
                                         {
                                             row.CreateCell(6).SetCellValue(rangeValue);
                                         }
@@ -755,6 +759,10 @@ namespace Records
                                     foreach (KeyValuePair<string, JToken> schema in schemas)
                                     {
                                         string schemaKey = schema.Key;
+                                        if (schemaKey != deviceKey)
+                                        {
+                                            continue;
+                                        }
                                         JObject schemaValue = (JObject)schema.Value;
 
                                         //寫入MinValue
@@ -766,7 +774,7 @@ namespace Records
                                         //寫入MatchMaxValue 比對兩張json表得到MaxValueOfBACnetSchema
                                         string rangeKey = schemaValue[StringTable.LookupString1171()].ToString();
                                         string rangeValue = ReadRegisterRange(rangePath, rangeKey);
-                                        if (rangeValue.IndexOf(StringTable.LookupString95()) >= 0)
+                                        if (rangeValue.IndexOf(StringTable.LookupString95()) >= 0 || rangeValue == StringTable.LookupString23())
                                         {
                                             row.CreateCell(8).SetCellValue(rangeValue);
                                         }
