@@ -291,7 +291,7 @@ namespace Records
                     // Three passes keep the child order fixed: all plain variables first, then
                     // scaling entries, then bitwise entries. Column11 gates every pass and is
                     // lowered first, so it must not be null.
-                    foreach (DelimitedRow row in rows)
+                    foreach (DelimitedRow row in distinctRows)
                     {
                         if (converter.TextToBollinger(row.Column11.ToLower()))
                         {
@@ -310,7 +310,7 @@ namespace Records
                             group.AppendChild(variable);
                         }
                     }
-                    foreach (DelimitedRow row in rows)
+                    foreach (DelimitedRow row in distinctRows)
                     {
                         // The section compared here gets plain variables only. Scaling and bitwise
                         // entries are skipped for it.
@@ -327,7 +327,7 @@ namespace Records
                             }
                         }
                     }
-                    foreach (DelimitedRow row in rows)
+                    foreach (DelimitedRow row in distinctRows)
                     {
                         if (converter.TextToBollinger(row.Column11.ToLower()) && section != StringTable.LookupString437())
                         {
