@@ -33,9 +33,9 @@ namespace Records
                     string tagId = array[0];
                     keyMatcher.Key = array[1];
                     List<DelimitedRow> list2;
-                    List<DelimitedRow> list3 = dictionary2.TryGetValue(text, out list2) ? list2 : null;
+                    List<DelimitedRow> list3 = dictionary2.TryGetValue(text, out list2) ? list2 : new List<DelimitedRow>();
                     List<TagItem> list4;
-                    list4 = dictionary.TryGetValue(text, out list4) ? list4 : null;
+                    list4 = dictionary.TryGetValue(text, out list4) ? list4 : new List<TagItem>();
                     // GroupBy followed by taking the first of each group drops duplicate keys. It
                     // keeps the earliest row and the order in which keys first appear.
                     List<DelimitedRow> list5 = list3.Where<DelimitedRow>(new Func<DelimitedRow, bool>(keyMatcher.MatchesOKey)).GroupBy(DelegateCache.ToFileRecordKeyAlt).Select(DelegateCache.FirstFileRecordAlt).ToList<DelimitedRow>();
