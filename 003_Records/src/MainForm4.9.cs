@@ -86,7 +86,7 @@ namespace Records
                             if (root.ContainsKey(sectionName))
                             {
                                 hasData = true;
-                                ((JObject)root[sectionName]).Add(new JObject(itemRef));
+                                ((JObject)root[sectionName]).Merge(itemRef, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
                             }
                             else
                             {
