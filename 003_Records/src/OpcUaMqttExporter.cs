@@ -366,10 +366,9 @@ namespace Records
                 _232CEL.AppendChild(BaudRateEL);
 
                     XmlElement ParityBitEL = Doc.CreateElement(StringTable.ParityBit());
-                    // Unlike the neighbouring fields, this one uses no null-conditional operator.
-                    // A null Command therefore throws here, and that happens whenever no serial
-                    // setting was found for the port.
-                    ParityBitEL.InnerText = OpcUaFunction.ParityReturnLetter(Command.Parity());
+                    // Like the neighbouring fields, a null Command gives the default, here the
+                    // parity that ConfigExporter writes for a new serial row.
+                    ParityBitEL.InnerText = OpcUaFunction.ParityReturnLetter(Command?.Parity() ?? StringTable.UK());
                 _232CEL.AppendChild(ParityBitEL);
 
                     XmlElement FlowControl_CTS_RTSEL = Doc.CreateElement(StringTable.FlowControl_RTS_CTS());
