@@ -180,7 +180,7 @@ namespace Records {
             bool isLow = false;
             string[] fields = value.Split(new char[]{':', ',', '$'});
             // int.Parse throws FormatException when fields[1] is not an integer, e.g. "a:x".
-            if (value.IndexOf(StringTable.LookupString85()) < 0 && fields.Length > 1) {
+            if (value.IndexOf(StringTable.LookupString85()) < 0 && fields.Length > 1 && fields[1].Length > 0) {
                 System.ValueTuple<string, bool, bool> check = this.CheckCount(fields[1], rowIndex, columnIndex);
                 result = check.Item1;
                 isInvalid = check.Item2;
