@@ -42,7 +42,7 @@ namespace Records
             List<Record> secondStatus = new List<Record>();
             // The file is opened read-only, so a workbook that is open elsewhere can still be
             // read. The workbook is closed inside the using block, before the stream is disposed.
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read)) {
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 IWorkbook workbook = new XSSFWorkbook(stream);
                 // Sheets are visited in sheetNames order: Ei, then EK, then Ek. Each status list
                 // ends up holding one record for the sheet it belongs to.
@@ -110,7 +110,7 @@ namespace Records
             List<Record> mainStatus = new List<Record>();
             List<Record> firstStatus = new List<Record>();
             List<Record> secondStatus = new List<Record>();
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read)) {
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                 IWorkbook workbook = new XSSFWorkbook(stream);
                 foreach (var sheetName in sheetNames) {
                     ISheet sheet = workbook.GetSheet(sheetName);
@@ -156,10 +156,13 @@ namespace Records
                         if (firstLoaded)
                         {
                             // GetSheet gives null when the workbook has no sheet named Lr, and
-                            // ReadNotes reads its header row without checking for that.
+                            // then no notes are added.
                             ISheet notesSheet = workbook.GetSheet(StringTable.Lr());
-                            List<Note> notes = this.ReadNotes(notesSheet, StringTable.Lr());
-                            notesBySheet[StringTable.Lr()] = notes;
+                            if (notesSheet != null)
+                            {
+                                List<Note> notes = this.ReadNotes(notesSheet, StringTable.Lr());
+                                notesBySheet[StringTable.Lr()] = notes;
+                            }
                         }
                       }
                 }
@@ -174,7 +177,7 @@ namespace Records
         public List<Account> LoadItems(string path, string sheetName)
         {
             List<Account> accounts = new List<Account>();
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read))
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var workbook = new XSSFWorkbook(stream);
                 var sheet = workbook.GetSheet(sheetName);
@@ -1046,7 +1049,7 @@ namespace Records
                     bool flag = cell.BooleanCellValue;
                     return flag.ToString();
                 // A formula's cached string result is tried first. If the result is not text, NPOI
-                // throws, and the cached numeric value is used instead.
+                // throws, and the cached boolean, error or numeric value is used instead.
                 case CellType.Formula:
                     string formulaText;
                     try
@@ -1055,7 +1058,18 @@ namespace Records
                     }
                     catch
                     {
-                        formulaText = cell.NumericCellValue.ToString();
+                        switch (cell.CachedFormulaResultType)
+                        {
+                            case CellType.Boolean:
+                                formulaText = cell.BooleanCellValue.ToString();
+                                break;
+                            case CellType.Error:
+                                formulaText = FormulaError.ForInt(cell.ErrorCellValue).String;
+                                break;
+                            default:
+                                formulaText = cell.NumericCellValue.ToString();
+                                break;
+                        }
                     }
                     return formulaText;
                 case CellType.Blank:
