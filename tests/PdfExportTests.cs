@@ -25,6 +25,18 @@ namespace Tests
             Assert.Equal(60, (double)origin["Y"]);
             File.Delete(pdf);
             File.Delete(json);
+
+            // A margin marker with no number after it, in a rotor section and in a detail
+            // section: the scan goes on from the marker and ends.
+            foreach (string section in new[] { "1轉軸轉速(Rpm):", "8轉軸轉速(Rpm):" })
+            {
+                WritePdf(pdf, "AmbientTemperature:", section, "MotorSpec:", App.Strings.StringTable.MarginMarker());
+                var export = new System.Threading.Thread(() => exporterType.GetMethod("ExportReport").Invoke(exporter, new object[] { pdf, json })) { IsBackground = true };
+                export.Start();
+                Assert.True(export.Join(10000));
+                File.Delete(pdf);
+                File.Delete(json);
+            }
         }
 
         /// <summary>

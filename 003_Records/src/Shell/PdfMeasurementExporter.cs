@@ -143,6 +143,8 @@ namespace Shell
         double detailColumnQuantityAlternate;
         double detailColumnPriceValue;
         double detailColumnPriceAlternate;
+        double detailSummaryAmount;
+        double detailSummaryTax;
         #endregion
 
         #region 測試項目名稱分項
@@ -355,8 +357,8 @@ namespace Shell
                             },
                             Summary = new ValueSummary
                             {
-                                Amount = detailPriceValue,
-                                Tax = detailPriceAlternate
+                                Amount = detailSummaryAmount,
+                                Tax = detailSummaryTax
                             }
                         }
                     }
@@ -824,7 +826,7 @@ namespace Shell
         private int ReadMarginVoid(int index, string[] sArray)
         {
             bool IsJump = false;                                       //判斷跳循環
-            int iRow = 0;
+            int iRow = index;
             int iCount = 0;                                            //判斷Match
 
             for (int xYtd = index; xYtd < sArray.Length; xYtd++)
@@ -853,8 +855,8 @@ namespace Shell
                     }
                     // iRow is updated only when the line has a match. If the loop reaches the end
                     // of the array without finishing, the returned row is the last line with a
-                    // number, or 0 if there was none, and the caller's loop then continues from
-                    // that row.
+                    // number, or the marker row if there was none, and the caller's loop then
+                    // continues from that row.
                     iRow = xYtd;                                       //iRow判斷行數是否中斷
                 }
                 if (IsJump)
@@ -1290,7 +1292,7 @@ namespace Shell
         private int ReadDetailMarginVoid(int index, string[] sArray)
         {
             bool IsJump = false;                                       //判斷跳循環
-            int iRow = 0;
+            int iRow = index;
             int iCount = 0;                                            //判斷Match
 
             for (int xYtd = index; xYtd < sArray.Length; xYtd++)
@@ -1659,13 +1661,11 @@ namespace Shell
                         switch (iCount)
                         {
                             case 0:
-                                // This writes the same fields as ReadDetailPriceVoid and
-                                // ReadDetailPriceAlternateVoid. Whichever block is read last sets
-                                // both the detail price and the Details summary values.
-                                detailPriceValue = double.Parse(match.Value.Trim());
+                                // These values fill only the Details summary.
+                                detailSummaryAmount = double.Parse(match.Value.Trim());
                                 break;
                             case 1:
-                                detailPriceAlternate = double.Parse(match.Value.Trim());
+                                detailSummaryTax = double.Parse(match.Value.Trim());
                                 IsJump = true;
                                 break;
                         }
@@ -1722,7 +1722,7 @@ namespace Shell
             // exponent are optional, so "12.5", "-3" and "1E5" each give one match. The readers
             // assign values by match order, so if a label line itself contains a digit, that digit
             // is taken as the first value.
-            return Regex.Matches(s, "[+-]?[0-9]+[.]?[0-9]*[Ee]?[0-9]*[+-]?[0-9]*");
+            return Regex.Matches(s, "(?<![0-9])[+-]?[0-9]+[.]?[0-9]*([Ee][+-]?[0-9]+)?");
         }
         #endregion
     }
