@@ -570,8 +570,6 @@ namespace Records
 
 		public static void ApplyButtonTheme(Button button, string glyph, bool primary, float scale, Font baseFont)
 		{
-			// Runs before theming, so any click handler already attached to the button is removed.
-			ClearClickHandler(button);
 			button.UseVisualStyleBackColor = false;
 			button.FlatStyle = FlatStyle.Flat;
 			button.FlatAppearance.BorderSize = 0;
