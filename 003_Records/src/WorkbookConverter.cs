@@ -52,7 +52,7 @@ namespace Records
                     // Row 0 is left as the template's header; data starts at row 1 and any
                     // template row at that index is replaced.
                     IRow row = sheet.CreateRow(rowIndex++);
-                    (int directionId, string directionName) = GetDirection(record.Sequence.ToString());
+                    (int directionId, string directionName) = GetDirection(record.FullPath ?? "");
                     string prefix = "";
                     string middle = "";
                     string suffix = "";
@@ -82,10 +82,9 @@ namespace Records
         }
 
         /// <summary>
-        /// Returns (prefix, middle, rest) around the first direction marker found as a whole part.
-        /// Because the split is on '_', a part never contains an underscore, so the two-word
-        /// markers can never match one part and this usually ends in the no-marker branch. Example:
-        /// "a_b_c" gives ("a", "", "a_b_c").
+        /// Returns (prefix, middle, rest) around the first direction marker found as two adjacent parts.
+        /// Because the split is on '_', each two-word marker is matched across two adjacent parts.
+        /// Example with no marker: "a_b_c" gives ("a", "", "a_b_c").
         /// </summary>
         private (string, string, string) SplitPinName(string name)
         {
@@ -96,7 +95,7 @@ namespace Records
                 return (name, "", "");
             }
             string first = parts[0];
-            int markerIndex = Array.FindIndex(parts, part => part == "left_plus" || part == "right_plus" || part == "left_max" || part == "right_max");
+            int markerIndex = Enumerable.Range(0, parts.Length - 1).Where(i => new[] { "left_plus", "right_plus", "left_max", "right_max" }.Contains(parts[i] + "_" + parts[i + 1])).DefaultIfEmpty(-1).First();
             if (markerIndex <= 0)
             {
                 // With no marker at index 1 or above, the whole name goes into rest and the prefix
@@ -104,7 +103,7 @@ namespace Records
                 return (first, "", name);
             }
             string middle = string.Join("_", parts.Skip(1).Take(markerIndex - 1));
-            string rest = string.Join("_", parts.Skip(markerIndex + 1));
+            string rest = string.Join("_", parts.Skip(markerIndex + 2));
             return (first, middle, rest);
         }
 
