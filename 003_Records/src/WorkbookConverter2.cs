@@ -253,14 +253,16 @@ namespace Records
             /// </summary>
             public void ExportAll(string sourcePath, string deviceFilePath)
             {
-                // Clear the five record lists and the topic map so that a second call does not
-                // carry over rows from an earlier source file.
+                // Clear the five record lists, the topic map and the device and unit keys so that
+                // a second call does not carry over rows from an earlier source file.
                 Items.Clear();
                 Units.Clear();
                 Tasks.Clear();
                 Events.Clear();
                 Tags.Clear();
                 topicKeys.Clear();
+                deviceKeys.Clear();
+                unitKeys.Clear();
                 // The source is opened read-only and parsed as .xlsx with XSSFWorkbook. A missing
                 // sheet yields null from GetSheet, and each Read method then returns without
                 // adding anything.
@@ -421,9 +423,9 @@ namespace Records
                     {
                         { StringTable.LookupString3021(), task.Scope },
                         { StringTable.LookupString3022(), StringTable.LookupString3023() },
-                        { StringTable.LookupString3024(), item.Label },
-                        { StringTable.LookupString442(), item.Kind },
-                        { StringTable.LookupString3025(), item.Group },
+                        { StringTable.LookupString3024(), item?.Label },
+                        { StringTable.LookupString442(), item?.Kind },
+                        { StringTable.LookupString3025(), item?.Group },
                         { StringTable.LookupString3026(), task.Branch },
                         { StringTable.LookupString3027(), task.Script },
                         { StringTable.LookupString3028(), task.Scope },
@@ -866,8 +868,8 @@ namespace Records
                 row = sheet.CreateRow(rowIndex);
                 WriteHeaderRow(row, workbook, compactPrimaryHeaders);
                 rowIndex++;
-                // row is not recreated before this call, so these headers are written into the
-                // same row as the compact primary headers.
+                // These headers go on the row after the compact primary headers.
+                row = sheet.CreateRow(rowIndex);
                 WriteHeaderRow(row, workbook, compactTaskHeaders);
                 rowIndex++;
                 return workbook;
@@ -885,8 +887,8 @@ namespace Records
                 row = sheet.CreateRow(rowIndex);
                 WriteHeaderRow(row, workbook, compactSecondaryHeaders);
                 rowIndex++;
-                // row is not recreated before this call, so these headers are written into the
-                // same row as the compact secondary headers.
+                // These headers go on the row after the compact secondary headers.
+                row = sheet.CreateRow(rowIndex);
                 WriteHeaderRow(row, workbook, compactSecondaryTaskHeaders);
                 rowIndex++;
                 return workbook;
