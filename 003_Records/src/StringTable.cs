@@ -90,9 +90,9 @@ namespace App.Strings
         public static string Fp() => nameof(Fp);
         public static string Function() => nameof(Function);
         public static string Fv() => nameof(Fv);
-        public static string GD() => LookupString630(); // file name prefix: ExportSingleSheet writes it (MainForm4.2.cs:953, gd), DataCompareForm.cs:71 reads it
+        public static string GD() => LookupString630(); // file name prefix: ExportSingleSheet writes it (MainForm4.DeviceScan.cs:953, gd), DataCompareForm.cs:71 reads it
         public static string GE() => nameof(GE);
-        public static string GF() => LookupString634(); // file name prefix: ExportWorkbook writes it (MainForm4.2.cs:1183, gf), DataCompareForm.cs:69 reads it
+        public static string GF() => LookupString634(); // file name prefix: ExportWorkbook writes it (MainForm4.DeviceScan.cs:1183, gf), DataCompareForm.cs:69 reads it
         public static string GU() => nameof(GU);
         public static string Ga() => nameof(Ga);
         public static string Gc() => nameof(Gc);
@@ -159,12 +159,12 @@ namespace App.Strings
         public static string LD() => nameof(LD);
         public static string LF() => nameof(LF);
         public static string LG() => nameof(LG);
-        public static string LH() => "~"; // Shell/IpAddressDialog.cs:328 joins, :560 splits on '~'; ranges MainForm4.5.cs:139
+        public static string LH() => "~"; // Shell/IpAddressDialog.cs:328 joins, :560 splits on '~'; ranges MainForm4.ReportRows.cs:139
         public static string LI() => nameof(LI);
         public static string LM() => nameof(LM);
-        public static string LN() => "/LN.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LN() => "/LN.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LO() => nameof(LO);
-        public static string LQ() => "0"; // default number: MainForm4.12.cs:526 writes it, MainForm4.5.cs:135 Convert.ToInt32
+        public static string LQ() => "0"; // default number: MainForm4.TagMaps.cs:526 writes it, MainForm4.ReportRows.cs:135 Convert.ToInt32
         public static string LR() => nameof(LR);
         public static string LS() => nameof(LS);
         public static string LT() => nameof(LT);
@@ -197,7 +197,7 @@ namespace App.Strings
         public static string LookupString20() => nameof(LookupString20);
         public static string LookupString21() => "Microsoft Sans Serif"; // font family: MainForm2.cs:81, MainForm4.Designer.cs:673
         public static string LookupString22() => nameof(LookupString22);
-        public static string LookupString23() => ""; // empty text: MainForm4.11.cs:162/183 row start and test; MainForm4.16.cs:358 zip root
+        public static string LookupString23() => ""; // empty text: MainForm4.DataExport.cs:162/183 row start and test; MainForm4.UpdatePackages.cs:358 zip root
         public static string LookupString24() => nameof(LookupString24);
         public static string LookupString25() => nameof(LookupString25);
         public static string LookupString26() => nameof(LookupString26);
@@ -236,7 +236,7 @@ namespace App.Strings
         public static string LookupString59() => nameof(LookupString59);
         public static string LookupString60() => nameof(LookupString60);
         public static string LookupString70() => nameof(LookupString70);
-        public static string LookupString71() => "$"; // separator: MainForm4.11.cs:167 joins cells, MainForm4.12.cs:388 splits on '$'
+        public static string LookupString71() => "$"; // separator: MainForm4.DataExport.cs:167 joins cells, MainForm4.TagMaps.cs:388 splits on '$'
         public static string LookupString72() => nameof(LookupString72);
         public static string LookupString73() => nameof(LookupString73);
         public static string LookupString74() => nameof(LookupString74);
@@ -255,7 +255,7 @@ namespace App.Strings
         public static string LookupString87() => nameof(LookupString87);
         public static string LookupString88() => nameof(LookupString88);
         public static string LookupString89() => nameof(LookupString89);
-        public static string LookupString95() => ","; // separator: MainForm4.9.cs:195 joins, :98 splits on ','; CSV MainForm4.Designer.cs:69
+        public static string LookupString95() => ","; // separator: MainForm4.PointJson.cs:195 joins, :98 splits on ','; CSV MainForm4.Designer.cs:69
         public static string LookupString99() => nameof(LookupString99);
         public static string LookupString100() => nameof(LookupString100);
         public static string LookupString101() => nameof(LookupString101);
@@ -295,7 +295,7 @@ namespace App.Strings
         public static string LookupString135() => "*.zip|*.zip"; // dialog filter of the archive that InstallerForm.cs:162 opens as a zip (:290)
         public static string LookupString136() => nameof(LookupString136);
         public static string LookupString137() => nameof(LookupString137);
-        public static string LookupString138() => LookupString1461(); // key file name: InstallerForm.cs:223 restores it into the folder where MainForm4.15.cs:447 and MainForm4.Certificates.cs:82 read it
+        public static string LookupString138() => LookupString1461(); // key file name: InstallerForm.cs:223 restores it into the folder where MainForm4.CertificateIssuing.cs:447 and MainForm4.Certificates.cs:82 read it
         public static string LookupString139() => nameof(LookupString139);
         public static string LookupString140() => nameof(LookupString140);
         public static string LookupString141() => nameof(LookupString141);
@@ -321,7 +321,7 @@ namespace App.Strings
         public static string LookupString162() => nameof(LookupString162);
         public static string LookupString163() => nameof(LookupString163);
         public static string LookupString164() => nameof(LookupString164);
-        public static string LookupString165() => "HH:mm"; // time format: MainForm4.18.cs:201, compared with the push times at :208
+        public static string LookupString165() => "HH:mm"; // time format: MainForm4.MailSchedule.cs:201, compared with the push times at :208
         public static string LookupString174() => nameof(LookupString174);
         public static string LookupString175() => nameof(LookupString175);
         public static string LookupString177() => nameof(LookupString177);
@@ -354,7 +354,7 @@ namespace App.Strings
         public static string LookupString285() => nameof(LookupString285);
         public static string LookupString288() => nameof(LookupString288);
         public static string LookupString289() => nameof(LookupString289);
-        public static string LookupString290() => ":"; // host:port: MainForm4.2.cs:156, :505 (OpenLink)
+        public static string LookupString290() => ":"; // host:port: MainForm4.DeviceScan.cs:156, :505 (OpenLink)
         public static string LookupString291() => nameof(LookupString291);
         public static string LookupString294() => nameof(LookupString294);
         public static string LookupString295() => nameof(LookupString295);
@@ -384,22 +384,22 @@ namespace App.Strings
         public static string LookupString349() => nameof(LookupString349);
         public static string LookupString350() => nameof(LookupString350);
         public static string LookupString353() => nameof(LookupString353);
-        public static string LookupString354() => LookupString357() + LookupString71(); // J14 request "code, separator, key" (MainForm4.16.cs:507): the upload that DispatchFileAction(LookupString357) beside it waits for
+        public static string LookupString354() => LookupString357() + LookupString71(); // J14 request "code, separator, key" (MainForm4.UpdatePackages.cs:507): the upload that DispatchFileAction(LookupString357) beside it waits for
         public static string LookupString355() => nameof(LookupString355);
         public static string LookupString356() => nameof(LookupString356);
         public static string LookupString357() => nameof(LookupString357);
         public static string LookupString358() => nameof(LookupString358);
-        public static string LookupString361() => "LS4_361"; // device reply, 7 chars with [2] == '4': Form1.aa.cs:140
-        public static string LookupString362() => "LS4_362"; // device reply, 7 chars with [2] == '4': Form1.aa.cs:140
+        public static string LookupString361() => "LS4_361"; // device reply, 7 chars with [2] == '4': MainForm4.Dispatchers.cs:140
+        public static string LookupString362() => "LS4_362"; // device reply, 7 chars with [2] == '4': MainForm4.Dispatchers.cs:140
         public static string LookupString363() => nameof(LookupString363);
         public static string LookupString364() => nameof(LookupString364);
-        public static string LookupString365() => "true"; // MainForm4.11.cs:474 compares a lowercased cell with it; elsewhere a status code
+        public static string LookupString365() => "true"; // MainForm4.DataExport.cs:474 compares a lowercased cell with it; elsewhere a status code
         public static string LookupString366() => nameof(LookupString366);
         public static string LookupString367() => nameof(LookupString367);
         public static string LookupString369() => nameof(LookupString369);
         public static string LookupString370() => nameof(LookupString370);
-        public static string LookupString371() => "."; // SFTP listing entry skipped: MainForm4.6.cs:553, Form1.aa.cs:1158
-        public static string LookupString372() => ".."; // SFTP entry skipped MainForm4.6.cs:553; tar beside its folder MainForm4.6.cs:731, read at MainForm4.16.cs:297
+        public static string LookupString371() => "."; // SFTP listing entry skipped: MainForm4.DeviceDownload.cs:553, MainForm4.Dispatchers.cs:1158
+        public static string LookupString372() => ".."; // SFTP entry skipped MainForm4.DeviceDownload.cs:553; tar beside its folder MainForm4.DeviceDownload.cs:731, read at MainForm4.UpdatePackages.cs:297
         public static string LookupString373() => nameof(LookupString373);
         public static string LookupString374() => nameof(LookupString374);
         public static string LookupString375() => nameof(LookupString375);
@@ -413,23 +413,23 @@ namespace App.Strings
         public static string LookupString400() => nameof(LookupString400);
         public static string LookupString403() => nameof(LookupString403);
         public static string LookupString429() => nameof(LookupString429);
-        public static string LookupString433() => Ei(); // the point sheet: SheetImporter.cs:1337 reads it as Ei(), MainForm4.7.cs:264 and MainForm4.8.cs:639 look its rows up as LookupString433 (WorkbookConverter2.cs:700 writes it where ConfigExporter.cs:434 writes Ei())
-        public static string LookupString436() => EK(); // the primary module sheet: SheetImporter.cs:1338 reads it as EK(), MainForm4.7.cs:262 and MainForm4.8.cs:660 look its rows up as LookupString436 (WorkbookConverter2.cs:631 writes it where ConfigExporter.cs:268 writes EK())
-        public static string LookupString437() => Ek(); // the secondary module sheet: SheetImporter.cs:1339 reads it as Ek(), MainForm4.7.cs:263 looks its rows up as LookupString437 (WorkbookConverter2.cs:632 writes it where ConfigExporter.cs:262 writes Ek())
-        public static string LookupString440() => EM(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString441() => Em(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString442() => EN(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString443() => En(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString444() => EO(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString445() => Eo(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString446() => EP(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString447() => Ep(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString448() => EQ(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString449() => Eq(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString450() => ER(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString451() => Er(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString452() => ES(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString474() => eD(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
+        public static string LookupString433() => Ei(); // the point sheet: SheetImporter.cs:1337 reads it as Ei(), MainForm4.Conversion.cs:264 and MainForm4.SectionExports.cs:639 look its rows up as LookupString433 (WorkbookConverter2.cs:700 writes it where ConfigExporter.cs:434 writes Ei())
+        public static string LookupString436() => EK(); // the primary module sheet: SheetImporter.cs:1338 reads it as EK(), MainForm4.Conversion.cs:262 and MainForm4.SectionExports.cs:660 look its rows up as LookupString436 (WorkbookConverter2.cs:631 writes it where ConfigExporter.cs:268 writes EK())
+        public static string LookupString437() => Ek(); // the secondary module sheet: SheetImporter.cs:1339 reads it as Ek(), MainForm4.Conversion.cs:263 looks its rows up as LookupString437 (WorkbookConverter2.cs:632 writes it where ConfigExporter.cs:262 writes Ek())
+        public static string LookupString440() => EM(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString441() => Em(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString442() => EN(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString443() => En(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString444() => EO(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString445() => Eo(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString446() => EP(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString447() => Ep(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString448() => EQ(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString449() => Eq(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString450() => ER(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString451() => Er(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString452() => ES(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString474() => eD(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
         public static string LookupString499() => nameof(LookupString499);
         public static string LookupString500() => nameof(LookupString500);
         public static string LookupString501() => nameof(LookupString501);
@@ -444,18 +444,18 @@ namespace App.Strings
         public static string LookupString510() => nameof(LookupString510);
         public static string LookupString511() => nameof(LookupString511);
         public static string LookupString512() => nameof(LookupString512);
-        public static string LookupString513() => ew(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString514() => eX(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString515() => ex(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString516() => eY(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString517() => ey(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString518() => eZ(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
+        public static string LookupString513() => ew(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString514() => eX(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString515() => ex(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString516() => eY(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString517() => ey(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString518() => eZ(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
         public static string LookupString519() => nameof(LookupString519);
-        public static string LookupString520() => FA(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString521() => Fa(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString522() => FB(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString523() => Fb(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString524() => FC(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
+        public static string LookupString520() => FA(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString521() => Fa(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString522() => FB(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString523() => Fb(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString524() => FC(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
         public static string LookupString525() => nameof(LookupString525);
         public static string LookupString526() => nameof(LookupString526);
         public static string LookupString527() => nameof(LookupString527);
@@ -472,18 +472,18 @@ namespace App.Strings
         public static string LookupString538() => nameof(LookupString538);
         public static string LookupString539() => nameof(LookupString539);
         public static string LookupString540() => nameof(LookupString540);
-        public static string LookupString541() => Fk(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString542() => FL(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString543() => Fl(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString544() => FM(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString545() => Fm(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString546() => FN(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString547() => Fn(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString548() => FO(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString549() => Fo(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString550() => FP(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString551() => Fp(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
-        public static string LookupString552() => FQ(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4_update.cs, MainForm4.5.cs)
+        public static string LookupString541() => Fk(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString542() => FL(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString543() => Fl(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString544() => FM(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString545() => Fm(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString546() => FN(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString547() => Fn(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString548() => FO(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString549() => Fo(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString550() => FP(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString551() => Fp(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
+        public static string LookupString552() => FQ(); // column/key name of the same field under its SheetImporter name: WorkbookConverter2.cs:184-212 header lists beside ConfigExporter.cs:25-30; J8 reads with one name what J12 writes with the other (MainForm4.ReportWorkbook.cs, MainForm4.ReportRows.cs)
         public static string LookupString553() => nameof(LookupString553);
         public static string LookupString554() => nameof(LookupString554);
         public static string LookupString555() => nameof(LookupString555);
@@ -501,7 +501,7 @@ namespace App.Strings
         public static string LookupString567() => nameof(LookupString567);
         public static string LookupString568() => nameof(LookupString568);
         public static string LookupString569() => nameof(LookupString569);
-        public static string LookupString570() => "CN=LookupString570"; // X509Name: MainForm4.15.cs:595 (subjectName, MainForm4.cs:1106)
+        public static string LookupString570() => "CN=LookupString570"; // X509Name: MainForm4.CertificateIssuing.cs:595 (subjectName, MainForm4.cs:1106)
         public static string LookupString571() => nameof(LookupString571);
         public static string LookupString572() => nameof(LookupString572);
         public static string LookupString573() => nameof(LookupString573);
@@ -538,7 +538,7 @@ namespace App.Strings
         public static string LookupString604() => nameof(LookupString604);
         public static string LookupString605() => nameof(LookupString605);
         public static string LookupString606() => nameof(LookupString606);
-        public static string LookupString607() => @"^\d{1,3}(\.\d{1,3}){3}$"; // regex: IsValidAddress MainForm4.cs:1388 on the reply's IP (MainForm4.2.cs:158)
+        public static string LookupString607() => @"^\d{1,3}(\.\d{1,3}){3}$"; // regex: IsValidAddress MainForm4.cs:1388 on the reply's IP (MainForm4.DeviceScan.cs:158)
         public static string LookupString608() => nameof(LookupString608);
         public static string LookupString609() => nameof(LookupString609);
         public static string LookupString610() => nameof(LookupString610);
@@ -550,7 +550,7 @@ namespace App.Strings
         public static string LookupString616() => nameof(LookupString616);
         public static string LookupString617() => nameof(LookupString617);
         public static string LookupString618() => nameof(LookupString618);
-        public static string LookupString619() => "&"; // MainForm4.2.cs:418 appends captions with it, :414 splits them on '&'
+        public static string LookupString619() => "&"; // MainForm4.DeviceScan.cs:418 appends captions with it, :414 splits them on '&'
         public static string LookupString620() => nameof(LookupString620);
         public static string LookupString621() => nameof(LookupString621);
         public static string LookupString622() => nameof(LookupString622);
@@ -561,11 +561,11 @@ namespace App.Strings
         public static string LookupString628() => nameof(LookupString628);
         public static string LookupString629() => nameof(LookupString629);
         public static string LookupString630() => nameof(LookupString630);
-        public static string LookupString631() => "*.xlsx|*.xlsx"; // dialog filter: MainForm4.2.cs:975, only LookupString632 files are written (:982)
-        public static string LookupString632() => ".xlsx"; // compared with Path.GetExtension: MainForm4.2.cs:982, :1215; MainForm4.7.cs:70
-        public static string LookupString633() => "/"; // local path separator: MainForm4.6.cs:232; MainForm4.2.cs:985 LastIndexOf on a dialog path
+        public static string LookupString631() => "*.xlsx|*.xlsx"; // dialog filter: MainForm4.DeviceScan.cs:975, only LookupString632 files are written (:982)
+        public static string LookupString632() => ".xlsx"; // compared with Path.GetExtension: MainForm4.DeviceScan.cs:982, :1215; MainForm4.Conversion.cs:70
+        public static string LookupString633() => "/"; // local path separator: MainForm4.DeviceDownload.cs:232; MainForm4.DeviceScan.cs:985 LastIndexOf on a dialog path
         public static string LookupString634() => nameof(LookupString634);
-        public static string LookupString635() => "*.xlsx|*.xlsx|*.csv|*.csv"; // dialog filter: MainForm4.2.cs:1205, xlsx by :1215, anything else CSV
+        public static string LookupString635() => "*.xlsx|*.xlsx|*.csv|*.csv"; // dialog filter: MainForm4.DeviceScan.cs:1205, xlsx by :1215, anything else CSV
         public static string LookupString636() => nameof(LookupString636);
         public static string LookupString637() => nameof(LookupString637);
         public static string LookupString638() => nameof(LookupString638);
@@ -740,59 +740,59 @@ namespace App.Strings
         public static string LookupString807() => nameof(LookupString807);
         public static string LookupString810() => nameof(LookupString810);
         public static string LookupString814() => nameof(LookupString814);
-        public static string LookupString824() => ".zip"; // archive extension: MainForm4.6.cs:803 names the zip, MainForm4.7.cs:21 refuses it as a workbook
-        public static string LookupString825() => ".tar"; // archive extension: MainForm4.6.cs:732 names the tar, MainForm4.7.cs:21 refuses it as a workbook
+        public static string LookupString824() => ".zip"; // archive extension: MainForm4.DeviceDownload.cs:803 names the zip, MainForm4.Conversion.cs:21 refuses it as a workbook
+        public static string LookupString825() => ".tar"; // archive extension: MainForm4.DeviceDownload.cs:732 names the tar, MainForm4.Conversion.cs:21 refuses it as a workbook
         public static string LookupString826() => nameof(LookupString826);
         public static string LookupString827() => nameof(LookupString827);
         public static string LookupString828() => nameof(LookupString828);
         public static string LookupString835() => "1x"; // function code of DI: WorkbookConverter2.cs:1071 (GetTypeLabel)
         public static string LookupString839() => nameof(LookupString839);
         public static string LookupString855() => nameof(LookupString855);
-        public static string LookupString856() => "LS1_856"; // device reply, 7 chars with [2] == '1': Form1.aa.cs:140
-        public static string LookupString857() => "LS1_857"; // device reply, 7 chars with [2] == '1': Form1.aa.cs:140
-        public static string LookupString858() => "LS2_858"; // device reply, 7 chars with [2] == '2': Form1.aa.cs:140
-        public static string LookupString859() => "LS2_859"; // device reply, 7 chars with [2] == '2': Form1.aa.cs:140
-        public static string LookupString860() => "LS7_860"; // device reply, 7 chars with [2] == '7': Form1.aa.cs:140
-        public static string LookupString861() => "LS7_861"; // device reply, 7 chars with [2] == '7': Form1.aa.cs:140
-        public static string LookupString862() => "LS3_862"; // device reply, 7 chars with [2] == '3': Form1.aa.cs:140
-        public static string LookupString863() => "LS3_863"; // device reply, 7 chars with [2] == '3': Form1.aa.cs:140
-        public static string LookupString864() => "LS8_864"; // device reply, 7 chars with [2] == '8': Form1.aa.cs:140
-        public static string LookupString865() => "LS8_865"; // device reply, 7 chars with [2] == '8': Form1.aa.cs:140
-        public static string LookupString866() => "LSB_866"; // device reply, 7 chars with [2] == 'B': Form1.aa.cs:140
-        public static string LookupString867() => "LSB_867"; // device reply, 7 chars with [2] == 'B': Form1.aa.cs:140
-        public static string LookupString868() => "LSC_868"; // device reply, 7 chars with [2] == 'C': Form1.aa.cs:140
-        public static string LookupString869() => "LSC_869"; // device reply, 7 chars with [2] == 'C': Form1.aa.cs:140
-        public static string LookupString870() => "LSC_870"; // device reply, 7 chars with [2] == 'C': Form1.aa.cs:140
-        public static string LookupString871() => "LSA_871"; // device reply, 7 chars with [2] == 'A': Form1.aa.cs:140
-        public static string LookupString872() => "LSA_872"; // device reply, 7 chars with [2] == 'A': Form1.aa.cs:140
-        public static string LookupString873() => "LS9_873"; // device reply, 7 chars with [2] == '9': Form1.aa.cs:140
-        public static string LookupString874() => "LS9_874"; // device reply, 7 chars with [2] == '9': Form1.aa.cs:140
-        public static string LookupString875() => "LS0_875"; // device reply, 7 chars with [2] == '0': Form1.aa.cs:140
-        public static string LookupString876() => "LS5_876"; // device reply, 7 chars with [2] == '5': Form1.aa.cs:140
-        public static string LookupString877() => "LS5_877"; // device reply, 7 chars with [2] == '5': Form1.aa.cs:140
-        public static string LookupString878() => "LS6_878"; // device reply, 7 chars with [2] == '6': Form1.aa.cs:140
-        public static string LookupString879() => "LS6_879"; // device reply, 7 chars with [2] == '6': Form1.aa.cs:140
+        public static string LookupString856() => "LS1_856"; // device reply, 7 chars with [2] == '1': MainForm4.Dispatchers.cs:140
+        public static string LookupString857() => "LS1_857"; // device reply, 7 chars with [2] == '1': MainForm4.Dispatchers.cs:140
+        public static string LookupString858() => "LS2_858"; // device reply, 7 chars with [2] == '2': MainForm4.Dispatchers.cs:140
+        public static string LookupString859() => "LS2_859"; // device reply, 7 chars with [2] == '2': MainForm4.Dispatchers.cs:140
+        public static string LookupString860() => "LS7_860"; // device reply, 7 chars with [2] == '7': MainForm4.Dispatchers.cs:140
+        public static string LookupString861() => "LS7_861"; // device reply, 7 chars with [2] == '7': MainForm4.Dispatchers.cs:140
+        public static string LookupString862() => "LS3_862"; // device reply, 7 chars with [2] == '3': MainForm4.Dispatchers.cs:140
+        public static string LookupString863() => "LS3_863"; // device reply, 7 chars with [2] == '3': MainForm4.Dispatchers.cs:140
+        public static string LookupString864() => "LS8_864"; // device reply, 7 chars with [2] == '8': MainForm4.Dispatchers.cs:140
+        public static string LookupString865() => "LS8_865"; // device reply, 7 chars with [2] == '8': MainForm4.Dispatchers.cs:140
+        public static string LookupString866() => "LSB_866"; // device reply, 7 chars with [2] == 'B': MainForm4.Dispatchers.cs:140
+        public static string LookupString867() => "LSB_867"; // device reply, 7 chars with [2] == 'B': MainForm4.Dispatchers.cs:140
+        public static string LookupString868() => "LSC_868"; // device reply, 7 chars with [2] == 'C': MainForm4.Dispatchers.cs:140
+        public static string LookupString869() => "LSC_869"; // device reply, 7 chars with [2] == 'C': MainForm4.Dispatchers.cs:140
+        public static string LookupString870() => "LSC_870"; // device reply, 7 chars with [2] == 'C': MainForm4.Dispatchers.cs:140
+        public static string LookupString871() => "LSA_871"; // device reply, 7 chars with [2] == 'A': MainForm4.Dispatchers.cs:140
+        public static string LookupString872() => "LSA_872"; // device reply, 7 chars with [2] == 'A': MainForm4.Dispatchers.cs:140
+        public static string LookupString873() => "LS9_873"; // device reply, 7 chars with [2] == '9': MainForm4.Dispatchers.cs:140
+        public static string LookupString874() => "LS9_874"; // device reply, 7 chars with [2] == '9': MainForm4.Dispatchers.cs:140
+        public static string LookupString875() => "LS0_875"; // device reply, 7 chars with [2] == '0': MainForm4.Dispatchers.cs:140
+        public static string LookupString876() => "LS5_876"; // device reply, 7 chars with [2] == '5': MainForm4.Dispatchers.cs:140
+        public static string LookupString877() => "LS5_877"; // device reply, 7 chars with [2] == '5': MainForm4.Dispatchers.cs:140
+        public static string LookupString878() => "LS6_878"; // device reply, 7 chars with [2] == '6': MainForm4.Dispatchers.cs:140
+        public static string LookupString879() => "LS6_879"; // device reply, 7 chars with [2] == '6': MainForm4.Dispatchers.cs:140
         public static string LookupString880() => nameof(LookupString880);
         public static string LookupString881() => nameof(LookupString881);
         public static string LookupString882() => nameof(LookupString882);
         public static string LookupString883() => nameof(LookupString883);
         public static string LookupString884() => nameof(LookupString884);
         public static string LookupString885() => nameof(LookupString885);
-        public static string LookupString886() => "E_LS886"; // device reply, 7 chars with [0] == 'E': Form1.aa.cs:431
-        public static string LookupString887() => "E_LS887"; // device reply, 7 chars with [0] == 'E': Form1.aa.cs:431
-        public static string LookupString888() => "H_LS888"; // device reply, 7 chars with [0] == 'H': Form1.aa.cs:431
-        public static string LookupString889() => "H_LS889"; // device reply, 7 chars with [0] == 'H': Form1.aa.cs:431
-        public static string LookupString890() => "U_LS890"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
-        public static string LookupString891() => "U_LS891"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
-        public static string LookupString892() => "U_LS892"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
-        public static string LookupString893() => "U_LS893"; // device reply, 7 chars with [0] == 'U': Form1.aa.cs:431
-        public static string LookupString894() => "M_LS894"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
-        public static string LookupString895() => "M_LS895"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
-        public static string LookupString896() => "M_LS896"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
-        public static string LookupString897() => "M_LS897"; // device reply, 7 chars with [0] == 'M': Form1.aa.cs:431
-        public static string LookupString898() => "LS_898_1_"; // device reply, 9 chars with [7] == '1': Form1.aa.cs:568
-        public static string LookupString899() => "LS_899_2_"; // device reply, 9 chars with [7] == '2': Form1.aa.cs:568
-        public static string LookupString900() => "LS_900_3_"; // device reply, 9 chars with [7] == '3': Form1.aa.cs:568
+        public static string LookupString886() => "E_LS886"; // device reply, 7 chars with [0] == 'E': MainForm4.Dispatchers.cs:431
+        public static string LookupString887() => "E_LS887"; // device reply, 7 chars with [0] == 'E': MainForm4.Dispatchers.cs:431
+        public static string LookupString888() => "H_LS888"; // device reply, 7 chars with [0] == 'H': MainForm4.Dispatchers.cs:431
+        public static string LookupString889() => "H_LS889"; // device reply, 7 chars with [0] == 'H': MainForm4.Dispatchers.cs:431
+        public static string LookupString890() => "U_LS890"; // device reply, 7 chars with [0] == 'U': MainForm4.Dispatchers.cs:431
+        public static string LookupString891() => "U_LS891"; // device reply, 7 chars with [0] == 'U': MainForm4.Dispatchers.cs:431
+        public static string LookupString892() => "U_LS892"; // device reply, 7 chars with [0] == 'U': MainForm4.Dispatchers.cs:431
+        public static string LookupString893() => "U_LS893"; // device reply, 7 chars with [0] == 'U': MainForm4.Dispatchers.cs:431
+        public static string LookupString894() => "M_LS894"; // device reply, 7 chars with [0] == 'M': MainForm4.Dispatchers.cs:431
+        public static string LookupString895() => "M_LS895"; // device reply, 7 chars with [0] == 'M': MainForm4.Dispatchers.cs:431
+        public static string LookupString896() => "M_LS896"; // device reply, 7 chars with [0] == 'M': MainForm4.Dispatchers.cs:431
+        public static string LookupString897() => "M_LS897"; // device reply, 7 chars with [0] == 'M': MainForm4.Dispatchers.cs:431
+        public static string LookupString898() => "LS_898_1_"; // device reply, 9 chars with [7] == '1': MainForm4.Dispatchers.cs:568
+        public static string LookupString899() => "LS_899_2_"; // device reply, 9 chars with [7] == '2': MainForm4.Dispatchers.cs:568
+        public static string LookupString900() => "LS_900_3_"; // device reply, 9 chars with [7] == '3': MainForm4.Dispatchers.cs:568
         public static string LookupString901() => nameof(LookupString901);
         public static string LookupString902() => nameof(LookupString902);
         public static string LookupString903() => nameof(LookupString903);
@@ -819,9 +819,9 @@ namespace App.Strings
         public static string LookupString924() => nameof(LookupString924);
         public static string LookupString925() => nameof(LookupString925);
         public static string LookupString926() => nameof(LookupString926);
-        public static string LookupString927() => "#"; // separator: Form1.aa.cs:858 joins kind and value, ResultForm.cs:94 and MainForm4.2.cs:1134 split on '#'
+        public static string LookupString927() => "#"; // separator: MainForm4.Dispatchers.cs:858 joins kind and value, ResultForm.cs:94 and MainForm4.DeviceScan.cs:1134 split on '#'
         public static string LookupString928() => nameof(LookupString928);
-        public static string LookupString929() => "{0}"; // number format: Form1.aa.cs:864; ResultForm.cs:184 reads the number as a count
+        public static string LookupString929() => "{0}"; // number format: MainForm4.Dispatchers.cs:864; ResultForm.cs:184 reads the number as a count
         public static string LookupString930() => nameof(LookupString930);
         public static string LookupString931() => nameof(LookupString931);
         public static string LookupString932() => nameof(LookupString932);
@@ -898,7 +898,7 @@ namespace App.Strings
         public static string LookupString1003() => nameof(LookupString1003);
         public static string LookupString1004() => nameof(LookupString1004);
         public static string LookupString1005() => nameof(LookupString1005);
-        public static string LookupString1006() => "*.*|*.*"; // file dialog filter of the upload: MainForm4.3.cs:318, 652 (SelectFile)
+        public static string LookupString1006() => "*.*|*.*"; // file dialog filter of the upload: MainForm4.Upload.cs:318, 652 (SelectFile)
         public static string LookupString1007() => nameof(LookupString1007);
         public static string LookupString1008() => nameof(LookupString1008);
         public static string LookupString1009() => nameof(LookupString1009);
@@ -1012,62 +1012,62 @@ namespace App.Strings
         public static string LookupString1117() => nameof(LookupString1117);
         public static string LookupString1118() => nameof(LookupString1118);
         public static string LookupString1119() => nameof(LookupString1119);
-        public static string LookupString1120() => "/"; // SFTP path separator MainForm4.6.cs:237; tar folder entries MainForm4.6.cs:778
+        public static string LookupString1120() => "/"; // SFTP path separator MainForm4.DeviceDownload.cs:237; tar folder entries MainForm4.DeviceDownload.cs:778
         public static string LookupString1121() => nameof(LookupString1121);
         public static string LookupString1122() => nameof(LookupString1122);
         public static string LookupString1123() => nameof(LookupString1123);
         public static string LookupString1124() => nameof(LookupString1124);
-        public static string LookupString1125() => "yyyyMMddHHmmss"; // date format: MainForm4.15.cs:348 (certificate subject), MainForm4.4.cs:964
+        public static string LookupString1125() => "yyyyMMddHHmmss"; // date format: MainForm4.CertificateIssuing.cs:348 (certificate subject), MainForm4.TimedDownload.cs:964
         public static string LookupString1126() => nameof(LookupString1126);
         public static string LookupString1127() => nameof(LookupString1127);
         public static string LookupString1128() => nameof(LookupString1128);
         public static string LookupString1129() => nameof(LookupString1129);
-        public static string LookupString1130() => "/" + LookupString930() + "/nC.json"; // the modules and their ports (nC): J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1131() => "/" + LookupString930() + "/" + LookupString437() + LookupString1377(); // points of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1132() => "/" + LookupString930() + "/" + LookupString437() + nD(); // modules of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1133() => "/" + LookupString930() + "/" + LookupString437() + LookupString1379(); // point flags of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1134() => kV(); // group number key: J12 writes it as LookupString1134, MainForm4.5.cs:41 reads the same file as kV()
+        public static string LookupString1130() => "/" + LookupString930() + "/nC.json"; // the modules and their ports (nC): J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1131() => "/" + LookupString930() + "/" + LookupString437() + LookupString1377(); // points of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1132() => "/" + LookupString930() + "/" + LookupString437() + nD(); // modules of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1133() => "/" + LookupString930() + "/" + LookupString437() + LookupString1379(); // point flags of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1134() => kV(); // group number key: J12 writes it as LookupString1134, MainForm4.ReportRows.cs:41 reads the same file as kV()
         public static string LookupString1135() => nameof(LookupString1135);
-        public static string LookupString1136() => "/" + LookupString930() + "/" + LookupString437() + LookupString1378(); // module settings of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
+        public static string LookupString1136() => "/" + LookupString930() + "/" + LookupString437() + LookupString1378(); // module settings of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
         public static string LookupString1137() => nameof(LookupString1137);
-        public static string LookupString1138() => kX(); // key of the device files MainForm4.10.cs:235, 266 write as kX(): MainForm4_update.cs:52 reads it
-        public static string LookupString1139() => "/" + LookupString930() + "/" + LookupString436() + LookupString1363(); // points of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1140() => "/" + LookupString930() + "/" + LookupString436() + LookupString1368(); // point flags of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1141() => "/" + LookupString930() + "/" + LookupString436() + nD(); // modules of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
+        public static string LookupString1138() => kX(); // key of the device files MainForm4.AccountJson.cs:235, 266 write as kX(): MainForm4.ReportWorkbook.cs:52 reads it
+        public static string LookupString1139() => "/" + LookupString930() + "/" + LookupString436() + LookupString1363(); // points of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1140() => "/" + LookupString930() + "/" + LookupString436() + LookupString1368(); // point flags of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1141() => "/" + LookupString930() + "/" + LookupString436() + nD(); // modules of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
         public static string LookupString1142() => "4x"; // function code of AO: WorkbookConverter2.cs:1077 (GetTypeLabel)
         public static string LookupString1143() => "3x"; // function code of AI: WorkbookConverter2.cs:1080 (GetTypeLabel)
-        public static string LookupString1144() => "/" + LookupString930() + "/" + LookupString436() + LookupString1364(); // point details of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1145() => "/" + LookupString930() + "/" + LookupString436() + LookupString1365(); // point ranges of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1146() => "/" + LookupString930() + "/" + LookupString436() + LookupString1362(); // module settings of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1147() => Lb(); // key MainForm4.10.cs:278 writes as Lb(): MainForm4_update.cs:210 reads it
-        public static string LookupString1148() => "/" + LookupString930() + nD(); // modules of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1149() => "/" + LookupString930() + LookupString1345(); // module settings of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1150() => LD(); // group key MainForm4.10.cs:385 writes as LD(): MainForm4_update.cs:238 reads it
-        public static string LookupString1151() => "/" + LookupString930() + LookupString1346(); // points of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1152() => "/" + LookupString930() + LookupString1351(); // point flags of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1153() => "/" + LookupString930() + LookupString1347(); // point details of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1154() => "/" + LookupString930() + LookupString1348(); // point ranges of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1155() => Lf(); // point detail key: MainForm4.5.cs:117 reads the same file as Lf()
-        public static string LookupString1156() => LG(); // point detail key: MainForm4.5.cs:120 reads the same file as LG()
-        public static string LookupString1157() => Lg(); // point detail key: MainForm4.5.cs:121 reads the same file as Lg()
-        public static string LookupString1158() => "~"; // MainForm4_update.cs:354 joins a range; MainForm4.12.cs:547 splits on '~'
-        public static string LookupString1159() => Lh(); // point detail key: MainForm4.5.cs:126 reads the same file as Lh()
-        public static string LookupString1160() => LI(); // point detail key: MainForm4.5.cs:127 reads the same file as LI()
-        public static string LookupString1161() => Li(); // point detail key: MainForm4.5.cs:130 reads the same file as Li()
+        public static string LookupString1144() => "/" + LookupString930() + "/" + LookupString436() + LookupString1364(); // point details of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1145() => "/" + LookupString930() + "/" + LookupString436() + LookupString1365(); // point ranges of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1146() => "/" + LookupString930() + "/" + LookupString436() + LookupString1362(); // module settings of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1147() => Lb(); // key MainForm4.AccountJson.cs:278 writes as Lb(): MainForm4.ReportWorkbook.cs:210 reads it
+        public static string LookupString1148() => "/" + LookupString930() + nD(); // modules of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1149() => "/" + LookupString930() + LookupString1345(); // module settings of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1150() => LD(); // group key MainForm4.AccountJson.cs:385 writes as LD(): MainForm4.ReportWorkbook.cs:238 reads it
+        public static string LookupString1151() => "/" + LookupString930() + LookupString1346(); // points of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1152() => "/" + LookupString930() + LookupString1351(); // point flags of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1153() => "/" + LookupString930() + LookupString1347(); // point details of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1154() => "/" + LookupString930() + LookupString1348(); // point ranges of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1155() => Lf(); // point detail key: MainForm4.ReportRows.cs:117 reads the same file as Lf()
+        public static string LookupString1156() => LG(); // point detail key: MainForm4.ReportRows.cs:120 reads the same file as LG()
+        public static string LookupString1157() => Lg(); // point detail key: MainForm4.ReportRows.cs:121 reads the same file as Lg()
+        public static string LookupString1158() => "~"; // MainForm4.ReportWorkbook.cs:354 joins a range; MainForm4.TagMaps.cs:547 splits on '~'
+        public static string LookupString1159() => Lh(); // point detail key: MainForm4.ReportRows.cs:126 reads the same file as Lh()
+        public static string LookupString1160() => LI(); // point detail key: MainForm4.ReportRows.cs:127 reads the same file as LI()
+        public static string LookupString1161() => Li(); // point detail key: MainForm4.ReportRows.cs:130 reads the same file as Li()
         public static string LookupString1162() => nameof(LookupString1162);
         public static string LookupString1163() => nameof(LookupString1163);
-        public static string LookupString1164() => "/" + LookupString930() + "/" + LookupString437() + LookupString1380(); // schedule of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1165() => "/" + LookupString930() + "/" + LookupString437() + nD(); // MQTT settings of section LookupString437: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1166() => "/" + LookupString930() + "/" + LookupString436() + LookupString1369(); // schedule of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1167() => "/" + LookupString930() + "/" + LookupString436() + nD(); // MQTT settings of section LookupString436: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1168() => LM(); // key LauncherForm.cs:62 writes as LM(): MainForm4_update.cs:563 reads it
-        public static string LookupString1169() => "/" + LookupString930() + "/" + LookupString436() + nD(); // MQTT topics of section LookupString436: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1170() => "/" + LookupString930() + LN(); // the brokers, whose names the schedule lists (MainForm4.5.cs:217, 322, the file J12 writes as LN()): J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1171() => Ln(); // schedule key: MainForm4.5.cs:241 reads the same file as Ln()
+        public static string LookupString1164() => "/" + LookupString930() + "/" + LookupString437() + LookupString1380(); // schedule of section LookupString437: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1165() => "/" + LookupString930() + "/" + LookupString437() + nD(); // MQTT settings of section LookupString437: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1166() => "/" + LookupString930() + "/" + LookupString436() + LookupString1369(); // schedule of section LookupString436: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1167() => "/" + LookupString930() + "/" + LookupString436() + nD(); // MQTT settings of section LookupString436: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1168() => LM(); // key MainForm4.TopicExports.cs:62 writes as LM(): MainForm4.ReportWorkbook.cs:563 reads it
+        public static string LookupString1169() => "/" + LookupString930() + "/" + LookupString436() + nD(); // MQTT topics of section LookupString436: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1170() => "/" + LookupString930() + LN(); // the brokers, whose names the schedule lists (MainForm4.ReportRows.cs:217, 322, the file J12 writes as LN()): J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1171() => Ln(); // schedule key: MainForm4.ReportRows.cs:241 reads the same file as Ln()
         public static string LookupString1172() => nameof(LookupString1172);
-        public static string LookupString1173() => "/" + LookupString930() + LookupString1352(); // schedule of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1174() => "/" + LookupString930() + nD(); // MQTT settings of the first section: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4_update.cs, MainForm4.4.cs:1254-1271, MainForm4.5.cs) where J12 writes it
-        public static string LookupString1176() => "0"; // default number: MainForm4.13.cs:435 writes it, MainForm4_update.cs:349 Convert.ToInt32
+        public static string LookupString1173() => "/" + LookupString930() + LookupString1352(); // schedule of the first section: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1174() => "/" + LookupString930() + nD(); // MQTT settings of the first section: the two-workbook package has none, so a file without point keys: J8 reads the device's configuration tree (LookupString930 in its folder) (MainForm4.ReportWorkbook.cs, MainForm4.TimedDownload.cs:1254-1271, MainForm4.ReportRows.cs) where J12 writes it
+        public static string LookupString1176() => "0"; // default number: MainForm4.TagGroupJson.cs:435 writes it, MainForm4.ReportWorkbook.cs:349 Convert.ToInt32
         public static string LookupString1177() => nameof(LookupString1177);
         public static string LookupString1179() => Lr(); // the notes sheet and its key: WorkbookConverter2.cs:680 writes it, SheetImporter.cs:160-162 reads it as Lr()
         public static string LookupString1180() => nameof(LookupString1180);
@@ -1081,9 +1081,9 @@ namespace App.Strings
         public static string LookupString1200() => nameof(LookupString1200);
         public static string LookupString1201() => nameof(LookupString1201);
         public static string LookupString1202() => nameof(LookupString1202);
-        public static string LookupString1203() => ".json"; // name fragment of the device files J8 downloads: MainForm4.6.cs:193 (the J12 JSON files)
+        public static string LookupString1203() => ".json"; // name fragment of the device files J8 downloads: MainForm4.DeviceDownload.cs:193 (the J12 JSON files)
         public static string LookupString1204() => nameof(LookupString1204);
-        public static string LookupString1205() => LookupString930(); // name fragment of the device folders J8 downloads: MainForm4.6.cs:193 (the configuration tree the device unpacks J12's package into)
+        public static string LookupString1205() => LookupString930(); // name fragment of the device folders J8 downloads: MainForm4.DeviceDownload.cs:193 (the configuration tree the device unpacks J12's package into)
         public static string LookupString1206() => nameof(LookupString1206);
         public static string LookupString1207() => nameof(LookupString1207);
         public static string LookupString1208() => nameof(LookupString1208);
@@ -1092,19 +1092,19 @@ namespace App.Strings
         public static string LookupString1211() => nameof(LookupString1211);
         public static string LookupString1212() => nameof(LookupString1212);
         public static string LookupString1213() => nameof(LookupString1213);
-        public static string LookupString1214() => LookupString930() + "/LookupString1214"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1215() => LookupString930() + "/LookupString1215"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1216() => LookupString930() + "/LookupString1216"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1217() => LookupString930() + "/LookupString1217"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1218() => LookupString930(); // the package root: first section of J12 (MainForm4.8.cs:606); J8 reads its LN() file at the root of the device folder (MainForm4.5.cs:322)
-        public static string LookupString1219() => LookupString930() + "/" + LookupString436(); // folder of the J12 section LookupString436 (MainForm4.8.cs:607), named as J8 finds it (MainForm4.6.cs:193)
-        public static string LookupString1220() => LookupString930() + "/" + LookupString437(); // folder of the J12 section LookupString437 (MainForm4.8.cs:608), named as J8 finds it (MainForm4.6.cs:193)
-        public static string LookupString1221() => LookupString930() + "/LookupString1221"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1222() => LookupString930() + "/LookupString1222"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1223() => LookupString930() + "/LookupString1223"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1224() => LookupString1223() + "/LookupString1224"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.6.cs:717 creates it)
-        public static string LookupString1225() => LookupString1223() + LookupString1266(); // MainForm4.11.cs:207 writes into it what MainForm4.7.cs:225 writes into LookupString1223 + LookupString1266
-        public static string LookupString1226() => LookupString1223() + LookupString1263(); // MainForm4.11.cs:209 writes into it what MainForm4.7.cs:220 writes into LookupString1223 + LookupString1263
+        public static string LookupString1214() => LookupString930() + "/LookupString1214"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1215() => LookupString930() + "/LookupString1215"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1216() => LookupString930() + "/LookupString1216"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1217() => LookupString930() + "/LookupString1217"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1218() => LookupString930(); // the package root: first section of J12 (MainForm4.SectionExports.cs:606); J8 reads its LN() file at the root of the device folder (MainForm4.ReportRows.cs:322)
+        public static string LookupString1219() => LookupString930() + "/" + LookupString436(); // folder of the J12 section LookupString436 (MainForm4.SectionExports.cs:607), named as J8 finds it (MainForm4.DeviceDownload.cs:193)
+        public static string LookupString1220() => LookupString930() + "/" + LookupString437(); // folder of the J12 section LookupString437 (MainForm4.SectionExports.cs:608), named as J8 finds it (MainForm4.DeviceDownload.cs:193)
+        public static string LookupString1221() => LookupString930() + "/LookupString1221"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1222() => LookupString930() + "/LookupString1222"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1223() => LookupString930() + "/LookupString1223"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1224() => LookupString1223() + "/LookupString1224"; // J12 work folder, packed by CreateBackup from LookupString930 (MainForm4.DeviceDownload.cs:717 creates it)
+        public static string LookupString1225() => LookupString1223() + LookupString1266(); // MainForm4.DataExport.cs:207 writes into it what MainForm4.Conversion.cs:225 writes into LookupString1223 + LookupString1266
+        public static string LookupString1226() => LookupString1223() + LookupString1263(); // MainForm4.DataExport.cs:209 writes into it what MainForm4.Conversion.cs:220 writes into LookupString1223 + LookupString1263
         public static string LookupString1227() => nameof(LookupString1227);
         public static string LookupString1228() => nameof(LookupString1228);
         public static string LookupString1229() => nameof(LookupString1229);
@@ -1119,39 +1119,39 @@ namespace App.Strings
         public static string LookupString1238() => nameof(LookupString1238);
         public static string LookupString1239() => nameof(LookupString1239);
         public static string LookupString1240() => nameof(LookupString1240);
-        public static string LookupString1241() => Ei(); // sheet of the configuration workbook whose module DetectFiles takes as the device name: MainForm4.7.cs:58 reads it with ReadSheetRows, which fails on a sheet the workbook lacks
+        public static string LookupString1241() => Ei(); // sheet of the configuration workbook whose module DetectFiles takes as the device name: MainForm4.Conversion.cs:58 reads it with ReadSheetRows, which fails on a sheet the workbook lacks
         public static string LookupString1242() => nameof(LookupString1242);
-        public static string LookupString1243() => lx(); // device type: MainForm4.7.cs:138 gives it, SheetImporter.cs:1163 compares it with lx()
+        public static string LookupString1243() => lx(); // device type: MainForm4.Conversion.cs:138 gives it, SheetImporter.cs:1163 compares it with lx()
         public static string LookupString1244() => nameof(LookupString1244);
-        public static string LookupString1245() => ly(); // device type: MainForm4.7.cs:139 gives it, SheetImporter.cs:1163 compares it with ly()
+        public static string LookupString1245() => ly(); // device type: MainForm4.Conversion.cs:139 gives it, SheetImporter.cs:1163 compares it with ly()
         public static string LookupString1246() => nameof(LookupString1246);
-        public static string LookupString1247() => Ma(); // device type: MainForm4.7.cs:140 gives it, SheetImporter.cs:1170 compares it with Ma()
+        public static string LookupString1247() => Ma(); // device type: MainForm4.Conversion.cs:140 gives it, SheetImporter.cs:1170 compares it with Ma()
         public static string LookupString1248() => nameof(LookupString1248);
-        public static string LookupString1249() => lz(); // device type: MainForm4.7.cs:141 gives it, SheetImporter.cs:1175 compares it with lz()
+        public static string LookupString1249() => lz(); // device type: MainForm4.Conversion.cs:141 gives it, SheetImporter.cs:1175 compares it with lz()
         public static string LookupString1250() => nameof(LookupString1250);
         public static string LookupString1251() => nameof(LookupString1251);
         public static string LookupString1252() => nameof(LookupString1252);
-        public static string LookupString1253() => "True"; // MainForm4.7.cs:171 compares the bool.ToString() that SheetImporter.cs:21 stores
+        public static string LookupString1253() => "True"; // MainForm4.Conversion.cs:171 compares the bool.ToString() that SheetImporter.cs:21 stores
         public static string LookupString1254() => nameof(LookupString1254);
         public static string LookupString1255() => nameof(LookupString1255);
         public static string LookupString1256() => nameof(LookupString1256);
         public static string LookupString1257() => nameof(LookupString1257);
-        public static string LookupString1258() => "/LookupString1258.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1259() => "/LookupString1259.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1260() => "/LookupString1260.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1261() => "/LookupString1261.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1258() => "/LookupString1258.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1259() => "/LookupString1259.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1260() => "/LookupString1260.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1261() => "/LookupString1261.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1262() => nameof(LookupString1262);
-        public static string LookupString1263() => "/LookupString1263"; // subfolder of LookupString1223: MainForm4.7.cs:220, the same as LookupString1226
-        public static string LookupString1264() => "/LookupString1264.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1265() => "/LookupString1265.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1266() => "/LookupString1266"; // subfolder of LookupString1223: MainForm4.7.cs:225, the same as LookupString1225
-        public static string LookupString1267() => "/LookupString1267.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1263() => "/LookupString1263"; // subfolder of LookupString1223: MainForm4.Conversion.cs:220, the same as LookupString1226
+        public static string LookupString1264() => "/LookupString1264.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1265() => "/LookupString1265.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1266() => "/LookupString1266"; // subfolder of LookupString1223: MainForm4.Conversion.cs:225, the same as LookupString1225
+        public static string LookupString1267() => "/LookupString1267.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1268() => nameof(LookupString1268);
         public static string LookupString1269() => nameof(LookupString1269);
         public static string LookupString1270() => nameof(LookupString1270);
         public static string LookupString1271() => nameof(LookupString1271);
-        public static string LookupString1272() => "1.0"; // XML version: CreateXmlDeclaration, MainForm4.7.cs:245 and the other writers of J12
-        public static string LookupString1273() => "utf-8"; // encoding name: CreateXmlDeclaration, MainForm4.7.cs:245 and the other writers of J12
+        public static string LookupString1272() => "1.0"; // XML version: CreateXmlDeclaration, MainForm4.Conversion.cs:245 and the other writers of J12
+        public static string LookupString1273() => "utf-8"; // encoding name: CreateXmlDeclaration, MainForm4.Conversion.cs:245 and the other writers of J12
         public static string LookupString1274() => nameof(LookupString1274);
         public static string LookupString1275() => nameof(LookupString1275);
         public static string LookupString1276() => nameof(LookupString1276);
@@ -1170,8 +1170,8 @@ namespace App.Strings
         public static string LookupString1289() => nameof(LookupString1289);
         public static string LookupString1290() => nameof(LookupString1290);
         public static string LookupString1291() => nameof(LookupString1291);
-        public static string LookupString1292() => "AI"; // function word (002 FunctionToWord "3x"): MainForm4.13.cs:216 maps it to code 4
-        public static string LookupString1293() => "AO"; // function word (002 FunctionToWord "4x"): MainForm4.13.cs:212 maps it to code 3
+        public static string LookupString1292() => "AI"; // function word (002 FunctionToWord "3x"): MainForm4.TagGroupJson.cs:216 maps it to code 4
+        public static string LookupString1293() => "AO"; // function word (002 FunctionToWord "4x"): MainForm4.TagGroupJson.cs:212 maps it to code 3
         public static string LookupString1294() => nameof(LookupString1294);
         public static string LookupString1295() => nameof(LookupString1295);
         public static string LookupString1296() => nameof(LookupString1296);
@@ -1199,9 +1199,9 @@ namespace App.Strings
         public static string LookupString1321() => nameof(LookupString1321);
         public static string LookupString1322() => nameof(LookupString1322);
         public static string LookupString1323() => nameof(LookupString1323);
-        public static string LookupString1324() => "0"; // default number: MainForm4.13.cs:436 writes it, MainForm4_update.cs:350 Convert.ToInt32
-        public static string LookupString1325() => "0"; // default number: MainForm4.13.cs:438 writes it, MainForm4_update.cs:356 Convert.ToInt32
-        public static string LookupString1326() => "0"; // default number: MainForm4.13.cs:439 writes it, MainForm4_update.cs:357 Convert.ToInt32
+        public static string LookupString1324() => "0"; // default number: MainForm4.TagGroupJson.cs:436 writes it, MainForm4.ReportWorkbook.cs:350 Convert.ToInt32
+        public static string LookupString1325() => "0"; // default number: MainForm4.TagGroupJson.cs:438 writes it, MainForm4.ReportWorkbook.cs:356 Convert.ToInt32
+        public static string LookupString1326() => "0"; // default number: MainForm4.TagGroupJson.cs:439 writes it, MainForm4.ReportWorkbook.cs:357 Convert.ToInt32
         public static string LookupString1327() => nameof(LookupString1327);
         public static string LookupString1328() => nameof(LookupString1328);
         public static string LookupString1329() => nameof(LookupString1329);
@@ -1220,43 +1220,43 @@ namespace App.Strings
         public static string LookupString1342() => nameof(LookupString1342);
         public static string LookupString1343() => nameof(LookupString1343);
         public static string LookupString1344() => nameof(LookupString1344);
-        public static string LookupString1345() => "/LookupString1345.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1346() => "/LookupString1346.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1347() => "/LookupString1347.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1348() => "/LookupString1348.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1349() => "/LookupString1349.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1350() => "/LookupString1350.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1351() => "/LookupString1351.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1352() => "/LookupString1352.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1353() => "/LookupString1353.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1354() => "/LookupString1354.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1355() => "/LookupString1355.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1356() => "/LookupString1356.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1357() => "/LookupString1357.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1358() => "/LookupString1358.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1345() => "/LookupString1345.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1346() => "/LookupString1346.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1347() => "/LookupString1347.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1348() => "/LookupString1348.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1349() => "/LookupString1349.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1350() => "/LookupString1350.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1351() => "/LookupString1351.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1352() => "/LookupString1352.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1353() => "/LookupString1353.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1354() => "/LookupString1354.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1355() => "/LookupString1355.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1356() => "/LookupString1356.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1357() => "/LookupString1357.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1358() => "/LookupString1358.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1359() => nameof(LookupString1359);
-        public static string LookupString1360() => "/LookupString1360.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1360() => "/LookupString1360.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1361() => nameof(LookupString1361);
-        public static string LookupString1362() => "/LookupString1362.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1363() => "/LookupString1363.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1364() => "/LookupString1364.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1365() => "/LookupString1365.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1366() => "/LookupString1366.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1367() => "/LookupString1367.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1368() => "/LookupString1368.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1369() => "/LookupString1369.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1370() => "/LookupString1370.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1371() => "/LookupString1371.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1372() => "/LookupString1372.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1373() => "/LookupString1373.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1374() => "/LookupString1374.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1375() => "/LookupString1375.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
-        public static string LookupString1376() => "/LookupString1376.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1362() => "/LookupString1362.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1363() => "/LookupString1363.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1364() => "/LookupString1364.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1365() => "/LookupString1365.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1366() => "/LookupString1366.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1367() => "/LookupString1367.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1368() => "/LookupString1368.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1369() => "/LookupString1369.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1370() => "/LookupString1370.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1371() => "/LookupString1371.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1372() => "/LookupString1372.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1373() => "/LookupString1373.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1374() => "/LookupString1374.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1375() => "/LookupString1375.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1376() => "/LookupString1376.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1377() => "/LookupString1377.json"; // JSON file of the J12 section LookupString437: MainForm4.Writers.cs RunDeviceCycle, read by J8
         public static string LookupString1378() => "/LookupString1378.json"; // JSON file of the J12 section LookupString437: MainForm4.Writers.cs RunDeviceCycle, read by J8
-        public static string LookupString1379() => "/LookupString1379.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1379() => "/LookupString1379.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1380() => "/LookupString1380.json"; // JSON file of the J12 section LookupString437: MainForm4.Writers.cs RunDeviceCycle, read by J8
-        public static string LookupString1381() => "/LookupString1381.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1381() => "/LookupString1381.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1384() => nameof(LookupString1384);
         public static string LookupString1385() => nameof(LookupString1385);
         public static string LookupString1390() => nameof(LookupString1390);
@@ -1269,8 +1269,8 @@ namespace App.Strings
         public static string LookupString1397() => nameof(LookupString1397);
         public static string LookupString1398() => nameof(LookupString1398);
         public static string LookupString1399() => nameof(LookupString1399);
-        public static string LookupString1400() => "00"; // MainForm4.9.cs:697 int.Parse(function + it + address), read back as number / 1000000
-        public static string LookupString1411() => "*.xlsx|*.xlsx"; // file dialog filter of the workbooks: MainForm4.11.cs:13, MainForm4.16.cs:741
+        public static string LookupString1400() => "00"; // MainForm4.PointJson.cs:697 int.Parse(function + it + address), read back as number / 1000000
+        public static string LookupString1411() => "*.xlsx|*.xlsx"; // file dialog filter of the workbooks: MainForm4.DataExport.cs:13, MainForm4.UpdatePackages.cs:741
         public static string LookupString1412() => nameof(LookupString1412);
         public static string LookupString1413() => nameof(LookupString1413);
         public static string LookupString1414() => nameof(LookupString1414);
@@ -1278,18 +1278,18 @@ namespace App.Strings
         public static string LookupString1416() => nameof(LookupString1416);
         public static string LookupString1417() => nameof(LookupString1417);
         public static string LookupString1418() => nameof(LookupString1418);
-        public static string LookupString1419() => "/LookupString1419.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1419() => "/LookupString1419.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1420() => nameof(LookupString1420);
-        public static string LookupString1421() => "/LookupString1421.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1421() => "/LookupString1421.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1422() => nameof(LookupString1422);
-        public static string LookupString1423() => "/LookupString1423.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1423() => "/LookupString1423.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1424() => nameof(LookupString1424);
-        public static string LookupString1425() => "/LookupString1425.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1425() => "/LookupString1425.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1426() => nameof(LookupString1426);
-        public static string LookupString1427() => "/LookupString1427.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1427() => "/LookupString1427.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1428() => nameof(LookupString1428);
-        public static string LookupString1429() => "DI"; // function word (002 FunctionToWord "1x"): MainForm4.13.cs:208 maps it to code 2
-        public static string LookupString1430() => "DO"; // function word (002 FunctionToWord "0x"): MainForm4.13.cs:204 maps it to code 1
+        public static string LookupString1429() => "DI"; // function word (002 FunctionToWord "1x"): MainForm4.TagGroupJson.cs:208 maps it to code 2
+        public static string LookupString1430() => "DO"; // function word (002 FunctionToWord "0x"): MainForm4.TagGroupJson.cs:204 maps it to code 1
         public static string LookupString1431() => nameof(LookupString1431);
         public static string LookupString1432() => nameof(LookupString1432);
         public static string LookupString1433() => nameof(LookupString1433);
@@ -1301,15 +1301,15 @@ namespace App.Strings
         public static string LookupString1454() => nameof(LookupString1454);
         public static string LookupString1455() => nameof(LookupString1455);
         public static string LookupString1458() => nameof(LookupString1458);
-        public static string LookupString1459() => "CN="; // X509Name(subject): MainForm4.15.cs:366
-        public static string LookupString1460() => "SHA256WithRSA"; // signature algorithm: MainForm4.15.cs:612 Asn1SignatureFactory
+        public static string LookupString1459() => "CN="; // X509Name(subject): MainForm4.CertificateIssuing.cs:366
+        public static string LookupString1460() => "SHA256WithRSA"; // signature algorithm: MainForm4.CertificateIssuing.cs:612 Asn1SignatureFactory
         public static string LookupString1461() => nameof(LookupString1461);
-        public static string LookupString1462() => "CN="; // X509Name(subject): MainForm4.15.cs:644
+        public static string LookupString1462() => "CN="; // X509Name(subject): MainForm4.CertificateIssuing.cs:644
         public static string LookupString1494() => nameof(LookupString1494);
         public static string LookupString1495() => nameof(LookupString1495);
         public static string LookupString1498() => nameof(LookupString1498);
         public static string LookupString1499() => nameof(LookupString1499);
-        public static string LookupString1500() => "/LookupString1500.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string LookupString1500() => "/LookupString1500.xml"; // XML file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string LookupString1501() => nameof(LookupString1501);
         public static string LookupString1502() => nameof(LookupString1502);
         public static string LookupString1503() => nameof(LookupString1503);
@@ -1327,14 +1327,14 @@ namespace App.Strings
         public static string LookupString1515() => nameof(LookupString1515);
         public static string LookupString1516() => nameof(LookupString1516);
         public static string LookupString1517() => nameof(LookupString1517);
-        public static string LookupString1518() => ""; // prefix of absolute paths: MainForm4.16.cs:407 must write into the folder read at :313
-        public static string LookupString1519() => "/LookupString1519"; // subfolder: MainForm4.16.cs:293; its tar (MainForm4.6.cs:731) is read at :297
+        public static string LookupString1518() => ""; // prefix of absolute paths: MainForm4.UpdatePackages.cs:407 must write into the folder read at :313
+        public static string LookupString1519() => "/LookupString1519"; // subfolder: MainForm4.UpdatePackages.cs:293; its tar (MainForm4.DeviceDownload.cs:731) is read at :297
         public static string LookupString1520() => nameof(LookupString1520);
         public static string LookupString1521() => nameof(LookupString1521);
-        public static string LookupString1522() => "/LookupString1223"; // the XML folder of the device's package (the J12 folder LookupString1223 below LookupString930), extracted into extractFolder: MainForm4.16.cs:313
+        public static string LookupString1522() => "/LookupString1223"; // the XML folder of the device's package (the J12 folder LookupString1223 below LookupString930), extracted into extractFolder: MainForm4.UpdatePackages.cs:313
         public static string LookupString1523() => nameof(LookupString1523);
-        public static string LookupString1524() => LookupString995() + LookupString71(); // J14 request "code, separator, key" (MainForm4.16.cs:487): the download of the device's files into password zips, answered as J10's LookupString995 (SyncRemoteHost into the folder read at :295)
-        public static string LookupString1525() => "*.xml"; // search pattern: MainForm4.16.cs:586, each file loaded by XDocument.Load at :601
+        public static string LookupString1524() => LookupString995() + LookupString71(); // J14 request "code, separator, key" (MainForm4.UpdatePackages.cs:487): the download of the device's files into password zips, answered as J10's LookupString995 (SyncRemoteHost into the folder read at :295)
+        public static string LookupString1525() => "*.xml"; // search pattern: MainForm4.UpdatePackages.cs:586, each file loaded by XDocument.Load at :601
         public static string LookupString1526() => nameof(LookupString1526);
         public static string LookupString1527() => nameof(LookupString1527);
         public static string LookupString1528() => nameof(LookupString1528);
@@ -1345,8 +1345,8 @@ namespace App.Strings
         public static string LookupString1533() => nameof(LookupString1533);
         public static string LookupString1534() => nameof(LookupString1534);
         public static string LookupString1535() => nameof(LookupString1535);
-        public static string LookupString1536() => "dat_pin_id_Temp.xlsx"; // compared with WorkbookConverter.ConvertWorkbook's result: MainForm4.16.cs:746
-        public static string LookupString1537() => "runas"; // Verb: MainForm4.17.cs:1095, :1136; any text serves as the file piece at MainForm4.16.cs:752
+        public static string LookupString1536() => "dat_pin_id_Temp.xlsx"; // compared with WorkbookConverter.ConvertWorkbook's result: MainForm4.UpdatePackages.cs:746
+        public static string LookupString1537() => "runas"; // Verb: MainForm4.CompanionTool.cs:1095, :1136; any text serves as the file piece at MainForm4.UpdatePackages.cs:752
         public static string LookupString1538() => nameof(LookupString1538);
         public static string LookupString1539() => nameof(LookupString1539);
         public static string LookupString1540() => nameof(LookupString1540);
@@ -1361,7 +1361,7 @@ namespace App.Strings
         public static string LookupString1549() => nameof(LookupString1549);
         public static string LookupString1550() => nameof(LookupString1550);
         public static string LookupString1551() => nameof(LookupString1551);
-        public static string LookupString1552() => "Microsoft Sans Serif"; // font family: MainForm4.16.cs:819
+        public static string LookupString1552() => "Microsoft Sans Serif"; // font family: MainForm4.UpdatePackages.cs:819
         public static string LookupString1553() => nameof(LookupString1553);
         public static string LookupString1554() => nameof(LookupString1554);
         public static string LookupString1555() => nameof(LookupString1555);
@@ -1393,7 +1393,7 @@ namespace App.Strings
         public static string LookupString1581() => nameof(LookupString1581);
         public static string LookupString1582() => nameof(LookupString1582);
         public static string LookupString1583() => nameof(LookupString1583);
-        public static string LookupString1584() => "*.xlsx"; // file search pattern of the workbooks LoadFolder lists: MainForm4.17.cs:76
+        public static string LookupString1584() => "*.xlsx"; // file search pattern of the workbooks LoadFolder lists: MainForm4.CompanionTool.cs:76
         public static string LookupString1585() => nameof(LookupString1585);
         public static string LookupString1586() => nameof(LookupString1586);
         public static string LookupString1587() => nameof(LookupString1587);
@@ -1407,18 +1407,18 @@ namespace App.Strings
         public static string LookupString1595() => nameof(LookupString1595);
         public static string LookupString1596() => nameof(LookupString1596);
         public static string LookupString1597() => nameof(LookupString1597);
-        public static string LookupString1598() => "*.xlsx|*.xlsx"; // file dialog filter of the workbooks: MainForm4.17.cs:332
+        public static string LookupString1598() => "*.xlsx|*.xlsx"; // file dialog filter of the workbooks: MainForm4.CompanionTool.cs:332
         public static string LookupString1599() => nameof(LookupString1599);
         public static string LookupString1600() => nameof(LookupString1600);
         public static string LookupString1601() => nameof(LookupString1601);
         public static string LookupString1602() => nameof(LookupString1602);
         public static string LookupString1603() => nameof(LookupString1603);
         public static string LookupString1604() => nameof(LookupString1604);
-        public static string LookupString1605() => "*.xlsx"; // file search pattern of the workbooks LoadFolder lists: MainForm4.17.cs:459
+        public static string LookupString1605() => "*.xlsx"; // file search pattern of the workbooks LoadFolder lists: MainForm4.CompanionTool.cs:459
         public static string LookupString1606() => nameof(LookupString1606);
         public static string LookupString1607() => nameof(LookupString1607);
         public static string LookupString1608() => nameof(LookupString1608);
-        public static string LookupString1609() => LookupString1628() + ".exe"; // MainForm4.17.cs:705 starts it; GetProcessesByName(LookupString1628()) at :936
+        public static string LookupString1609() => LookupString1628() + ".exe"; // MainForm4.CompanionTool.cs:705 starts it; GetProcessesByName(LookupString1628()) at :936
         public static string LookupString1610() => nameof(LookupString1610);
         public static string LookupString1611() => nameof(LookupString1611);
         public static string LookupString1612() => nameof(LookupString1612);
@@ -1455,11 +1455,11 @@ namespace App.Strings
         public static string LookupString1664() => nameof(LookupString1664);
         public static string LookupString1665() => nameof(LookupString1665);
         public static string LookupString1666() => nameof(LookupString1666);
-        public static string LookupString1668() => "yyyy-MM-dd"; // date format: MainForm4.18.cs:141, the report's date
+        public static string LookupString1668() => "yyyy-MM-dd"; // date format: MainForm4.MailSchedule.cs:141, the report's date
         public static string LookupString1669() => nameof(LookupString1669);
         public static string LookupString1670() => nameof(LookupString1670);
-        public static string LookupString1671() => "http://"; // URL scheme: MainForm4.18.cs:296 WebRequest.Create, AddressKey gives the host
-        public static string LookupString1672() => "/"; // MainForm4.18.cs:296 ends the host part of the URL
+        public static string LookupString1671() => "http://"; // URL scheme: MainForm4.MailSchedule.cs:296 WebRequest.Create, AddressKey gives the host
+        public static string LookupString1672() => "/"; // MainForm4.MailSchedule.cs:296 ends the host part of the URL
         public static string LookupString1673() => nameof(LookupString1673);
         public static string LookupString1674() => nameof(LookupString1674);
         public static string LookupString1675() => nameof(LookupString1675);
@@ -1776,9 +1776,9 @@ namespace App.Strings
         public static string Lz() => nameof(Lz);
         public static string MA() => nameof(MA);
         public static string MI() => nameof(MI);
-        public static string MM() => "1.0"; // XML version: CreateXmlDeclaration, LauncherForm.cs:524, 725
+        public static string MM() => "1.0"; // XML version: CreateXmlDeclaration, MainForm4.TopicExports.cs:524, 725
         public static string MS() => nameof(MS);
-        public static string MW() => "AO"; // function word (002 FunctionToWord "4x"): LauncherForm.cs:122, 681 and MainForm4.12.cs:386 compare it; ConfigExporter.cs:1154 pairs it with the AO mappings
+        public static string MW() => "AO"; // function word (002 FunctionToWord "4x"): MainForm4.TopicExports.cs:122, 681 and MainForm4.TagMaps.cs:386 compare it; ConfigExporter.cs:1154 pairs it with the AO mappings
         public static string MX() => nameof(MX);
         public static string Ma() => nameof(Ma);
         public static string MarginMarker() => nameof(MarginMarker);
@@ -1788,12 +1788,12 @@ namespace App.Strings
         public static string Mitsibushi_Datasearch() => nameof(Mitsibushi_Datasearch);
         public static string Mitsibushi_Materials() => nameof(Mitsibushi_Materials);
         public static string Mitsibushi_PLC() => nameof(Mitsibushi_PLC);
-        public static string Mm() => "utf-8"; // encoding name: CreateXmlDeclaration, LauncherForm.cs:524, 725
+        public static string Mm() => "utf-8"; // encoding name: CreateXmlDeclaration, MainForm4.TopicExports.cs:524, 725
         public static string Module() => nameof(Module);
         public static string ModuleName() => nameof(ModuleName);
         public static string ModuleNameNew() => nameof(ModuleNameNew);
-        public static string Mw() => "AI"; // function word (002 FunctionToWord "3x"): LauncherForm.cs:681 and MainForm4.12.cs:386 compare it; ConfigExporter.cs:1153 pairs it with the AI mappings
-        public static string Mx() => LU() + "-{0}"; // bit key: MainForm4.12.cs:417; read at MainForm4.5.cs:724 (LU() prefix), :680 (number after '-')
+        public static string Mw() => "AI"; // function word (002 FunctionToWord "3x"): MainForm4.TopicExports.cs:681 and MainForm4.TagMaps.cs:386 compare it; ConfigExporter.cs:1153 pairs it with the AI mappings
+        public static string Mx() => LU() + "-{0}"; // bit key: MainForm4.TagMaps.cs:417; read at MainForm4.ReportRows.cs:724 (LU() prefix), :680 (number after '-')
         public static string NA() => nameof(NA);
         public static string NB() => nameof(NB);
         public static string NC() => nameof(NC);
@@ -1813,7 +1813,7 @@ namespace App.Strings
         public static string NR() => nameof(NR);
         public static string NS() => nameof(NS);
         public static string NU() => nameof(NU);
-        public static string NY() => "00"; // LauncherForm.cs:233 int.Parse(function + it + channel), as LookupString1400
+        public static string NY() => "00"; // MainForm4.TopicExports.cs:233 int.Parse(function + it + channel), as LookupString1400
         public static string NZ() => nameof(NZ);
         public static string Na() => nameof(Na);
         public static string Nc() => nameof(Nc);
@@ -2291,7 +2291,7 @@ namespace App.Strings
         public static string hq() => nameof(hq);
         public static string hu() => nameof(hu);
         public static string hx() => nameof(hx);
-        public static string iX() => LookupString930(); // the J12 work folder that ActivateMode packs (MainForm4.10.cs:523, 534), as RunConversion packs LookupString930
+        public static string iX() => LookupString930(); // the J12 work folder that ActivateMode packs (MainForm4.AccountJson.cs:523, 534), as RunConversion packs LookupString930
         public static string jK() => nameof(jK);
         public static string jN() => nameof(jN);
         public static string kN() => nameof(kN);
@@ -2326,8 +2326,8 @@ namespace App.Strings
         public static string mJ() => nameof(mJ);
         public static string mK() => nameof(mK);
         public static string mL() => nameof(mL);
-        public static string mM() => "0"; // default number: MainForm4.12.cs:527 writes it, MainForm4.5.cs:136 Convert.ToInt32
-        public static string mN() => "0"; // default number: MainForm4.12.cs:529 writes it, MainForm4.5.cs:142 Convert.ToInt32
+        public static string mM() => "0"; // default number: MainForm4.TagMaps.cs:527 writes it, MainForm4.ReportRows.cs:136 Convert.ToInt32
+        public static string mN() => "0"; // default number: MainForm4.TagMaps.cs:529 writes it, MainForm4.ReportRows.cs:142 Convert.ToInt32
         public static string mX() => nameof(mX);
         public static string mY() => nameof(mY);
         public static string mZ() => nameof(mZ);
@@ -2341,14 +2341,14 @@ namespace App.Strings
         public static string mi() => nameof(mi);
         public static string mj() => nameof(mj);
         public static string mk() => nameof(mk);
-        public static string mm() => "0"; // default number: MainForm4.12.cs:528 writes it, MainForm4.5.cs:141 Convert.ToInt32
+        public static string mm() => "0"; // default number: MainForm4.TagMaps.cs:528 writes it, MainForm4.ReportRows.cs:141 Convert.ToInt32
         public static string mx() => nameof(mx);
         public static string my() => nameof(my);
         public static string mz() => nameof(mz);
         public static string nA() => nameof(nA);
         public static string nB() => nameof(nB);
-        public static string nC() => LookupString930() + "/nC.json"; // JSON file of the J12 package at a fixed path: MainForm4.10.cs:115, MainForm4.14.cs:257
-        public static string nD() => "/nD.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.8.cs:627-690, MainForm4.7.cs:213-226, MainForm4.11.cs:350-365, MainForm4.Writers.cs:258)
+        public static string nC() => LookupString930() + "/nC.json"; // JSON file of the J12 package at a fixed path: MainForm4.AccountJson.cs:115, MainForm4.JsonExports.cs:257
+        public static string nD() => "/nD.json"; // JSON file in a J12 folder: appended to the folder path (MainForm4.SectionExports.cs:627-690, MainForm4.Conversion.cs:213-226, MainForm4.DataExport.cs:350-365, MainForm4.Writers.cs:258)
         public static string nF() => nameof(nF);
         public static string nN() => nameof(nN);
         public static string nQ() => nameof(nQ);
@@ -2358,7 +2358,7 @@ namespace App.Strings
         public static string ne() => nameof(ne);
         public static string nf() => nameof(nf);
         public static string ng() => nameof(ng);
-        public static string nm() => "DO"; // function word (002 FunctionToWord "0x"): LauncherForm.cs:122 compares it; ConfigExporter.cs:1152 pairs it with the DO mappings
+        public static string nm() => "DO"; // function word (002 FunctionToWord "0x"): MainForm4.TopicExports.cs:122 compares it; ConfigExporter.cs:1152 pairs it with the DO mappings
         public static string nn() => nameof(nn);
         public static string no() => nameof(no);
         public static string oA() => nameof(oA);

@@ -381,7 +381,7 @@ namespace Records
         /// <summary>
         /// Same row filter as the typed file. The first and fifth defaults come from the same
         /// lookup, so those two fields always start equal. Nothing calls it: the point details file
-        /// of this shape, which J8 reads, is written by ExportDetailedPoints (MainForm4.8.cs).
+        /// of this shape, which J8 reads, is written by ExportDetailedPoints (MainForm4.SectionExports.cs).
         /// </summary>
         private bool SaveFullJsonFile(string filePath, List<string> rows)
         {
@@ -648,7 +648,7 @@ namespace Records
             // marker, and the second from there to sectionEndMarker. The third pairs
             // second-section entries with lines after sectionEndMarker. This method only appends
             // to BitwiseDetails and NameIdRows, so repeated calls accumulate rows there. Nothing
-            // calls it: ParseMqttSections (MainForm4.12.cs) fills the same lists in SaveRecordSet.
+            // calls it: ParseMqttSections (MainForm4.TagMaps.cs) fills the same lists in SaveRecordSet.
             List<string> firstSection = new List<string>();
             List<string> secondSection = new List<string>();
             List<string> matchedSection = new List<string>();
@@ -791,7 +791,7 @@ namespace Records
             // LookupString1455, and the header section runs from LookupString565 to
             // LookupString558. LookupString558 also starts the matching step. Results are appended
             // to FunctionItemHeaders and FunctionItemNames. Nothing calls it: ParseOpcUaSections
-            // (MainForm4.12.cs) fills the same lists in SaveRecordSet.
+            // (MainForm4.TagMaps.cs) fills the same lists in SaveRecordSet.
             List<string> firstSection = new List<string>();
             List<string> headerSection = new List<string>();
             List<string> matchedSection = new List<string>();
@@ -850,7 +850,7 @@ namespace Records
             bool exported = false;
             // The full export needs both lists non-empty. If either is empty, only the named files
             // are written and extraRows is not used. Nothing calls it: SaveRecordSet exports the
-            // same section through IsReadConfigValid (MainForm4.12.cs), whose full branch writes
+            // same section through IsReadConfigValid (MainForm4.TagMaps.cs), whose full branch writes
             // every file ExportNamedFiles names.
             if (firstList.Count > 0 && secondList.Count > 0)
             {

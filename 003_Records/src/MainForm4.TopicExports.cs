@@ -465,9 +465,9 @@ namespace Records
         /// All seven exports run before any result is checked, so one failure does not stop the
         /// others from writing their files. The result is true only if every export succeeded.
         /// Nothing calls it: SaveRecordSet writes these files through ValidateAllOutputs
-        /// (MainForm4.11.cs), where WriteAlarmXml and WriteDeviceXml write the two that
+        /// (MainForm4.DataExport.cs), where WriteAlarmXml and WriteDeviceXml write the two that
         /// SaveConfiguration and ExportTagList write here, and RunConversion through
-        /// ValidateOutputs (MainForm4.7.cs). Only the MI() file is extra, and nothing reads it.
+        /// ValidateOutputs (MainForm4.Conversion.cs). Only the MI() file is extra, and nothing reads it.
         /// </summary>
         private bool ValidateAllConditions(string folder, string valueFolder, string xmlPath, List<string> lines)
         {
