@@ -140,21 +140,21 @@ namespace OpcUaAndMqttConvertInformation
         {
             // Text outside the six listed spellings, including "TRUE " or "1", returns false, the
             // same result as an explicit false.
-            bool Bollinger = false;
+            bool result = false;
             switch (Text)
             {
                 case "TRUE":
                 case "True":
                 case "true":
-                    Bollinger = true;
+                    result = true;
                     break;
                 case "FALSE":
                 case "False":
                 case "false":
-                    Bollinger = false;
+                    result = false;
                     break;
             }
-            return Bollinger;
+            return result;
         }
 
         public String FunctionNarrativeToNumber(String Narrative)

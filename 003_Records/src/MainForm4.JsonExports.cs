@@ -75,7 +75,7 @@ namespace Records
 			// All seven exports and the optional tag group run regardless of earlier results. The
 			// method returns true only if every one succeeded.
 			bool flag = ExportNestedJson(folder, sections, points);
-			bool flag2 = ExportBollingerJson(folder, points);
+			bool flag2 = ExportBooleanJson(folder, points);
 			text2 = folder + StringTable.Nf();
 			bool flag3 = ExportSubscriptionJson(text2, tags);
 			text2 = folder + StringTable.Nj();
@@ -331,7 +331,7 @@ namespace Records
 			return result;
 		}
 
-		private bool ExportBollingerJson(string folder, List<string> items)
+		private bool ExportBooleanJson(string folder, List<string> items)
 		{
 			bool result = false;
 			try
@@ -437,7 +437,7 @@ namespace Records
 			// combined check. One failure can therefore leave a mix of new and old files.
 			bool flag = CreateMarkerFile(folder);
 			bool flag2 = ExportGroupedJson(folder, sections, points);
-			bool flag3 = ExportBollingerBasic(folder, points);
+			bool flag3 = ExportBooleanBasic(folder, points);
 			text2 = folder + StringTable.NN();
 			bool flag4 = ExportSubscriptionJson(text2, tags);
 			text2 = folder + StringTable.NO();
@@ -578,7 +578,7 @@ namespace Records
 				foreach (string item in items)
 				{
 					string[] array = item.Split('$');
-					// Same all-"N/A" rule as ExportBollingerJson; only fields 3 and 4 are written
+					// Same all-"N/A" rule as ExportBooleanJson; only fields 3 and 4 are written
 					// here.
 					if (array.All((string part) => part == "N/A"))
 					{
@@ -611,7 +611,7 @@ namespace Records
 			return result;
 		}
 
-		private bool ExportBollingerBasic(string folder, List<string> items)
+		private bool ExportBooleanBasic(string folder, List<string> items)
 		{
 			bool result = false;
 			try

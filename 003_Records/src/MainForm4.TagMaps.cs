@@ -181,7 +181,7 @@ namespace Records
 			filePath=(path+App.Strings.StringTable.NN());
 			bool subscriptionSaved=ExportSubscriptionJson(filePath,items);
 			filePath=(path+App.Strings.StringTable.Nn());
-			bool flagsSaved=SaveBollingerFlagsByFunction(filePath,items);
+			bool flagsSaved=SaveBooleanFlagsByFunction(filePath,items);
 			bool topicsSaved=true;
 			bool topicGroupChecked=true;
 			// With extended columns, the topic files are not written and count as success.
@@ -235,13 +235,13 @@ namespace Records
 			string sectionKey=App.Strings.StringTable.EK();
 			string filePath=App.Strings.StringTable.LookupString23();
 			bool nestedSaved=ExportNestedJson(path,endpoints,details);
-			bool flagJsonSaved=ExportBollingerJson(path,details);
+			bool flagJsonSaved=ExportBooleanJson(path,details);
 			filePath=(path+App.Strings.StringTable.Nf());
 			bool subscriptionSaved=ExportSubscriptionJson(filePath,rows);
 			filePath=(path+App.Strings.StringTable.NI());
-			bool functionFlagsSaved=SaveBollingerFlagsByFunction(filePath,rows);
+			bool functionFlagsSaved=SaveBooleanFlagsByFunction(filePath,rows);
 			filePath=(path+App.Strings.StringTable.NL());
-			bool flagsSaved=SaveBollingerFlags(filePath,rows);
+			bool flagsSaved=SaveBooleanFlags(filePath,rows);
 			filePath=(path+App.Strings.StringTable.NG());
 			bool fullMapSaved=SaveFullTagMap(filePath,rows);
 			filePath=(path+App.Strings.StringTable.Nl());
@@ -313,9 +313,9 @@ namespace Records
 			filePath=(path+App.Strings.StringTable.mX());
 			bool subscriptionSaved=ExportSubscriptionJson(filePath,rows);
 			filePath=(path+App.Strings.StringTable.mz());
-			bool functionFlagsSaved=SaveBollingerFlagsByFunction(filePath,rows);
+			bool functionFlagsSaved=SaveBooleanFlagsByFunction(filePath,rows);
 			filePath=(path+App.Strings.StringTable.Nc());
-			bool flagsSaved=SaveBollingerFlags(filePath,rows);
+			bool flagsSaved=SaveBooleanFlags(filePath,rows);
 			filePath=(path+App.Strings.StringTable.mx());
 			bool fullMapSaved=SaveFullTagMap(filePath,rows);
 			filePath=(path+App.Strings.StringTable.NE());
@@ -606,7 +606,7 @@ namespace Records
 			}
 			return saved;
 		}
-		private bool SaveBollingerFlags(string path,System.Collections.Generic.List<string> rows)
+		private bool SaveBooleanFlags(string path,System.Collections.Generic.List<string> rows)
 		{
 			bool saved=false;
 			try
@@ -650,7 +650,7 @@ namespace Records
 			}
 			return saved;
 		}
-		private bool SaveBollingerFlagsByFunction(string path,System.Collections.Generic.List<string> rows)
+		private bool SaveBooleanFlagsByFunction(string path,System.Collections.Generic.List<string> rows)
 		{
 			bool saved=false;
 			try
@@ -658,7 +658,7 @@ namespace Records
 				Newtonsoft.Json.Linq.JObject tree=new Newtonsoft.Json.Linq.JObject();
 				string json;
 				// Every row is written, whatever its function. Field 9 supplies the flag here, not
-				// field 10 as in SaveBollingerFlags.
+				// field 10 as in SaveBooleanFlags.
 				foreach (string row in rows)
 				{
 					string[] fields=row.Split('$');

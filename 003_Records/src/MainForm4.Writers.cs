@@ -88,7 +88,7 @@ namespace Records
         /// <summary>
         /// Numbered columns "number$name$text$text$n$n$n$..." of the first section, one entry per
         /// number, in the shape BuildAndWriteEntries gives the same section (AppendEntry). The file
-        /// takes the name the second section's settings file (ExportBollingerJson) has in its folder.
+        /// takes the name the second section's settings file (ExportBooleanJson) has in its folder.
         /// </summary>
         private bool WriteDeviceJson(string folder, List<string> columns)
         {
