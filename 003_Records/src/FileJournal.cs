@@ -282,21 +282,21 @@ namespace Records
             }
             if (!string.IsNullOrEmpty(fileName))
             {
-                string reuslt = Path.Combine(RecordFolder, fileName);
-                if (File.Exists(reuslt))
+                string storedPath = Path.Combine(RecordFolder, fileName);
+                if (File.Exists(storedPath))
                 {
-                    return reuslt;
+                    return storedPath;
                 }
             }
-            string[] filesj = Directory.GetFiles(RecordFolder, Time + StringTable.kN() + ReadTime + StringTable.uP());
-            if (filesj.Length != 1)
+            string[] matchingFiles = Directory.GetFiles(RecordFolder, Time + StringTable.kN() + ReadTime + StringTable.uP());
+            if (matchingFiles.Length != 1)
             {
                 // 文件不存在或数量不唯一时返回null
                 return null;
             }
 
             // 返回唯一文件的路径
-            return filesj[0];
+            return matchingFiles[0];
         }
 
         #endregion
@@ -339,7 +339,7 @@ namespace Records
                         FilePath = FindArchiveFile(FileName, delRey[1], delRey[2], delRey[4]);
                         if (FilePath != null)
                         {
-                            DelelteFile(FilePath);
+                            DeleteFile(FilePath);
                         }
                         // The dated folder is removed only once it is empty, so other recordings
                         // from the same start time keep it alive.
@@ -377,13 +377,13 @@ namespace Records
         /// <summary>
         /// 删除文件
         /// </summary>
-        private void DelelteFile(string folderPath)
+        private void DeleteFile(string filePath)
         {
             try
             {
 
-                if (File.Exists(folderPath))
-                    File.Delete(folderPath);
+                if (File.Exists(filePath))
+                    File.Delete(filePath);
             }
             catch (Exception e)
             {
@@ -462,7 +462,7 @@ namespace Records
                 if (paths[i] == null || !File.Exists(paths[i]))
                     continue;
                 long length = new FileInfo(paths[i]).Length;
-                DelelteFile(paths[i]);
+                DeleteFile(paths[i]);
                 if (File.Exists(paths[i]))
                     continue;
                 total -= length;
@@ -480,7 +480,7 @@ namespace Records
             }
         }
         //删除文件的最后一行
-        void RemoveFirstLine(string filePath)
+        void RemoveLastLine(string filePath)
         {
             // 创建临时文件路径
             string tempFilePath = filePath + StringTable.uo();
