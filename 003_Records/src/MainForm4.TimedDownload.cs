@@ -630,72 +630,72 @@ namespace Records
         }
 
         // 송신파일 Zip처리 및 로컬디렉토리로 전송
-        public string SyncRemoteDirectory(object ba, string bb = null)
+        public string SyncRemoteDirectory(object host, string mode = null)
         {
-            string bc = StringTable.LookupString369();
-            string bd = ba.ToString();
-            SftpClient be = this.CreateSftpClient(bd);
+            string result = StringTable.LookupString369();
+            string hostAddress = host.ToString();
+            SftpClient client = this.CreateSftpClient(hostAddress);
 
-            if (this.ConnectSftp(be))
+            if (this.ConnectSftp(client))
             {
                 // 전송리스트 확인
-                ArrayList bf = this.ListRemoteFiles(be, this.remoteDirectory);
-                if (bf.Count == 0)
+                ArrayList remoteEntries = this.ListRemoteFiles(client, this.remoteDirectory);
+                if (remoteEntries.Count == 0)
                 {
-                    bc = StringTable.LookupString918();
-                    this.DisconnectSftp(be);
-                    return bc;
+                    result = StringTable.LookupString918();
+                    this.DisconnectSftp(client);
+                    return result;
                 }
 
                 // 전송
-                bool bn = false;
-                foreach (object bo in bf)
+                bool anyFailed = false;
+                foreach (object entry in remoteEntries)
                 {
-                    string[] bh = ((string)bo).Split('$');
+                    string[] parts = ((string)entry).Split('$');
 
-                    string bi = FindMappedValue(bd) + StringTable.LookupString1118() + bd + MapStatusLabel(bb);
-                    string bj = this.OutputDirectory + StringTable.LookupString633() + bi;
-                    RetryUntilSuccess(bj);
+                    string folderName = FindMappedValue(hostAddress) + StringTable.LookupString1118() + hostAddress + MapStatusLabel(mode);
+                    string localFolder = this.OutputDirectory + StringTable.LookupString633() + folderName;
+                    RetryUntilSuccess(localFolder);
 
-                    System.Console.WriteLine(StringTable.LookupString1119() + bj);
+                    System.Console.WriteLine(StringTable.LookupString1119() + localFolder);
 
-                    string bk = this.remoteDirectory + StringTable.LookupString1120() + bh[0];
-                    string bl = bh[1];
-                    string bm = bd + StringTable.LookupString71() + bj + StringTable.LookupString1120() + bi + StringTable.LookupString824();
+                    string remoteFile = this.remoteDirectory + StringTable.LookupString1120() + parts[0];
+                    string expectedSize = parts[1];
+                    string archiveRecord = hostAddress + StringTable.LookupString71() + localFolder + StringTable.LookupString1120() + folderName + StringTable.LookupString824();
 
-                    this.ArchivePaths.Add(bm);
+                    this.ArchivePaths.Add(archiveRecord);
 
-                    if (!this.ExtractAndVerify(be, bj, bk, bl, bi, bh[0]))
+                    if (!this.ExtractAndVerify(client, localFolder, remoteFile, expectedSize, folderName, parts[0]))
                     {
                         // 첫 시도 실패 시 재연결 후 다시 시도
-                        this.AppendLog(bd + DeviceSheetLabel);
+                        this.AppendLog(hostAddress + DeviceSheetLabel);
                         
-                        if (!this.DownloadWithRetry(be, bj, bk, bl, bi, bh[0]))
+                        if (!this.DownloadWithRetry(client, localFolder, remoteFile, expectedSize, folderName, parts[0]))
                         {
-                            bc = StringTable.LookupString369();
-                            bn = true;
+                            result = StringTable.LookupString369();
+                            anyFailed = true;
                         }
                         else
                         {
-                            bc = StringTable.LookupString365();
+                            result = StringTable.LookupString365();
                         }
                     }
                     else
                     {
-                        bc = StringTable.LookupString365();
+                        result = StringTable.LookupString365();
                     }
                 }
-                if (bn)
+                if (anyFailed)
                 {
-                    bc = StringTable.LookupString369();
+                    result = StringTable.LookupString369();
                 }
             }
             else
             {
-                bc = StringTable.LookupString367();
+                result = StringTable.LookupString367();
             }
-            this.DisconnectSftp(be);
-            return bc;
+            this.DisconnectSftp(client);
+            return result;
         }
         // Copy file from one folder to another and overwrite existing file if flag set to true
 
@@ -769,66 +769,65 @@ namespace Records
             }
         }
 
-        public string SyncRemoteHost(object ba)
+        public string SyncRemoteHost(object host)
         {
-            string bb = StringTable.LookupString369();
-            var be = new SftpClient(ba.ToString(), broadcastPort, this.sftpUserName, this.sftpPassword);
+            string result = StringTable.LookupString369();
+            var client = new SftpClient(host.ToString(), broadcastPort, this.sftpUserName, this.sftpPassword);
 
-            if (this.ConnectSftp(be))
+            if (this.ConnectSftp(client))
             {
                 // 전송리스트 확인
-                ArrayList bd = this.ListRemoteFiles(be, this.remoteDirectory);
-                if (bd.Count == 0)
+                ArrayList remoteEntries = this.ListRemoteFiles(client, this.remoteDirectory);
+                if (remoteEntries.Count == 0)
                 {
-                    bb = StringTable.LookupString918();
-                    this.DisconnectSftp(be);
-                    return bb;
+                    result = StringTable.LookupString918();
+                    this.DisconnectSftp(client);
+                    return result;
                 }
 
                 // 전송
-                bool bn = false;
-                foreach (object bm in bd)
+                bool anyFailed = false;
+                foreach (object entry in remoteEntries)
                 {
-                    string[] bf = ((string)bm).Split('$');
+                    string[] parts = ((string)entry).Split('$');
 
-                    string bg = FindMappedValue(ba.ToString()) + StringTable.LookupString1118() + ba.ToString() + StringTable.LookupString1124();
-                    string bh = this.OutputDirectory + StringTable.LookupString633() + bg;
-                    RetryUntilSuccess(bh);
+                    string folderName = FindMappedValue(host.ToString()) + StringTable.LookupString1118() + host.ToString() + StringTable.LookupString1124();
+                    string localFolder = this.OutputDirectory + StringTable.LookupString633() + folderName;
+                    RetryUntilSuccess(localFolder);
 
-                    System.Console.WriteLine(StringTable.LookupString1119() + bh);
-                    string bi = this.remoteDirectory + StringTable.LookupString1120() + bf[0];
-                    string bj = bh;
-                    string bk = bf[1];
+                    System.Console.WriteLine(StringTable.LookupString1119() + localFolder);
+                    string remoteFile = this.remoteDirectory + StringTable.LookupString1120() + parts[0];
+                    string expectedSize = parts[1];
 
-                    if (!this.ExtractAndVerify(be, bj, bi, bk, bg, bf[0]))
+                    if (!this.ExtractAndVerify(client, localFolder, remoteFile, expectedSize, folderName, parts[0]))
                     {
                         // 첫 시도 실패 시 재연결 후 다시 시도
-                        if (!this.DownloadWithRetry(be, bj, bi, bk, bg, bf[0]))
+                        if (!this.DownloadWithRetry(client, localFolder, remoteFile, expectedSize, folderName, parts[0]))
                         {
-                            bb = StringTable.LookupString369();
-                            bn = true;
+                            result = StringTable.LookupString369();
+                            anyFailed = true;
                         }
                         else
                         {
-                            bb = StringTable.LookupString365();
+                            result = StringTable.LookupString365();
                         }
                     }
                     else
                     {
-                        bb = StringTable.LookupString365();
+                        result = StringTable.LookupString365();
                     }
                 }
-                if (bn)
+                if (anyFailed)
                 {
-                    bb = StringTable.LookupString369();
+                    result = StringTable.LookupString369();
                 }
             }
             else
             {
-                bb = StringTable.LookupString367();
+                result = StringTable.LookupString367();
             }
-            this.DisconnectSftp(be);
-            return bb;
+            this.DisconnectSftp(client);
+            return result;
         }
 
         // sftp(SSH) ver
