@@ -243,7 +243,7 @@ namespace Records
 					string value4 = array[4];
 					int value5 = int.Parse(array[5]);
 					int value6 = int.Parse(array[6]);
-					JObject jObject2 = new JObject((object)new JProperty(StringTable.nb(), value), (object)new JProperty(StringTable.Fk(), value2), (object)new JProperty(StringTable.FL(), value3), (object)new JProperty(StringTable.Fl(), value4), (object)new JProperty(StringTable.FM(), value5), (object)new JProperty(StringTable.Eo(), value6));
+					JObject jObject2 = new JObject(new JProperty(StringTable.nb(), value), new JProperty(StringTable.Fk(), value2), new JProperty(StringTable.FL(), value3), new JProperty(StringTable.Fl(), value4), new JProperty(StringTable.FM(), value5), new JProperty(StringTable.Eo(), value6));
 					if (jObject.ContainsKey(empty))
 					{
 						((JObject)jObject[empty]).Merge(jObject2);
@@ -353,7 +353,7 @@ namespace Records
 					// not matter.
 					bool value3 = converter.TextToBollinger(array[5].ToLower());
 					int value4 = int.Parse(array[6]);
-					JObject jObject2 = new JObject((object)new JProperty(StringTable.kX(), value), (object)new JProperty(StringTable.EO(), value2), (object)new JProperty(StringTable.ER(), value3), (object)new JProperty(StringTable.Lb(), value4));
+					JObject jObject2 = new JObject(new JProperty(StringTable.kX(), value), new JProperty(StringTable.EO(), value2), new JProperty(StringTable.ER(), value3), new JProperty(StringTable.Lb(), value4));
 					if (jObject.ContainsKey(text))
 					{
 						((JObject)jObject[text]).Merge(jObject2);
@@ -485,7 +485,7 @@ namespace Records
 						jArray = new JArray(array2);
 						text = text3;
 						text2 = array[1];
-						JObject content = new JObject((object)new JProperty(StringTable.EP(), value), (object)new JProperty(StringTable.Ep(), value2), (object)new JProperty(StringTable.mG(), empty), (object)new JProperty(StringTable.mg(), empty2), (object)new JProperty(StringTable.Ln(), jArray));
+						JObject content = new JObject(new JProperty(StringTable.EP(), value), new JProperty(StringTable.Ep(), value2), new JProperty(StringTable.mG(), empty), new JProperty(StringTable.mg(), empty2), new JProperty(StringTable.Ln(), jArray));
 						if (jObject.ContainsKey(text3))
 						{
 							((JObject)jObject[text3]).Merge(content);
@@ -533,7 +533,7 @@ namespace Records
 							text2 = array2[2];
 							// Same layout as ExportNestedJson, with an extra Ek() property fixed
 							// at 1 on every entry.
-							jObject2 = new JObject((object)new JProperty(StringTable.EM(), text2), (object)new JProperty(StringTable.Ek(), num));
+							jObject2 = new JObject(new JProperty(StringTable.EM(), text2), new JProperty(StringTable.Ek(), num));
 							if (jObject.ContainsKey(text3))
 							{
 								((JObject)jObject[text3]).Add(new JProperty(text, jObject2));
@@ -587,7 +587,7 @@ namespace Records
 					string text = array[0];
 					int value = int.Parse(array[3]);
 					int value2 = int.Parse(array[4]);
-					JObject jObject2 = new JObject((object)new JProperty(StringTable.kX(), value), (object)new JProperty(StringTable.EO(), value2));
+					JObject jObject2 = new JObject(new JProperty(StringTable.kX(), value), new JProperty(StringTable.EO(), value2));
 					if (jObject.ContainsKey(text))
 					{
 						((JObject)jObject[text]).Merge(jObject2);
@@ -629,7 +629,7 @@ namespace Records
 					int value2 = int.Parse(array[4]);
 					bool value3 = converter.TextToBollinger(array[5].ToLower());
 					int value4 = int.Parse(array[6]);
-					JObject jObject2 = new JObject((object)new JProperty(StringTable.kX(), value), (object)new JProperty(StringTable.EO(), value2));
+					JObject jObject2 = new JObject(new JProperty(StringTable.kX(), value), new JProperty(StringTable.EO(), value2));
 					if (jObject.ContainsKey(text))
 					{
 						((JObject)jObject[text]).Merge(jObject2);
@@ -700,7 +700,7 @@ namespace Records
 						jArray = new JArray(array2);
 						text = text3;
 						text2 = array[1];
-						JObject content = new JObject((object)new JProperty(StringTable.EP(), value), (object)new JProperty(StringTable.Ep(), value2), (object)new JProperty(StringTable.mG(), empty), (object)new JProperty(StringTable.mg(), empty2), (object)new JProperty(StringTable.Ln(), jArray));
+						JObject content = new JObject(new JProperty(StringTable.EP(), value), new JProperty(StringTable.Ep(), value2), new JProperty(StringTable.mG(), empty), new JProperty(StringTable.mg(), empty2), new JProperty(StringTable.Ln(), jArray));
 						if (jObject.ContainsKey(text3))
 						{
 							((JObject)jObject[text3]).Merge(content);

@@ -81,17 +81,16 @@ namespace Records
                             item.Add(StringTable.LookupString1313(), secondValue);
                             item.Add(StringTable.LookupString1171(), addressArray);
 
-                            JObject itemRef = item;
 
                             if (root.ContainsKey(sectionName))
                             {
                                 hasData = true;
-                                ((JObject)root[sectionName]).Merge(itemRef, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                                ((JObject)root[sectionName]).Merge(item, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
                             }
                             else
                             {
                                 hasData = true;
-                                root.Add(new JProperty(sectionName, itemRef));
+                                root.Add(new JProperty(sectionName, item));
                             }
                         }
                     }
@@ -220,7 +219,6 @@ namespace Records
                             JObject item = new JObject();
                             item.Add(StringTable.LookupString1135(), flag);
 
-                            JObject itemRef = item;
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
                             if (root.ContainsKey(sectionName))
@@ -229,12 +227,12 @@ namespace Records
                                 // The catch then skips the save, so two rows giving the same key
                                 // under one section fail the whole file.
                                 hasData = true;
-                                ((JObject)root[sectionName]).Add(new JProperty(key, itemRef));
+                                ((JObject)root[sectionName]).Add(new JProperty(key, item));
                             }
                             else
                             {
                                 hasData = true;
-                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, itemRef))));
+                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, item))));
                             }
                         }
                     }
@@ -320,7 +318,6 @@ namespace Records
                             item.Add(StringTable.LookupString1396(), secondValue);
                             item.Add(StringTable.LookupString1397(), flagValue);
 
-                            JObject itemRef = item;
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
@@ -329,12 +326,12 @@ namespace Records
                                 // A duplicate key inside a section throws here, as in the other
                                 // exports.
                                 hasData = true;
-                                ((JObject)root[sectionName]).Add(new JProperty(key, itemRef));
+                                ((JObject)root[sectionName]).Add(new JProperty(key, item));
                             }
                             else
                             {
                                 hasData = true;
-                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, itemRef))));
+                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, item))));
                             }
                         }
                     }
@@ -420,7 +417,6 @@ namespace Records
                             item.Add(StringTable.LookupString1398(), range);
                             item.Add(StringTable.LookupString1399(), flagValue);
 
-                            JObject itemRef = item;
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
@@ -429,12 +425,12 @@ namespace Records
                                 // A duplicate key inside a section throws here, as in the other
                                 // exports.
                                 hasData = true;
-                                ((JObject)root[sectionName]).Add(new JProperty(key, itemRef));
+                                ((JObject)root[sectionName]).Add(new JProperty(key, item));
                             }
                             else
                             {
                                 hasData = true;
-                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, itemRef))));
+                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, item))));
                             }
                         }
                     }
@@ -579,7 +575,6 @@ namespace Records
                             item.Add(StringTable.LookupString1155(), scaled);
                             item.Add(StringTable.LookupString518(), row.Column16);
                             item.Add(StringTable.LookupString513(), row.Column05);
-                            JObject itemRef = item;
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
@@ -588,12 +583,12 @@ namespace Records
                                 // A duplicate key inside a section throws here, as in the other
                                 // exports.
                                 hasData = true;
-                                ((JObject)root[sectionName]).Add(new JProperty(key, itemRef));
+                                ((JObject)root[sectionName]).Add(new JProperty(key, item));
                             }
                             else
                             {
                                 hasData = true;
-                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, itemRef))));
+                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, item))));
                             }
                         }
                     }
@@ -679,7 +674,6 @@ namespace Records
                             item.Add(StringTable.LookupString517(), flag);
                             item.Add(StringTable.LookupString518(), note);
 
-                            JObject itemRef = item;
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
@@ -688,12 +682,12 @@ namespace Records
                                 // A duplicate key inside a section throws here, as in the other
                                 // exports.
                                 hasData = true;
-                                ((JObject)root[sectionName]).Add(new JProperty(key, itemRef));
+                                ((JObject)root[sectionName]).Add(new JProperty(key, item));
                             }
                             else
                             {
                                 hasData = true;
-                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, itemRef))));
+                                root.Add(new JProperty(sectionName, new JObject(new JProperty(key, item))));
                             }
                         }
                     }

@@ -61,14 +61,13 @@ namespace Records
                     entry.Add(StringTable.Fn(), settingFlag);
                     entry.Add(StringTable.LM(), scaleFlag);
                     entry.Add(StringTable.eD(), prefix);
-                    JObject value = entry;
                     if (root.ContainsKey(groupKey))
                     {
-                        ((JObject)root[groupKey]).Add(new JProperty(key, value));
+                        ((JObject)root[groupKey]).Add(new JProperty(key, entry));
                     }
                     else
                     {
-                        root.Add(new JProperty(groupKey, new JObject(new JProperty(key, value))));
+                        root.Add(new JProperty(groupKey, new JObject(new JProperty(key, entry))));
                     }
                 }
                 // Written only after every line has converted, so a failing line leaves any
@@ -241,14 +240,13 @@ namespace Records
                     entry.Add(StringTable.ES(), startCh);
                     entry.Add(StringTable.ey(), settingFlag);
                     entry.Add(StringTable.eZ(), note);
-                    JObject value = entry;
                     if (root.ContainsKey(groupKey))
                     {
-                        ((JObject)root[groupKey]).Add(new JProperty(key, value));
+                        ((JObject)root[groupKey]).Add(new JProperty(key, entry));
                     }
                     else
                     {
-                        root.Add(new JProperty(groupKey, new JObject(new JProperty(key, value))));
+                        root.Add(new JProperty(groupKey, new JObject(new JProperty(key, entry))));
                     }
                 }
                 string json = JsonConvert.SerializeObject(root, Newtonsoft.Json.Formatting.Indented);
@@ -354,14 +352,13 @@ namespace Records
                         entry.Add(StringTable.NS(), inSize);                          // INサイズ
                         entry.Add(StringTable.Ns(), userName);                        // ユーザー名
                         entry.Add(StringTable.LookupString139(), password);           // パスワード
-                        var value = entry;
                         if (root.ContainsKey(groupKey))
                         {
-                            ((JObject)root[groupKey]).Merge(value);
+                            ((JObject)root[groupKey]).Merge(entry);
                         }
                         else
                         {
-                            root.Add(new JProperty(groupKey, value));
+                            root.Add(new JProperty(groupKey, entry));
                         }
                         // Added for each kept row while rows are processed, ahead of the file
                         // write.
