@@ -19,7 +19,7 @@ namespace Records
         //设置历史文件最大行数
         int MaxLine;
         //总容量定义成1024的结果
-        private readonly long mbSize = 1024 * 1024 * 1024L;
+        private readonly long gbSize = 1024 * 1024 * 1024L;
         //配置文件位置
         private readonly string ConfigFilePath = StringTable.LookupString255();
         //配置对象
@@ -109,19 +109,18 @@ namespace Records
             }
             if (str == StringTable.LookupString259())
             {
-                int folderMaxSizeMB = value;
-                if (folderMaxSizeMB == 0)
+                int folderMaxSizeGB = value;
+                if (folderMaxSizeGB == 0)
                 {
                     // A missing, non-numeric, zero or negative setting falls back to 5,368,709,120
                     // bytes, which is 5 × 1024³.
-                    folderMaxSize = 5368709120L;
+                    folderMaxSize = 5 * gbSize;
                 }
                 else
                 {
                     // For example, a setting of 5 gives 5 × 1,073,741,824 = 5,368,709,120 bytes,
-                    // so this multiplier is 1 GB per unit despite the MB naming. The cast to long
-                    // keeps the product from overflowing int.
-                    folderMaxSize = (long)folderMaxSizeMB * mbSize; // 这里先确保参与运算的都是long类型，防止溢出
+                    // so this multiplier is 1 GB per unit.
+                    folderMaxSize = folderMaxSizeGB * gbSize; // 这里先确保参与运算的都是long类型，防止溢出
                 }
             }
             if (str == StringTable.LookupString260())
@@ -417,7 +416,7 @@ namespace Records
                 FileInfo fileInfo = new FileInfo(FilePath);
                 // Integer division means the log is emptied only once it reaches 11 × 1024³ bytes.
                 // For example, a 10.9 GB file gives 10, which is not greater than 10.
-                if (fileInfo.Length / mbSize > 10) //调试日志文件超过10G就清空一次  这样可以保证调试日志不会一直占用很多空间，而影响计算机性能 
+                if (fileInfo.Length / gbSize > 10) //调试日志文件超过10G就清空一次  这样可以保证调试日志不会一直占用很多空间，而影响计算机性能 
                 {
                     using (StreamWriter historyFileS = new StreamWriter(FilePath))
                     {
@@ -544,7 +543,7 @@ namespace Records
                 FileInfo fileInfo = new FileInfo(FilePath);
                 // This uses the same integer-division threshold as the debug log: the file is
                 // emptied only at 11 × 1024³ bytes or more.
-                if (fileInfo.Length / mbSize > 10)
+                if (fileInfo.Length / gbSize > 10)
                 {
                     using (StreamWriter historyFileS = new StreamWriter(FilePath))
                     {
