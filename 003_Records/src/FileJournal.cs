@@ -89,7 +89,7 @@ namespace Records
             }
             catch (Exception e)
             {
-                DbugLogAction(e.Message);
+                WriteDebugLog(e.Message);
                 // If the file is unreadable or is not valid JSON, an empty object is used, so the
                 // defaults below apply.
                 ConfigObj = new JObject();
@@ -151,11 +151,11 @@ namespace Records
             // WriteTrimmedEntry call set.
             ReadConfigFile(StringTable.LookupString259());
             // Fields are joined in this order: time, date, fileName, filePath, secondName.
-            // CheckArchiveSize later sorts on the first field.
+            // InsertHistoryLine later sorts on the first field.
             string NEWNAME = allname + StringTable.LookupString71() + data + StringTable.LookupString71() + fileName + StringTable.LookupString71() + filePath + StringTable.LookupString71() + secondName + Environment.NewLine;
 
-            CheckArchiveSize(HistoryDir, NEWNAME);
-            FileFolderCheck(HistoryDir);
+            InsertHistoryLine(HistoryDir, NEWNAME);
+            EnforceFolderSizeLimit(HistoryDir);
 
 
         }
@@ -171,14 +171,14 @@ namespace Records
             // The trailing false becomes the sixth field. TrimOldHistoryRecords reads it to decide
             // whether the record's file may be deleted.
             string NEWNAME = allname + StringTable.LookupString71() + data + StringTable.LookupString71() + fileName + StringTable.LookupString71() + filePath + StringTable.LookupString71() + secondName + StringTable.LookupString71() + false.ToString() + Environment.NewLine;
-            CheckArchiveSize(HistoryDir, NEWNAME);
+            InsertHistoryLine(HistoryDir, NEWNAME);
             // Trimming runs after the new entry is inserted, so the count includes it.
             TrimOldHistoryRecords(HistoryDir, MaxLine);
         }
         /// <summary>
         /// 判断历史记录文件大小
         /// </summary>
-        void CheckArchiveSize(string filePath, string historyData)
+        void InsertHistoryLine(string filePath, string historyData)
         {
             List<string> HistoryLines = new List<string>();
             HistoryLines.Add(historyData.TrimEnd());
@@ -220,7 +220,7 @@ namespace Records
         /// <summary>
         /// 将历史记录写入文件头部（实现插入）
         /// </summary>
-        void CheckArchiveSizeOld(string filePath, string data)
+        void PrependHistoryLine(string filePath, string data)
         {
             string temFilePath = filePath + StringTable.uo();
             using (var writer = new FileStream(temFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -370,7 +370,7 @@ namespace Records
                 // A failed deletion shows a modal dialog, which blocks the calling thread until
                 // the user closes it.
                 MessageBoxShow(e.Message, StringTable.LookupString23());
-                DbugLogAction(e.Message);
+                WriteDebugLog(e.Message);
             }
         }
         /// <summary>
@@ -387,7 +387,7 @@ namespace Records
             catch (Exception e)
             {
                 MessageBoxShow(e.Message, StringTable.LookupString23());
-                DbugLogAction(e.Message);
+                WriteDebugLog(e.Message);
             }
         }
         #endregion
@@ -396,11 +396,11 @@ namespace Records
         /// 调试日志 将异常信息写入调试日志
         /// </summary>
         /// <param name="e"></param>
-        void DbugLogAction(string e)
+        void WriteDebugLog(string e)
         {
             string currentTime = DateTime.Now.ToString(StringTable.Dv());
             string logErrorPath = StringTable.dH();
-            DbugLogFile(logErrorPath);
+            PrepareDebugLogFile(logErrorPath);
 
             using (StreamWriter FileS = new StreamWriter(logErrorPath, true))
             {
@@ -409,7 +409,7 @@ namespace Records
 
         }
         //调试日志文件检查
-        private void DbugLogFile(string FilePath)
+        private void PrepareDebugLogFile(string FilePath)
         {
             if (File.Exists(FilePath))
             {
@@ -441,7 +441,7 @@ namespace Records
         #endregion
         #region 测试文件信息检查函数
         //检查文件占用大小是否溢出
-        void FileFolderCheck(string logFilePath)
+        void EnforceFolderSizeLimit(string logFilePath)
         {
             // folderMaxSize is compared against the total size of the recordings listed in the
             // index. While it is exceeded, the oldest recordings are deleted with their lines.

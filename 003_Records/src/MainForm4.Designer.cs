@@ -239,13 +239,13 @@ namespace Records
         }
         private string LookupCellValue(string UAQname, string address, int number)
         {
-            DualTokenMatcher npiDataShift = new DualTokenMatcher();
-            npiDataShift.RequiredFirst = UAQname;
+            DualTokenMatcher tokenMatcher = new DualTokenMatcher();
+            tokenMatcher.RequiredFirst = UAQname;
             string list = StringTable.LookupString23();
 
-            npiDataShift.RequiredSecond = ExtractHost(address);
+            tokenMatcher.RequiredSecond = ExtractHost(address);
 
-            List<string> sort = pendingRecords.Where(npiDataShift.ContainsRequiredTokens).ToList();
+            List<string> sort = pendingRecords.Where(tokenMatcher.ContainsRequiredTokens).ToList();
             string[] word = new string[0];
 
             foreach (string value in sort)
@@ -257,11 +257,11 @@ namespace Records
             {
                 if (word.Length == 6)
                 {
-                    list = ResolveSplitValueWithDefault(npiDataShift.RequiredFirst, word, number);
+                    list = ResolveSplitValueWithDefault(tokenMatcher.RequiredFirst, word, number);
                 }
                 else
                 {
-                    list = ResolveSplitValue(npiDataShift.RequiredFirst, word, number);
+                    list = ResolveSplitValue(tokenMatcher.RequiredFirst, word, number);
                 }
             }
 

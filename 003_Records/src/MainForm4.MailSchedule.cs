@@ -592,10 +592,10 @@ namespace Records
                 string Writelog = StringTable.LookupString23();
                 string[] itemArr = item.Split('$');
                 string address = itemArr[4];
-                string NametoWord = converter.FunctionToWord(address);
+                string functionWord = converter.FunctionToWord(address);
                 // Only rows whose address converts to one of these two word kinds are written; the
                 // rest are skipped silently.
-                if (NametoWord == StringTable.LookupString1292() || NametoWord == StringTable.LookupString1293())
+                if (functionWord == StringTable.LookupString1292() || functionWord == StringTable.LookupString1293())
                 {
                     // Rows with 16 or fewer '$'-separated fields are skipped.
                     if (itemArr.Length - 1 > 15)
@@ -935,13 +935,13 @@ namespace Records
                 // station is appended after the second A (count 2 of 2) and again after B (1 of
                 // 1). With A, B, A, the count never equals the key's total at the right row, and
                 // nothing is appended.
-                var Utag = FilterMatches(list, itemArr[1], itemArr[4], itemArr[5]);
+                var matchingRows = FilterMatches(list, itemArr[1], itemArr[4], itemArr[5]);
                 CountAddress++;
 
-                if (CountAddress == Utag.Count())
+                if (CountAddress == matchingRows.Count())
                 {
-                    List<string> HaveSame = SelectFirstMatch(Utag, itemArr[1], itemArr[4], itemArr[5]);
-                    eStation = BuildItemXml(Language, xDoc, eStation, eDevice, HaveSame, Utag, list2);
+                    List<string> HaveSame = SelectFirstMatch(matchingRows, itemArr[1], itemArr[4], itemArr[5]);
+                    eStation = BuildItemXml(Language, xDoc, eStation, eDevice, HaveSame, matchingRows, list2);
                     // When the station name has not changed, eStation is the node already appended
                     // for an earlier group. XmlNode.AppendChild moves a node that is already in
                     // the tree to the end instead of adding a copy, so one station element
@@ -967,7 +967,7 @@ namespace Records
             {
                 string[] itemArr = GroupAddress[i].Split('$');
 
-                List<string> Utag;
+                List<string> matchingRows;
 
                 // In this method NameTag tracks field 4 and unitnumber tracks field 5.
                 if (unitnumber != itemArr[5] || NameTag != itemArr[4])
@@ -997,12 +997,12 @@ namespace Records
 
                 eStation = BuildTagXml(Language, xDoc, eStation, eDevice, itemArr);
 
-                Utag = FilterMatches(GroupAddress, itemArr[1], itemArr[4], itemArr[5]);
+                matchingRows = FilterMatches(GroupAddress, itemArr[1], itemArr[4], itemArr[5]);
                 CountAddress++;
-                if (CountAddress == Utag.Count())
+                if (CountAddress == matchingRows.Count())
                 {
-                    List<string> HaveSame = SelectFirstMatch(Utag, itemArr[1], itemArr[4], itemArr[5]);
-                    eStation = BuildItemXml(Language, xDoc, eStation, eDevice, HaveSame, Utag, list);
+                    List<string> HaveSame = SelectFirstMatch(matchingRows, itemArr[1], itemArr[4], itemArr[5]);
+                    eStation = BuildItemXml(Language, xDoc, eStation, eDevice, HaveSame, matchingRows, list);
                     Root.AppendChild(eStation);
                     CountAddress = 0;
                     continue;
@@ -1010,10 +1010,10 @@ namespace Records
             }
             return Root;
         }
-        private List<string> SelectFirstMatch(List<string> MulitList, string station, string RWord, string unitName)
+        private List<string> SelectFirstMatch(List<string> rows, string station, string RWord, string unitName)
         {
             List<string> SingleItem = new List<string>();
-            var cSplit = MulitList.Where(element =>
+            var cSplit = rows.Where(element =>
               {
                   string[] GroupBuffer = element.Split('$');
                   string StationString = GroupBuffer[1];
@@ -1036,12 +1036,12 @@ namespace Records
 
             return SingleItem;
         }
-        private List<string> FilterMatches(List<string> MulitList, string station, string RWord, string unitName)
+        private List<string> FilterMatches(List<string> rows, string station, string RWord, string unitName)
         {
             List<string> SingleAddItem = new List<string>();
             // Returns every row matching fields 1, 4 and 5, in input order; each row needs at
             // least six fields.
-            var cSplit = MulitList.Where(element =>
+            var cSplit = rows.Where(element =>
             {
                 string[] GroupBuffer = element.Split('$');
                 string StationString = GroupBuffer[1];

@@ -704,7 +704,7 @@ namespace Records
                 Recorder.AppendRecord(CurrentSessionId, PendingItemKeys[index], hostList[index], StringTable.LookupString356(), OperatorName, LastRunTimestamp);
                 // hostPaths is filled in the same loop as hostList, so index lines up with the
                 // same row.
-                Recorder.WriteEntry(PendingItemKeys[index], hostList[index], hostPaths[index], CurrentUserName, text32, LastRunTimestamp);
+                Recorder.WriteEntry(PendingItemKeys[index], hostList[index], hostPaths[index], CurrentUserName, historyIndexPath, LastRunTimestamp);
                 AppendLog(CurrentItemName + DoneFlagSuffix);
                 // The pause follows the done log here, while UploadAll pauses before it. The
                 // spacing between hosts stays 500 ms either way.

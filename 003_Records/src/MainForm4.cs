@@ -721,7 +721,7 @@ namespace Records
 
 		private MailFunction.Mail Mailer = new MailFunction.Mail();
 
-		private string text32 = StringTable.LookupString500();
+		private string historyIndexPath = StringTable.LookupString500();
 
 		private string text33 = StringTable.LookupString115();
 

@@ -428,9 +428,9 @@ namespace Records
                     // Writes out the points gathered since the last boundary as one read block. It
                     // then resets the list, the running minimum and the count so that the next
                     // block starts empty.
-                    XmlElement CommunicaionTableEL = this.NewCommunicaionTable(Doc, Mitsibushi_DataSearchEL, IP_Address, Data_List[i], FirstInfo, Before_Data, Count);
-                    ModuleEL.AppendChild(CommunicaionTableEL);
-                    // Clear is safe here because NewCommunicaionTable has already appended every
+                    XmlElement CommunicationTableEL = this.NewCommunicationTable(Doc, Mitsibushi_DataSearchEL, IP_Address, Data_List[i], FirstInfo, Before_Data, Count);
+                    ModuleEL.AppendChild(CommunicationTableEL);
+                    // Clear is safe here because NewCommunicationTable has already appended every
                     // collected element to the new block node. The block node holds its own
                     // references to them, so clearing the list removes nothing from the document.
                     Mitsibushi_DataSearchEL.Clear();
@@ -465,7 +465,7 @@ namespace Records
             return Mitsibushi_MaterialsEL;
         }
 
-        private XmlElement NewCommunicaionTable(XmlDocument Doc, List<XmlElement> ActionEL, string IP_Address, DelimitedRow info, TagItem FirstInfo, string Before_Data, int Count)
+        private XmlElement NewCommunicationTable(XmlDocument Doc, List<XmlElement> ActionEL, string IP_Address, DelimitedRow info, TagItem FirstInfo, string Before_Data, int Count)
         {
             XmlElement Mitsibushi_DataSearchEL = Doc.CreateElement(StringTable.Mitsibushi_Datasearch());
 

@@ -433,11 +433,11 @@ namespace Shell
             ReadJsonToFile();
             LoadSettings();
             SetObjLanguage();
-            SetTabelLayoutPanelLanguage();
+            SetTableLayoutPanelLanguage();
         }
 
         //等比例顯示
-        private void SetTabelLayoutPanelLanguage()
+        private void SetTableLayoutPanelLanguage()
         {
             // Replaces the designer's percent columns with an AutoSize label column and a fixed 60
             // px box column, so a longer translated caption widens its column.
