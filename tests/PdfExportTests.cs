@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
+using App.Strings;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -30,8 +32,8 @@ namespace Tests
             // section: the scan goes on from the marker and ends.
             foreach (string section in new[] { "1轉軸轉速(Rpm):", "8轉軸轉速(Rpm):" })
             {
-                WritePdf(pdf, "AmbientTemperature:", section, "MotorSpec:", App.Strings.StringTable.MarginMarker());
-                var export = new System.Threading.Thread(() => exporterType.GetMethod("ExportReport").Invoke(exporter, new object[] { pdf, json })) { IsBackground = true };
+                WritePdf(pdf, "AmbientTemperature:", section, "MotorSpec:", StringTable.MarginMarker());
+                var export = new Thread(() => exporterType.GetMethod("ExportReport").Invoke(exporter, new object[] { pdf, json })) { IsBackground = true };
                 export.Start();
                 Assert.True(export.Join(10000));
                 File.Delete(pdf);

@@ -478,35 +478,6 @@ namespace Records
                 File.WriteAllLines(logFilePath, records, Encoding.UTF8);
             }
         }
-        //删除文件的最后一行
-        void RemoveLastLine(string filePath)
-        {
-            // 创建临时文件路径
-            string tempFilePath = filePath + StringTable.uo();
-
-            using (var reader = new StreamReader(filePath, Encoding.UTF8))
-            using (var writer = new StreamWriter(tempFilePath, false, Encoding.UTF8))
-            {
-                string currentLine;
-                string previousLine = null;
-
-                // 逐行读取并写入，跳过最后一行
-                while ((currentLine = reader.ReadLine()) != null)
-                {
-                    // Each line is written one step late, so the final line read is never written
-                    // and the last record of the file is dropped.
-                    if (previousLine != null)
-                    {
-                        writer.WriteLine(previousLine);
-                    }
-                    previousLine = currentLine; // 保留当前行用于下一次写入（跳过最后一行）
-                }
-            }
-
-            // 覆盖原文件
-            File.Delete(filePath);
-            File.Move(tempFilePath, filePath);
-        }
         #endregion
         #region 写历史信息记录
         /// <summary>

@@ -208,7 +208,9 @@ namespace InfluxBackupWinForms
                         finally
                         {
                             // 即時更新狀態防短當: the state moves to the end of the last whole
-                            // window only once the file is closed, so its points are on disk.
+                            // window only once the file is closed, so its points are on disk. A
+                            // finished run marks the bucket complete up to the cut-off even when
+                            // no points were found, so the next run starts there.
                             lock (lockObj)
                             {
                                 state.Buckets[bn] = new BucketState
@@ -218,18 +220,6 @@ namespace InfluxBackupWinForms
                                 };
                                 state.Save(profile);
                             }
-                        }
-
-                        // Marks the bucket complete up to the cut-off even when no points were
-                        // found, so the next run starts there.
-                        lock (lockObj)
-                        {
-                            state.Buckets[bn] = new BucketState
-                            {
-                                Name = bn,
-                                LastTime = nowUtc.ToString("yyyy-MM-ddTHH:mm:ssZ")
-                            };
-                            state.Save(profile);
                         }
 
                         // An empty file is removed, but the state above still moves forward.
