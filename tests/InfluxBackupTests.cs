@@ -140,14 +140,19 @@ namespace Tests
             using (var form = Form(Config()))
             using (var answer = new System.Windows.Forms.Timer { Interval = 50 })
             {
-                // Accepts every dialog the button opens (the time picker, the notices, the Yes of the stop).
+                // Closes the first time picker, then accepts every dialog the button opens (the time picker, the notices, the Yes of the stop).
+                bool pickerClosed = false;
                 answer.Tick += (s, e) =>
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f != form && f.AcceptButton is Button b) f.DialogResult = b.DialogResult;
+                        if (f is DateTimeUI && !pickerClosed) { pickerClosed = true; f.Close(); }
+                        else if (f != form && f.AcceptButton is Button b) f.DialogResult = b.DialogResult;
                 };
                 answer.Start();
                 var click = typeof(FormBackupUI).GetMethod("btn_Scheduling_Click", Private);
+
+                click.Invoke(form, new object[] { null, EventArgs.Empty });
+                Assert.False(ScheduledTaskManager.IsTaskExists("InfluxTool"));
 
                 click.Invoke(form, new object[] { null, EventArgs.Empty });
                 Assert.True(ScheduledTaskManager.IsTaskExists("InfluxTool"));

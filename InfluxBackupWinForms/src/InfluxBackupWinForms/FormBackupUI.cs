@@ -635,7 +635,8 @@ namespace InfluxBackupWinForms
             if (SchedulingEnable == "" || SchedulingEnable == "false")
             {
                 DateTimeUI ui = new DateTimeUI();
-                ui.ShowDialog();
+                // A picker closed without OK leaves the schedule off.
+                if (ui.ShowDialog() != DialogResult.OK) return;
                 DateTime dt = ui.DateTime;
                 // Formatting to "HH:mm" then splitting gives a 24-hour hour (0-23) and a minute,
                 // which match the Scheduling string the timer parses.
