@@ -449,8 +449,8 @@ namespace Tests
             for (int i = 1; i <= 2; i++)
             {
                 var row = tasks.CreateRow(i);
-                // Condition (4), kind (10), item (14) and the scope that makes each task a device (17).
-                foreach (var cell in new Dictionary<int, string> { { 4, "c" }, { 8, "read" }, { 9, "plc" }, { 10, StringTable.LookupString1292() }, { 13, "Value" + i }, { 14, i.ToString() }, { 17, "Scope" + i }, { 21, "v1" } })
+                // Condition (4), kind (10), item (14), the scope that makes each task a device (17) and one tag id for both (20).
+                foreach (var cell in new Dictionary<int, string> { { 4, "c" }, { 8, "read" }, { 9, "plc" }, { 10, StringTable.LookupString1292() }, { 13, "Value" + i }, { 14, i.ToString() }, { 17, "Scope" + i }, { 20, "7" }, { 21, "v1" } })
                 {
                     row.CreateCell(cell.Key).SetCellValue(cell.Value);
                 }
@@ -462,14 +462,17 @@ namespace Tests
             string[] outputs = new[] { StringTable.LookupString3004(), StringTable.LookupString1517() }.Select(name => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name)).ToArray();
             try
             {
-                JObject devices = null;
+                JObject devices = null, bindings = null;
                 Run((form, folder) =>
                 {
                     AddDevice(form, "GW-a", "127.0.0.1");
                     Click(form, "valueBox03");
                     devices = JObject.Parse(File.ReadAllText(Path.Combine(outputs[0], StringTable.LookupString1208(), StringTable.LookupString3020())));
+                    bindings = JObject.Parse(File.ReadAllText(Path.Combine(outputs[0], StringTable.LookupString3005(), StringTable.LookupString3039())));
                 }, null, source);
                 Assert.Equal(new[] { "Item1", "Item2" }, devices.Properties().Select(device => (string)device.Value[StringTable.LookupString3024()]));
+                // The two tasks bind tag 7 under one name: the later one stays.
+                Assert.Equal(2, (int)((JProperty)Assert.Single(bindings["7"])).Value[StringTable.LookupString1395()]);
             }
             finally
             {

@@ -459,8 +459,7 @@ namespace Records
                 File.WriteAllText(filePath, json);
             }
             /// <summary>
-            /// Variant of WriteBindingJson. Here an existing binding with the same name under a tag
-            /// is replaced rather than added again, and the device index is stored as a string.
+            /// Variant of WriteBindingJson. Here the device index is stored as a string.
             /// </summary>
             private void WriteBindingJsonChecked(string folder)
             {
@@ -576,13 +575,11 @@ namespace Records
                             { StringTable.LookupString1396(), StringTable.LookupString1394() }
                         };
                         JObject binding = entry;
-                        // JObject.Add throws if the tag node already holds a property with this
-                        // binding name. Two bindings with the same name under one tag therefore
-                        // stop the export.
+                        // A later binding with the same name under one tag replaces the earlier
+                        // one, as in WriteBindingJsonChecked.
                         if (root.ContainsKey(tagIds[j].ToString()))
                         {
-                            ((JObject)root[tagIds[j].ToString()])
-                                .Add(new JProperty(bindingName, binding));
+                            ((JObject)root[tagIds[j].ToString()])[bindingName] = binding;
                             continue;
                         }
                         // The first binding for a tag creates the tag node with that binding as
