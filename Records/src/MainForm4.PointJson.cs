@@ -81,7 +81,6 @@ namespace Records
                             item.Add(StringTable.LookupString1313(), secondValue);
                             item.Add(StringTable.LookupString1171(), addressArray);
 
-
                             if (root.ContainsKey(sectionName))
                             {
                                 hasData = true;
@@ -318,7 +317,6 @@ namespace Records
                             item.Add(StringTable.LookupString1396(), secondValue);
                             item.Add(StringTable.LookupString1397(), flagValue);
 
-
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
                             if (root.ContainsKey(sectionName))
@@ -416,7 +414,6 @@ namespace Records
                             JObject item = new JObject();
                             item.Add(StringTable.LookupString1398(), range);
                             item.Add(StringTable.LookupString1399(), flagValue);
-
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
@@ -673,7 +670,6 @@ namespace Records
                             item.Add(StringTable.LookupString452(), row.Column04);
                             item.Add(StringTable.LookupString517(), flag);
                             item.Add(StringTable.LookupString518(), note);
-
 
                             //if 目前區域名稱已經存在，已往物件繼續添加Json資料
                             //else ，為新的區域，將新的子眾內容封裝到新的區域名陣列
